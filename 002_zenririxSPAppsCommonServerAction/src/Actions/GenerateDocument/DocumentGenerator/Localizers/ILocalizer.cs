@@ -1,0 +1,7 @@
+namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator.Localizers
+{
+    public interface ILocalizer
+    {
+        string Localize();
+    }
+}

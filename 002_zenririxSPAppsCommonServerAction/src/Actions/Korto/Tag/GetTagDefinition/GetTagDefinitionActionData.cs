@@ -1,0 +1,127 @@
+namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.GetTagDefinition
+{
+    using Actions;
+    using zenririx.SPApps.Common.ServerExpressions;
+    using Microsoft.SharePoint.Client;
+    using Newtonsoft.Json;
+    using System.Collections.Generic;
+    using static ActionsRunner;
+
+    /// <summary>
+    /// Setting object class for getting tag definition action class
+    /// </summary>
+    public class GetTagDefinitionActionData : ListCommon.ListActionData,
+                IKortoActionData
+    {
+        /// <summary>
+        /// These hold the backing values for the four settings below, in the order they are
+        /// declared.
+        /// </summary>
+        private string cvi;
+        private string cvj;
+        private string cvk;
+        private string cvl;
+        #region constructors
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public GetTagDefinitionActionData()
+            : base()
+        {
+
+        }
+        #endregion
+
+        #region IKortoActionData interface
+
+        /// <summary>
+        /// Korto tenant adress
+        /// </summary>
+        [JsonProperty("KortoTenantUrl")]
+        public string KortoTenantUrl
+        {
+            get
+            {
+                return this.cvi;
+            }
+            set
+            {
+                this.cvi = value;
+            }
+        }
+
+        /// <summary>
+        /// Korto api key
+        /// </summary>
+        [JsonProperty("ApiKey")]
+        public string ApiKey
+        {
+            get
+            {
+                return this.cvj;
+            }
+            set
+            {
+                this.cvj = value;
+            }
+        }
+
+        /// <summary>
+        /// Korto tag name
+        /// </summary>
+        [JsonProperty("TagName")]
+        public string TagName
+        {
+            get
+            {
+                return this.cvk;
+            }
+            set
+            {
+                this.cvk = value;
+            }
+        }
+
+        /// <summary>
+        /// Korto tag id
+        /// </summary>
+        [JsonProperty("TagId")]
+        public string TagId
+        {
+            get
+            {
+                return this.cvl;
+            }
+            set
+            {
+                this.cvl = value;
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Each run gets a new GetTagDefinitionAction that is bound to these settings.
+        /// </summary>
+        public override BaseAction GetExecutor(ExecuteActionsRunnerData runnerData)
+        {
+            return new GetTagDefinitionAction(this, runnerData);
+        }
+
+        /// <summary>
+        /// The base list expressions come first, followed by ApiKey, TagName and TagId. The
+        /// evaluated results are read later by key, not by position.
+        /// </summary>
+        public override List<ExpressionModel> GetExpressionModels()
+        {
+            var models = base.GetExpressionModels();
+            // KortoTenantUrl is not added here, so it is used as written rather than evaluated as
+            // an expression.
+            models.Add(new ExpressionModel(this.ApiKey));
+            models.Add(new ExpressionModel(this.TagName));
+            models.Add(new ExpressionModel(this.TagId));
+
+            return models;
+        }
+    }
+}

@@ -1,0 +1,50 @@
+namespace zenririx.SPApps.Common.ServerActions.Actions.LoopForeach
+{
+    using zenririx.SPApps.Common.ServerActions.Actions;
+    using zenririx.SPApps.Common.ServerActions.ActionsRunner;
+    using zenririx.SPApps.Common.ServerExpressions;
+    using Newtonsoft.Json;
+    using System.Collections.Generic;
+
+    public class LoopForeachActionData : BaseActionData
+    {
+        private string cwn;
+        private List<BaseActionData> cwo;
+
+        public LoopForeachActionData()
+        {
+        }
+
+        /// <summary>
+        /// Only the iterating array is added as an expression; nested Actions are not included
+        /// here.
+        /// </summary>
+        public override System.Collections.Generic.List<ExpressionModel> GetExpressionModels()
+        {
+            System.Collections.Generic.List<ExpressionModel> expressionModels = base.GetExpressionModels();
+            expressionModels.Add(new ExpressionModel(this.IteratingArray));
+            return expressionModels;
+        }
+
+        [JsonProperty("IteratingArray")]
+        public string IteratingArray
+        {
+            get => 
+                this.cwn;
+            set => 
+                this.cwn = value;
+        }
+
+        /// <summary>
+        /// Has no JsonProperty attribute, unlike IteratingArray, so it is bound by its property
+        /// name.
+        /// </summary>
+        public List<BaseActionData> Actions
+        {
+            get => 
+                this.cwo;
+            set => 
+                this.cwo = value;
+        }
+    }
+}

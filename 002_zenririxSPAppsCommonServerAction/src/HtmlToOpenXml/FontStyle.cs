@@ -1,0 +1,9 @@
+namespace HtmlToOpenXml
+{
+    internal enum FontStyle
+    {
+        Normal,
+
+        Italic,
+    }
+}

@@ -1,0 +1,9 @@
+namespace HtmlToOpenXml
+{
+    internal enum FontVariant
+    {
+        Normal,
+
+        SmallCaps,
+    }
+}

@@ -1,0 +1,54 @@
+using Microsoft.SharePoint.Client;
+using zenririx.SPNotifications.ActionsWebJob.Actions.Common.Models;
+using zenririx.SPNotifications.ActionsWebJob.Actions.Common.Values.ValueProviders;
+using zenririx.SPNotifications.DataAccess;
+using zenririx.SPNotifications.DataAccess.Entities;
+using System;
+using zenririx.CSOM;
+using zenririx.PartnerPortal.Connectors.SharePointOnline.SharePoint.Extensions;
+using zenririx.SPApps.Common.ServerUtilities.Utilities;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Builds one change-log value per item for each distinct change log.
+/// </summary>
+internal sealed class ChangeLogValueProvider : ListValueProviderBase<List<ListValue>>
+{
+    internal ChangeLogValueProvider(
+        ValueProviderConfiguration configuration,
+        ChangeLogColumn changeLogColumn
+        ) : base(configuration, changeLogColumn) { }
+
+    public override List<ListValue> GetListValues(ListItemCollection items)
+    {
+        var values = new List<ListValue>();
+
+        // Set new value
+        foreach (var changeLog in GetConfiguration().ChangeLogColumns.Select(c => c.ChangeLog).Distinct())
+        {
+            // The first change log's token is stored on the shared configuration, and every later
+            // change log reuses it rather than its own.
+            GetConfiguration().ChangeToken = string.IsNullOrEmpty(GetConfiguration().ChangeToken) ? changeLog.LastChangeToken : GetConfiguration().ChangeToken;
+            // Takes the fourth semicolon-separated part of the token as a number; a token with
+            // fewer parts throws, and a non-numeric part makes Parse throw.
+            var lastChangeLogToken = long.Parse(GetConfiguration().ChangeToken.Split(';')[3]);
+
+            foreach (ListItem item in items)
+            {
+                var listItemUpdater = new ListItemUpdater(item);
+
+                values.Add(new ListValue()
+                {
+                    ChangeLogId = changeLog.Id,
+                    FieldName = GetChangeColumn().GetDbFieldName(),
+                    LastChangeLogToken = lastChangeLogToken,
+                    IsCheckedOut = listItemUpdater.IsCheckedOut(),
+                    ItemId = item.Id,
+                    RawValue = ConvertValue(item.Id, item.FieldValues[GetChangeColumn().FieldName])
+                });
+            }
+        }
+        return values;
+    }
+}

@@ -1,0 +1,18 @@
+namespace zenririx.SPNotifications.Common
+{
+    /// <summary>
+    /// Integer codes for the kinds of calculation, running from 1 to 5.
+    /// </summary>
+    public class CalculationActionType
+    {
+        public const int TotalCalculation = 1;
+
+        public const int CountCalculation = 2;
+
+        public const int MinCalculation = 3;
+
+        public const int MaxCalculation = 4;
+
+        public const int AverageCalculation = 5;
+    }
+}

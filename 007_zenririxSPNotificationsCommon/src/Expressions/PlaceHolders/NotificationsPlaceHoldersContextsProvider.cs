@@ -1,0 +1,27 @@
+using zenririx.Common.ServiceData.Calculations;
+using zenririx.SPApps.Common.ServerExpressions;
+using zenririx.SPApps.Common.ServerExpressions.PlaceHolders;
+using zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.Functions;
+
+namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders
+{
+    public class NotificationsPlaceHoldersContextsProvider : PlaceHoldersContextsProvider
+    {
+        public NotificationsPlaceHoldersContextsProvider(IPlaceHoldersFactory placeHoldersFactory, CalculatedExpression.ExpressionAcceleratorType acceleratorsToUseIn)
+            : base(placeHoldersFactory, acceleratorsToUseIn)
+        {
+        }
+        protected override IEnumerable<Type> GetAvailablePlaceHolderContextTypes()
+        {
+            var ctxTypes = base.GetAvailablePlaceHolderContextTypes().ToList();
+
+            ctxTypes.AddRange(GetAvailablePlaceHolderContextTypesFromAssembly(typeof(NotificationsPlaceHoldersContextsProvider).Assembly));
+
+            return ctxTypes;
+        }
+    }
+}

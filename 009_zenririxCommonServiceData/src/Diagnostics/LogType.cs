@@ -1,0 +1,26 @@
+using zenririx.SPApps.Common.ServerUtilities;
+using System;
+
+namespace zenririx.Common.ServiceData.Diagnostics
+{
+    /// <summary>
+    /// StringValue gives the text form of each level; None maps to an empty string.
+    /// </summary>
+    public enum LogType
+    {
+        [StringValue("")]
+        None = 0,
+        [StringValue("Progress")]
+        Progress = 1,
+        [StringValue("Completed")]
+        Completed = 2,
+        [StringValue("Error")]
+        Error = 3,
+        [StringValue("Warning")]
+        Warning = 4,
+        [StringValue("Rejected")]
+        Rejected = 5,
+        [StringValue("Diagnostic")]
+        Diagnostic = 6
+    }
+}

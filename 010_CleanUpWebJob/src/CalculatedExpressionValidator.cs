@@ -1,0 +1,16 @@
+using zenririx.SPNotifications.DataAccess.Entities.CalculatedExpression;
+
+/// <summary>
+/// A calculated expression stays valid while its target column exists on the target list.
+/// </summary>
+internal sealed class CalculatedExpressionValidator : ClientContextHolderBase<CalculatedExpression>
+{
+    public CalculatedExpressionValidator(CalculatedExpression configuration) : base(configuration)
+    {
+    }
+
+    public override bool IsAvailable()
+    {
+        return Context().MetadataExistsOnLists(Configuration().TargetListUrl, Configuration().TargetColumnName);
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Component with a single parameterless Execute operation.
+/// </summary>
+internal interface INotifier
+{
+    void Execute();
+}

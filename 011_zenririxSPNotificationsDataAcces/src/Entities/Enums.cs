@@ -1,0 +1,63 @@
+namespace zenririx.SPNotifications.DataAccess.Entities
+{
+    /// <summary>
+    /// The hundreds digit groups operations (1 delete, 2 soft delete, 3 init, 4 recalculate or run)
+    /// and the last digits name the target; disable values take 271 to 274. Values are likely
+    /// stored, so never renumber them.
+    /// </summary>
+    public enum ActionType
+    {
+        DeleteAggregation = 110,
+        DeleteMetadata = 120,
+        DeleteCalculatedExpression = 130,
+        DeleteTriggeredAction = 140,
+
+        SoftDeleteAggregation = 210,
+        SoftDeleteMetadata = 220,
+        SoftDeleteCalculatedExpression = 230,
+        SoftDeleteTriggeredAction = 240,
+
+        DisableAggregation = 271,
+        DisableMetadata = 272,
+        DisableCalculatedExpression = 273,
+        DisableTriggeredAction = 274,
+
+        InitAggregation = 310,
+        InitMetadata = 320,
+        InitCalculatedExpression = 330,
+        InitTriggeredAction = 340,
+
+        RecalculateAggregation = 410,
+        RecalculateMetadataSource = 420,
+        RecalculateMetadataTarget = 421,
+        RecalculateCalculatedExpression = 430,
+
+        RunTriggeredAction = 440
+    }
+
+    /// <summary>
+    /// Explicit values because statuses are stored as integers; keep existing numbers unchanged.
+    /// </summary>
+    public enum ActionStatus
+    {
+        NotStarted = 0, 
+        InProgress = 1, 
+        Failed = 2, 
+        Completed = 3,
+        Postponed = 4
+    }
+
+    public enum ModerationStatus
+    {
+        Approved = 0,
+        Rejected = 1,
+        Pending = 2,
+        Draft = 3
+    }
+
+    public enum HistoryStatus
+    {
+        Failed = 0,
+        Successful = 1
+    }
+}

@@ -1,0 +1,12 @@
+namespace zenririx.SPNotifications.DataAccess.Entities.TimerJobsHeartbeat
+{
+    /// <summary>
+    /// Stored numbers; keep existing values unchanged.
+    /// </summary>
+    public enum JobType
+    {
+        Actions = 0,
+        SA = 1,
+        HttpTrigger = 2
+    }
+}

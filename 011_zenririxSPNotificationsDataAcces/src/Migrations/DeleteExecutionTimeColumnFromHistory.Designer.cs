@@ -1,0 +1,26 @@
+namespace zenririx.SPNotifications.DataAccess.Migrations {
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class DeleteExecutionTimeColumnFromHistory : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(DeleteExecutionTimeColumnFromHistory));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202202011111232_DeleteExecutionTimeColumnFromHistory"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace zenririx.SPNotifications.DataAccess.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class MarkedAsRequiredAPITypeColumnIn3rdPartyTable : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(MarkedAsRequiredAPITypeColumnIn3rdPartyTable));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "202012160823280_MarkedAsRequiredAPITypeColumnIn3rdPartyTable"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

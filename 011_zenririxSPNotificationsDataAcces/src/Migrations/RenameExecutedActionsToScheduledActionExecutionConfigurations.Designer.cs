@@ -1,0 +1,28 @@
+namespace zenririx.SPNotifications.DataAccess.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class RenameExecutedActionsToScheduledActionExecutionConfigurations : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(RenameExecutedActionsToScheduledActionExecutionConfigurations));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201904241146555_RenameExecutedActionsToScheduledActionExecutionConfigurations"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace zenririx.CSOM.DataProviders
+{
+    /// <summary>
+    /// Selects what happens when a saved file's name is already taken.
+    /// </summary>
+    public enum ESaveFileConflictResolveType
+    {
+        Fail,
+        Replace,
+        Rename,
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace zenririx.CSOM.Normalizers
+{
+    /// <summary>
+    /// Registers a converter class under one or more field type names; not inherited.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class, Inherited = false, AllowMultiple = true)]
+    public class SPFieldValueTypeAttribute : Attribute
+    {
+
+        #region [ Public members ]
+
+        public SPFieldValueTypeAttribute(string fieldType)
+        {
+            FieldType = fieldType;
+        }
+
+        public string FieldType { get; protected set; }
+
+        #endregion
+    }
+}

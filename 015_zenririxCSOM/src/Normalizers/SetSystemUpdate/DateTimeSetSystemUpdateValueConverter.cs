@@ -1,0 +1,46 @@
+using System;
+using System.Globalization;
+
+namespace zenririx.CSOM.Normalizers.SetSystemUpdate
+{
+    [SPFieldValueType("DateTime")]
+    public class DateTimeSetSystemUpdateValueConverter : BaseSetSystemUpdateValueConverter<DateTime?>
+    {
+        public DateTimeSetSystemUpdateValueConverter(DateTime? value, CultureInfo culture) : base(value, culture){ }
+        public DateTimeSetSystemUpdateValueConverter(DateTime value, CultureInfo culture) : base(value, culture) { }
+        public DateTimeSetSystemUpdateValueConverter(string value, CultureInfo culture) : base(null, culture) 
+        {
+            DateTime tmp;
+            // TryParse uses the current thread culture, not the culture passed in. When parsing
+            // fails, Value stays null.
+            if (DateTime.TryParse(value, out tmp))
+            {
+                this.Value = tmp;
+            }
+        }
+
+        /// <summary>
+        /// DateTime.MinValue is a sentinel that clears the field by writing an empty string. A date
+        /// is written in the culture's general date and time format.
+        /// </summary>
+        public override string Convert()
+        {
+            string result = null;
+
+            if (this.Value == DateTime.MinValue)
+            {
+                result = string.Empty;
+            }
+            else if (this.Value.HasValue)
+            {
+                result = Value.Value.ToString(Culture.DateTimeFormat);
+            }
+            else
+            {
+                result = base.Convert();
+            }
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+namespace zenririx.CSOM.Normalizers.ToRaw
+{
+    using Microsoft.SharePoint.Client;
+
+    [SPFieldValueType("Lookup")]
+    [SPFieldValueType("DataConnectorSPList")]
+    public class LookupToRawValueConverter : BaseToRawValueConverter<FieldLookupValue>
+    {
+        public LookupToRawValueConverter(FieldLookupValue value) : base(value)
+        {
+        }
+
+        /// <summary>
+        /// Produces "id;value" with no "#" prefix, e.g. "4;Oslo"; null stays null.
+        /// </summary>
+        public override string Convert()
+        {
+            if (this.Value == null)
+            {
+                return null;
+            }
+
+            return $"{Value.LookupId};{Value.LookupValue}";
+        }
+    }
+}
