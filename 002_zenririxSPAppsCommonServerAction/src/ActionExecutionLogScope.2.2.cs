@@ -6,7 +6,7 @@ using zenririx.Common.ServiceData.Diagnostics;
 
 namespace zenririx.SPApps.Common.ServerActions
 {
-    public class ActionExecutionLogScope : ExecutionLogScopeBase
+    public partial class ActionExecutionLogScope : ExecutionLogScopeBase
     {
         #region Public Methods
         /// <summary>

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace zenririx.SPApps.Common.ServerActions
 {
-    public class ActionExecutionLogScope : ExecutionLogScopeBase
+    public partial class ActionExecutionLogScope : ExecutionLogScopeBase
     {
         /// <summary>
         /// Yields this scope's own message first, then the messages of nested single-action logs in

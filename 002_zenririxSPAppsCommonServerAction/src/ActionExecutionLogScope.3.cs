@@ -11,7 +11,7 @@ namespace zenririx.SPApps.Common.ServerActions
 	/// Logs one action's run from construction to Close: the log entry starts in the constructor,
 	/// and the status, message and timings are written when the scope is disposed.
 	/// </summary>
-	public class ActionExecutionLogScope : ExecutionLogScopeBase
+	public partial class ActionExecutionLogScope : ExecutionLogScopeBase
 	{
 		private LogType _currentStatus = LogType.UNDEFINED;
 		private string _message = string.Empty;

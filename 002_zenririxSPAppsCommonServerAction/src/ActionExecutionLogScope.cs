@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace zenririx.SPApps.Common.ServerActions
 {
-    public class ActionExecutionLogScope : ExecutionLogScopeBase
+    public partial class ActionExecutionLogScope : ExecutionLogScopeBase
     {
         /// <summary>
         /// Lazy: the messages are gathered again each time the result is enumerated.

@@ -11,7 +11,7 @@ using zenririx.SPNotifications.DataAccess.Repositories.ListValues;
 /// <summary>
 /// Holds the aggregation, repository and logger that a value manager works with.
 /// </summary>
-internal sealed class AggregationContext
+internal sealed partial class AggregationContext
 {
     private Aggregation aggregation;
 

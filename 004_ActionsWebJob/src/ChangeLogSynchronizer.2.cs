@@ -10,7 +10,7 @@ using zenririx.SPNotifications.DataAccess.Entities;
 /// <summary>
 /// Handles the changelog record lifecycle (get or insert)
 /// </summary>
-internal sealed class ChangeLogSynchronizer
+internal sealed partial class ChangeLogSynchronizer
 {
     /// <summary>
     /// DB entities access layer

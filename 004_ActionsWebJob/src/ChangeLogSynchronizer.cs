@@ -10,7 +10,7 @@ using System;
 
 #region Implementations
 
-internal sealed class ChangeLogSynchronizer
+internal sealed partial class ChangeLogSynchronizer
 {
     private readonly Aggregation _aggregationToProcess;
     private readonly ListDataProvider _sourceDataProvider;

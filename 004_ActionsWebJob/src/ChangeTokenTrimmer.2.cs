@@ -5,7 +5,7 @@ using zenririx.SPNotifications.Common;
 /// <summary>
 /// Builds change tokens that never reach back further than the configured number of hours.
 /// </summary>
-internal sealed class ChangeTokenTrimmer
+internal sealed partial class ChangeTokenTrimmer
 {
     private static int ConfiguredTimeLimit()
     {

@@ -4,14 +4,9 @@ using Microsoft.SharePoint.Client;
 using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
 using zenririx.SPNotifications.Common;
 
-internal sealed class ChangeTokenTrimmer
+internal sealed partial class ChangeTokenTrimmer
 {
     private readonly ILogger logger;
-
-    internal ChangeTokenTrimmer(ILogger logger)
-    {
-        this.logger = logger;
-    }
 
     private static int GetMaxTimePeriodInHours()
     {

@@ -7,14 +7,9 @@ using zenririx.SPNotifications.ActionsWebJob.Actions.Common.Models;
 /// Builds form update values for one list item. Nothing is returned for items that count as checked
 /// out.
 /// </summary>
-internal sealed class ListItemUpdater
+internal sealed partial class ListItemUpdater
 {
     private ListItem _item;
-
-    internal ListItemUpdater(ListItem item)
-    {
-        _item = item;
-    }
 
     public bool IsCheckedOut()
     {
@@ -66,28 +61,6 @@ internal sealed class ListItemUpdater
         {
             _item["<system-field-2>"] = _item["<system-field-2>"];
         }
-    }
-
-    public IList<ListItemFormUpdateValue> BuildUpdateValues(UpdateItemConfiguration config)
-    {
-        if (!IsCheckedOut())
-        {
-            // A missing converter writes an empty string.
-            string newValue = config.Converter != null ? config.Converter.Convert() as string : string.Empty;
-            if (IsUpdateNeeded(newValue, config.OriginalConverter))
-            {
-                PreserveSystemFields();
-                // IncrementItemVersion being false makes this a non-versioned update.
-                bool newDocumentUpdate = !config.IncrementItemVersion;
-                List<ListItemFormUpdateValue> formValues = new List<ListItemFormUpdateValue>()
-                {
-                    new ListItemFormUpdateValue() { FieldName = config.FieldName, FieldValue = newValue }
-                };
-                return _item.ValidateUpdateListItem(formValues, newDocumentUpdate, string.Empty);
-            }
-        }
-
-        return new List<ListItemFormUpdateValue>();
     }
 
     private bool IsUpdateNeeded(string newValue, ISPFieldValueConverter originalConverter)

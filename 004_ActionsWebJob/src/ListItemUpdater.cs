@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-internal sealed class ListItemUpdater
+internal sealed partial class ListItemUpdater
 {
     private ListItem listItem;
 

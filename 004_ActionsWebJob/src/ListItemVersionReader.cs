@@ -7,7 +7,7 @@ using zenririx.SPNotifications.DataAccess.Entities;
 /// <summary>
 /// Reads version values for list items under one change log.
 /// </summary>
-internal sealed class ListItemVersionReader
+internal sealed partial class ListItemVersionReader
 {
     private ChangeLog changeLog;
     private ClientContext clientContext;
@@ -46,11 +46,5 @@ internal sealed class ListItemVersionReader
     private void SetClientContext(ClientContext value)
     {
         clientContext = value;
-    }
-
-    public IEnumerable<ListItemVersionValue> GetVersionValues(ListItemCollection items)
-    {
-        // ToList evaluates at once, so errors surface inside the caller's try block.
-        return items.Select(item => new ListItemVersionValue(item)).ToList();
     }
 }

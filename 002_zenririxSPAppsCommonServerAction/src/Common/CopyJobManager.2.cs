@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 namespace zenririx.SPApps.Common.ServerActions.Common
 {
 
-    public class CopyJobManager
+    public partial class CopyJobManager
     {
         readonly ExecutionContext _executionContext;
 
@@ -33,26 +33,6 @@ namespace zenririx.SPApps.Common.ServerActions.Common
             _gatewayServicesUri = new Uri(gatewayServiceUrl);
             string gatewayWorkerServicesUrl = UrlUtility.CombineUrl(executionContext.WebUrl, ServicesConfiguration.GATEWAY_IPWORKERSERVICES_CHECKJOBSTATE);
             _gatewayWorkerServicesUri = new Uri(gatewayWorkerServicesUrl);
-        }
-
-        /// <summary>
-        /// Creates a copy process job.
-        /// </summary>
-        /// <param name="requestBody">The request body.</param>
-        /// <returns>A task with job information.</returns>
-        public async Task<List<CopyMigrationInfoExtended>> CreateJobAsync(CopyJobRequest requestBody)
-        {
-            var copyMigrationInfo = new List<CopyMigrationInfoExtended>();
-
-            string jsonRequestBody = requestBody.SerializeRequest();
-
-            // Up to five tries, starting with a ten second back-off.
-            using (var requestResult = await OpenHttpPost(_gatewayServicesUri, jsonRequestBody, 5, 10000))
-            {
-                copyMigrationInfo = await ParseCopyJobCreationResponseAsync(requestResult);
-            }
-
-            return copyMigrationInfo;
         }
 
         /// <summary>

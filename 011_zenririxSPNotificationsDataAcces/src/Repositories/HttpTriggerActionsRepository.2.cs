@@ -9,32 +9,8 @@ using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredAc
 
 namespace zenririx.SPNotifications.DataAccess.Repositories
 {
-    public class HttpTriggerActionsRepository : GenericRepository<HttpTriggerAction>
+    public partial class HttpTriggerActionsRepository : GenericRepository<HttpTriggerAction>
     {
-        private const string IsDeleted = nameof(HttpTriggerAction.IsDeleted);
-
-        public HttpTriggerActionsRepository(NotificationsContext context) : base(context)
-        {
-        }
-
-        /// <summary>
-        /// The action starts as NotStarted with a UTC creation time, which
-        /// GetOverdueActionExecution compares against.
-        /// </summary>
-        public HttpTriggerAction Add(Guid tenantId, int id, string data)
-        {
-            var httpTriggerAction = new HttpTriggerAction
-            {
-                TriggeredActionId = id,
-                Status = ActionStatus.NotStarted,
-                DataJSON = data,
-                TenantId = tenantId,
-                CreatedTime = DateTime.UtcNow
-            };
-            Insert(httpTriggerAction);
-            return httpTriggerAction;
-        }
-
         public int Get(int jobsPerTenant, string jobInstanceId, int maxThreadCountPerJobInstance)
         {
             int id = 0;
@@ -75,26 +51,6 @@ namespace zenririx.SPNotifications.DataAccess.Repositories
             return id;
      }
 
-
-        public List<HttpTriggerAction> GetByStatus(ActionStatus status)
-        {
-            return dbSet.Where(x => x.Status == status).ToList();
-        }
-
-        public HttpTriggerAction GetOverdueActionExecution(int lateExecutionTimeIntervalInMinutes)
-        {
-            // For example, an interval of 30 at 12:00 UTC selects the oldest undeleted action
-            // created at or before 11:30. It returns null if there is none.
-            DateTime timeToCheck = DateTime.UtcNow.AddMinutes(-lateExecutionTimeIntervalInMinutes);
-            return dbSet
-                .Where(x => !x.IsDeleted)
-                .Include(x => x.TriggeredAction)
-                .ToList()
-                .Where(x => x.CreatedTime <= timeToCheck)
-                .OrderBy(x=>x.CreatedTime)
-                .FirstOrDefault();
-        }
-
         public void MarkInProgress(int jobId, string instanceId)
         {
             // The IsDeleted filter is off so a soft-deleted job can still be found. If no row has
@@ -105,88 +61,6 @@ namespace zenririx.SPNotifications.DataAccess.Repositories
             job.Status = ActionStatus.InProgress;
             job.JobInstanceId = instanceId;
             context.EnableFilter(IsDeleted);
-        }
-
-        public void MarkPospone(HttpTriggerAction job)
-        {
-            ChangeStatus(job, ActionStatus.Postponed);
-        }
-
-        public void MarkAsFailed(int jobId)
-        {
-            var job = GetByID(jobId);
-            if (job != null)
-                ChangeStatus(job, ActionStatus.Failed);
-        }
-
-        public void MarkAsNotStarted(int jobId)
-        {
-            var job = GetByID(jobId);
-            if (job != null)
-                ChangeStatus(job, ActionStatus.NotStarted);
-        }
-
-        private void ChangeStatus(HttpTriggerAction job, ActionStatus status)
-        {
-            job.Status = status;
-        }
-
-        public int CleanupIsDeletedActions(DateTime maxFinishTime)
-        {
-           // Rows are removed in batches of BatchDeleteItemsSize. Soft-deleted rows with no
-           // FinishTime are purged regardless of maxFinishTime.
-           return DeleteItemsRecursive("delete top (@batchDeleteSize) from HttpTriggerActions where IsDeleted = 1 and( FinishTime is null or FinishTime < @dateTime)",
-                new SqlParameter("@batchDeleteSize", BatchDeleteItemsSize),
-                new SqlParameter("@dateTime", maxFinishTime));
-        }
-
-        public void DeleteAllByTriggeredActionId(int taId)
-        {
-            DeleteItemsRecursive("DELETE TOP (@batchDeleteSize) from HttpTriggerActions where TriggeredActionId=@taId",
-                 new SqlParameter("@batchDeleteSize", BatchDeleteItemsSize),
-                 new SqlParameter("@taId", taId));
-        }
-
-        public int SoftDeleteAllByTriggeredActionId(int taId)
-        {
-            return DeleteItemsRecursive("UPDATE TOP (@batchSize) HttpTriggerActions SET IsDeleted = 1 where TriggeredActionId=@taId",
-                 new SqlParameter("@batchSize", BatchDeleteItemsSize),
-                 new SqlParameter("@taId", taId));
-        }
-            
-        public void SoftDelete(HttpTriggerAction action)
-        {
-            action.IsDeleted = true;
-        }
-
-        public List<HttpTriggerAction> GetSoftDeletedActions()
-        {
-            context.DisableFilter(IsDeleted);
-            var result = dbSet.Where(x => x.IsDeleted).ToList();
-            context.EnableFilter(IsDeleted);
-            return result;
-        }
-
-        /// <summary>
-        /// Completion also soft-deletes the action, so it keeps counting toward its tenant's
-        /// priority in Get until it is purged.
-        /// </summary>
-        public void MakeCompleted(HttpTriggerAction action)
-        {
-            ChangeStatus(action, ActionStatus.Completed);
-            action.FinishTime = DateTime.UtcNow;
-            SoftDelete(action);
-        }
-
-        public int SetInstanceAllActionsPospone(string instanceId)
-        {
-            // Only in-progress actions of the given instance become Postponed. Actions in other
-            // states are untouched.
-            return DeleteItemsRecursive("UPDATE TOP (@batchSize) HttpTriggerActions SET Status = @posponed where Status=@inprogress and JobInstanceId=@instanceId",
-                 new SqlParameter("@batchSize", BatchDeleteItemsSize),
-                 new SqlParameter("@posponed", ActionStatus.Postponed),
-                 new SqlParameter("@inprogress", ActionStatus.InProgress),
-                new SqlParameter("@instanceId", instanceId));
         }
     }
 }

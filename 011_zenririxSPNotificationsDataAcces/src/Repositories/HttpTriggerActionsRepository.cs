@@ -15,7 +15,7 @@ namespace zenririx.SPNotifications.DataAccess.Repositories
     /// Queue of outgoing web-request jobs. Status changes made on tracked entities reach the
     /// database only when the context is saved, while TryClaim writes at once.
     /// </summary>
-    public class HttpTriggerActionsRepository: GenericRepository<HttpTriggerAction>
+    public partial class HttpTriggerActionsRepository: GenericRepository<HttpTriggerAction>
     {
         private const string IsDeleted = "IsDeleted";
         private const int ClaimCandidatesCount = 5;

@@ -17,7 +17,7 @@ namespace zenririx.Common.SPAccessProvider.Diagnostics
     /// <summary>
     /// Shared helpers for SharePoint CSOM and raw REST diagnostics.
     /// </summary>
-    public static class SharePointErrorDiagnostics
+    public static partial class SharePointErrorDiagnostics
     {
         /// <summary>
         /// Joins each exception's type name and message, outermost first, for example

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 
 namespace zenririx.Common.SPAccessProvider.Diagnostics
 {
-    public static class SharePointErrorDiagnostics
+    public static partial class SharePointErrorDiagnostics
     {
         /// <summary>
         /// Yields type names outermost first, following InnerException until null; a null argument

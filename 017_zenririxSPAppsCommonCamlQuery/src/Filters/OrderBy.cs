@@ -37,7 +37,7 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
                 List<FieldRef> fieldRefs = new List<FieldRef>();
                 // When both sides have fields, this side's fields are copied with Ascending set to
                 // false, then the other's fields follow.
-                FieldReferences.ToList().ForEach(f => fieldRefs.Add(new FieldRef() { Name = f.Name, Ascending = false }));
+                FieldReferences.ToList().ForEach(f => fieldRefs.Add(new FieldRef() { Name = f.Name, Ascending = "FALSE" }));
                 fieldRefs.AddRange(anotherOrderBy.FieldReferences);
 
                 FieldReferences = fieldRefs.ToArray();

@@ -10,11 +10,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateArchive
     /// Action settings for zipping list items; GetExecutor hands this data to
     /// GenerateArchiveAction.
     /// </summary>
-    public class GenerateArchiveActionData : TransferActionData
+    public partial class GenerateArchiveActionData
     {
-        [JsonProperty("Sources")]
-        public List<GenerateArchiveSourceProps> Sources { get; set; }
-
         [JsonProperty("TargetFileName")]
         public string TargetFileName { get; set; }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateArchive
 {
-    public class GenerateArchiveActionData : LoadListActionData
+    public partial class GenerateArchiveActionData : LoadListActionData
     {
         [JsonProperty]
         public string ArchiveFileName { get; set; }

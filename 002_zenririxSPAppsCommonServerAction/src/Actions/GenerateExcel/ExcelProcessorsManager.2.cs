@@ -11,7 +11,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
     /// Owns one instance of each tag processor and sends every evaluated tag to the processor that
     /// accepts it.
     /// </summary>
-    public class ExcelProcessorsManager
+    public partial class ExcelProcessorsManager
     {
         private readonly List<BaseExcelProcessor> _processorsCollection;
 
@@ -29,37 +29,6 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
         private List<BaseExcelProcessor> ProcessorsCollection()
         {
             return _processorsCollection;
-        }
-
-        public DocXEvaluationResultMapping Prepare(DocXEvaluationResultMapping data)
-        {
-            // Works on a copy of the result list so the caller's mapping is not replaced.
-            var newData = new DocXEvaluationResultMapping()
-            {
-                EvaluatedResults = new List<DocxEvaluatedResults>(data.EvaluatedResults)
-            };
-
-            foreach (var processor in ProcessorsCollection())
-            {
-                // Each processor receives the output of the one before it, so list order matters.
-                newData = processor.PrepareData(newData);
-            }
-
-            return newData;
-        }
-
-        /// <summary>
-        /// Processes every evaluated tag against <paramref name="workingRange"/>. <paramref name="cellWriter"/>
-        /// is assigned to each processor before it runs.
-        /// </summary>
-        public void ProcessRoot(IXLRange workingRange, DocXEvaluationResultMapping values, ExcelCellWriter cellWriter)
-        {
-            ProcessTags(workingRange, values, cellWriter);
-        }
-
-        public void Process(IXLRange workingRange, DocXEvaluationResultMapping values)
-        {
-            ProcessTags(workingRange, values, null);
         }
 
         private void ProcessTags(IXLRange context, DocXEvaluationResultMapping values, ExcelCellWriter cellWriter)

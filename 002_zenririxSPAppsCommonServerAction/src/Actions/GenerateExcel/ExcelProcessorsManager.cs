@@ -8,7 +8,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
     /// <summary>
     /// Handles resolving the various tag processors needed for a DocuX template
     /// </summary>
-    public class ExcelProcessorsManager
+    public partial class ExcelProcessorsManager
     {
         private readonly List<BaseExcelProcessor> processors;
         private readonly ExcelImageProcessor imageProcessor;

@@ -26,17 +26,4 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.HTTPRequest
 		};
 
 	}
-
-	public class HeaderModel
-	{
-		private string key;
-		private string value;
-		public HeaderModel()
-		{
-
-		}
-
-		public string Key { get => key; set => key = value; }
-		public string Value { get => value; set => this.value = value; }
-	}
 }

@@ -6,7 +6,7 @@ namespace zenririx.Common.ServiceData.BA.ActionsRetirement
     using System.Configuration;
     using System.Web;
 
-    public static class ActionsRetirementService
+    public static partial class ActionsRetirementService
     {
         /// <summary>
         /// Both calls build their URLs from this setting; if it is missing the URL starts with "/"

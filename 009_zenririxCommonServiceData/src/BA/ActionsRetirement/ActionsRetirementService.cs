@@ -6,7 +6,7 @@ using System.Web;
 
 namespace zenririx.Common.ServiceData.BA.ActionsRetirement
 {
-    public static class ActionsRetirementService
+    public static partial class ActionsRetirementService
     {
         public static async Task<ServiceResponse<List<ActionRetirementResultDTO>>> CheckActionsRetirement(Guid solutionId, string webUrl, Guid tenantId)
         {

@@ -11,7 +11,7 @@ namespace zenririx.Common.ServiceData.BA.Connectors
     /// Static wrappers over ServiceConnector for the connector and app endpoints. Each call returns
     /// the service's ServiceResponse as it is and adds no handling of its own.
     /// </summary>
-    public class ConnectorService
+    public partial class ConnectorService
     {
         /// <summary>
         /// Base address of the main API, read from the ZenriRix_API app setting on every access. If
@@ -47,23 +47,6 @@ namespace zenririx.Common.ServiceData.BA.Connectors
             return await ServiceConnector.PostAsync<List<string>>(Site + "/Connectors/GetRequiredConnectors?solutionId=" + HttpUtility.UrlEncode(solutionId.ToString("D")) + "&url=" + HttpUtility.UrlEncode(webUrl), null);
         }
 
-        public static async Task<ServiceResponse<List<GetConnectorDataModel>>> GetTenantConnectorsData(Guid tenantId)
-        {
-            return await ServiceConnector.GetAsync<List<GetConnectorDataModel>>(
-                string.Format(@"https://{0}/App_Data/Connectors.aspx?method=data&tenantId={1}", ConnectorUrl, tenantId));
-        }
-
-        public static async Task<ServiceResponse<List<GetConnectorAccessData>>> GetConnectorsAccessData()
-        {
-            // Returns the access data for every connector and takes no tenant filter.
-            return await ServiceConnector.GetAsync<List<GetConnectorAccessData>>(ConnectorUrl + "/App_Data/Connectors.aspx?method=accessData");
-        }
-
-        public static async Task<ServiceResponse<List<GetAppAccessData>>> GetAppsAccessData()
-        {
-            return await ServiceConnector.GetAsync<List<GetAppAccessData>>(ConnectorUrl + "/App_Data/User_customActions/Apps.aspx?method=accessData");
-        }
-
         public static async Task<ServiceResponse<bool>> ApproveAppPermissions(ApproveAppModel model)
         {
             return await ServiceConnector.PostAsync<bool>(Site + "/Connectors/ApproveAppPermissions", model);
@@ -81,28 +64,6 @@ namespace zenririx.Common.ServiceData.BA.Connectors
             // without encoding, and solutionId is not sent.
             return await ServiceConnector.GetAsync<bool>(ConnectorUrl + "/App_Data/Connectors.aspx?method=checkTrust&tenantUrl=" + HttpUtility.UrlPathEncode(tenantUrl) + "&connector=" + connectorInternalName);
         }
-
-        public static async Task<ServiceResponse<bool>> UpdateConnectorSettings(UpdateConnectorSettingsModel settings)
-        {
-            // No method query value is given, so the endpoint works out the action from the posted
-            // settings.
-            return await ServiceConnector.PostAsync<bool>(ConnectorUrl + "/App_Data/Connectors.aspx", settings);
-        }
-    }
-
-    /// <summary>
-    /// Adds connector-only flags to the app access data, so one shape can serve both lists.
-    /// </summary>
-    public class GetConnectorAccessData : GetAppAccessData
-    {
-        private bool _isSolutionRelated;
-        private bool _needApproval;
-        private bool _isActionsRelated;
-
-        public GetConnectorAccessData() : base() { }
-        public bool IsSolutionRelated { get => _isSolutionRelated; set => _isSolutionRelated = value; }
-        public bool NeedApproval { get => _needApproval; set => _needApproval = value; }
-        public bool IsActionsRelated { get => _isActionsRelated; set => _isActionsRelated = value; }
     }
 
     /// <summary>

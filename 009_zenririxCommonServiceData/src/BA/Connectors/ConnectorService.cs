@@ -13,7 +13,7 @@ namespace zenririx.Common.ServiceData.BA.Connectors
     /// Static client for the background connector API. Tenant-scoped calls resolve their base URL
     /// and API key per tenant and site; the rest use the configured base URL and send no key.
     /// </summary>
-    public class ConnectorService
+    public partial class ConnectorService
     {
         /// <summary>
         /// Read from app settings on each access, so a changed value applies to the next call.

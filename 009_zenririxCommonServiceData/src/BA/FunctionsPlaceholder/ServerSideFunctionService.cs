@@ -33,7 +33,7 @@ namespace zenririx.Common.ServiceData.BA.FunctionsPlaceholder
         public FunctionSchema Function { get; set; }
     }
 
-    public static class ServerSideFunctionsService
+    public static partial class ServerSideFunctionsService
     {
         #region Properties
         /// <summary>

@@ -8,7 +8,7 @@ namespace zenririx.Common.ServiceData.BA.FunctionsPlaceholder
     /// Service for evaluating server-side functions through the BA service.
     /// Resolves the BA service endpoint and posts the request to it.
     /// </summary>
-    public static class ServerSideFunctionsService
+    public static partial class ServerSideFunctionsService
     {
         #region Public methods
 

@@ -7,7 +7,7 @@ using zenririx.Common.ServiceData.BA.Routing;
 
 namespace zenririx.Common.ServiceData.BA.Maintenance
 {
-    public static class BAMaintenanceService
+    public static partial class BAMaintenanceService
     {
         #region Public methods
 

@@ -8,7 +8,7 @@ using zenririx.Common.ServiceData.BA.ScheduledActions;
 
 namespace zenririx.Common.ServiceData.TriggeringActions.ScheduledActions
 {
-    public static class ScheduledActionsService
+    public static partial class ScheduledActionsService
     {
         /// <summary>
         /// Read from AppSettings on every access, so a changed config value takes effect on the

@@ -12,7 +12,7 @@ namespace zenririx.Common.ServiceData.TriggeringActions.ScheduledActions
     /// Every call resolves the tenant's endpoint again and sends that endpoint's key with the
     /// request. Nothing is cached here, so each method costs one resolution plus one service call.
     /// </summary>
-    public static class ScheduledActionsService
+    public static partial class ScheduledActionsService
     {
         /// <summary>
         /// The listUrl argument may be null or empty. The webUrl argument is used both to resolve

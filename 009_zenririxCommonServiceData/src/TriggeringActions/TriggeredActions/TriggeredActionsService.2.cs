@@ -9,7 +9,7 @@ using zenririx.Common.ServiceData.Calculations;
 
 namespace zenririx.Common.ServiceData.TriggeringActions.TriggeredActions
 {
-  public static class TriggeredActionsService
+  public static partial class TriggeredActionsService
   {
     private static string WebApiUrl
     {

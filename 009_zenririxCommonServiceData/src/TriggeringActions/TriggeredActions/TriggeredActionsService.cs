@@ -14,7 +14,7 @@ namespace zenririx.Common.ServiceData.TriggeringActions.TriggeredActions
     /// Stateless wrapper. Each method resolves the endpoint for the tenant and web URL, then makes
     /// one HTTP call. Every method except ExportHistory returns a ServiceResponse.
     /// </summary>
-    public static class TriggeredActionsService
+    public static partial class TriggeredActionsService
     {
         #region GetTriggeredActions
         public static async Task<ServiceResponse<List<TriggeredActionDTO>>> GetTriggeredActions(Guid solutionId, string listUrl, string webUrl, Guid tenantId)

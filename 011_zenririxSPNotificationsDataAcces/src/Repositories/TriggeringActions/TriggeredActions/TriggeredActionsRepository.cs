@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace zenririx.SPNotifications.DataAccess.Repositories.TriggeringActions.TriggeredActions
 {
-    public class TriggeredActionsRepository : RetrieveActionConfigurationBaseRepository<TriggeredAction>
+    public partial class TriggeredActionsRepository : RetrieveActionConfigurationBaseRepository<TriggeredAction>
     {
         /// <summary>
         /// Proxies are off during the query so the returned entity is a plain type, and

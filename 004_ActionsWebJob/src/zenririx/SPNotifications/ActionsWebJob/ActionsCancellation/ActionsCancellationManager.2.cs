@@ -7,20 +7,12 @@ namespace zenririx.SPNotifications.ActionsWebJob.ActionsCancellation
     /// Maps action ids to cancellation sources so that a running action can be cancelled by id from
     /// elsewhere.
     /// </summary>
-    public static class ActionsCancellationManager
+    public static partial class ActionsCancellationManager
     {
         private static object locker = new object();
 
         private static ConcurrentDictionary<int, CancellationTokenSource> actionsCancellationTokens =
             new ConcurrentDictionary<int, CancellationTokenSource>();
-
-        public static int GetCount()
-        {
-            lock (locker)
-            {
-                return actionsCancellationTokens.Count;
-            }
-        }
 
         /// <summary>
         /// A new source replaces any existing one for the same id; the old source is dropped
@@ -36,14 +28,6 @@ namespace zenririx.SPNotifications.ActionsWebJob.ActionsCancellation
             return cts.Token;
         }
 
-        public static void RemoveActionCancellation(int actionId)
-        {
-            lock (locker)
-            {
-                actionsCancellationTokens.TryRemove(actionId, out var value);
-            }
-        }
-
         private static CancellationTokenSource GetActionCancellationTokenSource(int actionId)
         {
             CancellationTokenSource value = null;
@@ -52,15 +36,6 @@ namespace zenririx.SPNotifications.ActionsWebJob.ActionsCancellation
                 actionsCancellationTokens.TryGetValue(actionId, out value);
             }
             return value;
-        }
-
-        /// <summary>
-        /// Cancelling an unknown or already removed id does nothing.
-        /// </summary>
-        public static void CancelAction(int actionId)
-        {
-            var tokenSource = GetActionCancellationTokenSource(actionId);
-            tokenSource?.Cancel();
         }
     }
 }

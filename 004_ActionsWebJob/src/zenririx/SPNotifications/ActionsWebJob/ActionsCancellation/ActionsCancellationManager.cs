@@ -10,7 +10,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.ActionsCancellation
     /// A process-wide registry of cancellation sources keyed by action id, shared by all worker
     /// threads.
     /// </summary>
-    public static class ActionsCancellationManager
+    public static partial class ActionsCancellationManager
     {
         class CancellationEntry
         {
