@@ -1,4 +1,3 @@
-using zenririx.Common.ServiceData.Locking;
 using System;
 using System.Data.Common;
 

@@ -36,7 +36,7 @@ namespace zenririx.SPNotifications.DataAccess
         /// <summary>
         /// Uses the connection string named DefaultConnection.
         /// </summary>
-        public NotificationsContext(bool enableColumnEncryption)
+        public NotificationsContext(bool chainConnectionNecessary)
             : this("DefaultConnection")
         {
             // DataDirectory is set on the whole AppDomain, so each context built this way

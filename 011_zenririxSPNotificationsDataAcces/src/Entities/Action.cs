@@ -51,6 +51,12 @@ namespace zenririx.SPNotifications.DataAccess.Entities
         [Index]
         public DateTime? FinishTime { get; set; }
 
+        /// <summary>
+        /// The web job instance that claimed the action; null while unclaimed.
+        /// </summary>
+        [MaxLength(128)]
+        public string JobInstanceId { get; set; }
+
         public bool IsInProgress()
         {
             return this.Status == ActionStatus.InProgress;

@@ -53,5 +53,29 @@ namespace zenririx.CSOM.DataProviders
             var target = this._target;
             return LoadListContentTypes(target, retrievals);
         }
+
+        /// <summary>
+        /// Loads the fields of the given list in one round trip and returns them.
+        /// </summary>
+        public List<Field> LoadListFields(List list,
+            params Expression<Func<FieldCollection, object>>[] retrievals)
+        {
+            var fields = list.Fields;
+            Context.Load(fields, retrievals);
+            Context.ExecuteQuery();
+            return new List<Field>(fields);
+        }
+
+        /// <summary>
+        /// Loads the content types of the given list in one round trip and returns them.
+        /// </summary>
+        public List<ContentType> LoadListContentTypes(List list,
+            params Expression<Func<ContentTypeCollection, object>>[] retrievals)
+        {
+            var contentTypes = list.ContentTypes;
+            Context.Load(contentTypes, retrievals);
+            Context.ExecuteQuery();
+            return new List<ContentType>(contentTypes);
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace zenririx.CSOM.DataProviders
         /// </summary>
         public TimeZoneInfo GetCurrentSPTimeZone()
         {
-            TimeZone timeZone = Web.RegionalSettings.TimeZone;
+            Microsoft.SharePoint.Client.TimeZone timeZone = Web.RegionalSettings.TimeZone;
             // EnsureProperty may run a round trip to load Description.
             timeZone.EnsureProperty(tz => tz.Description);
             return GetSystemTimeZone(timeZone.Description);

@@ -18,6 +18,14 @@ namespace zenririx.CSOM.Normalizers
 
         public string FieldType { get; protected set; }
 
+        /// <summary>
+        /// The registered field type name, read under its other name.
+        /// </summary>
+        public string SPFieldValueType
+        {
+            get { return FieldType; }
+        }
+
         #endregion
     }
 }

@@ -5,6 +5,24 @@ namespace zenririx.SPApps.Common.CamlQuery.Common
     /// </summary>
     public class GroupInfo
     {
+        public GroupInfo()
+        {
+        }
+
+        public GroupInfo(string fieldName, string ascending, bool expanded, bool showUnrenderedGroup)
+        {
+            FieldName = fieldName;
+            Ascending = ascending;
+            Expanded = expanded;
+            ShowUnrenderedGroup = showUnrenderedGroup;
+        }
+
+        public string FieldName { get; set; }
+
+        public string Ascending { get; set; }
+
+        public bool ShowUnrenderedGroup { get; set; }
+
         #region Property Expanded
 
         public bool Expanded { get; set; }

@@ -17,6 +17,32 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
         [XmlElement(typeof(ExpectedValue))]
         public ExpectedValue Value { get; set; }
 
+        /// <summary>
+        /// The compared value, read under its other name.
+        /// </summary>
+        [XmlIgnore]
+        public ExpectedValue ExpectedValue
+        {
+            get { return Value; }
+        }
+
+        private string type;
+
+        /// <summary>
+        /// Kind of the filtered field given with the filter (e.g. "TermIdSingle", "TermIdMulti"); empty when not given.
+        /// </summary>
+        [XmlAttribute]
+        public string Type
+        {
+            get { return type ?? string.Empty; }
+            set { type = value; }
+        }
+
+        public bool ShouldSerializeType()
+        {
+            return !string.IsNullOrEmpty(type);
+        }
+
         #endregion
 
         #region Public Instance Methods

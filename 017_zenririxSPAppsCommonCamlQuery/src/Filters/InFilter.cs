@@ -50,6 +50,32 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
             }
         }
 
+        /// <summary>
+        /// The listed values, read under their other name.
+        /// </summary>
+        [XmlIgnore]
+        public List<ExpectedValue> ExpectedValues
+        {
+            get { return Values; }
+        }
+
+        private string type;
+
+        /// <summary>
+        /// Kind of the filtered field given with the filter (e.g. "TermIdSingle", "TermIdMulti"); empty when not given.
+        /// </summary>
+        [XmlAttribute]
+        public string Type
+        {
+            get { return type ?? string.Empty; }
+            set { type = value; }
+        }
+
+        public bool ShouldSerializeType()
+        {
+            return !string.IsNullOrEmpty(type);
+        }
+
         [XmlElement("Values")]
         public ValuesElement ValuesElement
         {

@@ -7,6 +7,9 @@ namespace zenririx.PartnerPortal.Shared.ServerUtilities.Mappings
     {
         New,
         Removed,
-        Exist
+        Exist,
+        // the names MapItem sets them under
+        Added = New,
+        Modified = Exist
     }
 }

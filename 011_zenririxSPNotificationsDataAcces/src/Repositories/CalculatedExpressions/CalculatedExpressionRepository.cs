@@ -63,7 +63,7 @@ namespace zenririx.SPNotifications.DataAccess.Repositories.CalculatedExpressions
         }
         protected override CalculationType GetCalculationType()
         {
-            return CalculationType.Expression;
+            return CalculationType.CalculatedExpression;
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace zenririx.SPNotifications.DataAccess.Repositories.Metadata
         {
             // Tells the base retrieval logic that these configurations belong to metadata
             // inheritance.
-            return CalculationType.Metadata;
+            return CalculationType.MetadataInheritance;
         }
 
         /// <summary>

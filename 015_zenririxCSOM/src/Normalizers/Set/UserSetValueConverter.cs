@@ -80,7 +80,7 @@ namespace zenririx.CSOM.Normalizers.Set
                     {
                         // This line casts Value, so the user branch needs a Value. A converter
                         // built from a raw record has none and skips the query.
-                        str = $"<Eq><FieldRef Name='ID' /><Value Type='Number'>{((FieldLookupValue)this.Value).LookupId}</Value></Eq>";
+                        str = $"<Eq><FieldRef Name='ID' /><Value Type='Number'>{((Microsoft.SharePoint.Client.FieldLookupValue)this.Value).LookupId}</Value></Eq>";
                     }
                     else
                     {

@@ -122,6 +122,14 @@ namespace zenririx.CSOM.Normalizers.SetSystemUpdate
         /// Raw data given at construction wins over a lookup; only the first matching list item is
         /// used.
         /// </summary>
+        /// <summary>
+        /// The user's raw data, read under its other name.
+        /// </summary>
+        public RawUserData userData
+        {
+            get { return GetRawUserData(); }
+        }
+
         public RawUserData GetRawUserData()
         {
             if (this.UserColumnValue != null)

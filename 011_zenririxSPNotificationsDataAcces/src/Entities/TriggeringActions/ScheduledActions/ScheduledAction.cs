@@ -43,7 +43,7 @@ namespace zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.Schedul
         public ScheduledAction()
             : base()
         {
-            this.Type = TriggeringActionType.ScheduledAction;
+            this.Type = TriggeringActionType.Scheduled;
         }
 
         [Key]

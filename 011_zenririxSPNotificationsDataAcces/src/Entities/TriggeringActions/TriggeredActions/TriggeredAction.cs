@@ -16,7 +16,7 @@ namespace zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.Trigger
     {
         public TriggeredAction()
         {
-            Type = TriggeringActionType.TriggeredAction;
+            Type = TriggeringActionType.Triggered;
             // Stored as UTC ticks, so comparisons against this value must also use UTC ticks,
             // never local time.
             ActionsToExecuteTime = DateTime.Now.ToUniversalTime().Ticks;
@@ -47,6 +47,6 @@ namespace zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.Trigger
         /// </summary>
         public string DataJSON { get; set; }
 
-        public CalculationType GetCalculationType() => CalculationType.TriggeredAction;
+        public CalculationType GetCalculationType() => CalculationType.TriggeredActions;
     }
 }

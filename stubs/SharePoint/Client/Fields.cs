@@ -1,0 +1,239 @@
+// Stand-in for Microsoft.SharePoint.Client Field, its typed subclasses, FieldCollection, ContentType and View.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Microsoft.SharePoint.Client.StandIn;
+
+namespace Microsoft.SharePoint.Client
+{
+    public enum FieldType { Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, Currency, URL, Computed, Threading, Guid, MultiChoice, GridChoice, Calculated, File, Attachments, User, Recurrence, CrossProjectLink, ModStat, Error, ContentTypeId, PageSeparator, ThreadIndex, WorkflowStatus, AllDayEvent, WorkflowEventType, Geolocation, OutcomeChoice, Location, Thumbnail, MaxItems }
+    public enum AddFieldOptions { DefaultValue = 0, AddToDefaultContentType = 1, AddToNoContentType = 2, AddToAllContentTypes = 4, AddFieldInternalNameHint = 8, AddFieldToDefaultView = 16, AddFieldCheckDisplayName = 32 }
+    public enum DateTimeFieldFormatType { DateOnly, DateTime }
+    public enum UrlFieldFormatType { Hyperlink, Image }
+    public enum ChoiceFormatType { Dropdown, RadioButtons }
+
+    public class FieldCollection : ClientObjectCollection<Field>
+    {
+        readonly List<FieldData> data;
+        readonly List list;
+        readonly Web web;
+        internal FieldCollection(ClientContext ctx, List<FieldData> data, List list, Web web) : base(ctx, () => data.ToList().Select(d => Field.Of(ctx, d, list, web))) { this.data = data; this.list = list; this.web = web; }
+
+        public Field GetByInternalNameOrTitle(string strName) => new Field(Ctx, () => data.FirstOrDefault(f => string.Equals(f.InternalName, strName, StringComparison.OrdinalIgnoreCase)) ?? data.FirstOrDefault(f => string.Equals(f.Title, strName, StringComparison.OrdinalIgnoreCase)), list, web, strName);
+        public Field GetByTitle(string title) => new Field(Ctx, () => data.FirstOrDefault(f => string.Equals(f.Title, title, StringComparison.OrdinalIgnoreCase)), list, web, title);
+        public Field GetById(Guid id) => new Field(Ctx, () => data.FirstOrDefault(f => f.Id == id), list, web, id.ToString());
+
+        public Field AddFieldAsXml(string schemaXml, bool addToDefaultView, AddFieldOptions options)
+        {
+            var x = XElement.Parse(schemaXml);
+            string A(string n) => (string)x.Attribute(n);
+            var f = new FieldData
+            {
+                InternalName = A("StaticName") ?? A("Name") ?? A("DisplayName"),
+                Title = A("DisplayName") ?? A("Name"),
+                Type = A("Type") ?? "Text",
+                Required = A("Required") == "TRUE",
+                Hidden = A("Hidden") == "TRUE",
+                Group = A("Group"),
+                LookupList = A("List"),
+                LookupField = A("ShowField") ?? "Title",
+                Choices = x.Descendants("CHOICE").Select(c => c.Value).ToArray(),
+                DefaultValue = (string)x.Element("Default"),
+                Formula = (string)x.Element("Formula"),
+                SchemaXml = schemaXml,
+            };
+            if (Guid.TryParse(A("ID"), out var id)) f.Id = id;
+            if (A("Mult") == "TRUE" && (f.Type == "Lookup" || f.Type == "User")) f.Type += "Multi";
+            if ((options & AddFieldOptions.AddFieldInternalNameHint) == 0 && A("DisplayName") != null && A("StaticName") == null) f.InternalName = A("Name") ?? f.InternalName;
+            Ctx.Queue(() =>
+            {
+                if (data.Any(d => string.Equals(d.InternalName, f.InternalName, StringComparison.OrdinalIgnoreCase)))
+                    throw new ServerException($"A duplicate field name \"{f.InternalName}\" was found.");
+                data.Add(f);
+                SiteStore.Log(Ctx.SiteData, "Add", "Field", web.Id, list == null ? Guid.Empty : list.Id);
+            });
+            return Field.Of(Ctx, f, list, web);
+        }
+
+        public Field Add(Field field) { var f = field.Data; Ctx.Queue(() => { if (!data.Contains(f)) data.Add(f); }); return Field.Of(Ctx, f, list, web); }
+    }
+
+    public class Field : ClientObject
+    {
+        readonly Func<FieldData> find;
+        readonly string name;
+        internal Field(ClientContext ctx, Func<FieldData> find, List list, Web web, string name) : base(ctx) { this.find = find; ParentList = list; ParentWeb = web; this.name = name; }
+        internal static Field Of(ClientContext ctx, FieldData d, List list, Web web)
+        {
+            Func<FieldData> f = () => d;
+            var n = d.InternalName;
+            switch (d.Type)
+            {
+                case "Text": return new FieldText(ctx, f, list, web, n);
+                case "Note": return new FieldMultiLineText(ctx, f, list, web, n);
+                case "Number": return new FieldNumber(ctx, f, list, web, n);
+                case "Currency": return new FieldCurrency(ctx, f, list, web, n);
+                case "DateTime": return new FieldDateTime(ctx, f, list, web, n);
+                case "URL": return new FieldUrl(ctx, f, list, web, n);
+                case "Choice": return new FieldChoice(ctx, f, list, web, n);
+                case "MultiChoice": return new FieldMultiChoice(ctx, f, list, web, n);
+                case "Calculated": return new FieldCalculated(ctx, f, list, web, n);
+                case "Lookup": case "LookupMulti": return n == "FileRef" || n == "FileDirRef" || n == "FSObjType" || n == "UniqueId" ? new Field(ctx, f, list, web, n) : new FieldLookup(ctx, f, list, web, n);
+                case "User": case "UserMulti": return new FieldUser(ctx, f, list, web, n);
+                case "TaxonomyFieldType": case "TaxonomyFieldTypeMulti": return new Taxonomy.TaxonomyField(ctx, f, list, web, n);
+            }
+            return new Field(ctx, f, list, web, n);
+        }
+        internal FieldData Data => find() ?? throw new ServerException($"Column '{name}' does not exist. It may have been deleted by another user.", "System.ArgumentException", -2147024809);
+        internal List ParentList { get; }
+        internal Web ParentWeb { get; }
+        internal override bool IsNull => find() == null;
+        internal override void Validate() { if (Loaded) { var d = Data; } }
+
+        public Guid Id => Data.Id;
+        public string InternalName => Data.InternalName;
+        public string StaticName => Data.InternalName;
+        public string EntityPropertyName => Data.InternalName;
+        public string Title { get => Data.Title; set => Data.Title = value; }
+        public string Description { get => Data.Description; set => Data.Description = value; }
+        public string Group { get => Data.Group; set => Data.Group = value; }
+        public string TypeAsString { get => Data.Type; set => Data.Type = value; }
+        public string TypeDisplayName => Data.Type;
+        public FieldType FieldTypeKind
+        {
+            get
+            {
+                var t = Data.Type.EndsWith("Multi") && (Data.Type.StartsWith("Lookup") || Data.Type.StartsWith("User")) ? Data.Type.Substring(0, Data.Type.Length - 5) : Data.Type;
+                return Enum.TryParse<FieldType>(t, out var k) ? k : FieldType.Invalid;
+            }
+            set => Data.Type = value.ToString();
+        }
+        public bool ReadOnlyField { get => Data.ReadOnlyField; set => Data.ReadOnlyField = value; }
+        public bool Hidden { get => Data.Hidden; set => Data.Hidden = value; }
+        public bool Required { get => Data.Required; set => Data.Required = value; }
+        public bool Indexed { get => Data.Indexed; set => Data.Indexed = value; }
+        public bool EnforceUniqueValues { get => Data.EnforceUniqueValues; set => Data.EnforceUniqueValues = value; }
+        public bool FromBaseType => Data.FromBaseType;
+        public bool Sealed => false;
+        public bool CanBeDeleted => !Data.FromBaseType;
+        public string DefaultValue { get => Data.DefaultValue; set => Data.DefaultValue = value; }
+        public string JSLink { get => Data.JSLink; set => Data.JSLink = value; }
+        public string CustomFormatter { get => Data.CustomFormatter; set => Data.CustomFormatter = value; }
+        public Guid ClientSideComponentId { get => Guid.TryParse(Data.ClientSideComponentId, out var g) ? g : Guid.Empty; set => Data.ClientSideComponentId = value.ToString(); }
+        public string ClientSideComponentProperties { get => Data.ClientSideComponentProperties; set => Data.ClientSideComponentProperties = value; }
+        public string Scope => ParentList?.RootFolder.ServerRelativeUrl ?? ParentWeb?.ServerRelativeUrl;
+        public string SchemaXml
+        {
+            get => Data.SchemaXml ?? $"<Field ID=\"{{{Id}}}\" Name=\"{InternalName}\" StaticName=\"{InternalName}\" DisplayName=\"{Title}\" Type=\"{TypeAsString}\"" + (Data.LookupList != null ? $" List=\"{Data.LookupList}\" ShowField=\"{Data.LookupField}\"" : "") + " />";
+            set => Data.SchemaXml = value;
+        }
+
+        public void Update() => Ctx.Queue(() => SiteStore.Log(Ctx.SiteData, "Update", "Field", ParentWeb?.Id ?? Guid.Empty, ParentList?.Id ?? Guid.Empty));
+        public void UpdateAndPushChanges(bool pushChangesToLists) => Update();
+        public void DeleteObject() => Ctx.Queue(() =>
+        {
+            foreach (var l in new[] { ParentList?.Data.Fields, ParentWeb?.Data.Fields }) l?.Remove(Data);
+        });
+        public void SetShowInEditForm(bool value) { }
+        public void SetShowInNewForm(bool value) { }
+        public void SetShowInDisplayForm(bool value) { }
+    }
+
+    public class FieldText : Field { internal FieldText(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public int MaxLength { get; set; } = 255; }
+    public class FieldMultiLineText : Field
+    {
+        internal FieldMultiLineText(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { }
+        public bool RichText { get => Data.RichText; set => Data.RichText = value; }
+        public bool AppendOnly { get; set; }
+        public int NumberOfLines { get; set; } = 6;
+    }
+    public class FieldNumber : Field { internal FieldNumber(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public double MinimumValue { get; set; } = double.MinValue; public double MaximumValue { get; set; } = double.MaxValue; public bool ShowAsPercentage { get; set; } }
+    public class FieldCurrency : FieldNumber { internal FieldCurrency(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public int CurrencyLocaleId { get; set; } = 1033; }
+    public class FieldDateTime : Field { internal FieldDateTime(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public DateTimeFieldFormatType DisplayFormat { get => (DateTimeFieldFormatType)Data.DisplayFormat; set => Data.DisplayFormat = (int)value; } }
+    public class FieldUrl : Field { internal FieldUrl(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public UrlFieldFormatType DisplayFormat { get => (UrlFieldFormatType)Data.DisplayFormat; set => Data.DisplayFormat = (int)value; } }
+    public class FieldMultiChoice : Field { internal FieldMultiChoice(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public string[] Choices { get => Data.Choices ?? new string[0]; set => Data.Choices = value; } public bool FillInChoice { get; set; } }
+    public class FieldChoice : FieldMultiChoice { internal FieldChoice(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public ChoiceFormatType EditFormat { get; set; } }
+    public class FieldCalculated : Field { internal FieldCalculated(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public string Formula { get => Data.Formula; set => Data.Formula = value; } public FieldType OutputType { get; set; } = FieldType.Text; }
+    public class FieldLookup : Field
+    {
+        internal FieldLookup(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { }
+        public string LookupList { get => Data.LookupList; set => Data.LookupList = value; }
+        public string LookupField { get => Data.LookupField; set => Data.LookupField = value; }
+        public Guid LookupWebId { get; set; }
+        public bool AllowMultipleValues
+        {
+            get => Data.Type.EndsWith("Multi");
+            set { var b = Data.Type.EndsWith("Multi") ? Data.Type.Substring(0, Data.Type.Length - 5) : Data.Type; Data.Type = value ? b + "Multi" : b; }
+        }
+        public bool IsRelationship { get; set; }
+        public string PrimaryFieldId { get; set; }
+    }
+    public class FieldUser : FieldLookup
+    {
+        internal FieldUser(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { }
+        public int SelectionGroup { get; set; }
+        public FieldUserSelectionMode SelectionMode { get; set; }
+        public bool AllowDisplay { get; set; }
+    }
+    public enum FieldUserSelectionMode { PeopleOnly, PeopleAndGroups }
+
+    public static class FieldCasting
+    {
+        internal static T Cast<T>(Field f) where T : ClientObject
+            => (T)Activator.CreateInstance(typeof(T), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { f.Ctx, (Func<FieldData>)(() => f.Data), f.ParentList, f.ParentWeb, f.InternalName }, null);
+    }
+
+    public class ContentTypeCollection : ClientObjectCollection<ContentType>
+    {
+        internal ContentTypeCollection(ClientContext ctx, List list) : base(ctx, () => (list == null ? new[] { "0x01", "0x0101", "0x0120" } : new[] { list.Data.IsLibrary ? "0x0101" : "0x01", "0x0120" }).Select(i => new ContentType(ctx, i))) { }
+        public ContentType GetById(string contentTypeId) => new ContentType(Ctx, contentTypeId);
+    }
+
+    public class ContentTypeId
+    {
+        public ContentTypeId(string id) { StringValue = id; }
+        public string StringValue { get; }
+        public override string ToString() => StringValue;
+    }
+
+    public class ContentType : ClientObject
+    {
+        internal ContentType(ClientContext ctx, string id) : base(ctx) { Id = new ContentTypeId(id); }
+        public ContentTypeId Id { get; }
+        public ContentTypeId StringId => Id;
+        public string Name => Id.StringValue.StartsWith("0x0120") ? "Folder" : Id.StringValue.StartsWith("0x0101") ? "Document" : "Item";
+        public string Group => "List Content Types";
+        public bool Hidden => false;
+    }
+
+    public class ViewCollection : ClientObjectCollection<View>
+    {
+        internal ViewCollection(ClientContext ctx, List list) : base(ctx, () => new[] { new View(ctx, list) }) { }
+        public View GetByTitle(string strTitle) => this.First();
+    }
+
+    public class View : ClientObject
+    {
+        readonly List list;
+        internal View(ClientContext ctx, List list) : base(ctx) { this.list = list; }
+        public Guid Id => list.Id;
+        public string Title => "All Items";
+        public bool DefaultView => true;
+        public string ServerRelativeUrl => list.DefaultViewUrl;
+        public string ViewQuery { get; set; } = "";
+        public uint RowLimit { get; set; } = 30;
+        public ViewFieldCollection ViewFields => new ViewFieldCollection(Ctx, list);
+        public void Update() { }
+    }
+
+    public class ViewFieldCollection : ClientObjectCollection<Field>
+    {
+        readonly List list;
+        internal ViewFieldCollection(ClientContext ctx, List list) : base(ctx, () => list.Fields.Where(f => !f.Hidden)) { this.list = list; }
+        public void Add(string strField) { }
+        public void Remove(string strField) { }
+        public void RemoveAll() { }
+    }
+}
