@@ -78,7 +78,7 @@ namespace zenririx.SPNotifications.DataAccess
         public DbSet<ChangeLogColumnReference> ChangeLogColumnReferences { get; set; }
         public DbSet<ChangeLogColumn> ChangeLogColumns { get; set; }
         public DbSet<CalculatedExpression> CalculatedExpressions { get; set; }
-        public DbSet<CalculatedExpressionAction> CalculatedExpressionActions { get; set; }
+        public DbSet<Entities.CalculatedExpression.CalculatedExpressionAction> CalculatedExpressionActions { get; set; }
 
         public DbSet<UserError> UserErrors { get; set; }
 

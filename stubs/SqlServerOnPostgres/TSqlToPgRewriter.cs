@@ -102,6 +102,7 @@ namespace SqlServerOnPostgres
         {
             var appLock = RewriteAppLock(tsql);
             if (appLock != null) return appLock;
+            tsql = NormalizeGeneratedKeys(tsql);
             var t = Tokenize(tsql);
             RewriteCasts(t);
             if (!EfGeneratedValues.IsMatch(tsql)) SplitStatements(t);
@@ -329,6 +330,22 @@ namespace SqlServerOnPostgres
         }
 
         // ---------------------------------------------------------------- statement-level rules
+        // EF's insert with a store-generated non-integer key:
+        //   DECLARE @generated_keys table([Id] uniqueidentifier) INSERT [T](..) OUTPUT inserted.[Id] INTO @generated_keys VALUES (..)
+        //   SELECT t.[Id] FROM @generated_keys AS g JOIN [T] AS t ON g.[Id] = t.[Id] WHERE @@ROWCOUNT > 0
+        // becomes the plain read-back form (INSERT .. VALUES .. SELECT [Id] FROM [T] WHERE @@ROWCOUNT > 0 AND ..), which ends as RETURNING.
+        private static readonly Regex GeneratedKeys = new Regex(
+            @"^\s*DECLARE\s+@generated_keys\s+table\s*\(.*?\)\s*(?<ins>INSERT\b.*?)\s*OUTPUT\s+inserted\..*?\s+INTO\s+@generated_keys\s*(?<vals>VALUES\b.*?|DEFAULT\s+VALUES)\s*SELECT\s+(?<cols>.+?)\s+FROM\s+@generated_keys\s+AS\s+g\s+JOIN\s+(?<table>\S+)\s+AS\s+t\b.*?WHERE\s+@@ROWCOUNT\s*>\s*0\s*;?\s*$",
+            RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.Compiled);
+
+        private static string NormalizeGeneratedKeys(string tsql)
+        {
+            var m = GeneratedKeys.Match(tsql);
+            if (!m.Success) return tsql;
+            var cols = Regex.Replace(m.Groups["cols"].Value, @"\bt\.", "");
+            return $"{m.Groups["ins"].Value}\n{m.Groups["vals"].Value}\nSELECT {cols}\nFROM {m.Groups["table"].Value}\nWHERE @@ROWCOUNT > 0 AND 1 = 1";
+        }
+
         private static readonly Regex EfGeneratedValues = new Regex(@"@@ROWCOUNT\s*>\s*0", RegexOptions.IgnoreCase | RegexOptions.Compiled);
         private static bool IsAny(T x, params string[] words) => words.Any(x.Is);
         private static int SkipWs(List<T> t, int i) { while (i < t.Count && (t[i].Kind == K.Ws || t[i].Kind == K.Comment)) i++; return i; }

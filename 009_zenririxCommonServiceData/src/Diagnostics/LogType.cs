@@ -21,6 +21,23 @@ namespace zenririx.Common.ServiceData.Diagnostics
         [StringValue("Rejected")]
         Rejected = 5,
         [StringValue("Diagnostic")]
-        Diagnostic = 6
+        Diagnostic = 6,
+        [StringValue("Skipped")]
+        Skipped = 7,
+
+        // The names the history loggers, the action log scopes and the API read and write for
+        // the levels above (one value, several names).
+        Nothing = None,
+        UNDEFINED = None,
+        TASK_STARTED = Progress,
+        Interrupted = Progress,
+        Success = Completed,
+        COMPLETED = Completed,
+        EXECUTION_OK = Completed,
+        ERROR = Error,
+        EXECUTION_ERROR = Error,
+        failed = Error,
+        EXECUTION_WARNING = Warning,
+        EXECUTION_SKIPPED = Skipped
     }
 }

@@ -6,7 +6,7 @@ using Microsoft.SharePoint.Client.StandIn;
 
 namespace Microsoft.SharePoint.Client
 {
-    public enum EventReceiverType { InvalidReceiver = -1, ItemAdding = 1, ItemUpdating = 2, ItemDeleting = 3, ItemCheckingIn = 4, ItemCheckingOut = 5, ItemAdded = 10001, ItemUpdated = 10002, ItemDeleted = 10003, ItemCheckedIn = 10004, ItemCheckedOut = 10005, ItemAttachmentAdded = 10009, ItemFileMoved = 10010, ListAdded = 10104, ListDeleted = 10105 }
+    public enum EventReceiverType { InvalidReceiver = -1, ItemAdding = 1, ItemUpdating = 2, ItemDeleting = 3, ItemCheckingIn = 4, ItemCheckingOut = 5, ItemAdded = 10001, ItemUpdated = 10002, ItemDeleted = 10003, ItemCheckedIn = 10004, ItemCheckedOut = 10005, ItemFileMoved = 10008, ItemAttachmentAdded = 10009, ItemAttachmentDeleted = 10010, ListAdded = 10104, ListDeleted = 10105 }
     public enum EventReceiverSynchronization { DefaultSynchronization, Synchronous, Asynchronous }
 
     public class EventReceiverDefinitionCollection : ClientObjectCollection<EventReceiverDefinition>

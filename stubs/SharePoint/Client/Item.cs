@@ -107,7 +107,8 @@ namespace Microsoft.SharePoint.Client
                 }
                 if (isNew || newVersion || item.Versions.Count == 0)
                 {
-                    var label = item.Versions.Count == 0 ? "1.0" : (int.Parse(item.Versions.Last().VersionLabel.Split('.')[0], CultureInfo.InvariantCulture) + 1) + ".0";
+                    // without versioning an item stays at 1.0; with it, each new version is the next major one
+                    var label = isNew || !list.EnableVersioning ? "1.0" : (int.Parse(((string)item.Values["_UIVersionString"]).Split('.')[0], CultureInfo.InvariantCulture) + 1) + ".0";
                     if (!list.EnableVersioning) item.Versions.Clear();
                     item.Values["_UIVersionString"] = label;
                     item.Versions.Add(new VersionData { VersionLabel = label, VersionId = (int)(decimal.Parse(label, CultureInfo.InvariantCulture) * 512), Created = now, CreatedById = 1073741823, Values = new Dictionary<string, JToken>(item.Values.ToDictionary(k => k.Key, k => k.Value.DeepClone()), StringComparer.OrdinalIgnoreCase), Content = item.Content });
@@ -249,6 +250,10 @@ namespace Microsoft.SharePoint.Client
                 case FieldGeolocationValue g: return JObject.FromObject(g);
                 case DateTime d: return new JValue(d.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(d, DateTimeKind.Utc) : d.ToUniversalTime());
                 case string s when s.Length == 0 && type != "Text" && type != "Note": return JValue.CreateNull();
+                case string s when s.StartsWith("[") && type.StartsWith("User"):
+                    // people values of form updates: [{"Key": login}] (or the user's id / e-mail)
+                    var people = JArray.Parse(s).Select(p => User(site, FindPrincipal(site, p), null)).Where(p => (int)p["LookupId"] > 0).ToList();
+                    return type == "UserMulti" ? (JToken)new JArray(people) : people.FirstOrDefault() ?? JValue.CreateNull();
                 case string s when type == "Lookup" || type == "User":
                     var id = ParseId(s);
                     if (id > 0) return type == "User" ? User(site, id, null) : Lookup(site, field, id);
@@ -258,7 +263,8 @@ namespace Microsoft.SharePoint.Client
                 case string s when type == "Integer": return new JValue(int.Parse(s, CultureInfo.InvariantCulture));
                 case string s when type == "DateTime": return new JValue(DateTime.Parse(s, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal));
                 case string s when type == "Boolean": return new JValue(s == "1" || string.Equals(s, "true", StringComparison.OrdinalIgnoreCase) || string.Equals(s, "yes", StringComparison.OrdinalIgnoreCase));
-                case string s when type == "MultiChoice": return new JArray(s.Split(new[] { ";#" }, StringSplitOptions.RemoveEmptyEntries));
+                case string s when type == "MultiChoice": return new JArray(s.Split(new[] { s.Contains(";#") ? ";#" : ";" }, StringSplitOptions.RemoveEmptyEntries));
+                case string s when type == "LookupMulti": return new JArray(s.Split(new[] { ";#" }, StringSplitOptions.RemoveEmptyEntries).Where((x, i) => i % 2 == 0).Select(x => Lookup(site, field, int.Parse(x))));
                 case string s when type == "URL": var parts = s.Split(new[] { ", " }, 2, StringSplitOptions.None); return JObject.FromObject(new { Url = parts[0], Description = parts.Length > 1 ? parts[1] : parts[0] });
                 case int i when type == "Lookup": return Lookup(site, field, i);
                 case int i when type == "User": return User(site, i, null);
@@ -268,9 +274,18 @@ namespace Microsoft.SharePoint.Client
             return JToken.FromObject(value);
         }
 
+        static int FindPrincipal(SiteData site, JToken p)
+        {
+            var key = (string)p["Key"] ?? (string)p["Email"];
+            var id = (int?)p["UserId"] ?? 0;
+            var found = site.Principals.FirstOrDefault(x => x.Id == id && id > 0)
+                ?? site.Principals.FirstOrDefault(x => key != null && (string.Equals(x.LoginName, key, StringComparison.OrdinalIgnoreCase) || string.Equals(x.Email, key, StringComparison.OrdinalIgnoreCase)));
+            return found?.Id ?? 0;
+        }
+
         static int ParseId(string s)
         {
-            var head = s.Split(new[] { ";#" }, StringSplitOptions.None)[0];
+            var head = s.Split(';')[0];
             return int.TryParse(head, out var id) ? id : 0;
         }
 

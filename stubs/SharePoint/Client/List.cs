@@ -35,16 +35,29 @@ namespace Microsoft.SharePoint.Client
             });
             return new List(Ctx, web, () => data, data.Title);
         }
-        internal List EnsureHidden(string title, int template, string url)
+        /// <summary>The user information list: one item per site user (ID = user id), kept in step with the site's users.</summary>
+        internal List EnsureUserInformationList()
         {
-            var data = web.Data.Lists.FirstOrDefault(l => l.BaseTemplate == template);
+            var data = web.Data.Lists.FirstOrDefault(l => l.BaseTemplate == 112);
             if (data == null)
             {
-                data = new ListData { Title = title, BaseTemplate = template, Url = url, Hidden = true };
+                data = new ListData { Title = "User Information List", BaseTemplate = 112, Url = web.ServerRelativeUrl.TrimEnd('/') + "/_catalogs/users", Hidden = true };
+                data.Fields.Add(new FieldData { InternalName = "EMail", Type = "Text" });
+                data.Fields.Add(new FieldData { InternalName = "Name", Type = "Text" });
+                data.Fields.Add(new FieldData { InternalName = "IsSiteAdmin", Type = "Boolean" });
                 web.Data.Lists.Add(data);
-                SiteStore.Complete(Ctx.SiteData);
             }
-            return new List(Ctx, web, () => data, title);
+            foreach (var p in Ctx.SiteData.Principals.Where(p => !p.IsGroup))
+            {
+                var item = data.Items.FirstOrDefault(i => i.Id == p.Id);
+                if (item == null) data.Items.Add(item = new ItemData { Id = p.Id });
+                item.Values["Title"] = p.Title;
+                item.Values["EMail"] = p.Email;
+                item.Values["Name"] = p.LoginName;
+                item.Values["IsSiteAdmin"] = p.IsSiteAdmin;
+            }
+            SiteStore.Complete(Ctx.SiteData);
+            return new List(Ctx, web, () => data, data.Title);
         }
     }
 
@@ -193,10 +206,7 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
-        internal override System.Collections.IEnumerable Items => Results;
-        public new int Count => Results.Count;
-        public new ListItem this[int index] => Results[index];
-        public new IEnumerator<ListItem> GetEnumerator() => Results.GetEnumerator();
+        internal override IEnumerable<ListItem> Source => Results;
         public ListItemCollectionPosition ListItemCollectionPosition { get { var r = Results; return next; } }
         public ListItem GetById(int id) => Results.FirstOrDefault(i => i.Id == id) ?? list.GetItemById(id);
         internal override void Validate() { results = null; var r = Results; }

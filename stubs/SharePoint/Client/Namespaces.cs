@@ -2,10 +2,10 @@
 // using lines but whose types it does not call yet.
 namespace Microsoft.SharePoint.Client.UserProfiles { internal class NamespaceMarker { } }
 namespace Microsoft.SharePoint.Client.Sharing { internal class NamespaceMarker { } }
-namespace Microsoft.SharePoint.Client.EventReceivers { internal class NamespaceMarker { } }
 
-namespace Microsoft.Online.SharePoint.TenantAdministration { internal class NamespaceMarker { } }
 
-namespace OfficeDevPnP.Core.Enums { internal class NamespaceMarker { } }
+
+
+
 namespace OfficeDevPnP.Core.Extensions { internal class NamespaceMarker { } }
-namespace OfficeDevPnP.Core.ALM { internal class NamespaceMarker { } }
+

@@ -191,14 +191,15 @@ namespace Microsoft.SharePoint.Client
     {
         readonly Func<IEnumerable<T>> source;
         internal ClientObjectCollection(ClientRuntimeContext context, Func<IEnumerable<T>> source) : base(context) { this.source = source; }
-        internal override IEnumerable Items => source().ToList();
-        public int Count => source().Count();
-        public T this[int index] => source().ElementAt(index);
-        public new IEnumerator<T> GetEnumerator() => source().ToList().GetEnumerator();
+        internal virtual IEnumerable<T> Source => source();
+        internal override IEnumerable Items => Source.ToList();
+        public int Count => Source.Count();
+        public T this[int index] => Source.ElementAt(index);
+        public new IEnumerator<T> GetEnumerator() => Source.ToList().GetEnumerator();
         public Type ElementType => typeof(T);
-        public Expression Expression => source().AsQueryable().Expression;
-        public IQueryProvider Provider => source().ToList().AsQueryable().Provider;
-        public T[] ToArray() => source().ToArray();
+        public Expression Expression => Source.ToList().AsQueryable().Expression;
+        public IQueryProvider Provider => Source.ToList().AsQueryable().Provider;
+        public T[] ToArray() => Source.ToArray();
     }
 
     public class ClientObjectList<T> : ClientObjectCollection<T> where T : ClientObject

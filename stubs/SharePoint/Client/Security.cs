@@ -119,9 +119,7 @@ namespace Microsoft.SharePoint.Client
         public RoleDefinitionBindingCollection(ClientRuntimeContext context) : base(context, null) { }
         internal RoleDefinitionBindingCollection(ClientContext ctx, RoleAssignmentData data) : base(ctx, null) { this.data = data; }
         IEnumerable<RoleDefinition> Current => data == null ? Definitions : data.RoleDefinitionIds.Select(id => new RoleDefinition(Ctx, Ctx.SiteData.RoleDefinitions.FirstOrDefault(r => r.Id == id)));
-        internal override System.Collections.IEnumerable Items => Current.ToList();
-        public new IEnumerator<RoleDefinition> GetEnumerator() => Current.ToList().GetEnumerator();
-        public new int Count => Current.Count();
+        internal override IEnumerable<RoleDefinition> Source => Current;
         public void Add(RoleDefinition roleDefinition)
         {
             if (data == null) Definitions.Add(roleDefinition);

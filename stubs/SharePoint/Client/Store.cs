@@ -15,7 +15,8 @@ namespace Microsoft.SharePoint.Client.StandIn
     public class SiteData
     {
         public string Url;
-        public Guid Id = Guid.NewGuid();
+        public Guid Id;
+        public Guid TenantId;
         public long ChangeCounter;
         public int NextPrincipalId = 100;
         public List<WebData> Webs = new List<WebData>();
@@ -24,14 +25,17 @@ namespace Microsoft.SharePoint.Client.StandIn
         public List<ChangeData> Changes = new List<ChangeData>();
         public Dictionary<string, string> TenantProperties = new Dictionary<string, string>();
         public List<AppData> Apps = new List<AppData>();
+        public List<string> AppCatalogSites = new List<string>();
         public List<JObject> SentMails = new List<JObject>();
         [JsonIgnore] public string FilePath;
+        [JsonIgnore] public string LoadedText;     // the file's text as this process last read or wrote it
+        [JsonIgnore] public JToken Base;           // this process's last known state, the base of a merge
         [JsonIgnore] public string ServerRelativeUrl => new Uri(Url).AbsolutePath.TrimEnd('/');
     }
 
     public class WebData
     {
-        public Guid Id = Guid.NewGuid();
+        public Guid Id;
         public string ServerRelativeUrl;
         public string Title;
         public string Description;
@@ -54,7 +58,7 @@ namespace Microsoft.SharePoint.Client.StandIn
 
     public class ListData
     {
-        public Guid Id = Guid.NewGuid();
+        public Guid Id;
         public string Title;
         public string Url;              // server-relative url of the root folder
         public string Description;
@@ -72,14 +76,14 @@ namespace Microsoft.SharePoint.Client.StandIn
         public List<SubscriptionData> Subscriptions = new List<SubscriptionData>();
         public List<EventReceiverData> EventReceivers = new List<EventReceiverData>();
         public List<CustomActionData> CustomActions = new List<CustomActionData>();
-        public DateTime Created = DateTime.UtcNow;
-        public DateTime LastItemModifiedDate = DateTime.UtcNow;
+        public DateTime Created;
+        public DateTime LastItemModifiedDate;
         [JsonIgnore] public bool IsLibrary => BaseTemplate == 101 || BaseTemplate == 109 || BaseTemplate == 119 || BaseTemplate == 850 || BaseTemplate == 700;
     }
 
     public class FieldData
     {
-        public Guid Id = Guid.NewGuid();
+        public Guid Id;
         public string InternalName;
         public string Title;
         public string Type = "Text";
@@ -239,6 +243,7 @@ namespace Microsoft.SharePoint.Client.StandIn
                 var f = Environment.GetEnvironmentVariable("SHAREPOINT_STANDIN_STORE");
                 if (string.IsNullOrEmpty(f)) f = ConfigurationManager.AppSettings["SharePointStandIn.StoreFolder"];
                 if (string.IsNullOrEmpty(f)) f = Path.Combine(Path.GetTempPath(), "sharepoint-standin");
+                if (!Path.IsPathRooted(f)) f = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, f);
                 Directory.CreateDirectory(f);
                 return f;
             }
@@ -276,36 +281,67 @@ namespace Microsoft.SharePoint.Client.StandIn
             {
                 try
                 {
-                    using (var s = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
-                    using (var r = new StreamReader(s))
-                    {
-                        var site = JsonConvert.DeserializeObject<SiteData>(r.ReadToEnd(), Settings);
-                        if (site == null) return null;
-                        site.FilePath = path;
-                        Complete(site);
-                        return site;
-                    }
+                    var text = System.IO.File.ReadAllText(path);
+                    var site = JsonConvert.DeserializeObject<SiteData>(text, Settings);
+                    if (site == null) return null;
+                    site.FilePath = path;
+                    Complete(site, System.IO.File.GetLastWriteTimeUtc(path));
+                    site.LoadedText = text;
+                    site.Base = JToken.FromObject(site, JsonSerializer.Create(Settings));
+                    return site;
                 }
                 catch (IOException) when (i < 50) { Thread.Sleep(20); }
             }
         }
 
+        /// <summary>
+        /// Writes the site file. When another process wrote it since this one read it, both sides' changes are
+        /// merged (a three-way merge against this process's last known state), under a lock file.
+        /// </summary>
         public static void Save(SiteData site)
         {
             if (site.FilePath == null)
                 site.FilePath = Path.Combine(Folder, new Uri(site.Url).AbsolutePath.Trim('/').Replace('/', '_') + ".json");
-            var text = JsonConvert.SerializeObject(site, Settings);
+            var serializer = JsonSerializer.Create(Settings);
+            using (Lock(site.FilePath))
+            {
+                var disk = System.IO.File.Exists(site.FilePath) ? System.IO.File.ReadAllText(site.FilePath) : null;
+                var ours = JToken.FromObject(site, serializer);
+                var merged = disk == null || disk == site.LoadedText || site.Base == null;
+                var result = merged ? ours : StoreMerge.Merge(site.Base, StoreMerge.Renumber(site.Base, ours, JToken.Parse(disk)), JToken.Parse(disk));
+                var text = result.ToString(Formatting.Indented);
+                System.IO.File.WriteAllText(site.FilePath, text);
+                site.LoadedText = merged ? text : null;
+                site.Base = ours;
+            }
+        }
+
+        static IDisposable Lock(string path)
+        {
             for (int i = 0; ; i++)
             {
-                try { System.IO.File.WriteAllText(site.FilePath, text); return; }
-                catch (IOException) when (i < 50) { Thread.Sleep(20); }
+                try { return new FileStream(path + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.DeleteOnClose); }
+                catch (IOException) when (i < 500) { Thread.Sleep(10); }
             }
         }
 
         /// <summary>Fills what a hand-written store file leaves out: the root web, built-in fields and item system values.</summary>
-        public static void Complete(SiteData site)
+        public static void Complete(SiteData site) => Complete(site, DateTime.UtcNow);
+
+        /// <summary>A Guid named by the text, so every process fills a missing id the same way.</summary>
+        static Guid NameGuid(string name)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(name.ToLowerInvariant())));
+        }
+
+        public static void Complete(SiteData site, DateTime fileTime)
         {
             var root = site.ServerRelativeUrl;
+            if (site.Id == Guid.Empty) site.Id = NameGuid(site.Url);
+            if (site.TenantId == Guid.Empty)
+                using (var md5 = System.Security.Cryptography.MD5.Create())
+                    site.TenantId = new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(new Uri(site.Url).Authority.ToLowerInvariant())));
             if (site.Webs.Count == 0) site.Webs.Add(new WebData { ServerRelativeUrl = root, Title = "Site" });
             if (site.RoleDefinitions.Count == 0)
             {
@@ -319,17 +355,29 @@ namespace Microsoft.SharePoint.Client.StandIn
             foreach (var web in site.Webs)
             {
                 if (web.ServerRelativeUrl == null) web.ServerRelativeUrl = root;
+                if (web.Id == Guid.Empty) web.Id = NameGuid(site.Url + "|web|" + web.ServerRelativeUrl);
+                foreach (var f in web.Fields) if (f.Id == Guid.Empty) f.Id = NameGuid(web.Id + "|" + (f.InternalName ?? f.Title));
                 foreach (var list in web.Lists)
                 {
                     if (list.Url == null) list.Url = web.ServerRelativeUrl.TrimEnd('/') + (list.IsLibrary ? "/" : "/Lists/") + (list.Title ?? "List").Replace(" ", "");
                     else if (!list.Url.StartsWith("/")) list.Url = web.ServerRelativeUrl.TrimEnd('/') + "/" + list.Url;
                     foreach (var f in BuiltInFields(list.IsLibrary))
                         if (!list.Fields.Any(x => string.Equals(x.InternalName, f.InternalName, StringComparison.OrdinalIgnoreCase))) list.Fields.Add(f);
-                    foreach (var f in list.Fields) { if (f.Title == null) f.Title = f.InternalName; if (f.InternalName == null) f.InternalName = f.Title.Replace(" ", "_x0020_"); }
+                    if (list.Id == Guid.Empty) list.Id = NameGuid(site.Url + "|list|" + list.Url);
+                    if (list.Created == DateTime.MinValue) list.Created = fileTime;
+                    if (list.LastItemModifiedDate == DateTime.MinValue) list.LastItemModifiedDate = fileTime;
+                    foreach (var f in list.Fields)
+                    {
+                        if (f.Title == null) f.Title = f.InternalName;
+                        if (f.InternalName == null) f.InternalName = f.Title.Replace(" ", "_x0020_");
+                        if (f.Id == Guid.Empty) f.Id = NameGuid(list.Id + "|" + f.InternalName);
+                    }
                     foreach (var item in list.Items)
                     {
                         if (item.Id == 0) item.Id = list.NextId;
                         list.NextId = Math.Max(list.NextId, item.Id + 1);
+                        if (!item.Values.ContainsKey("GUID")) item.Values["GUID"] = NameGuid(list.Id + "|" + item.Id).ToString();
+                        if (!item.Values.ContainsKey("Created")) item.Values["Created"] = fileTime;
                         CompleteItem(list, item, null);
                     }
                 }
@@ -343,6 +391,7 @@ namespace Microsoft.SharePoint.Client.StandIn
             if (!v.ContainsKey("FSObjType")) v["FSObjType"] = 0;
             bool isFolder = (int)v["FSObjType"] == 1;
             if (!v.ContainsKey("FileDirRef") || v["FileDirRef"].Type == JTokenType.Null) v["FileDirRef"] = folderUrl ?? list.Url;
+            else if (!((string)v["FileDirRef"]).StartsWith("/")) v["FileDirRef"] = list.Url + "/" + ((string)v["FileDirRef"]).Trim('/');
             if (!v.ContainsKey("FileLeafRef") || v["FileLeafRef"].Type == JTokenType.Null)
                 v["FileLeafRef"] = list.IsLibrary || isFolder ? (string)v["Title"] ?? item.Id.ToString() : item.Id + "_.000";
             v["FileRef"] = (string)v["FileDirRef"] + "/" + (string)v["FileLeafRef"];

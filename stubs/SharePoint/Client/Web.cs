@@ -52,7 +52,7 @@ namespace Microsoft.SharePoint.Client
         public UserCollection SiteUsers => new UserCollection(Ctx, null);
         public GroupCollection SiteGroups => new GroupCollection(Ctx);
         public RoleDefinitionCollection RoleDefinitions => new RoleDefinitionCollection(Ctx);
-        public List SiteUserInfoList => Lists.EnsureHidden("User Information List", 112, Data.ServerRelativeUrl.TrimEnd('/') + "/_catalogs/users");
+        public List SiteUserInfoList => Lists.EnsureUserInformationList();
         public Group AssociatedOwnerGroup => GroupNamed(" Owners");
         public Group AssociatedMemberGroup => GroupNamed(" Members");
         public Group AssociatedVisitorGroup => GroupNamed(" Visitors");
@@ -60,6 +60,7 @@ namespace Microsoft.SharePoint.Client
         public ContentTypeCollection ContentTypes => new ContentTypeCollection(Ctx, null);
         public ContentTypeCollection AvailableContentTypes => ContentTypes;
         public AppTileCollection AppTiles => new AppTileCollection(Ctx);
+        public TenantCorporateCatalogAccessor TenantAppCatalog => new TenantCorporateCatalogAccessor(Ctx);
 
         Group GroupNamed(string suffix)
         {
@@ -113,6 +114,44 @@ namespace Microsoft.SharePoint.Client
     public class AppTileCollection : ClientObjectCollection<AppTile>
     {
         internal AppTileCollection(ClientContext ctx) : base(ctx, () => Enumerable.Empty<AppTile>()) { }
+    }
+
+    public class TenantCorporateCatalogAccessor : ClientObject
+    {
+        internal TenantCorporateCatalogAccessor(ClientContext ctx) : base(ctx) { }
+        public SiteCollectionAppCatalogAllowedList SiteCollectionAppCatalogsSites => new SiteCollectionAppCatalogAllowedList(Ctx);
+    }
+
+    /// <summary>Sites allowed a site collection app catalog (kept with the site in the store).</summary>
+    public class SiteCollectionAppCatalogAllowedList : ClientObjectCollection<SiteCollectionAppCatalogAllowedListItem>
+    {
+        internal SiteCollectionAppCatalogAllowedList(ClientContext ctx) : base(ctx, () => ctx.SiteData.AppCatalogSites.Select(u => new SiteCollectionAppCatalogAllowedListItem(ctx, u))) { }
+
+        /// <summary>Allows the site and creates its AppCatalog library, as the tenant does.</summary>
+        public void Add(string absolutePath)
+        {
+            Ctx.Queue(() =>
+            {
+                var site = Ctx.SiteData;
+                if (!string.Equals(site.Url.TrimEnd('/'), absolutePath.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
+                    throw new ServerException("The stand-in's store holds only this site collection: " + site.Url);
+                if (!site.AppCatalogSites.Contains(absolutePath, StringComparer.OrdinalIgnoreCase)) site.AppCatalogSites.Add(absolutePath);
+                var root = site.Webs.OrderBy(w => w.ServerRelativeUrl.Length).First();
+                var url = site.ServerRelativeUrl + "/AppCatalog";
+                if (!root.Lists.Any(l => string.Equals(l.Url, url, StringComparison.OrdinalIgnoreCase)))
+                {
+                    root.Lists.Add(new ListData { Title = "Apps for SharePoint", BaseTemplate = 336, Url = url });
+                    SiteStore.Complete(site);
+                }
+            });
+        }
+        public void Remove(string absolutePath) => Ctx.Queue(() => Ctx.SiteData.AppCatalogSites.RemoveAll(u => string.Equals(u, absolutePath, StringComparison.OrdinalIgnoreCase)));
+    }
+
+    public class SiteCollectionAppCatalogAllowedListItem : ClientObject
+    {
+        internal SiteCollectionAppCatalogAllowedListItem(ClientContext ctx, string url) : base(ctx) { AbsoluteUrl = url; }
+        public string AbsoluteUrl { get; }
     }
 
     public class AppTile : ClientObject

@@ -45,7 +45,7 @@ namespace zenririx.Common.ServiceData.BA.SiteTransfer
         /// type applies.
         /// </summary>
         public Guid? ReferenceId { get; set; }
-        public TriggeringActions.TriggeredActions.TriggerType? Trigger { get; set; }
+        public ServiceData.TriggeringActions.TriggeredActions.TriggerType? Trigger { get; set; }
 
         public bool Disabled { get; set; }
         public bool Initializing { get; set; }

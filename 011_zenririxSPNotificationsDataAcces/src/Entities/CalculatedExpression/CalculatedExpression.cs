@@ -10,7 +10,7 @@ namespace zenririx.SPNotifications.DataAccess.Entities.CalculatedExpression
     /// <summary>
     /// Calculation whose result is written to a single target column.
     /// </summary>
-    public class CalculatedExpression : ExpressionBase,
+    public class CalculatedExpression : zenririx.SPNotifications.Entities.ExpressionBase,
         ITargetListContainer,
         ITargetableConfiguration,
         ITargetFieldContainer

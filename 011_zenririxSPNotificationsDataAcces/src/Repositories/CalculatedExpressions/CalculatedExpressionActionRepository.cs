@@ -7,7 +7,7 @@ using zenririx.SPNotifications.DataAccess.Models;
 
 namespace zenririx.SPNotifications.DataAccess.Repositories.CalculatedExpressions
 {
-    public class CalculatedExpressionActionRepository : GenericRepository<CalculatedExpressionAction>
+    public class CalculatedExpressionActionRepository : GenericRepository<Entities.CalculatedExpression.CalculatedExpressionAction>
     {
         public CalculatedExpressionActionRepository(NotificationsContext context) : base(context)
         { }

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.AspNet.SignalR.Client;
 using System.Threading.Tasks;
 
 namespace zenririx.Common.ServerData.HubMessages.HubClient

@@ -1,0 +1,11 @@
+namespace zenririx.PartnerPortal.Shared.Entities.TriggeringActions
+{
+    /// <summary>
+    /// The two kinds of triggering actions whose versions are kept in separate folders.
+    /// </summary>
+    public enum TriggeringActionKind
+    {
+        Triggered,
+        Scheduled
+    }
+}
