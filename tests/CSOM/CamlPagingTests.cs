@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.SharePoint.Client;
 using Xunit;
+using zenririx.CSOM.DataProviders;
 using zenririx.SPApps.Common.CamlQuery.Configurations;
 using zenririx.SPApps.Common.CamlQuery.Models;
 
@@ -25,16 +26,16 @@ namespace zenririx.Tests.CSOM
             var pages = new List<int[]>();
             using (var ctx = new ClientContext(TestSite.Create(TestSite.Tasks)))
             {
-                var query = new Microsoft.SharePoint.Client.CamlQuery { ViewXml = configuration.GetXml() };
+                var provider = new ListItemsDataProvider(ctx);
+                var listId = new ListDataProvider(ctx).GetByTitle("Tasks").EnsureProperty(l => l.Id);
+                ListItemCollectionPosition position = null;
                 do
                 {
-                    var items = ctx.Web.Lists.GetByTitle("Tasks").GetItems(query);
-                    ctx.Load(items);
-                    ctx.ExecuteQuery();
+                    var items = provider.GetListItems(listId, configuration.GetXml(), position);
                     pages.Add(items.Select(i => i.Id).ToArray());
-                    query.ListItemCollectionPosition = items.ListItemCollectionPosition;
+                    position = items.ListItemCollectionPosition;
                 }
-                while (query.ListItemCollectionPosition != null);
+                while (position != null);
             }
 
             Assert.True(configuration.UseBatchLoading);

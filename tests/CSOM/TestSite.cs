@@ -30,11 +30,21 @@ namespace zenririx.Tests.CSOM
     { 'Title': 'Solution Studio', 'BaseTemplate': 101, 'Url': 'sbSolutionStudio', 'EnableVersioning': true } ] } ]
 }";
 
+        static TestSite()
+        {
+            // sites of earlier runs
+            foreach (var old in Directory.GetFiles(SiteStore.Folder, "sites_t*.json"))
+            {
+                File.Delete(old);
+            }
+        }
+
         /// <summary>Stores the site described by json (without its Url) and returns its new url.</summary>
         public static string Create(string json)
         {
-            var url = "http://127.0.0.1:8089/sites/t" + Guid.NewGuid().ToString("N");
-            var file = Path.Combine(SiteStore.Folder, url.Substring(url.LastIndexOf('/') + 1) + ".json");
+            var name = "t" + Guid.NewGuid().ToString("N");
+            var url = "http://127.0.0.1:8089/sites/" + name;
+            var file = Path.Combine(SiteStore.Folder, "sites_" + name + ".json");
             File.WriteAllText(file, "{ 'Url': '" + url + "'," + json.TrimStart().Substring(1));
             return url;
         }

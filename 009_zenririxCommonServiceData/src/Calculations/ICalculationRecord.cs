@@ -20,7 +20,19 @@ namespace zenririx.Common.ServiceData.Calculations
         /// <summary>
         /// Triggered Actions configurations
         /// </summary>
-        TriggeredActions
+        TriggeredActions,
+
+        // Other names the code uses for these types (one value, several names). For the mail
+        // notices' display names: Calculation is the calculated expression, QueryCalculation the
+        // aggregation, FileContentCalculation the metadata inheritance; SystemField is metadata
+        // inheritance too (its configuration manager).
+        TriggeredAction = TriggeredActions,
+        TriggeringAction = TriggeredActions,
+        RUN_TRIGGERED_ACTION = TriggeredActions,
+        SystemField = MetadataInheritance,
+        Calculation = CalculatedExpression,
+        QueryCalculation = Aggregation,
+        FileContentCalculation = MetadataInheritance
     }
 
     /// <summary>

@@ -25,6 +25,23 @@ namespace zenririx.Common.ServiceData.Calculations
 
         public int ItemsProcessed { get; set; }
 
+        /// <summary>
+        /// Number of target records the run found to process.
+        /// </summary>
+        public int TargetRecordsCount { get; set; }
+
+        /// <summary>
+        /// Version range of the items being processed when the run stopped.
+        /// </summary>
+        public int ProcessingFromVersion { get; set; }
+
+        public int ProcessingToVersion { get; set; }
+
+        public void SetTargetRecordsCount(int count)
+        {
+            TargetRecordsCount = count;
+        }
+
         public string ToJson()
         {
             return JsonConvert.SerializeObject(this);

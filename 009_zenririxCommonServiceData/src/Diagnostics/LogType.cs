@@ -20,8 +20,6 @@ namespace zenririx.Common.ServiceData.Diagnostics
         Warning = 4,
         [StringValue("Rejected")]
         Rejected = 5,
-        [StringValue("Diagnostic")]
-        Diagnostic = 6,
         [StringValue("Skipped")]
         Skipped = 7,
 
@@ -38,6 +36,8 @@ namespace zenririx.Common.ServiceData.Diagnostics
         EXECUTION_ERROR = Error,
         failed = Error,
         EXECUTION_WARNING = Warning,
-        EXECUTION_SKIPPED = Skipped
+        EXECUTION_SKIPPED = Skipped,
+        [StringValue("Diagnostic")]
+        Diagnostic = 6
     }
 }

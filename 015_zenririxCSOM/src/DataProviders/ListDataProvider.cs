@@ -55,6 +55,17 @@ namespace zenririx.CSOM.DataProviders
         }
 
         /// <summary>
+        /// Reads the change log of the list with that id, as the query selects it.
+        /// </summary>
+        public ChangeCollection GetChanges(Guid listId, ChangeQuery query)
+        {
+            var changes = GetById(listId).GetChanges(query);
+            Context.Load(changes);
+            Context.ExecuteQuery();
+            return changes;
+        }
+
+        /// <summary>
         /// Loads the fields of the given list in one round trip and returns them.
         /// </summary>
         public List<Field> LoadListFields(List list,

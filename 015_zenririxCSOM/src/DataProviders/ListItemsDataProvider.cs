@@ -131,6 +131,37 @@ namespace zenririx.CSOM.DataProviders
             return listItems;
         }
 
+        public ListItemCollection GetListItems(List list, string viewXml, int? maxRowNumber)
+        {
+            return GetListItems(list, viewXml, maxRowNumber, null);
+        }
+
+        /// <summary>
+        /// Runs the view query on the list with that id, from the given page position, and returns the
+        /// loaded page (its ListItemCollectionPosition leads to the next one).
+        /// </summary>
+        public ListItemCollection GetListItems(Guid listId, string viewXml, ListItemCollectionPosition position = null)
+        {
+            var camlQuery = new CamlQuery
+            {
+                ViewXml = viewXml,
+                ListItemCollectionPosition = position
+            };
+
+            var listItems = Web.Lists.GetById(listId).GetItems(camlQuery);
+            if (m_fieldNames != null)
+            {
+                m_fieldNames.ForEach(f => Context.Load(listItems, items => items.Include(i => i[f])));
+            }
+            else
+            {
+                Context.Load(listItems);
+            }
+            Context.ExecuteQuery();
+
+            return listItems;
+        }
+
         private static string NormalizeWhereClause(string s)
         {
             // Any fragment without <In> is wrapped in <Eq>, so the fragment must be the inner

@@ -44,7 +44,7 @@ namespace Microsoft.SharePoint.Client
                 Formula = (string)x.Element("Formula"),
                 SchemaXml = schemaXml,
             };
-            if (Guid.TryParse(A("ID"), out var id)) f.Id = id;
+            f.Id = Guid.TryParse(A("ID"), out var id) ? id : Guid.NewGuid();
             if (A("Mult") == "TRUE" && (f.Type == "Lookup" || f.Type == "User")) f.Type += "Multi";
             if ((options & AddFieldOptions.AddFieldInternalNameHint) == 0 && A("DisplayName") != null && A("StaticName") == null) f.InternalName = A("Name") ?? f.InternalName;
             Ctx.Queue(() =>

@@ -232,7 +232,8 @@ namespace Microsoft.SharePoint.Client
                 case "Guid": return new Guid((string)v);
             }
             if (v.Type == JTokenType.Date) return ((DateTime)v).ToUniversalTime();
-            if (v.Type == JTokenType.Integer && name != "FSObjType") return (int)(long)v.Value == (long)v.Value ? (object)(int)(long)v.Value : v.Value;
+            if (name == "FSObjType") return Convert.ToString(v.Value, CultureInfo.InvariantCulture);   // "0" or "1", as the server gives it
+            if (v.Type == JTokenType.Integer) return (int)(long)v.Value == (long)v.Value ? (object)(int)(long)v.Value : v.Value;
             return v.Value;
         }
 

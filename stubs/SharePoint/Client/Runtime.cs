@@ -15,7 +15,9 @@ namespace Microsoft.SharePoint.Client
     public class ClientRuntimeContext : IDisposable
     {
         internal readonly List<Action> Pending = new List<Action>();
-        internal SiteData SiteData;
+        SiteData siteData;
+        /// <summary>The site collection's store data, read when first needed (a missing site fails then, with a 404).</summary>
+        internal SiteData SiteData { get => siteData ?? (siteData = SiteStore.Open(Url)); set => siteData = value; }
         internal bool Dirty;
         internal ClientContext Ctx => (ClientContext)this;
 
@@ -58,9 +60,9 @@ namespace Microsoft.SharePoint.Client
             var actions = Pending.ToList();
             Pending.Clear();
             foreach (var a in actions) a();
-            if (Dirty && SiteData != null)
+            if (Dirty && siteData != null)
             {
-                SiteStore.Save(SiteData);
+                SiteStore.Save(siteData);
                 Dirty = false;
             }
         }
@@ -88,7 +90,6 @@ namespace Microsoft.SharePoint.Client
 
         public ClientContext(string webFullUrl) : base(webFullUrl.TrimEnd('/'))
         {
-            SiteData = SiteStore.Open(webFullUrl);
         }
 
         public ClientContext(Uri webFullUrl) : this(webFullUrl.AbsoluteUri) { }

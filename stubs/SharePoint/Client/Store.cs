@@ -144,6 +144,7 @@ namespace Microsoft.SharePoint.Client.StandIn
         public string Description;
         public int OwnerId;
         public List<int> Members = new List<int>();
+        public Dictionary<string, string> Profile = new Dictionary<string, string>();   // user profile properties
     }
 
     public class RoleDefinitionData
@@ -182,6 +183,7 @@ namespace Microsoft.SharePoint.Client.StandIn
         public DateTime ExpirationDateTime;
         public string ClientState;
         public string Resource;
+        public long NotifiedToken;      // the change log position up to which the server has notified
     }
 
     public class EventReceiverData
@@ -261,6 +263,15 @@ namespace Microsoft.SharePoint.Client.StandIn
         public static SiteData Open(string url)
         {
             var target = url.TrimEnd('/') + "/";
+            // first the files named as Save names them (the site's path with '_' for '/'), longest path first
+            var segments = new Uri(url).AbsolutePath.Trim('/').Split('/');
+            for (int n = segments.Length; n > 0; n--)
+            {
+                var named = Path.Combine(Folder, string.Join("_", segments.Take(n)) + ".json");
+                if (!System.IO.File.Exists(named)) continue;
+                var site = Read(named);
+                if (site?.Url != null && target.StartsWith(site.Url.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase)) return site;
+            }
             SiteData best = null;
             foreach (var path in Directory.GetFiles(Folder, "*.json"))
             {

@@ -17,6 +17,10 @@ namespace zenririx.Common.ServiceData.BA.Maintenance
         /// Executor is initializing
         /// </summary>
         Initalizing,
+        // Other names the code uses: None is the plain active state. (Disabling follows
+        // Initalizing, as before.)
+        None = Active,
+        Initializing = Initalizing,
         /// <summary>
         /// Executor is disabling
         /// </summary>

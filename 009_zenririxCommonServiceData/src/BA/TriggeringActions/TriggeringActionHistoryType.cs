@@ -7,6 +7,12 @@ namespace zenririx.Common.ServiceData.BA.TriggeringActions
     {
         SAItemsHistory = 0,
         TAItemsHistory = 1,
+        // Other names the code uses: an HTTP-triggered run has no list items, only a list of
+        // actions.
+        ScheduledAction = SAItemsHistory,
+        Action = TAItemsHistory,
+        HTTP = TAHttpHistory,
+        ActionsList = TAHttpHistory,
         TAHttpHistory = 2
     }
 }

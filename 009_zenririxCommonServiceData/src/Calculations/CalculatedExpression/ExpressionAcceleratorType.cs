@@ -67,5 +67,61 @@ namespace zenririx.Common.ServiceData.Calculations.CalculatedExpression
         /// Placeholders for Lookup fields item
         /// </summary>
         PlaceholderLookupFields = zenririxTriggeredActions | zenririxScheduledActions
+        ,
+        // The hosts and expression kinds the placeholders, the actions and the API name besides
+        // the ones above, one flag each (None and ScheduledActions are the flags above).
+        None = none
+        ,
+        ScheduledActions = zenririxScheduledActions
+        ,
+        Design = 1 << 5
+        ,
+        Desktop = 1 << 6
+        ,
+        Mobile = 1 << 7
+        ,
+        Service = 1 << 8
+        ,
+        ServiceApp = 1 << 9
+        ,
+        WebClient = 1 << 10
+        ,
+        Workflow = 1 << 11
+        ,
+        WorkflowFrontEnd = 1 << 12
+        ,
+        JavaScript = 1 << 13
+        ,
+        JavaScriptWithVersions = 1 << 14
+        ,
+        NodeJS = 1 << 15
+        ,
+        CSharp = 1 << 16
+        ,
+        SQL = 1 << 17
+        ,
+        Notifications = 1 << 18
+        ,
+        GridView = 1 << 19
+        ,
+        GenerateExcel = 1 << 20
+        ,
+        DocumentGeneration = 1 << 21
+        ,
+        EmailAndListButton = 1 << 22
+        ,
+        ActionConditions = 1 << 23
+        ,
+        ListValidation = 1 << 24
+        ,
+        FieldExpressions = 1 << 25
+        ,
+        FormulaExpressions = 1 << 26
+        ,
+        CustomBranchingConditionExpression = 1 << 27
+        ,
+        CustomExpressionMacros = 1 << 28
+        ,
+        DATEBYDAYSDIFFERENCE = 1 << 29
     }    
 }

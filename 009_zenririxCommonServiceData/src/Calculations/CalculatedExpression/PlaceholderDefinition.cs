@@ -23,5 +23,9 @@ namespace zenririx.Common.ServiceData.Calculations.CalculatedExpression
         public PlaceholderGroup Group { get; set; }
         public object Data { get; set; }
         public int SortOrder { get; set; }
+        /// <summary>
+        /// Offered to the user unless switched off.
+        /// </summary>
+        public bool Enabled { get; set; } = true;
     }
 }

@@ -85,5 +85,18 @@ namespace zenririx.Common.ServiceData.Calculations.CalculatedExpression
         /// TriggeredActions (Item)
         /// </summary>
         AvailableGroups_ListActions_Item = Common | Form | AzureAD | Variable | ActionsOutput
+        ,
+        // Further groups the placeholder contexts are filed under, one bit each.
+        ContextLevel = 0x200
+        ,
+        CommonVariablesAndProps = 0x400
+        ,
+        Server = 0x800
+        ,
+        GettingValuesFromContext = 0x1000
+        ,
+        CustomPlaceholders1 = 0x2000
+        ,
+        HIDDEN = 0x4000
     }
 }

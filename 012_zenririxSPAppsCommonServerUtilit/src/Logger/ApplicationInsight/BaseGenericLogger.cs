@@ -41,6 +41,13 @@ namespace zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight
             TelemetryLogger.TrackException(exeption, WithContext(info));
         }
 
+        public void LogCounter(double value, string counterName)
+        {
+            var info = new TelemetryInfo();
+            info.Metrics[counterName] = value;
+            LogEvent(counterName, info);
+        }
+
         private TelemetryInfo WithContext(TelemetryInfo info)
         {
             var result = GetLogInfo() ?? new TelemetryInfo();

@@ -16,5 +16,10 @@ namespace zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight
         /// Gives the TelemetryInfo that callers pass to the overloads taking info.
         /// </summary>
         TelemetryInfo GetLogInfo();
+
+        /// <summary>
+        /// Records the current value of a named counter (e.g. items downloaded so far).
+        /// </summary>
+        void LogCounter(double value, string counterName);
     }
 }
