@@ -12,7 +12,6 @@ namespace zenririx.Tests.Common
     /// <summary>
     /// The internal API clients (ServiceConnector, BARegistryService) against a local HTTP listener.
     /// </summary>
-    [Collection(SerialCollection.Name)]
     public class ServiceConnectorTests
     {
         /// <summary>Answers one request with the given status and body; keeps the request's api key header.</summary>

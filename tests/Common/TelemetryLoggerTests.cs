@@ -10,7 +10,6 @@ namespace zenririx.Tests.Common
     /// <summary>
     /// TelemetryLogger writes each event and exception as one line to the process's trace listeners.
     /// </summary>
-    [Collection(SerialCollection.Name)]
     public class TelemetryLoggerTests
     {
         private static string Traced(Action write)
