@@ -4,6 +4,7 @@ using zenririx.SPApps.Common.ServerUtilities.Monitor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ActionExecutionLogModel = zenririx.SPNotifications.DataAccess.Entities.History.SingleActionExecutionLogModel;
 
 namespace zenririx.SPApps.Common.ServerActions
 {

@@ -13,6 +13,7 @@ using zenririx.SPApps.Common.ServerActions.Managers;
 using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
 using zenririx.CSOM.ColumnDataRetrievers;
 using zenririx.PartnerPortal.Connectors.ConnectorData;
+using View = zenririx.SPApps.Common.CamlQuery.CAML.View;
 
 
 namespace zenririx.SPApps.Common.ServerActions

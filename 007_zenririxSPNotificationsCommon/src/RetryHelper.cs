@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using zenririx.Common.SPAccessProvider.Http;
 
 /// <summary>
 /// Handles responses from Third-Party APIs.
@@ -54,6 +55,44 @@ internal static class RetryHelper
     private static TimeSpan Min(TimeSpan a, TimeSpan b)
     {
         return a < b ? a : b;
+    }
+
+    /// <summary>
+    /// Sends a SharePoint REST request built by the factory (a new message per attempt), up to 4
+    /// attempts: a transient failure or a 429/503/408 answer waits (Retry-After, else 2, 4, 8 s, at
+    /// most 30 s) and tries again; the last answer is returned as it is.
+    /// </summary>
+    internal static async Task<HttpResponseMessage> SendWithRetryAsync(Func<HttpRequestMessage> requestFactory, string siteUrl, ClientContext clientContext, string operation)
+    {
+        TimeSpan delayTotal = TimeSpan.Zero;
+        for (int attempt = 1; ; attempt++)
+        {
+            HttpResponseMessage response = null;
+            TimeSpan delay;
+            try
+            {
+                var request = requestFactory();
+                request.Headers.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
+                using (var client = SPHttpClientProvider.CreateSharePointAPIRequestClient(request, siteUrl, clientContext))
+                {
+                    response = await client.SendAsync(request).ConfigureAwait(false);
+                }
+                if (attempt >= 4 || !IsRetryableStatusCode(response.StatusCode))
+                {
+                    return response;
+                }
+                delay = GetRetryAfter(response) ?? TimeSpan.FromSeconds(Math.Pow(2, attempt));
+                response.Dispose();
+            }
+            catch (Exception ex) when (attempt < 4 && IsTransientException(ex))
+            {
+                delay = TimeSpan.FromSeconds(Math.Pow(2, attempt));
+            }
+            delay = Min(delay, TimeSpan.FromSeconds(30));
+            delayTotal += delay;
+            TrackRetry(operation, attempt, siteUrl, delayTotal);
+            await Task.Delay(delay).ConfigureAwait(false);
+        }
     }
 
     private static void TrackRetry(string ns, int attempt, string site, TimeSpan delay)

@@ -35,12 +35,26 @@ namespace zenririx.SPApps.Common.ServerActions.Actions
         public int Id { get; set; }
 
         /// <summary>
+        /// Kind of the stored flow entry; the runner executes the entries of kind "Action".
+        /// </summary>
+        [JsonProperty("type", DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string type { get; set; }
+
+        /// <summary>
         /// The base returns null, so a type without an override yields no executor.
         /// </summary>
         public virtual BaseAction GetExecutor(ExecuteActionsRunnerData runnerData)
         {
             return null;
         }
+        /// <summary>
+        /// A missing value is evaluated as an empty text.
+        /// </summary>
+        protected string PrepareValueAsString(string value)
+        {
+            return value == null ? string.Empty : value;
+        }
+
         public virtual List<ExpressionModel> GetExpressionModels()
         {
             List<ExpressionModel> expressionModels = new List<ExpressionModel>();

@@ -53,6 +53,10 @@ namespace zenririx.SPApps.Common.ServerActions.ActionsRunner
                     actionRunItem = new ExecuteLoopForeachActionRunItem(actionData, this.RunnerData, parentActionHistory);
                     break;
 
+                case ActionTypes.TERMINATE_FLOW:
+                    actionRunItem = new ExecuteTerminateFlowRunItem(actionData, this.RunnerData, parentActionHistory);
+                    break;
+
                 case ActionTypes.SCOPE:
                     actionRunItem = new ExecuteScopeRunItem(actionData, this.RunnerData, parentActionHistory);
                     break;

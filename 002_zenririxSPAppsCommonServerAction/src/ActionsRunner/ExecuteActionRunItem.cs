@@ -244,7 +244,7 @@ namespace zenririx.SPApps.Common.ServerActions.ActionsRunner
 
         public object GetOutput(string actionName)
         {
-            return runnerData.ContextData.ActionsOutput.getValue(actionName);
+            return runnerData.ContextData.ActionsOutput.getValue(actionName, null);
         }
     }
 }

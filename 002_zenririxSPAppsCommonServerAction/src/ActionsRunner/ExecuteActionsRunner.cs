@@ -26,6 +26,11 @@ namespace zenririx.SPApps.Common.ServerActions.ActionsRunner
             }
         }
 
+        /// <summary>
+        /// True once a step of this run has started.
+        /// </summary>
+        public bool ActionExecutionStarted => this.Data.ActionExecutionStarted;
+
         public async Task RunAsync(List<BaseActionData> actionsToExecute, string parentActionHistory = null)
         {
             //Limit execution just to Actions        
@@ -35,6 +40,12 @@ namespace zenririx.SPApps.Common.ServerActions.ActionsRunner
             for (var i = 0; i < actionsToExecuteFiltered.Count; i++)
             {
                 var actionData = actionsToExecuteFiltered[i];
+                // A terminated flow runs no further steps.
+                if (this.Data.IsFlowTerminated)
+                {
+                    break;
+                }
+                this.Data.ActionExecutionStarted = true;
                 // A fresh executor is built per step through the factory, sharing the same runner
                 // data.
                 await new ActionsRunItemFactory(this.Data).GetItemExecutor(actionData, parentActionHistory).RunAsync();

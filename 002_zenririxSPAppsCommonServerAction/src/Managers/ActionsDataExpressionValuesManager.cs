@@ -106,14 +106,14 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
 
             // Each converter's Convert() result is cast with "as string", so a result that is not
             // a string is stored as null.
-            var resultsDict = keys.ToDictionary(it => it.Key, it => it.Value["value"])
+            var resultsDict = keys.ToDictionary(it => FieldNameOfKey(it.Key, listItemIdAsString), it => it.Value["value"])
                 .ToDictionary(it => it.Key, it => it.Value.Convert() as string);
 
             // Original values exist only when the provider returned any. Otherwise the data source
             // gets an empty original dictionary, never null.
             if (keys.Any(it => it.Value.ContainsKey("original")))
             {
-                var originalResultsDict = keys.ToDictionary(it => it.Key, it => it.Value["original"])
+                var originalResultsDict = keys.ToDictionary(it => FieldNameOfKey(it.Key, listItemIdAsString), it => it.Value["original"])
                         .ToDictionary(it => it.Key, it => it.Value.Convert() as string);
 
 
@@ -143,6 +143,15 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
             dataSource.Add(dataExpressionModel);
         }
 
+
+        /// <summary>
+        /// The field's internal name in a "{InternalName}_{ItemId}" key: the placeholders look the
+        /// item's values up by internal name.
+        /// </summary>
+        private static string FieldNameOfKey(string key, string itemId)
+        {
+            return key.Substring(0, key.Length - itemId.Length - 1);
+        }
 
         /// <summary>
         /// Builds a list-level source with ItemId 0 and no field values. This lets expressions run
@@ -178,7 +187,7 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
                 {
                     // A true result means the expression queued loads on the context. Every pair
                     // is still visited, so all loads join one batch.
-                    if (exp.PrepareData(context, it))
+                    if (exp.PrepareDataForEvaluation(context, it))
                     {
                         executeQuery = true;
                     }
@@ -204,7 +213,7 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
             foreach (var pair in configuration.ValuesResults)
             {
                 // Results whose key matches no configured field are dropped and are not returned.
-                var field = configuration.Fields.FirstOrDefault(it => it.InternalName == pair.Key);
+                var field = configuration.Fields.FirstOrDefault(it => "FieldsData." + it.InternalName == pair.Key);
                 if (field != null)
                 {
                     rawValues.Add(new FieldRawValue() { Field = field, Value = pair.Value.EvaluationResult });
@@ -372,6 +381,24 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
             actionResults.ExpressionsEvaluationResults = results;
 
             return actionResults;
+        }
+
+        /// <summary>
+        /// Evaluates a step's condition for the item: the step runs when every result is valid.
+        /// </summary>
+        public async Task<bool> EvaluateConditionForListItemAsync(ClientContext context, ListItem item, string condition)
+        {
+            var results = await this.EvaluateActionExpressionsForListItemAsync(context, item, new List<string> { condition });
+            return results.ExpressionsEvaluationResults.All(this.evaluateConditionResult);
+        }
+
+        /// <summary>
+        /// Evaluates the array a loop iterates over for the item; null when nothing was evaluated.
+        /// </summary>
+        public async Task<object> EvaluateLoopForeachArrayForListItemAsync(ClientContext context, ListItem item, string iteratingArray)
+        {
+            var results = await this.EvaluateActionExpressionsForListItemAsync(context, item, new List<string> { iteratingArray });
+            return results.ExpressionsEvaluationResults.FirstOrDefault()?.EvaluationResult;
         }
 
         /// <summary>

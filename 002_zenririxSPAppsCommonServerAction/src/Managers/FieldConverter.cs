@@ -7,5 +7,7 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
     {
         public Field Field { get; set; }
         public ISPFieldValueConverter ValueConverter { get; set; }
+
+        public string FieldInternalName => Field.InternalName;
     }
 }

@@ -6,6 +6,10 @@ namespace zenririx.PartnerPortal.Shared.DataConnectorField
 {
     public class DataConnectorFieldPropertiesProvider
     {
+        // The TypeAsStringProp values of a connector to any SharePoint list (019 reads them).
+        public const string AnySPListDataConnectorFieldTypeAsString = "DataConnectorSPListMulti";
+        public const string AnySharePointSingleListDataConnectorFieldTypeAsString = "DataConnectorSPList";
+
         private DataConnectorFieldProps _properties;
         private string _strProperties = "";
 

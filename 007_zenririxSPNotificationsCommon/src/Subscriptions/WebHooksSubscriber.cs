@@ -14,6 +14,12 @@ namespace zenririx.SPNotifications.Common.Subscriptions
     {
         private string _notificationWebHookHandlerUrl;
 
+        // Telemetry property names of a failed webhook call.
+        private const string TelemetryMethodKey = "Method";
+        private const string TelemetryListIdKey = "ListId";
+        private const string TelemetrySubscriptionIdKey = "SubscriptionId";
+        private const string TelemetryNewExpirationDateKey = "NewExpirationDate";
+
 
         public WebHooksSubscriber(IRetrievableConfiguration configuration, Guid listId) : base(configuration, listId)
         {

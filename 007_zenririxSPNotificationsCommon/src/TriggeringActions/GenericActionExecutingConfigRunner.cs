@@ -89,7 +89,7 @@ namespace zenririx.SPNotifications.Common.TriggeringActions
 
                 // ToDictionary throws on a duplicate InternalName, so the list's internal names
                 // must be unique.
-                var phProvider = new NotificationsPlaceHoldersContextsProvider(new FieldsPlaceHoldersFactory(fields.ToDictionary(f => f.InternalName, FieldsInfoProvider.CreateFromSPField), AcceleratorsToUseIn));
+                var phProvider = new NotificationsPlaceHoldersContextsProvider(new FieldsPlaceHoldersFactory(fields.ToDictionary(f => f.InternalName, FieldsInfoProvider.CreateFromSPField)), AcceleratorsToUseIn);
 
                 // Second context comes from the non-execute provider and is exposed to actions as
                 // the app principal context.

@@ -46,7 +46,7 @@ namespace zenririx.SPNotifications.Common.TriggeringActions
                 // provider list built below further filters against the item.
                 if (this.IsInEditMode(item, triggeredActionRef.Trigger))
                 {
-                    var triggeredActionHistoryLogger = new TriggeredActionHistoryLogger(triggeredActionRef.TriggeredActionEntity);
+                    IActionHistoryLogger triggeredActionHistoryLogger = new TriggeredActionHistoryLogger(triggeredActionRef.TriggeredActionEntity);
                     triggeredActionHistoryLogger.LogStarted();
 
                     var itemFieldValueProviders = this.BatchItemsLoader().BuildItemFieldValuesProvider(item, triggeredActionRef.Trigger, this._timeZoneProvider);

@@ -32,7 +32,21 @@ namespace zenririx.SPNotifications.DataAccess.Entities
         RecalculateMetadataTarget = 421,
         RecalculateCalculatedExpression = 430,
 
-        RunTriggeredAction = 440
+        RunTriggeredAction = 440,
+        RunTA = RunTriggeredAction,
+
+        // Webhook definitions: 004's init actions store them under the first name; 008's definition
+        // handlers pick them by the second and queue the recalculation the ActionsWebJob runs.
+        Aggregation = RecalculateAggregation,
+        RecalculateAggregationDefinitionHandling = RecalculateAggregation,
+        MetadataRecalculateSource = RecalculateMetadataSource,
+        RecalculateMetadataInheritanceSourceDefinitionHandling = RecalculateMetadataSource,
+        MetadataRecalculateTarget = RecalculateMetadataTarget,
+        RecalculateMetadataInheritanceTargetDefinitionHandling = RecalculateMetadataTarget,
+        Expression = RecalculateCalculatedExpression,
+        RecalculateCalculatedExpressionDefinitionHandling = RecalculateCalculatedExpression,
+        WebHookActionTriggeredAction = RunTriggeredAction,
+        RunTriggeredActionsDefinitionHandling = RunTriggeredAction
     }
 
     /// <summary>

@@ -8,5 +8,8 @@ namespace zenririx.CSOM.DataProviders
         Fail,
         Replace,
         Rename,
+        EnsureUnique = Rename,
+        ShouldOverride = Replace,
+        FAIL = Fail,
     }
 }

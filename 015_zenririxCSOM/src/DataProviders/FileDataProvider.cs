@@ -4,7 +4,7 @@ using System.IO;
 
 namespace zenririx.CSOM.DataProviders
 {
-    public class FileDataProvider : BaseDataProvider
+    public partial class FileDataProvider : BaseDataProvider
     {
         public FileDataProvider(ClientContext context) : base(context)
         {

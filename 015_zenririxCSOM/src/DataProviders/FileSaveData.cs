@@ -7,7 +7,7 @@ namespace zenririx.CSOM.DataProviders
     /// Plain carrier for a file save request; nothing here checks that a stream or a byte array is
     /// set, so callers decide which one is used.
     /// </summary>
-    public class FileSaveData
+    public partial class FileSaveData
     {
         /// <summary>
         /// SharePoint client folder

@@ -6,7 +6,7 @@ namespace zenririx.CSOM.DataProviders
 {
     using Microsoft.SharePoint.Client;
 
-    public class FolderDataProvider : BaseDataProvider
+    public partial class FolderDataProvider : BaseDataProvider
     {
         public FolderDataProvider(ClientContext context) : base(context)
         {

@@ -10,7 +10,7 @@ namespace zenririx.CSOM.DataProviders
     /// The parameterless constructor leaves _target null, so the methods that work on the target
     /// list need the listId constructor.
     /// </summary>
-    public class ListDataProvider : BaseDataProvider
+    public partial class ListDataProvider : BaseDataProvider
     {
         private List _target;
 

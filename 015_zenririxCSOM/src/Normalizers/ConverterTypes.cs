@@ -9,5 +9,13 @@ namespace zenririx.CSOM.Normalizers
         FromRaw,
         Set,
         SetSystemUpdate,
+        WRITE = Set,
+        All = Set,
+        Edit = SetSystemUpdate,
+        None = ToRaw,
+        Default = ToRaw,
+        // 019's placeholders convert raw values as FromRaw does (names joined).
+        Expressions = FromRaw,
+        PlaceHolders = FromRaw,
     }
 }

@@ -26,6 +26,11 @@ namespace zenririx.CSOM.Normalizers
             get { return FieldType; }
         }
 
+        /// <summary>
+        /// The same name as 019's FieldsPlaceHoldersFactory reads it.
+        /// </summary>
+        public string FieldTypeString => FieldType;
+
         #endregion
     }
 }

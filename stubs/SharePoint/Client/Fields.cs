@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Client.StandIn;
 
 namespace Microsoft.SharePoint.Client
 {
-    public enum FieldType { Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, Currency, URL, Computed, Threading, Guid, MultiChoice, GridChoice, Calculated, File, Attachments, User, Recurrence, CrossProjectLink, ModStat, Error, ContentTypeId, PageSeparator, ThreadIndex, WorkflowStatus, AllDayEvent, WorkflowEventType, Geolocation, OutcomeChoice, Location, Thumbnail, MaxItems }
+    public enum FieldType { Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, Currency, URL, Computed, Threading, Guid, MultiChoice, GridChoice, Calculated, File, Attachments, User, Recurrence, CrossProjectLink, ModStat, Error, ContentTypeId, PageSeparator, ThreadIndex, WorkflowStatus, AllDayEvent, WorkflowEventType, Geolocation, OutcomeChoice, Location, Thumbnail, MaxItems, UserMulti, LookupMulti }
     public enum AddFieldOptions { DefaultValue = 0, AddToDefaultContentType = 1, AddToNoContentType = 2, AddToAllContentTypes = 4, AddFieldInternalNameHint = 8, AddFieldToDefaultView = 16, AddFieldCheckDisplayName = 32 }
     public enum DateTimeFieldFormatType { DateOnly, DateTime }
     public enum UrlFieldFormatType { Hyperlink, Image }
@@ -156,7 +156,7 @@ namespace Microsoft.SharePoint.Client
     public class FieldMultiChoice : Field { internal FieldMultiChoice(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public string[] Choices { get => Data.Choices ?? new string[0]; set => Data.Choices = value; } public bool FillInChoice { get; set; } }
     public class FieldChoice : FieldMultiChoice { internal FieldChoice(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public ChoiceFormatType EditFormat { get; set; } }
     public class FieldCalculated : Field { internal FieldCalculated(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public string Formula { get => Data.Formula; set => Data.Formula = value; } public FieldType OutputType { get; set; } = FieldType.Text; }
-    public class FieldLookup : Field
+    public partial class FieldLookup : Field
     {
         internal FieldLookup(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { }
         public string LookupList { get => Data.LookupList; set => Data.LookupList = value; }

@@ -16,6 +16,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.DeleteListItem
     /// </summary>
     public class DeleteListItemAction : ListItemAction
     {
+        private const string LOCALIZED_EXCEPTION_NOITEMSELECTED = "No item to delete: the item id is missing or is not a number.";
+
         protected DeleteListItemActionData ActionData { get; set; }
 
         public DeleteListItemAction(DeleteListItemActionData actionData, ExecuteActionsRunnerData runnerData) : base(actionData, runnerData)
@@ -40,7 +42,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.DeleteListItem
             bool.TryParse(results[nameof(ActionData.MoveToRecycleBin)].EvaluationResult?.ToString(), out _isRecycle);
             // The evaluation results are keyed by the expression text itself, so ListItemId serves
             // as both the expression and its lookup key.
-            var _listItem = results[ActionData.ListItemId].EvaluationResult;
+            var _listItem = results[nameof(ActionData.ListItemId)].EvaluationResult;
             IEnumerable _listOfID = null;
             // Text is split into separate IDs, a collection is used as it stands, and any other
             // value must parse as one integer.

@@ -95,6 +95,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
         {
         }
 
+        public virtual void PostProcess(ExecutionContext executionContext, IXLWorksheet worksheet)
+        {
+        }
+
         protected string GetTagNameString()
         {
             return Name.GetStringValue();

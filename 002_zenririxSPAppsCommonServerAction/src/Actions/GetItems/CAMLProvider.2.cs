@@ -8,6 +8,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GetItems
     using Newtonsoft.Json.Linq;
     using zenririx.SPApps.Common.CamlQuery.Common;
     using zenririx.SPApps.Common.CamlQuery.Util;
+    using CAML = zenririx.SPApps.Common.CamlQuery.CAML;
 
     public class CAMLProvider
     {

@@ -2,6 +2,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
 {
     using Client = Microsoft.SharePoint.Client;
     using Common;
+    using ListActionDataManager = zenririx.SPApps.Common.ServerActions.Common.ListActionDataManager;
     using System.Threading.Tasks;
     using zenririx.SPApps.Common.ServerExpressions;
     using CSOM.DataProviders;

@@ -20,6 +20,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.MergePdfDocuments
         {
         }
 
+        public const string ConflictBehaviourProperty = "NameConflictBehavior";
+
         [JsonProperty("Sources")]
         public List<MergePdfDocumentsSourceData> Sources
         {

@@ -37,8 +37,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.TerminateFlow
         protected override Task ExecuteActionAsync(ListItem item, List<ExpressionEvaluationResult> evaluationResults)
         {
             var evaluationResultModel = GetEvaluationResultModel(evaluationResults);
-            var message = evaluationResultModel["message"].EvaluationResult?.ToString();
-            var status = evaluationResultModel["status"].EvaluationResult?.ToString();
+            var message = evaluationResultModel[nameof(ActionData.Message)].EvaluationResult?.ToString();
+            var status = evaluationResultModel[nameof(ActionData.Status)].EvaluationResult?.ToString();
             var evaluationGetContainer = GetContainer();
             evaluationGetContainer.FlowTermination = new FlowTermination(GetTerminateFlowStatus(status), message);
             return Task.CompletedTask;

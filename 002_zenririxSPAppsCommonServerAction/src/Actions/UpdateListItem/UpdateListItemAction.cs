@@ -53,6 +53,14 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.UpdateListItem
             }
         }
 
+        /// <summary>
+        /// The update runs only when its expressions were evaluated.
+        /// </summary>
+        private bool CheckAttachment(List<ExpressionEvaluationResult> evaluationResults)
+        {
+            return evaluationResults.IsNotEmpty();
+        }
+
         protected override BaseActionData GetActionData()
         {
             return this.ActionData;
@@ -167,6 +175,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.UpdateListItem
             {
                 await SetItemValues(listItem, fieldValues, list);
             }
+            // The items' updates are queued on the context; send them.
+            await ExecutionContext.AppPrincialContext.ExecuteQueryRetryAsync();
         }
 
         private async Task SetItemValues(ListItem listItem, List<FieldValue> fieldValues, List list)

@@ -1,4 +1,5 @@
 using zenririx.Common.ServiceData.Calculations;
+using CalculatedExpression = zenririx.Common.ServiceData.Calculations.CalculatedExpression;
 using zenririx.SPApps.Common.ServerExpressions;
 using zenririx.SPApps.Common.ServerExpressions.PlaceHolders;
 using zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts;

@@ -10,6 +10,7 @@ using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
 
 namespace zenririx.SPNotifications.WebJob.QueueMessages.QueueMessageHandlers.Calculations
 {
+    using CalculatedExpressionAction = DataAccess.Entities.CalculatedExpression.CalculatedExpressionAction; // not 004's logger of the same name (global namespace)
     public class CalculatedExpressionMessageHandler : GenericMessageHandler<CalculatedExpression>
     {
         public override CalculatedExpression GetCalculation(Dictionary<string, object> data, UnitOfWork unitOfWork)

@@ -123,5 +123,9 @@ namespace zenririx.Common.ServiceData.Calculations.CalculatedExpression
         CustomExpressionMacros = 1 << 28
         ,
         DATEBYDAYSDIFFERENCE = 1 << 29
+        ,
+        // Names 007/019/004 use for flags above (joined), and one new flag.
+        Server = Service, Browser = WebClient, FormulaAccelerator = FormulaExpressions, List = zenririxTriggeredActions,
+        ViewXml = GridView, CamlQuery = zenririxScheduledActions_Filter, PreRenderChanges = 1 << 30
     }    
 }

@@ -98,5 +98,7 @@ namespace zenririx.Common.ServiceData.Calculations.CalculatedExpression
         CustomPlaceholders1 = 0x2000
         ,
         HIDDEN = 0x4000
+        ,
+        BasicExpression = 0x8000
     }
 }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using Microsoft.SharePoint.Client;
+using View = zenririx.SPApps.Common.CamlQuery.CAML.View;
 
 namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator
 {

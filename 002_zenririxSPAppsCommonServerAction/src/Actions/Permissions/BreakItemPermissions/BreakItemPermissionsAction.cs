@@ -43,10 +43,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Permissions.BreakItemPerm
         {
             // The item id may arrive as a delimited string, any enumerable, or a single value that
             // parses as an int; anything else leaves itemIds null and the step throws.
-            var itemIdOption = p[ActionData.ListItemId].EvaluationResult;
+            var itemIdOption = p[nameof(ActionData.ListItemId)].EvaluationResult;
             IEnumerable itemIds = null;
-            var clearsubscopes = GetBooleanFromExpression(p[ActionData.ClearSubscopes].EvaluationResult?.ToString());
-            var CopyRoleAssignments = GetBooleanFromExpression(p[ActionData.CopyRoleAssignments].EvaluationResult?.ToString());
+            var clearsubscopes = GetBooleanFromExpression(p[nameof(ActionData.ClearSubscopes)].EvaluationResult?.ToString());
+            var CopyRoleAssignments = GetBooleanFromExpression(p[nameof(ActionData.CopyRoleAssignments)].EvaluationResult?.ToString());
 
             if (itemIdOption is string)
             {

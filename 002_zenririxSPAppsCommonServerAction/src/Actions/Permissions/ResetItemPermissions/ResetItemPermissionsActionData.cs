@@ -22,6 +22,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Permissions.ResetItemPerm
         /// <summary>
         /// The ID(s) of the list item(s) whose permissions are reset
         /// </summary>
+        public const string LIST_ITEM_ID_KEY = "ListItemId";
+
         [JsonProperty("ListItemId")]
         public string ListItemId { get; set; }
 

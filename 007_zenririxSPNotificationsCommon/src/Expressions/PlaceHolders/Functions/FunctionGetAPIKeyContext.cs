@@ -47,6 +47,14 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions
         }
 
         /// <summary>
+        /// The stored key of the API type named by the first argument, hidden but for its end.
+        /// </summary>
+        protected override object EvaluateFunction(ExpressionDataSource dataSource, object[] evaluatedArguments)
+        {
+            return this.HideKey(this.GetAPIKeyEntry(dataSource, evaluatedArguments[0] as string));
+        }
+
+        /// <summary>
         /// Returns an empty string when no key is stored, never null.
         /// </summary>
         private string GetAPIKeyEntry(ExpressionDataSource dataSource, string appType)

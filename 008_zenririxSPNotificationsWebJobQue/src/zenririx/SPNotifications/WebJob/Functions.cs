@@ -17,6 +17,10 @@ namespace zenririx.SPNotifications.WebJob
     /// </summary>
     public class Functions
     {
+        // Mono 6.8 does not implement the TransactionScope constructors with TransactionScopeAsyncFlowOption (the
+        // one with options throws NotImplementedException). The handlers' work runs synchronously, on one thread.
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+
         /// <summary>
         /// Process queue messages
         /// </summary>
@@ -58,7 +62,7 @@ namespace zenririx.SPNotifications.WebJob
                     return;
                 }
 
-                using (var scope = new TransactionScope(TransactionScopeOption.Required, transactionOptions, 
+                using (var scope = IsMono ? new TransactionScope(TransactionScopeOption.Required, transactionOptions) : new TransactionScope(TransactionScopeOption.Required, transactionOptions, 
                     TransactionScopeAsyncFlowOption.Enabled))
                 {
                     await queueMessage.MessageHandler.ExecuteAsync(queueMessage.MessageData);

@@ -5,7 +5,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.GetTagDefinitio
     using Microsoft.SharePoint.Client;
     using Newtonsoft.Json;
     using System.Collections.Generic;
-    using static ActionsRunner;
+    using ActionsRunner;
 
     /// <summary>
     /// Setting object class for getting tag definition action class

@@ -7,6 +7,12 @@ namespace zenririx.SPApps.Common.ServerExpressions
     /// </summary>
     public class ActionsExecutionContextData
     {
+        /// <summary>
+        /// The key the execution context data is shared under (ExpressionDataSource.SharedData),
+        /// as the actions' ExpressionValuesManager stores it.
+        /// </summary>
+        public const string Key = nameof(ActionsExecutionContextData);
+
         public ActionsExecutionContextData()
         {
 

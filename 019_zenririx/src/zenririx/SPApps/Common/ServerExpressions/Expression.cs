@@ -151,6 +151,47 @@ namespace zenririx.SPApps.Common.ServerExpressions
             }
         }
 
+        /// <summary>
+        /// Lets every placeholder (and nested expression) prepare its data on the context.
+        /// Returns true when one of them prepared something that needs the context's query run.
+        /// </summary>
+        public bool PrepareDataForEvaluation(ClientContext context, ExpressionDataSource dataSource)
+        {
+            Context = context;
+            bool prepared = false;
+            ProcessIfExpressionIsPlaceholdersExpression((placeholder, expression) =>
+            {
+                prepared |= expression.PrepareDataForEvaluation(context, dataSource);
+            }, (placeholder) =>
+            {
+                prepared |= placeholder.PrepareData(context, dataSource, placeHoldersProvider);
+            });
+            return prepared;
+        }
+
+        /// <summary>
+        /// Gives each placeholder its value from the data source (a nested expression's result
+        /// becomes its placeholder's value), then evaluates the code. Empty code is not evaluated.
+        /// </summary>
+        public ExpressionEvaluationResult EvaluateExpression(ExpressionDataSource dataSource)
+        {
+            var result = new ExpressionEvaluationResult();
+            if (IsEmptyExpressionCode())
+            {
+                return result;
+            }
+            ProcessIfExpressionIsPlaceholdersExpression((placeholder, expression) =>
+            {
+                placeholder.Value = expression.EvaluateExpression(dataSource).EvaluationResult;
+            }, (placeholder) =>
+            {
+                placeholder.Evaluate(dataSource);
+            });
+            result.EvaluationResult = Evaluate(dataSource);
+            result.EvaluatedWithExpression = true;
+            return result;
+        }
+
         public bool IsEmptyExpressionCode()
         {
             return string.IsNullOrWhiteSpace(this.code);

@@ -17,6 +17,11 @@ namespace zenririx.SPApps.Common.ServerExpressions
 
         public int ItemId { get; set; }
 
+        /// <summary>
+        /// The item id under the name ExpressionValuesManager reads it by.
+        /// </summary>
+        public int ListItemId { get => ItemId; set => ItemId = value; }
+
         public Guid TenantId { get; set; }
 
         public Guid SolutionId { get; set; }

@@ -62,7 +62,7 @@ namespace zenririx.SPApps.Common.ServerExpressions
             dataSource.ForEach((dataSource) => {
                 try
                 {
-                    dataSource.Expression.PrepareDataForEvaluation(context, dataSource);
+                    expressions.ForEach((e) => e.PrepareDataForEvaluation(context, dataSource));
                 }
                 catch(Exception ex)
                 {

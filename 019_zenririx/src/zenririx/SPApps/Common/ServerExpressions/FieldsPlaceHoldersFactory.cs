@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using FieldInfo = zenririx.SPApps.Common.ServerExpressions.FieldsInfo.FieldInfo;
 
 namespace zenririx.SPApps.Common.ServerExpressions
 {
@@ -34,13 +35,13 @@ namespace zenririx.SPApps.Common.ServerExpressions
         /// </summary>
         public bool CanCreatePlaceHolder(string placeholder)
         {
-            return this.fieldTypesMap.ContainsKey(this.NormalizePlaceHolder(placeholder));
+            return this.fieldTypesMap.ContainsKey(NormalizePlaceHolder(placeholder));
         }
 
         public PlaceHolderContext CreatePlaceHolder(string placeholder)
         {
             FieldInfo info;
-            string innernalName = this.NormalizePlaceHolder(placeholder);
+            string innernalName = NormalizePlaceHolder(placeholder);
             if(fieldTypesMap.ContainsKey(innernalName))
             {
                 info = fieldTypesMap[innernalName];

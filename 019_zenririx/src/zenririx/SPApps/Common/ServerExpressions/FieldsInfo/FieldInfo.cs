@@ -18,6 +18,13 @@ namespace zenririx.SPApps.Common.ServerExpressions.FieldsInfo
             AllowMultiple = false;
         }
 
+        /// <summary>
+        /// Describes a list field as FieldsInfoProvider does, from the loaded field.
+        /// </summary>
+        public FieldInfo(Microsoft.SharePoint.Client.Field field) : this(field.InternalName, field.TypeAsString, field.Title)
+        {
+        }
+
         public string Title
         {
             get

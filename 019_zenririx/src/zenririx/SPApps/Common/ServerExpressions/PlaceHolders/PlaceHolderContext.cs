@@ -21,6 +21,14 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
         {
         }
 
+        // Shared data key suffixes of the site, web and list property contexts, and the key
+        // prefixes of the action output and variable placeholders.
+        protected const string Prefix_SitePlaceholdersContextData = "_SitePlaceholdersContextData";
+        protected const string Prefix_WebPlaceholdersContextData = "_WebPlaceholdersContextData";
+        protected const string Prefix_ListPlaceholdersContextData = "ListPlaceholdersContextData_";
+        protected const string CtxVar_Actions = "[[@Actions.";
+        protected const string CtxVar_Vars = "[[@Variables.";
+
         public string Key { get; set; }
         public object Value { get; set; }
         public object Data { get; set; }
@@ -51,6 +59,21 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
                     instance.BuildPlaceHolderDefinitions(inner, contextData, allContextAttributes);
                 }
             }
+        }
+
+        /// <summary>
+        /// Adds the root definition one attribute of this context describes, with everything
+        /// below it, when the attribute is available for the current action type.
+        /// </summary>
+        public virtual void BuildPlaceHolderDefinition(List<PlaceholderDefinition> rootPlaceholders, PlaceHolderContextData contextData, Dictionary<Type, List<PlaceHolderContextDefinitionAttribute>> allContextAttributes, PlaceHolderContextDefinitionAttribute attribute)
+        {
+            if (!IsPlaceHolderAvailableforAction(attribute, contextData.CurrentActionType))
+            {
+                return;
+            }
+            var definition = GetDefinitionFromAttribute(attribute, contextData.Prefix);
+            rootPlaceholders.Add(definition);
+            BuildPlaceHolderDefinitions(definition, contextData, allContextAttributes);
         }
 
         private void AddPlaceHoldersFromProperties(PlaceholderDefinition definition, PlaceHolderContextData contextData)

@@ -1,3 +1,4 @@
+using CalculatedExpression = zenririx.Common.ServiceData.Calculations.CalculatedExpression;
 namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholders
 {
     using System;

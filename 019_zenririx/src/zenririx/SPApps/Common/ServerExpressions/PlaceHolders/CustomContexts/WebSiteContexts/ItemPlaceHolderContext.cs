@@ -1,4 +1,5 @@
 using zenririx.Common.ServiceData.Calculations;
+using CalculatedExpression = zenririx.Common.ServiceData.Calculations.CalculatedExpression;
 using Microsoft.SharePoint.Client;
 
 namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.WebSiteContexts

@@ -9,5 +9,28 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
     /// </summary>
     public abstract class FunctionsDateTimeContext : FunctionV2PlaceHolderContext
     {
+        /// <summary>
+        /// The first argument as a date and time: a date is taken as it is, text is parsed
+        /// (invariant culture, e.g. "2024-05-01T10:00:00Z"); nothing, empty text or text that is
+        /// no date gives null.
+        /// </summary>
+        protected System.DateTime? GetDateTimeObject(object[] evaluatedArguments)
+        {
+            object argument = evaluatedArguments != null && evaluatedArguments.Length > 0 ? evaluatedArguments[0] : null;
+            if (argument is System.DateTime)
+            {
+                return (System.DateTime)argument;
+            }
+            if (argument is System.DateTimeOffset)
+            {
+                return ((System.DateTimeOffset)argument).UtcDateTime;
+            }
+            System.DateTime parsed;
+            if (argument is string && System.DateTime.TryParse((string)argument, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal, out parsed))
+            {
+                return parsed;
+            }
+            return null;
+        }
     }
 }

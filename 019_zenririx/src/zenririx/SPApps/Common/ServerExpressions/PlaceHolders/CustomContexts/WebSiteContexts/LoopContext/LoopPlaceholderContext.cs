@@ -1,4 +1,5 @@
 using Microsoft.SharePoint.Client;
+using zenririx.Common.ServiceData.Calculations.CalculatedExpression;
 using zenririx.SPApps.Common.ServerActions;
 using zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DataProviders;
 using zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator;

@@ -1,0 +1,118 @@
+using System;
+using System.ComponentModel;
+using System.Configuration;
+using System.Timers;
+using System.ServiceProcess;
+
+using log4net;
+
+using zenririx.Common.Queue.Managers.MSMQ;
+using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
+using zenririx.SPNotifications.WebJob;
+
+namespace zenririx.SPNotifications.WebJob.SP2019
+{
+    public class NotificationsWebJobService : ServiceBase
+    {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(NotificationsWebJobService));
+        private readonly object _runLock = new object();
+        private readonly TimeSpan _receiveTimeout = TimeSpan.FromSeconds(1);
+        private MsmqQueueManager _queueManager;
+        private Timer _timer;
+        private IContainer components;
+
+        public NotificationsWebJobService()
+        {
+            InitializeComponent();
+            this.CanShutdown = true;
+        }
+
+        protected override void OnStart(string[] args)
+        {
+            // The queue QueueMessageSender() sends to: the API's configuration and webhook messages and
+            // the retries of Functions itself.
+            var queueName = ConfigurationManager.AppSettings["QueueName"] ?? ConfigurationManager.AppSettings["SPNotifications.WebHookQueue"];
+            _queueManager = new MsmqQueueManager(queueName);
+            Log.Info($"Receiving from queue {queueName}");
+
+            _timer = new Timer(1000);
+            // One-shot timer, re-armed after each run, so runs never overlap.
+            _timer.AutoReset = false;
+            _timer.Elapsed += delegate (object sender, ElapsedEventArgs e)
+            {
+                RunJob();
+            };
+            _timer.Start();
+        }
+
+        protected override void OnStop()
+        {
+            var timer = _timer;
+            // Nulling the timer ends the receive loop and keeps RunJob from re-arming it.
+            _timer = null;
+            timer?.Stop();
+            // Waits for the message in hand to be processed.
+            lock (_runLock)
+            {
+                timer?.Dispose();
+            }
+            Log.Info("Stopped zenririx Notifications Job");
+        }
+
+        protected override void OnShutdown()
+        {
+            OnStop();
+        }
+
+        private void RunJob()
+        {
+            lock (_runLock)
+            {
+                try
+                {
+                    while (_timer != null)
+                    {
+                        var item = _queueManager.Receive(_receiveTimeout);
+                        if (item == null)
+                        {
+                            break;
+                        }
+
+                        Log.Info($"Message {item.Id} received");
+                        // Functions logs a failed message and puts it back on the queue itself.
+                        Functions.ProcessQueueMessage(item.Body).GetAwaiter().GetResult();
+                    }
+                }
+                catch (Exception e)
+                {
+                    Log.Error("Receiving from the queue failed", e);
+                    TelemetryLogger.TrackException(e);
+                }
+                finally
+                {
+                    var timer = _timer;
+                    if (timer != null)
+                    {
+                        timer.Interval = 500;
+                        timer.Start();
+                    }
+                }
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            components = new Container();
+            this.ServiceName = "NotificationsWebJob";
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+using zenririx.SPApps.Common.ServerActions.Actions;
+using zenririx.Common.ServiceData.Diagnostics;
+using zenririx.SPApps.Common.ServerActions.Actions.AddListItem;
+using zenririx.SPApps.Common.ServerActions.Actions.Condition;
+using zenririx.SPApps.Common.ServerActions.Actions.LoopForeach;
+using zenririx.SPApps.Common.ServerActions.Actions.Permissions.BreakItemPermissions;
+using zenririx.SPApps.Common.ServerActions.Actions.DeleteListItem;
+using zenririx.SPApps.Common.ServerActions.Actions.TerminateFlow;
+using zenririx.SPApps.Common.ServerActions.Actions.UpdateListItem;
+
+namespace zenririx.Tests.Actions
+{
+    /// <summary>
+    /// Flows run by the project's ActionsExecutor on an item of the Tasks list in the SharePoint
+    /// stand-in (TestSite.Tasks: items 1 'A' Open, 2 'B' Closed, 3 folder 'Sub', 4 'C', 5 'D').
+    /// </summary>
+    public class ActionsEngineTests
+    {
+        static DeleteListItemActionData Delete(string site, string title, string id) => FlowRun.Data<DeleteListItemActionData>(
+            "{'ActionType':'DELETE_LIST_ITEM','type':'Action','Title':'" + title + "','ListUrl':'" + FlowRun.TasksUrl(site) +
+            "','ListUrlType':'CURRENTSITE','ListItemId':'" + id + "','MoveToRecycleBin':false}");
+
+        static AddListItemActionData Add(string site, string title) => FlowRun.Data<AddListItemActionData>(
+            "{'ActionType':'ADD_LIST_ITEM','type':'Action','Title':'Add','ListUrl':'" + FlowRun.TasksUrl(site) +
+            "','ListUrlType':'CURRENTSITE','Folder':'Sub','ContentTypeId':'0x01','FieldsData':{'Title':'" + title + "','Status':'Closed'}}");
+
+        [Fact]
+        public void AddListItemCreatesTheItemWithTheEvaluatedValuesInItsFolder()
+        {
+            var site = FlowRun.NewSite();
+            var run = FlowRun.Run(site, 1, Add(site, "Copy of {{Title}}"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal("Copy of A", run.Items()[6]);
+        }
+
+        [Fact]
+        public void UpdateListItemWritesTheEvaluatedValuesToTheItemsNamedByItsIdExpression()
+        {
+            var site = FlowRun.NewSite();
+            var update = FlowRun.Data<UpdateListItemActionData>("{'ActionType':'UPDATE_LIST_ITEM','type':'Action','Title':'Rename','ListUrl':'" +
+                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ContentTypeId':'0x01','ListItemId':'4;5','UpdateBehavior':2," +
+                "'FieldsData':{'Title':'After {{Title}}'}}");
+            var run = FlowRun.Run(site, 1, update);
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { "A", "After A", "After A" }, new[] { run.Items()[1], run.Items()[4], run.Items()[5] });
+        }
+
+        [Fact]
+        public void BreakItemPermissionsGivesTheItemsTheirOwnPermissions()
+        {
+            var site = FlowRun.NewSite();
+            var breakPermissions = FlowRun.Data<BreakItemPermissionsActionData>("{'ActionType':'BREAK_ITEM_PERMISSIONS','type':'Action','Title':'Own','ListUrl':'" +
+                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ListItemId':'{{ID}}','ClearSubscopes':'true','CopyRoleAssignments':'false'}");
+            var run = FlowRun.Run(site, 2, breakPermissions);
+            Assert.True(run.Succeeded, run.ToString());
+            using (var ctx = new Microsoft.SharePoint.Client.ClientContext(site))
+            {
+                var items = new[] { 1, 2 }.Select(id => ctx.Web.Lists.GetByTitle("Tasks").GetItemById(id)).ToArray();
+                foreach (var item in items) ctx.Load(item, i => i.HasUniqueRoleAssignments);
+                ctx.ExecuteQuery();
+                Assert.Equal(new[] { false, true }, items.Select(i => i.HasUniqueRoleAssignments));
+            }
+        }
+
+        [Fact]
+        public void LoopForeachRunsItsActionsOncePerElement()
+        {
+            var site = FlowRun.NewSite();
+            var loop = FlowRun.Data<LoopForeachActionData>("{'ActionType':'LOOP_FOREACH','type':'Action','Title':'Twice','IteratingArray':'={ return [1, 2]; }'}");
+            loop.Actions = new List<BaseActionData> { Add(site, "Copy of {{Title}}") };
+            var run = FlowRun.Run(site, 1, loop);
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { "Copy of A", "Copy of A" }, new[] { run.Items()[6], run.Items()[7] });
+        }
+
+        [Fact]
+        public void DeleteListItemRemovesTheItemNamedByItsIdExpression()
+        {
+            var site = FlowRun.NewSite();
+            var run = FlowRun.Run(site, 1, Delete(site, "Delete B", "2"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { 1, 3, 4, 5 }, run.Items().Keys);
+        }
+
+        [Theory]
+        [InlineData(1, 2)] // item 1 is Open: the yes branch deletes item 2
+        [InlineData(2, 4)] // item 2 is Closed: the no branch deletes item 4
+        public void ConditionRunsTheBranchItsExpressionSelects(int itemId, int deleted)
+        {
+            var site = FlowRun.NewSite();
+            var condition = FlowRun.Data<ConditionActionData>("{'ActionType':'CONDITION','type':'Action','Title':'Is open','Condition':'={{Status}} == \\'Open\\''}");
+            condition.IfYes.Add(Delete(site, "Delete 2", "2"));
+            condition.IfNo.Add(Delete(site, "Delete 4", "4"));
+            var run = FlowRun.Run(site, itemId, condition);
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.DoesNotContain(deleted, run.Items().Keys);
+            Assert.Equal(4, run.Items().Count);
+        }
+
+        [Fact]
+        public void TerminateFlowStopsTheStepsAfterIt()
+        {
+            var site = FlowRun.NewSite();
+            var terminate = FlowRun.Data<TerminateFlowActionData>("{'ActionType':'TERMINATE_FLOW','type':'Action','Title':'Stop','Status':'Warning','Message':'done early'}");
+            var run = FlowRun.Run(site, 1, Delete(site, "Delete 2", "2"), terminate, Delete(site, "Delete 4", "4"));
+            Assert.Equal(new[] { 1, 3, 4, 5 }, run.Items().Keys);
+            Assert.Equal(LogType.EXECUTION_WARNING, run.StatusOf("Stop"));
+        }
+
+        [Fact]
+        public void AFailingStepFailsTheItemAndTheStepsAfterItDoNotRun()
+        {
+            var site = FlowRun.NewSite();
+            var run = FlowRun.Run(site, 1, Delete(site, "Delete bad", "x"), Delete(site, "Delete 4", "4"));
+            Assert.False(run.Succeeded);
+            Assert.Equal(LogType.EXECUTION_ERROR, run.StatusOf("Delete bad"));
+            Assert.Contains(4, run.Items().Keys);
+        }
+    }
+}

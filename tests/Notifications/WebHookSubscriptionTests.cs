@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Microsoft.SharePoint.Client;
+using Microsoft.SharePoint.Client.StandIn;
+using Xunit;
+using zenririx.SPNotifications.Common.Managers;
+using zenririx.SPNotifications.Common.Subscriptions;
+using zenririx.SPNotifications.DataAccess.Entities;
+using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredActions;
+using zenririx.Tests.CSOM;
+
+namespace zenririx.Tests.Notifications
+{
+    /// <summary>
+    /// The SharePoint stand-in's HTTP server on 127.0.0.1:8089 over the tests' store (started when
+    /// nothing listens there yet), and the notifications handler on 127.0.0.1:8391/hook/ (the
+    /// NotificationWebHookHandlerUrl of tests/App.config), which echoes SharePoint's validation token.
+    /// </summary>
+    public sealed class WebHookServers : IDisposable
+    {
+        private readonly Process server;
+        private readonly HttpListener handler = new HttpListener();
+        public readonly ConcurrentQueue<string> ValidationTokens = new ConcurrentQueue<string>();
+
+        public WebHookServers()
+        {
+            if (!Listening(8089))
+            {
+                var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/SharePoint/Server/bin/Debug/net48/SharePointServer.exe"));
+                server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port 8089 --store \"{SiteStore.Folder}\"") { UseShellExecute = false });
+                for (int i = 0; i < 100 && !Listening(8089); i++) Thread.Sleep(100);
+            }
+            handler.Prefixes.Add("http://127.0.0.1:8391/hook/");
+            handler.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private void Serve()
+        {
+            while (handler.IsListening)
+            {
+                try
+                {
+                    var ctx = handler.GetContext();
+                    var token = ctx.Request.QueryString["validationtoken"] ?? string.Empty;
+                    if (token.Length > 0) ValidationTokens.Enqueue(token);
+                    var body = System.Text.Encoding.UTF8.GetBytes(token);
+                    ctx.Response.ContentType = "text/plain";
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                }
+                catch (Exception) when (!handler.IsListening) { }
+                catch (HttpListenerException) { }
+            }
+        }
+
+        private static bool Listening(int port)
+        {
+            try { using (var c = new TcpClient()) { c.Connect("127.0.0.1", port); return true; } }
+            catch (SocketException) { return false; }
+        }
+
+        public void Dispose()
+        {
+            handler.Stop();
+            if (server != null && !server.HasExited) server.Kill();
+        }
+    }
+
+    /// <summary>
+    /// 007's WebHooksSubscriber, as the jobs subscribe a configuration's list: the first run creates
+    /// a list webhook (SharePoint validates the handler first) and records its id in the change log;
+    /// a later run renews that same subscription instead of adding another.
+    /// </summary>
+    public class WebHookSubscriptionTests : IClassFixture<WebHookServers>
+    {
+        private readonly WebHookServers servers;
+
+        public WebHookSubscriptionTests(WebHookServers servers) { this.servers = servers; }
+
+        [Fact]
+        public void FirstRunCreatesAValidatedWebhookAndTheNextRunRenewsIt()
+        {
+            var url = TestSite.Create(TestSite.Tasks);
+            using (var ctx = new ClientContext(url))
+            {
+                var list = ctx.Web.Lists.GetByTitle("Tasks");
+                ctx.Load(list, l => l.Id);
+                ctx.ExecuteQuery();
+                var config = new TriggeredAction { WebUrl = url, TenantId = Guid.NewGuid() };
+                var changeLog = new ChangeLog();
+
+                Assert.True(new WebHooksSubscriber(config, list.Id).Subscribe(changeLog, "state-1"));
+                Assert.False(string.IsNullOrEmpty(changeLog.WebHookId));
+                Assert.NotEmpty(servers.ValidationTokens);
+                var first = new WebHookManager(ctx).GetListWebHooksAsync(list.Id.ToString()).Result.Value.Single();
+                Assert.Equal(new[] { changeLog.WebHookId, "http://127.0.0.1:8391/hook/", "state-1" }, new[] { first.Id, first.NotificationUrl, first.ClientState });
+
+                var firstId = changeLog.WebHookId;
+                Assert.True(new WebHooksSubscriber(config, list.Id).Subscribe(changeLog, "state-2"));
+                var renewed = new WebHookManager(ctx).GetListWebHooksAsync(list.Id.ToString()).Result.Value.Single();
+                Assert.Equal(new[] { firstId, firstId, "state-2" }, new[] { changeLog.WebHookId, renewed.Id, renewed.ClientState });
+                Assert.True(renewed.ExpirationDateTime > DateTime.UtcNow.AddMonths(2));
+            }
+        }
+    }
+}
