@@ -57,6 +57,12 @@ namespace zenririx.SPNotifications.WebJob.SP2019
                 timer?.Dispose();
             }
             Log.Info("Stopped zenririx Notifications Job");
+            // On Mono the queue's (RabbitMQ) connection threads would keep the process running once mono-service,
+            // right after OnStop, has removed its lock file: the process is ended shortly after.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                new System.Threading.Thread(() => { System.Threading.Thread.Sleep(2000); Environment.Exit(0); }) { IsBackground = true }.Start();
+            }
         }
 
         protected override void OnShutdown()

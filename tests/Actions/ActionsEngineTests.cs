@@ -6,8 +6,10 @@ using zenririx.Common.ServiceData.Diagnostics;
 using zenririx.SPApps.Common.ServerActions.Actions.AddListItem;
 using zenririx.SPApps.Common.ServerActions.Actions.Condition;
 using zenririx.SPApps.Common.ServerActions.Actions.LoopForeach;
+using zenririx.SPApps.Common.ServerActions.Actions.Permissions.AddItemPermissions;
 using zenririx.SPApps.Common.ServerActions.Actions.Permissions.BreakItemPermissions;
 using zenririx.SPApps.Common.ServerActions.Actions.DeleteListItem;
+using zenririx.SPApps.Common.ServerActions.Actions.SendMail;
 using zenririx.SPApps.Common.ServerActions.Actions.TerminateFlow;
 using zenririx.SPApps.Common.ServerActions.Actions.UpdateListItem;
 
@@ -53,8 +55,8 @@ namespace zenririx.Tests.Actions
         {
             var site = FlowRun.NewSite();
             var breakPermissions = FlowRun.Data<BreakItemPermissionsActionData>("{'ActionType':'BREAK_ITEM_PERMISSIONS','type':'Action','Title':'Own','ListUrl':'" +
-                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ListItemId':'{{ID}}','ClearSubscopes':'true','CopyRoleAssignments':'false'}");
-            var run = FlowRun.Run(site, 2, breakPermissions);
+                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ListItemId':'2','ClearSubscopes':'true','CopyRoleAssignments':'false'}");
+            var run = FlowRun.Run(site, 1, breakPermissions);
             Assert.True(run.Succeeded, run.ToString());
             using (var ctx = new Microsoft.SharePoint.Client.ClientContext(site))
             {
@@ -63,6 +65,39 @@ namespace zenririx.Tests.Actions
                 ctx.ExecuteQuery();
                 Assert.Equal(new[] { false, true }, items.Select(i => i.HasUniqueRoleAssignments));
             }
+        }
+
+        [Fact]
+        public void AddItemPermissionsGivesTheUserNamedByEmailTheLevelOnTheItem()
+        {
+            var site = FlowRun.NewSite();
+            var grant = FlowRun.Data<AddItemPermissionsActionData>("{'ActionType':'ADD_ITEM_PERMISSIONS','type':'Action','Title':'Grant','ListUrl':'" +
+                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ListItemId':'2','PermissionLevel':'Read','UserOrGroup':'anna@contoso.com'}");
+            var run = FlowRun.Run(site, 1, grant);
+            Assert.True(run.Succeeded, run.ToString());
+            using (var ctx = new Microsoft.SharePoint.Client.ClientContext(site))
+            {
+                var item = ctx.Web.Lists.GetByTitle("Tasks").GetItemById(2);
+                ctx.Load(item, i => i.HasUniqueRoleAssignments);
+                ctx.Load(item.RoleAssignments);
+                ctx.ExecuteQuery();
+                var anna = item.RoleAssignments.ToList().Single(a => a.PrincipalId == 7);
+                Assert.True(item.HasUniqueRoleAssignments);
+                Assert.Equal(new[] { "Read" }, anna.RoleDefinitionBindings.ToList().Select(d => d.Name));
+            }
+        }
+
+        [Fact]
+        public void SendMailSendsTheEvaluatedMessageThroughTheSite()
+        {
+            var site = FlowRun.NewSite();
+            var mail = FlowRun.Data<SendMailActionData>("{'ActionType':'SEND_MAIL','type':'Action','Title':'Tell','From':'flows@contoso.com'," +
+                "'To':'anna@contoso.com;bob@contoso.com','CC':'','BCC':'','Subject':'Task {{Title}} is {{Status}}','Body':'Hello {{Title}}','SendAsText':true}");
+            var run = FlowRun.Run(site, 1, mail);
+            Assert.True(run.Succeeded, run.ToString());
+            var sent = Microsoft.SharePoint.Client.StandIn.SiteStore.Open(site).SentMails.Single();
+            Assert.Equal("Task A is Open", (string)sent["Subject"]);
+            Assert.Equal(new[] { "anna@contoso.com", "bob@contoso.com" }, sent["To"].ToObject<string[]>());
         }
 
         [Fact]
@@ -118,6 +153,20 @@ namespace zenririx.Tests.Actions
             Assert.False(run.Succeeded);
             Assert.Equal(LogType.EXECUTION_ERROR, run.StatusOf("Delete bad"));
             Assert.Contains(4, run.Items().Keys);
+        }
+
+        [Fact]
+        public void AScopeCatchesAFailingStepAndRunsItsFailureBranch()
+        {
+            var site = FlowRun.NewSite();
+            var scope = FlowRun.Data<ScopeActionData>("{'ActionType':'SCOPE','type':'Action','Title':'Try'}");
+            scope.Actions.Add(Delete(site, "Delete bad", "x"));
+            scope.HasFailed.Add(Delete(site, "Delete 4", "4"));
+            scope.IsSuccessful.Add(Delete(site, "Delete 5", "5"));
+            var run = FlowRun.Run(site, 1, scope, Delete(site, "Delete 2", "2"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(LogType.EXECUTION_WARNING, run.StatusOf("Try - "));
+            Assert.Equal(new[] { 1, 3, 5 }, run.Items().Keys);
         }
     }
 }

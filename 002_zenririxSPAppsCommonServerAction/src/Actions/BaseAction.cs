@@ -329,7 +329,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions
         /// </summary>
         protected async Task<UsersAndGroups> ParseUsersOrGroupsAsync(
             object expressionResult,
-            bool supportSharePointGroups,
+            bool supportSharePointGroups = true,
             SiteGroupsProvider providerForGroups = null,
             SiteUsersProvider providerForUsers = null)
         {

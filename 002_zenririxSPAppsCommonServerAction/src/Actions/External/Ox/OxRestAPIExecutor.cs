@@ -17,6 +17,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.External.Ox
     /// </summary>
     public class OxRestAPIExecutor
     {
+        /// <summary>
+        /// Base URL of the Ox REST API: the appSetting "Ox:ApiBaseUrl" (e.g. http://127.0.0.1:8095/api/).
+        /// </summary>
+        private static string OxApiBaseUrl => System.Configuration.ConfigurationManager.AppSettings["Ox:ApiBaseUrl"];
+
         private readonly string _apiKey;
 
         public OxRestAPIExecutor(string apiKey)
@@ -46,7 +51,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.External.Ox
 
                 using (var request = new HttpRequestMessage())
                 {
-                    request.RequestUri = new Uri(UrlUtility.CombineUrl("https://files.api.oxmedia.de/api/", $"Customer/{customerId}/Project/{sourceProjectId}/Duplicate"));
+                    request.RequestUri = new Uri(UrlUtility.CombineUrl(OxApiBaseUrl, $"Customer/{customerId}/Project/{sourceProjectId}/Duplicate"));
                     request.Method = HttpMethod.Post;
 
                     request.Headers.Add("ApiKey", _apiKey);
@@ -75,7 +80,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.External.Ox
 
                 using (var request = new HttpRequestMessage())
                 {
-                    request.RequestUri = new Uri(UrlUtility.CombineUrl("https://files.api.oxmedia.de/api/", $"Customer/{customerId}/Project/{projectId}"));
+                    request.RequestUri = new Uri(UrlUtility.CombineUrl(OxApiBaseUrl, $"Customer/{customerId}/Project/{projectId}"));
                     // The update is sent with POST to the project URL, not PUT or PATCH.
                     request.Method = HttpMethod.Post;
 
@@ -98,7 +103,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.External.Ox
             {
                 using (var request = new HttpRequestMessage())
                 {
-                    request.RequestUri = new Uri(UrlUtility.CombineUrl("https://files.api.oxmedia.de/api/", $"Customer/{customerId}/Project/{projectId}"));
+                    request.RequestUri = new Uri(UrlUtility.CombineUrl(OxApiBaseUrl, $"Customer/{customerId}/Project/{projectId}"));
                     request.Method = HttpMethod.Get;
 
                     request.Headers.Add("ApiKey", _apiKey);
