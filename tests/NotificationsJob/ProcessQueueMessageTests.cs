@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using Xunit;
 using zenririx.Common.Queue.Factories;
 using zenririx.Common.ServiceData.TriggeringActions.TriggeredActions;
+using zenririx.SPNotifications.Common;
 using zenririx.SPNotifications.Common.Providers;
 using zenririx.SPNotifications.DataAccess;
 using zenririx.SPNotifications.DataAccess.Entities;
@@ -18,8 +19,7 @@ using zenririx.SPNotifications.DataAccess.Entities.MetadataInheritance;
 using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredActions;
 using zenririx.SPNotifications.WebJob;
 using zenririx.SPNotifications.WebJob.QueueMessages;
-using zenririx.SPNotifications.WebJob.QueueMessages.QueueMessageHandlers;
-using zenririx.SPNotifications.WebJob.QueueMessages.QueueMessageHandlers.Calculations;
+using zenririx.SPNotifications.WebJob.QueueMessages.Providers;
 using zenririx.SPNotifications.WebJob.QueueMessages.QueueMessageHandlers.WebHooks;
 using Action = zenririx.SPNotifications.DataAccess.Entities.Action;
 
@@ -58,13 +58,6 @@ namespace zenririx.Tests.NotificationsJob
         // The body MsmqQueueManager.AddToQueue puts on the queue.
         private static string Body(NotificationsQueueMessage message) => JsonConvert.SerializeObject(message, QueueSerializerSettingsFactory.Create());
 
-        // As GenericMessageProvider builds it: a new handler with the action type, and the configuration's id.
-        private static NotificationsQueueMessage Message(NotificationMessageHandler handler, ActionType type, string key, int id)
-        {
-            handler.Type = type;
-            return new NotificationsQueueMessage { MessageHandler = handler, MessageData = { [key] = id } };
-        }
-
         private List<Action> ActionsOfTenant()
         {
             using (var context = new NotificationsContext())
@@ -88,12 +81,13 @@ namespace zenririx.Tests.NotificationsJob
             var metadata = NewMetadata();
             var expression = NewExpression();
             var triggered = NewTriggeredAction();
+            // As the API's configuration managers and 004's DisableConfigurationActionRegistrator ask the providers.
             var messages = new[]
             {
-                Message(new AggreagtionMessageHandler(), ActionType.InitAggregation, "AggregationId", aggregation.Id),
-                Message(new MetadataMessageHandler(), ActionType.DeleteMetadata, "MetadataId", metadata.Id),
-                Message(new CalculatedExpressionMessageHandler(), ActionType.InitCalculatedExpression, "ExpressionId", expression.Id),
-                Message(new TriggeredActionsMessageHandler(), ActionType.DisableTriggeredAction, "TriggeredActionId", triggered.Id),
+                new AggregationMessageProvider(aggregation).GetInitMessage(),
+                new MetadataMessageProvider(metadata).GetDeleteMessage(DeleteMethodType.Delete),
+                new CalculatedExpressionsMessageProvider(expression).GetDeleteMessage(DeleteMethodType.DeleteAndUninstall),
+                new MessageProvidersFactory<IInitCalculationInfo>().GetProvider(triggered).GetDeleteMessage(DeleteMethodType.Disable),
             };
             foreach (var message in messages)
             {
@@ -103,7 +97,7 @@ namespace zenririx.Tests.NotificationsJob
             }
 
             var actions = ActionsOfTenant();
-            Assert.Equal(new[] { ActionType.InitAggregation, ActionType.DeleteMetadata, ActionType.InitCalculatedExpression, ActionType.DisableTriggeredAction },
+            Assert.Equal(new[] { ActionType.InitAggregation, ActionType.DeleteMetadata, ActionType.SoftDeleteCalculatedExpression, ActionType.DisableTriggeredAction },
                 actions.Select(a => a.ActionType).ToArray());
             Assert.All(actions, a => Assert.Equal(ActionStatus.NotStarted, a.Status));
             Assert.Equal($"{aggregation.Id}#{ActionType.InitAggregation}", actions[0].Hash);
@@ -168,7 +162,7 @@ namespace zenririx.Tests.NotificationsJob
                 context.SaveChanges();
             }
 
-            var log = Traced(() => Functions.ProcessQueueMessage(Body(Message(new AggreagtionMessageHandler(), ActionType.RecalculateAggregation, "AggregationId", aggregation.Id))));
+            var log = Traced(() => Functions.ProcessQueueMessage(Body(new AggregationMessageProvider(aggregation).GetInitMessage())));
 
             Assert.Contains($"ActionsLimitPerConfigurationExceeded | TimePeriodInMinutes=30", log);
             Assert.Contains("AggregationId=" + aggregation.Id, log);
@@ -180,7 +174,7 @@ namespace zenririx.Tests.NotificationsJob
         public void EmptyMessagesAndMessagesThatFailedTenTimesAreLoggedAndDropped()
         {
             var aggregation = NewAggregation();
-            var failed = Message(new AggreagtionMessageHandler(), ActionType.InitAggregation, "AggregationId", aggregation.Id);
+            var failed = new AggregationMessageProvider(aggregation).GetInitMessage();
             failed.ErrorsCount = 10;
 
             var log = Traced(async () =>

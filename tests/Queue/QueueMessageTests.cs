@@ -79,7 +79,7 @@ namespace zenririx.Tests.Queue
             var received = ReceiveAsReceiversDo(manager);
             await received.MessageHandler.ExecuteAsync(received.MessageData);
 
-            Assert.Equal(new[] { "DeleteMetadata:1", "InitMetadata:2" }, RecordingHandler.Executed);
+            Assert.Equal(new[] { ActionType.DeleteMetadata + ":1", ActionType.InitMetadata + ":2" }, RecordingHandler.Executed);
         }
     }
 }

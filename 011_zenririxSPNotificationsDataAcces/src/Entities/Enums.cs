@@ -46,7 +46,26 @@ namespace zenririx.SPNotifications.DataAccess.Entities
         Expression = RecalculateCalculatedExpression,
         RecalculateCalculatedExpressionDefinitionHandling = RecalculateCalculatedExpression,
         WebHookActionTriggeredAction = RunTriggeredAction,
-        RunTriggeredActionsDefinitionHandling = RunTriggeredAction
+        RunTriggeredActionsDefinitionHandling = RunTriggeredAction,
+
+        // 008's message providers: the init and the three delete kinds (DeleteMethodType's order) of each
+        // configuration, as 004's ActionFactory runs them.
+        CreateAggregation = InitAggregation,
+        RollbackAggregation = DeleteAggregation,
+        DeleteAggregationWithAcquiredLock = SoftDeleteAggregation,
+        DeleteAggregationWithoutLock = DisableAggregation,
+        InvokeMetadataDeployment = InitMetadata,
+        UserDeleteMetadata = DeleteMetadata,
+        UserDeleteMetadataAndUninstall = SoftDeleteMetadata,
+        DeleteMetaditaAndUninstallByForce = DisableMetadata,
+        InvokeCalculatedExpressionDeployment = InitCalculatedExpression,
+        UserDeleteExpressions = DeleteCalculatedExpression,
+        UserDeleteExpressionsAndUninstall = SoftDeleteCalculatedExpression,
+        DeleteExpressionsAndUninstallByForce = DisableCalculatedExpression,
+        StartRunTriggeredAction = InitTriggeredAction,
+        RollbackTriggeredAction = DeleteTriggeredAction,
+        DeleteTriggeredActionWithAcquiredLock = SoftDeleteTriggeredAction,
+        DeleteTriggeredActionWithoutLock = DisableTriggeredAction
     }
 
     /// <summary>

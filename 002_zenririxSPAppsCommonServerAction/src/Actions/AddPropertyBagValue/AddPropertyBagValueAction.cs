@@ -43,10 +43,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.AddPropertyBagValue
 
 			_model = new PropertyBagValueModel
 			{
-				PropertyBagKey = results[nameof(ActionData.PropertyBagKey)].EvaluationResult?.ToString(),
-				PropertyBagValueToAdd = results[nameof(ActionData.PropertyBagValueToAdd)].EvaluationResult?.ToString(),
-				Path = results[nameof(ActionData.Path)].EvaluationResult?.ToString(),
-				Indexed = this.GetBooleanFromExpression(results[nameof(ActionData.Indexed)].EvaluationResult?.ToString())
+				PropertyBagKey = results[nameof(ActionData.PropertyKey)].EvaluationResult?.ToString(),
+				PropertyBagValueToAdd = results[nameof(ActionData.PropertyValue)].EvaluationResult?.ToString(),
+				Path = results[nameof(ActionData.SiteUrl)].EvaluationResult?.ToString(),
+				Indexed = this.GetBooleanFromExpression(results[nameof(ActionData.IndexValue)].EvaluationResult?.ToString())
 			};
 
 			if (!IsPropertySet(_model.PropertyBagKey))

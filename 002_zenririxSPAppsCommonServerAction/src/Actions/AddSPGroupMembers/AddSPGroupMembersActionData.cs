@@ -19,6 +19,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.AddSPGroupMembers
         
         private string _siteUrlType;
 
+        // The keys under which the action reads its evaluated settings: their JSON names.
+        public const string GROUP_PARAMETER_KEY = "Group";
+        public const string MEMBERS_PARAMETER_KEY = "Members";
+        public const string SITE_URL_PARAMETER_KEY = "SiteUrl";
+
         [JsonProperty("Group")]
         public string Group { 
             get => _group;

@@ -19,6 +19,13 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.UnarchiveItem
         private MainActionData _mainActionData;
         private readonly string[] AcceptedExtensions = { ".zip" };
 
+        // The keys under which the action reads its evaluated settings: their JSON names.
+        private const string ITEM_ID_ARGS = "ListItemId";
+        private const string LIBRARY_TITLE_ARGS = "ListUrl";
+        private const string LIBRARY_RELATIVE_URL_ARGS = "TargetListUrl";
+        private const string OverrideSubPath = "TargetFolder";
+        private const string ShouldOverride = "ShouldOverride";
+
         public UnarchiveItemAction(UnarchiveItemActionData actionData, ExecuteActionsRunnerData runnerData) : base(actionData, runnerData)
         {
             ActionData = actionData;
