@@ -26,23 +26,6 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
             get { return Value; }
         }
 
-        private string type;
-
-        /// <summary>
-        /// Kind of the filtered field given with the filter (e.g. "TermIdSingle", "TermIdMulti"); empty when not given.
-        /// </summary>
-        [XmlAttribute]
-        public string Type
-        {
-            get { return type ?? string.Empty; }
-            set { type = value; }
-        }
-
-        public bool ShouldSerializeType()
-        {
-            return !string.IsNullOrEmpty(type);
-        }
-
         #endregion
 
         #region Public Instance Methods

@@ -12,6 +12,23 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
     /// </summary>
     public abstract class FilterElement
     {
+        private string type;
+
+        /// <summary>
+        /// Kind of the filtered field given with the filter (e.g. "TermIdSingle", "TermIdMulti"); empty when not given.
+        /// </summary>
+        [XmlAttribute]
+        public string Type
+        {
+            get { return type ?? string.Empty; }
+            set { type = value; }
+        }
+
+        public bool ShouldSerializeType()
+        {
+            return !string.IsNullOrEmpty(type);
+        }
+
         #region Public Instance Methods
 
         public abstract Expression<Func<LocalListItem, bool>> VerifyFilter();

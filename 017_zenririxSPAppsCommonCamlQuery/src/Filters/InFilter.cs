@@ -59,23 +59,6 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
             get { return Values; }
         }
 
-        private string type;
-
-        /// <summary>
-        /// Kind of the filtered field given with the filter (e.g. "TermIdSingle", "TermIdMulti"); empty when not given.
-        /// </summary>
-        [XmlAttribute]
-        public string Type
-        {
-            get { return type ?? string.Empty; }
-            set { type = value; }
-        }
-
-        public bool ShouldSerializeType()
-        {
-            return !string.IsNullOrEmpty(type);
-        }
-
         [XmlElement("Values")]
         public ValuesElement ValuesElement
         {
