@@ -3,7 +3,7 @@ namespace zenririx.SPApps.Common.ServerActions
     /// <summary>
     /// Field type names and value parts the list item actions compare against.
     /// </summary>
-    public static class Constants
+    public static partial class Constants
     {
         /// <summary>TypeAsString of a date and time field.</summary>
         public const string DATETIME_TYPE = "DateTime";

@@ -8,7 +8,7 @@ namespace zenririx.SPApps.Common.ServerActions
     /// Holds everything one action run needs. The constructor sets nothing, so the Guids stay
     /// Guid.Empty and the references stay null until assigned.
     /// </summary>
-    public class ExecutionContext
+    public partial class ExecutionContext
     {
         private Guid tenantId;
         private string webUrl;

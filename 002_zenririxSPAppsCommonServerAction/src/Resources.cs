@@ -4,7 +4,7 @@ namespace zenririx.SPApps.Common.ServerActions
     /// Texts of the actions' error messages. A message tagged RSTag_MessageFullyVisibleForEndUsersAsIs
     /// reaches the flow's history as it is.
     /// </summary>
-    public static class Resources
+    public static partial class Resources
     {
         public const string RSTag_MessageFullyVisibleForEndUsersAsIs = "[EndUserVisible]";
 

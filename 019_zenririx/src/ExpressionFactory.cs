@@ -15,7 +15,7 @@ sealed class ExpressionFactory
 			return new ConcatExpression(expression);
 		}
 
-		if (expression.StartsWith(ConstsCommon.JavaScriptExpressionStart) && expression.EndsWith(ConstsCommon.JavaScriptExpressionEnd))
+		if (expression.StartsWith(ConstsCommon.JavaScriptExpressionStart) && !expression.StartsWith(ConstsStringExpression.Prefix) && expression.EndsWith(ConstsCommon.JavaScriptExpressionEnd))
 		{
 			return new IncludeExpression(expression);
 		}

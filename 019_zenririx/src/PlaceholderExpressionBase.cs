@@ -14,7 +14,7 @@ abstract class PlaceholderExpressionBase : ExpressionBase
 {
 	private IPropertyBag _javascriptEngine;
 	private Dictionary<string, string> _normalizedPlaceholders = null;
-	private Regex regexPlaceholder = new Regex(@"^[a-zA-Z_][\w]*$");
+	private Regex regexPlaceholder = new Regex(@"\W");
 
 	public PlaceholderExpressionBase(string originalString) : base(originalString)
 	{
@@ -57,10 +57,10 @@ abstract class PlaceholderExpressionBase : ExpressionBase
 		foreach (PlaceHolderContext placeHolder in placeHolders.ToList().OrderByDescending((o) => o.Key.Length))
 		{
 			string pref = CommonConsts.NormalizePreffix;
-			// The regex matches only a whole key that is already a valid identifier, so such keys
-			// are emptied. Other keys keep their text, and the counter keeps names unique.
+			// The regex drops every character that may not stand in an identifier ("[[@Item.Id]]"
+			// gives "ItemId"), and the counter keeps names unique.
 			string nameToNormalise = regexPlaceholder.Replace(placeHolder.Key, "");
-			// For the third placeholder with prefix "p" and key "a-b", the name is "pa-b02".
+			// For the third placeholder with prefix "p" and key "a-b", the name is "pab02".
 			string normalisedName = pref + nameToNormalise + seq++.ToString("D2");
 
 			this.NormalisedPlaceholders[normalisedName] = placeHolder.Key;

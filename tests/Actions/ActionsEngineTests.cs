@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
+using zenririx.SPApps.Common.ServerActions;
 using zenririx.SPApps.Common.ServerActions.Actions;
 using zenririx.Common.ServiceData.Diagnostics;
 using zenririx.SPApps.Common.ServerActions.Actions.AddListItem;
@@ -167,6 +168,26 @@ namespace zenririx.Tests.Actions
             Assert.True(run.Succeeded, run.ToString());
             Assert.Equal(LogType.EXECUTION_WARNING, run.StatusOf("Try - "));
             Assert.Equal(new[] { 1, 3, 5 }, run.Items().Keys);
+        }
+
+        [Fact]
+        public void AStoredFlowIsReadThroughTheFactoryInOrderWithItsNestedSteps()
+        {
+            var site = FlowRun.NewSite();
+            string delete(string id) => "{'ActionType':'DELETE_LIST_ITEM','type':'Action','Title':'Delete " + id + "','ListUrl':'" +
+                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ListItemId':'" + id + "','MoveToRecycleBin':false}";
+            var rows = new[]
+            {
+                new ActionInfo(2, ("{'ActionType':'CONDITION','type':'Action','Title':'Is open','Condition':'={{Status}} == \\'Open\\''," +
+                    "'IfYes':[" + delete("2") + "],'IfNo':[" + delete("4") + "]}").Replace('\'', '"'), null, 2),
+                new ActionInfo(1, delete("5").Replace('\'', '"'), null, 1),
+                new ActionInfo(3, delete("1").Replace('\'', '"'), 2, 3),
+            };
+            var flow = ActionTypesProvider.BuildActionsTree(rows);
+            Assert.Equal(new[] { "Delete 5", "Is open", "Delete 2", "Delete 4" }, ActionTypesProvider.ConvertActionsTreeToList(flow, true).Select(a => a.Title));
+            var run = FlowRun.Run(site, 1, flow.ToArray());
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { 1, 3, 4 }, run.Items().Keys);
         }
     }
 }

@@ -26,7 +26,7 @@ namespace zenririx.Tests.CSOM
                 ctx.Load(item);
                 ctx.ExecuteQuery();
 
-                Assert.Equal("1;Oslo", ToRaw(ctx, item, "Lookup", "City"));
+                Assert.Equal("1;#Oslo", ToRaw(ctx, item, "Lookup", "City"));
                 Assert.Equal("5", ToRaw(ctx, item, "Number", "Score"));
                 Assert.Equal("05/01/2024 00:00:00", ToRaw(ctx, item, "DateTime", "Due"));
                 Assert.Contains("\"Email\":\"anna@contoso.com\"", ToRaw(ctx, item, "User", "Owner"));

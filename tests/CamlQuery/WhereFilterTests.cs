@@ -31,5 +31,14 @@ namespace zenririx.Tests.CamlQuery
 
             Assert.Equal(new[] { 1, 4 }, ids);
         }
+
+        [Fact]
+        public void AQueryWithOneComparisonHasNoTermValuesToLookUp()
+        {
+            var view = zenririx.SPApps.Common.CamlQuery.CAML.View.GetFromCaml(
+                "<View><Query><Where><Geq><FieldRef Name=\"Score\" /><Value Type=\"Number\">5</Value></Geq></Where></Query></View>");
+
+            Assert.Empty(view.GetTermIdGuids());
+        }
     }
 }

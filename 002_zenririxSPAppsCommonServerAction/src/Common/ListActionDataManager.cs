@@ -17,7 +17,7 @@ namespace zenririx.SPApps.Common.ServerActions.Common
     /// Wraps one ClientContext; the list, folder and file providers are built on that same context,
     /// so every query here runs through it.
     /// </summary>
-    public class ListActionDataManager
+    public partial class ListActionDataManager
     {
         private readonly ClientContext context;
         private readonly ListDataProvider listDataProvider;

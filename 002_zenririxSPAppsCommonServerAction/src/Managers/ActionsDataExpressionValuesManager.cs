@@ -96,7 +96,7 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
 
             var fieldValuesDictionary = this.model.FieldValuesProvider.GetFieldValues();
             var addtnData = fields;
-            var additionallInfo = addtnData.ToDictionary(it => it.InternalName, it => it.TypeAsString);
+            var additionallInfo = addtnData.ToDictionary(it => it.InternalName, it => this.GetColumnDataRetriersProvider().GetFieldInfo(it.InternalName));
 
             Dictionary<string, string> originalValuesDictionary = new Dictionary<string, string>();
 

@@ -199,7 +199,7 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
                 else
                 {
                     // Any other relative url is taken as relative to the current web.
-                    result = UrlUtility.CombineUrl(webUrl, url);
+                    result = UrlUtility.CombineUrl(UrlUtility.GetRelativeUrl(webUrl), url);
                 }
             }
             return result;

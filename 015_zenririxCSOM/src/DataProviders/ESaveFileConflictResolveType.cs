@@ -11,5 +11,6 @@ namespace zenririx.CSOM.DataProviders
         EnsureUnique = Rename,
         ShouldOverride = Replace,
         FAIL = Fail,
+        Overwrite = Replace,
     }
 }

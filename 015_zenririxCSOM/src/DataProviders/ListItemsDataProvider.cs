@@ -14,7 +14,7 @@ namespace zenririx.CSOM.DataProviders
     /// When field names are given, items load only those fields; otherwise the default item
     /// properties are loaded.
     /// </summary>
-    public class ListItemsDataProvider : BaseDataProvider
+    public partial class ListItemsDataProvider : BaseDataProvider
     {
         private List<string> m_fieldNames;
 

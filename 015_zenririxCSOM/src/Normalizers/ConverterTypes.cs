@@ -17,5 +17,7 @@ namespace zenririx.CSOM.Normalizers
         // 019's placeholders convert raw values as FromRaw does (names joined).
         Expressions = FromRaw,
         PlaceHolders = FromRaw,
+        // 019's lookup placeholder reads the looked-up items' values as ToRaw gives them.
+        LookupData = ToRaw,
     }
 }

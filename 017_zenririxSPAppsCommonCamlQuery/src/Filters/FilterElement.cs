@@ -38,7 +38,7 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
         where T : class
         {
             var item = this as T;
-            return new List<T> { item };
+            return item == null ? new List<T>() : new List<T> { item };
         }
 
         /// <summary>

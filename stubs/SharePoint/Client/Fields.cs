@@ -214,7 +214,7 @@ namespace Microsoft.SharePoint.Client
         public View GetByTitle(string strTitle) => this.First();
     }
 
-    public class View : ClientObject
+    public partial class View : ClientObject
     {
         readonly List list;
         internal View(ClientContext ctx, List list) : base(ctx) { this.list = list; }

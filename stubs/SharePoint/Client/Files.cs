@@ -132,12 +132,12 @@ namespace Microsoft.SharePoint.Client
     public enum MoveOperations { None = 0, Overwrite = 1, AllowBrokenThickets = 8, BypassApprovedDocs = 16 }
     public enum FileLevel { Published = 1, Draft = 2, Checkout = 255 }
 
-    public class File : ClientObject
+    public partial class File : ClientObject
     {
         readonly Web web;
         readonly List list;
         readonly Func<ItemData> find;
-        internal File(ClientContext ctx, Web web, List list, Func<ItemData> find) : base(ctx) { this.web = web; this.list = list; this.find = find; }
+        internal File(ClientContext ctx, Web web, List list, Func<ItemData> find) : base(ctx) { this.web = web; this.list = list; this.find = Sticky(list, find); }
 
         internal static File Find(ClientContext ctx, Web web, string url)
         {

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
-    public class ListItem : SecurableObject
+    public partial class ListItem : SecurableObject
     {
         readonly Func<ItemData> find;
         readonly int requestedId;
@@ -91,6 +91,7 @@ namespace Microsoft.SharePoint.Client
                         continue;
                     item.Values[field.InternalName] = Values.Write(Ctx.SiteData, list, field, kv.Value);
                 }
+                if (!isNew && list.IsLibrary && values.ContainsKey("FileLeafRef")) RenameInLibrary(list, item);
                 var now = DateTime.UtcNow;
                 if (isNew)
                 {

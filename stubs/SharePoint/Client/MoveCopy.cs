@@ -41,7 +41,7 @@ namespace Microsoft.SharePoint.Client
         public static void CopyFolderByPath(ClientRuntimeContext context, ResourcePath srcPath, ResourcePath destPath, MoveCopyOptions options) => Transfer(context, srcPath, destPath, false, options, false, true);
         public static void MoveFolderByPath(ClientRuntimeContext context, ResourcePath srcPath, ResourcePath destPath, MoveCopyOptions options) => Transfer(context, srcPath, destPath, false, options, true, true);
 
-        static string Path(ResourcePath p) => p.DecodedUrl.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? new Uri(p.DecodedUrl).AbsolutePath : p.DecodedUrl;
+        static string Path(ResourcePath p) => p.DecodedUrl.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? Uri.UnescapeDataString(new Uri(p.DecodedUrl).AbsolutePath) : p.DecodedUrl;
 
         /// <summary>Copies (or moves) a document, or a folder with everything under it, within the site collection.</summary>
         static void Transfer(ClientRuntimeContext context, ResourcePath src, ResourcePath dest, bool overwrite, MoveCopyOptions options, bool move, bool folder)
@@ -77,7 +77,7 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public static class ListRenderExtensions
+    public static partial class ListRenderExtensions
     {
         /// <summary>The rows a view query selects, with their values as text (and the list's schema and context when asked).</summary>
         public static ClientResult<Stream> RenderListDataAsStream(this List list, RenderListDataParameters parameters, RenderListDataOverrideParameters overrideParameters)
@@ -98,6 +98,7 @@ namespace Microsoft.SharePoint.Client
                     json["ListSchema"] = new JObject { ["Field"] = new JArray(data.Fields.Select(f => new JObject { ["Name"] = f.InternalName, ["DisplayName"] = f.Title, ["Type"] = f.Type })) };
                 if ((parameters.RenderOptions & RenderListDataOptions.ContextInfo) != 0)
                     json["ListTitle"] = data.Title;
+                if ((parameters.RenderOptions & RenderListDataOptions.EnableMediaTAUrls) != 0) AddMediaTransform(json, list, rows);
                 result.Value = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(json.ToString(Newtonsoft.Json.Formatting.None)));
             });
             return result;

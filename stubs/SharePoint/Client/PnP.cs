@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
-    public static class ClientContextExtensions
+    public static partial class ClientContextExtensions
     {
         public static void ExecuteQueryRetry(this ClientRuntimeContext clientContext, int retryCount = 10, string userAgent = null) => clientContext.ExecuteQuery();
         public static void ExecuteQueryRetry(this ClientRuntimeContext clientContext, int retryCount, int delay, string userAgent = null) => clientContext.ExecuteQuery();

@@ -13,6 +13,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.AddSecureDomains
     {
         private string _domains;
 
+        // The keys under which the action reads its evaluated settings: their JSON names.
+        public const string DOMAINS_PARAMETER_KEY = "Domains";
+        public const string SITE_URL_PARAMETER_KEY = "SiteCollectionUrl";
+
         [JsonProperty("Domains")]
         public string Domains
         {

@@ -81,6 +81,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateArchive
         public GenerateArchiveAction(GenerateArchiveActionData actionData, ExecuteActionsRunnerData runnerData) : base(actionData, runnerData)
         {
             ActionData = actionData;
+            CancellationToken = runnerData.CancellationToken;
         }
 
         protected GenerateArchiveActionData ActionData
@@ -95,9 +96,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateArchive
         /// </summary>
         protected override List<string> ProcessEvaluationActionDataProperties(BaseActionData actionData, PropertyInfo prop, JsonPropertyAttribute propAttr)
         {
-            if (propAttr.PropertyName != "Sources")
+            if ((propAttr.PropertyName ?? prop.Name) != "Sources")
             {
-                return base.ProcessEvaluationActionDataProperties(actionData, prop, propAttr);
+                return base.ProcessEvaluationActionDataProperties(actionData, prop, propAttr.PropertyName != null ? propAttr : new JsonPropertyAttribute(prop.Name));
             }
 
             var evalProps = new List<string>();

@@ -96,7 +96,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument
                             expressions.Add(innerExpression);
                             // Added in the same order as the expressions, so each name lines up
                             // with its expression by index.
-                            this.dataActionProps.Add(propAttr.PropertyName + "." + innerPropAttr.PropertyName);
+                            this.dataActionProps.Add(innerPropAttr.PropertyName);
                         }
                     }
                 }
@@ -124,7 +124,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument
                 targetLibraryUrl,
                 ListUrlType.CURRENT_SITE_URL_TYPE.GetStringValue(),
                 new Expression<Func<Microsoft.SharePoint.Client.List, object>>[] { list => list.RootFolder },
-                loadBaseTemplate: false);
+                false);
             SaveFileData saveData = new SaveFileData()
             {
                 List = targetList,

@@ -16,7 +16,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
     /// Base for tag processors: each handles tags whose name starts with its SupportedTags string
     /// and writes the value into the first matching cell.
     /// </summary>
-    public abstract class BaseExcelProcessor
+    public abstract partial class BaseExcelProcessor
     {
         public BaseExcelProcessor(SupportedTags name)
         {

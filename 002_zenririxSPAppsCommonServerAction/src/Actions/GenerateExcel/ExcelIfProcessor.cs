@@ -1,6 +1,7 @@
 using ClosedXML.Excel;
 using zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator;
 using DocumentFormat.OpenXml.Packaging;
+using Templater = zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator.Templater;
 using System;
 using System.Linq;
 

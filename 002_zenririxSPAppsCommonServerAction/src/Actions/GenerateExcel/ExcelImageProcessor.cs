@@ -121,7 +121,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
 
             // Pictures that are not placed over the cell are recorded as in-cell pictures, and the
             // column and row are sized to fit them.
-            if (!imageData.PlaceOverCell)
+            if (imageData.PlaceOverCell != true)
             {
                 return ResizeColumnToImage(cell, imageData, imageBytes);
             }

@@ -199,7 +199,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
         private static void SetCellError(WorkbookPart workbookPart, ExcelInCellPicture picture, uint distinctPictureIndex)
         {
             // First throws if no sheet has this name.
-            Sheet sheet = workbookPart.Workbook.Sheets.Elements<Sheet>().First(s => s.Name == picture.SheetName);
+            Sheet sheet = workbookPart.Workbook.Sheets.Elements<Sheet>().First(s => s.Name == picture.WorksheetName);
             Cell targetCell = GetCell(((WorksheetPart)workbookPart.GetPartById(sheet.Id)).Worksheet.GetFirstChild<SheetData>(), picture.CellAddress);
             // Drops any formula, inline string or old value so that only the error value and the
             // metadata index remain.

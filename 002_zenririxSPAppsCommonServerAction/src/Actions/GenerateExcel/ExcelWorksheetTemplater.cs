@@ -23,7 +23,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
             SetWorksheet(templateWorksheet);
             _executionContext = executionContext;
             _parser = new PlaceholderParser();
-            _processorsManager = new ExcelProcessorsManager();
+            _processorsManager = new ExcelProcessorsManager(executionContext);
         }
 
         private IXLWorksheet GetWorksheet()

@@ -53,7 +53,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
         {
             var evalValues = new List<string>();
             // Template, Data and Target are nested objects, so each JSON-tagged child is evaluated
-            // separately and recorded under a dotted name such as "Target.FileName".
+            // separately and recorded under its own JSON name such as "FileName", as SaveFileAsync reads it.
             if(propAttr.PropertyName == "Template" || propAttr.PropertyName == "Data" || propAttr.PropertyName == "Target")
             {
                 // Throws if the nested object is null, since GetType is called on it directly.
@@ -73,7 +73,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
                             
                             // Keeps dataActionProps in step with evalValues, one name per value,
                             // in the same order.
-                            dataActionProps.Add(propAttr.PropertyName + "." + jsProp.PropertyName);
+                            dataActionProps.Add(jsProp.PropertyName);
                         }
                     }
                 }

@@ -93,7 +93,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateQRCode
             var qrCodeBytes = GetBitmapFileBytes(qrCodeBitmap);
             // This is parsed from the raw setting. An unrecognized value becomes NONE and reaches
             // the exception in the final branch.
-            var targetType = StringEnum.Parse<TargetType>(ActionData.TargetType, Common.TargetType.NONE);
+            var targetType = StringEnum.Parse<TargetType>(ActionData.TargetType, TargetType.NONE);
 
             if (targetType == TargetType.TARGET_TYPE_SAVE_TO_LIBRARY)
             {

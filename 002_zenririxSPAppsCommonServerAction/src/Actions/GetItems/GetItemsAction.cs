@@ -82,7 +82,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GetItems
             var outputItems = items.Select(listItem => new Dictionary<string, object>(listItem.FieldValues)).ToArray();
 
             // Get the string values for the item
-            var spFieldStringValues = items.Select(listItem => listItem.FieldStringValues).ToArray();
+            var spFieldStringValues = items.Select(listItem => listItem.FieldValuesAsText).ToArray();
 
             // Items and HtmlTable come from the same item list in the same order, so row n of the
             // table matches Items[n].

@@ -1,6 +1,7 @@
 using Microsoft.SharePoint.Client;
 using zenririx.SPApps.Common.ServerActions.ActionsRunner;
 using zenririx.SPApps.Common.ServerExpressions;
+using zenririx.SPApps.Common.ServerActions.Actions.Permissions.Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -14,6 +14,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.HTTPRequest
 		public static string RequestDigestHeaderKey = "X-RequestDigest";
 
 		public static string ContentTypeHeaderKey = "Content-Type";
+		public const string ApiUrl = "Url"; // the JSON name of HTTPRequestActionData.Url
+		public const string Headers = "Headers"; // the JSON name of HTTPRequestActionData.Headers
 		public static TimeSpan DefaultFilesTimeout = TimeSpan.FromSeconds(180);
 		// Max per-file and total size
 		public static long MaxFileSizeBytes = 20L * 1024 * 1024;      // 20 MB
@@ -21,8 +23,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.HTTPRequest
 		public static int MaxFileCount = 20;
 		public static readonly HashSet<string> AllowedExtensions = new(StringComparer.OrdinalIgnoreCase)
 		{
-			"pdf", "docx", "xlsx", "msg", "txt", "png", "jpg", "xml", "hl7", "ps",
-			"csv", "ppt", "dot", "rtf", "xls", "mht", "tex"
+			".pdf", ".docx", ".xlsx", ".msg", ".txt", ".png", ".jpg", ".xml", ".hl7", ".ps",
+			".csv", ".ppt", ".dot", ".rtf", ".xls", ".mht", ".tex"
 		};
 
 	}

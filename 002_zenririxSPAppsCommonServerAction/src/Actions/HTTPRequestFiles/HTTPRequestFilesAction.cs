@@ -54,7 +54,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.HTTPRequestFiles
             // Form fields are added before files, so the parts go out in that order.
             MultipartFormDataContent multipartContent = new MultipartFormDataContent();
 
-            var vars = values["TypeData"].EvaluationResult;
+            var vars = values["Data"].EvaluationResult;
             SetMultipartFormData(vars, multipartContent);
             var files = values["FilesData"].EvaluationResult;
             SetMultiFile(files, multipartContent);

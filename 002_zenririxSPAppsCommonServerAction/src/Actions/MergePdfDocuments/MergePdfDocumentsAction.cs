@@ -43,7 +43,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.MergePdfDocuments
             : base(actionData, runnerData)
         {
             this.ActionData = actionData;
+            this.CancellationToken = runnerData.CancellationToken;
         }
+
+        private CancellationToken CancellationToken { get; }
 
         protected MergePdfDocumentsActionData ActionData
         {

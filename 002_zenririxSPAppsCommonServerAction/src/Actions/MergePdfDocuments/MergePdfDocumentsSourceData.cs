@@ -19,5 +19,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.MergePdfDocuments
 
         [JsonProperty(ListItemIdsProperty)]
         public string ListItemIds { get; set; }
+
+        /// <summary>The URL type of ListUrl (CURRENTSITE, DYNAMIC, ...), read as it is stored.</summary>
+        [JsonProperty("ListUrlType")]
+        public string ListUrlType { get; set; }
     }
 }

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace zenririx.SPApps.Common.ServerActions.Actions.RemoveSPGroupMembers
 {
-    public class RemoveSPGroupMembersAction : BaseAction
+    public partial class RemoveSPGroupMembersAction : BaseAction
     {
         #region constructors
 

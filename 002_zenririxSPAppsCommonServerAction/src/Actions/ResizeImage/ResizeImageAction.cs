@@ -226,10 +226,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ResizeImage
             {
                 ListUrl = ListActionDataManager.DecodeListUrl(evaluationResultsModel[nameof(ResizeImageActionData.ListUrl)].EvaluationResult?.ToString()),
                 ItemId = evaluationResultsModel[nameof(ResizeImageActionData.ItemId)].EvaluationResult?.ToString(),
-                MoveToRecycleBin = GetBooleanFromExpression(evaluationResultsModel[nameof(ResizeImageActionData.MoveToRecycleBin)].EvaluationResult?.ToString()),
+                MoveToRecycleBin = GetBooleanFromExpression(evaluationResultsModel[nameof(ResizeImageActionData.MoveImageToRecycleBin)].EvaluationResult?.ToString()),
                 Width = evaluationResultsModel[nameof(ResizeImageActionData.Width)].EvaluationResult?.ToString(),
                 Height = evaluationResultsModel[nameof(ResizeImageActionData.Height)].EvaluationResult?.ToString(),
-                ConvertToGrayscale = GetBooleanFromExpression(evaluationResultsModel[nameof(ResizeImageActionData.ConvertToGrayscale)].EvaluationResult?.ToString())
+                ConvertToGrayscale = GetBooleanFromExpression(evaluationResultsModel[nameof(ResizeImageActionData.MakeGray)].EvaluationResult?.ToString())
             };
         }
 

@@ -15,7 +15,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMailV2
     /// <summary>
     /// Builds Microsoft Graph recipients and file attachments from evaluated expression values.
     /// </summary>
-    public class MailMessageBuilder
+    public partial class MailMessageBuilder
     {
         public MailMessageBuilder()
         {
@@ -143,7 +143,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMailV2
         /// Returns an empty list for a null value. It throws on the first missing file or when the
         /// total size goes over the limit.
         /// </summary>
-        public static List<SPFileAttachment> LoadAttachments(object expresisonResult, ExecutionContext executionContext)
+        public static List<SPFileAttachment> LoadAttachments(object expresisonResult, ExecutionContext executionContext, long maxAttachmentsSize = 3145728)
         {
             if (expresisonResult == null)
             {
@@ -175,7 +175,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMailV2
                     attachmentsSize += fileContent.Length;
 
                     // 3145728 bytes is 3 × 1024 × 1024. The message text names a different figure.
-                    if (attachmentsSize > 3145728 /* 3 MB */)
+                    if (attachmentsSize > maxAttachmentsSize /* 3 MB */)
                     {
                         throw new Exception("Maximum attachment size allowed is 3,5 MB");
                     }
@@ -233,7 +233,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMailV2
     /// <summary>
     /// Pairs a Graph file attachment with the server-relative URL of its source file.
     /// </summary>
-    public class SPFileAttachment
+    public partial class SPFileAttachment
     {
         public SPFileAttachment()
         {

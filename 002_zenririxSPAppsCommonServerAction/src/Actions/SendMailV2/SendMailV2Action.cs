@@ -11,6 +11,7 @@ using zenririx.SPApps.Common.ServerUtilities.Mail;
 using Newtonsoft.Json;
 using Microsoft.Graph;
 using System.Web;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace zenririx.SPApps.Common.ServerActions.Actions.SendMailV2
 {

@@ -11,6 +11,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMailV2
     /// </summary>
     public class SendMailV2ActionData : BaseActionData
     {
+        // The names under which SendMailV2Action reads the evaluated settings: their JSON names. FromField names
+        // the attachments (the action reads the attachments and its "file sender" warning under it).
+        public const string ToField = "To", ReplyToField = "ReplyTo", CCField = "CC", BCCField = "BCC";
+        public const string SubjectField = "Subject", BodyField = "Body", FallbackField = "Fallback", FromField = "Attachments";
+
         [JsonProperty("To")]
         public string To { get; set; }
 

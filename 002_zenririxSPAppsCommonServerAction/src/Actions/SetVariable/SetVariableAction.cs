@@ -23,13 +23,13 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SetVariable
 
         protected override Task ExecuteActionAsync(ListItem item, List<ExpressionEvaluationResult> evaluationResults)
         {
-            // Results are looked up by the keys "VariableName" and "VariableValue", which differ
-            // from the data's JSON names "Name" and "Value".
+            // Results are looked up by the data's JSON names "Name" and "Value" (under which
+            // BaseAction records them).
             var resultModel = GetEvaluationResultModel(evaluationResults);
 
             // A null evaluation result gives a null variable name rather than an exception here.
-            var variableName = resultModel["VariableName"].EvaluationResult?.ToString();
-            var variableValue = resultModel["VariableValue"].EvaluationResult;
+            var variableName = resultModel["Name"].EvaluationResult?.ToString();
+            var variableValue = resultModel["Value"].EvaluationResult;
 
             SetVariableActionOutputs outputs = new SetVariableActionOutputs()
             {

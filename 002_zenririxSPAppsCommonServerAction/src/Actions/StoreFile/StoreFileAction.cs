@@ -20,7 +20,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.StoreFile
         /// Only "source" must evaluate to a non-empty value. Every other parameter may be null and
         /// is passed on unchanged.
         /// </summary>
-        private readonly string[] arrParametersNeed = new string[] { "source" };
+        private readonly string[] arrParametersNeed = new string[] { "Source" };
 
         public StoreFileAction(StoreFileActionData actionData, ExecuteActionsRunnerData runnerData) : base(actionData, runnerData)
         {
@@ -45,10 +45,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.StoreFile
 
             var dataResult = new DataResult
             {
-                data_source = evaluationResultModel["source"].EvaluationResult?.ToString(),
-                data_documentlibrarypath = evaluationResultModel["documentlibrarypath"].EvaluationResult?.ToString(),
+                data_source = evaluationResultModel["Source"].EvaluationResult?.ToString(),
+                data_documentlibrarypath = evaluationResultModel["ListUrl"].EvaluationResult?.ToString(),
                 data_folderpath = evaluationResultModel[StoreFileInputParameters.folderpath].EvaluationResult?.ToString(),
-                data_filename = evaluationResultModel["filename"].EvaluationResult?.ToString(),
+                data_filename = evaluationResultModel["FileName"].EvaluationResult?.ToString(),
                 data_conflictbehavior = evaluationResultModel[StoreFileInputParameters.conflictbehavior].EvaluationResult?.ToString()
 
             };

@@ -71,7 +71,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.TransferActionCommon
             {
                 ListItem fileListItem = null;
 
-                object itemIdEvalResult = values[ActionData.ListItemId].EvaluationResult;
+                object itemIdEvalResult = values["ListItemId"].EvaluationResult;
                 int itemId = ListActionDataManager.ParseItemId(itemIdEvalResult);
                 fileListItem = sourceList.GetItemById(itemId.ToString());
 

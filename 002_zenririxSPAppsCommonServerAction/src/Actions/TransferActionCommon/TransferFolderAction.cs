@@ -36,7 +36,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.TransferActionCommon
         /// </summary>
         internal override async Task<CopyMoveSourceObject> EnsureSourceObjectAsync(List sourceList, Dictionary<string, ExpressionEvaluationResult> values)
         {
-            string listFolderPath = values[ActionData.ListFolderPath].EvaluationResult?.ToString();
+            string listFolderPath = values["ListFolderPath"].EvaluationResult?.ToString();
             string serverRelativeUrl = EnsureListFolderServerRelativeUrl(sourceList, listFolderPath);
 
             // A null result means no folder exists at that URL, which is reported as a missing

@@ -90,9 +90,9 @@ namespace zenririx.Common.ServiceData.Calculations.CalculatedExpression
         ,
         WorkflowFrontEnd = 1 << 12
         ,
-        JavaScript = 1 << 13
+        JavaScript = Service
         ,
-        JavaScriptWithVersions = 1 << 14
+        JavaScriptWithVersions = ServiceApp
         ,
         NodeJS = 1 << 15
         ,

@@ -2,7 +2,7 @@ namespace zenririx.CSOM.Normalizers.FieldValues {
 	/// <summary>
 	/// One person entry as it appears in the stored JSON array for people fields.
 	/// </summary>
-	public class RawUserData {
+	public partial class RawUserData {
 		private string _key;
 		private string _display_name;
 		/// <summary>

@@ -18,9 +18,9 @@ namespace zenririx.CSOM.Normalizers.ToRaw
                 return null;
             }
 
-            // Each lookup is written as "#id;value", joined with ";", e.g. "#3;A;#5;B"; the
-            // leading "#" marks the id.
-            return string.Join(";", this.Value.Select(v => $"#{v.LookupId};{v.LookupValue}"));
+            // Each lookup is written as "id;#value", joined with ";#", e.g. "3;#A;#5;#B", as the
+            // FromRaw converter reads it.
+            return string.Join(";#", this.Value.Select(v => $"{v.LookupId};#{v.LookupValue}"));
         }
     }
 }

@@ -11,7 +11,7 @@ namespace zenririx.CSOM.Normalizers.ToRaw
         }
 
         /// <summary>
-        /// Produces "id;value" with no "#" prefix, e.g. "4;Oslo"; null stays null.
+        /// Produces "id;#value", e.g. "4;#Oslo", as the FromRaw converter reads it; null stays null.
         /// </summary>
         public override string Convert()
         {
@@ -20,7 +20,7 @@ namespace zenririx.CSOM.Normalizers.ToRaw
                 return null;
             }
 
-            return $"{Value.LookupId};{Value.LookupValue}";
+            return $"{Value.LookupId};#{Value.LookupValue}";
         }
     }
 }

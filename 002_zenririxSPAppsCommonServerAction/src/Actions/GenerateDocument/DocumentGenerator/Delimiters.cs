@@ -1,9 +1,11 @@
+using System.Text.RegularExpressions;
+
 namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator
 {
-    public class Delimiters
+    public partial class Delimiters
     {
-        public static string StartDelimiter = "[[";
-        public static string EndDelimiter = "]]";
+        public static string StartDelimiter = "{{";
+        public static string EndDelimiter = "}}";
         public static string DelimiterNewLine = "_n_";
         public static string HtmlMarkerStart = "__MHTMLPART";
         public static string HtmlMarkerEnd = "[[/HTML]]";
@@ -14,13 +16,13 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
         {
             // Brackets are literal, so StartDelimiter does not affect this. For "loop" this gives
             // "[[#|(loop( .+?)?)]]", allowing arguments after a space.
-            return "[[" + TagStartDelimiter + "|(" + tagName + "( .+?)?)]]";
+            return Regex.Escape(StartDelimiter) + "(" + Regex.Escape(TagStartDelimiter) + ")?(" + Regex.Escape(tagName) + "( .+?)?)" + Regex.Escape(EndDelimiter);
         }
 
         public static string GetEndTagPattern(string tagName)
         {
             // For "loop" this gives "[[\loop]]".
-            return "[[" + TagEndDelimiter + tagName + "]]";
+            return StartDelimiter + TagEndDelimiter + tagName + EndDelimiter;
         }
     }
 }

@@ -52,6 +52,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
             bool isAnyDataRetrievalRequired = false;
             ConvertersDict.Select(c => c.Value).ToList().ForEach(c => 
             {
+                c.Values.ToList().ForEach(converter => converter?.PrepareData(context));
                 if (!isAnyDataRetrievalRequired)
                 {
                     isAnyDataRetrievalRequired = true;
@@ -156,7 +157,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                 fieldValues = ConvertersDict
                     .Where(p => p.Key.Contains(itemIdStr))
                     .ToDictionary(p => p.Key, p => p.Value.Where(c => c.Key == string.Empty).Select(c => c.Value).FirstOrDefault())
-                    .ToDictionary(p => p.Key, p => p.Value?.ToString());
+                    .ToDictionary(p => p.Key.Split(':')[0], p => p.Value?.Convert()?.ToString());
                 fields = evaluatedFields.ToDictionary(f => f.InternalName, f => this.GetFieldInfo(f));
             }
 
@@ -194,7 +195,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
             // the expression list.
             this.expressions.ForEach(e =>
             {
-                var evaluationResult = e.GetValue(context, itemIdScope);
+                object evaluationResult = e.EvaluateExpression(dataSourceToUpdate);
                 if (evaluationResult is ExpressionEvaluationResult)
                 {
                     var resultToEvaluate = (ExpressionEvaluationResult)evaluationResult;

@@ -10,6 +10,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.InsertToPdf.InsertRichTex
     /// </summary>
     public class InsertRichTextToPdfActionData : BaseInsertImageToPdfActionData
     {
+        public const string PropertyNameText = "Text";
+
         [JsonProperty("Text")]
         public string Text { get; set; }
 

@@ -25,5 +25,13 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
         Loop,
         [StringValue("end loop")]
         EndLoop,
+        [StringValue("message")]
+        Message,
+        [StringValue("content")]
+        Html_Content,
+        [StringValue("inline")]
+        Html_Inline,
+        [StringValue(Constants.HTML_MARKERS_PREFIX)]
+        Additional,
     }
 }

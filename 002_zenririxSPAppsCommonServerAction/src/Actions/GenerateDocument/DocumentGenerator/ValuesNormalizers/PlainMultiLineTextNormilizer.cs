@@ -117,7 +117,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
             // The lazy match removes each marker pair with its content separately; the dot does
             // not cross newlines, so a pair spanning lines is left in place.
             Regex htmlMarkers = new Regex(Regex.Escape(start) + @"(.*?)" + Regex.Escape(end), RegexOptions.IgnoreCase);
-            var newValue = htmlMarkers.Replace(value, string.Empty);
+            var newValue = htmlMarkers.Replace(value, "$1");
             
             return newValue.Trim();
         }

@@ -117,23 +117,23 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.RecordTags.AddField
 
             // A null evaluation result becomes null here and is then rejected by the empty check
             // below.
-            ad.ApiKey = evaluationResultModel[ActionData.ApiKey].EvaluationResult?.ToString();
+            ad.ApiKey = evaluationResultModel[nameof(ActionData.ApiKey)].EvaluationResult?.ToString();
 
             if (string.IsNullOrEmpty(ad.ApiKey))
             {
                 throw new Exception("APIKey is not valid. Please check the record Id and try again. If the issue persists, please contact support.");
             }
 
-            ad.RecordId = evaluationResultModel[ActionData.RecordId].EvaluationResult?.ToString();
+            ad.RecordId = evaluationResultModel[nameof(ActionData.RecordId)].EvaluationResult?.ToString();
 
             if (string.IsNullOrEmpty(ad.RecordId))
             {
                 throw new Exception("RecordId is not valid. Please check the record Id and try again. If the issue persists, please contact support.");
             }
 
-            ad.ExternalRecordId =  evaluationResultModel[ActionData.ExternalRecordId].EvaluationResult?.ToString();
+            ad.ExternalRecordId =  evaluationResultModel[nameof(ActionData.ExternalRecordId)].EvaluationResult?.ToString();
 
-            ad.TagName = evaluationResultModel[ActionData.TagName].EvaluationResult?.ToString();
+            ad.TagName = evaluationResultModel[nameof(ActionData.TagName)].EvaluationResult?.ToString();
 
             if (string.IsNullOrEmpty(ad.TagName))
             {
@@ -142,7 +142,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.RecordTags.AddField
 
             // TagValue is not checked, so an empty or null value is still sent as an empty
             // parameter.
-            ad.TagValue = evaluationResultModel[ActionData.TagValue].EvaluationResult?.ToString();
+            ad.TagValue = evaluationResultModel[nameof(ActionData.TagValue)].EvaluationResult?.ToString();
 
             return ad;
         }

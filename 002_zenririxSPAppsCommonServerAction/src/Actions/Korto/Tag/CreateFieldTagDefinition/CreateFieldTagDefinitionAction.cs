@@ -103,14 +103,14 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.CreateFieldTagD
 
             Dictionary<string, ExpressionEvaluationResult> evaluationResultModel = GetEvaluationResultModel(evaluationResults);
 
-            ad.ApiKey = evaluationResultModel[ActionData.ApiKey].EvaluationResult?.ToString();
+            ad.ApiKey = evaluationResultModel[nameof(ActionData.ApiKey)].EvaluationResult?.ToString();
 
             if (string.IsNullOrEmpty(ad.ApiKey))
             {
                 throw new Exception("APIKey is not valid. Please check the record Id and try again. If the issue persists, please contact support.");
             }
 
-            ad.TagName = evaluationResultModel[ActionData.TagName].EvaluationResult?.ToString();
+            ad.TagName = evaluationResultModel[nameof(ActionData.TagName)].EvaluationResult?.ToString();
 
             if (string.IsNullOrEmpty(ad.TagName))
             {
@@ -119,7 +119,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.CreateFieldTagD
 
             // TagValueType is passed through unchecked; an empty value is sent as an empty
             // parameter.
-            ad.TagValueType = evaluationResultModel[ActionData.TagValueType].EvaluationResult?.ToString();
+            ad.TagValueType = evaluationResultModel[nameof(ActionData.TagValueType)].EvaluationResult?.ToString();
 
             return ad;
         }

@@ -178,6 +178,8 @@ namespace zenririx.SPApps.Common.ServerExpressions
             var result = new ExpressionEvaluationResult();
             if (IsEmptyExpressionCode())
             {
+                // An empty setting reads as empty text, not as the default's bare object.
+                result.EvaluationResult = string.Empty;
                 return result;
             }
             ProcessIfExpressionIsPlaceholdersExpression((placeholder, expression) =>

@@ -7,7 +7,7 @@ namespace zenririx.SPApps.Common.ServerExpressions
     /// Wraps expression code with a version so it can be stored as JSON; the private setters are
     /// still filled by Json.NET on deserialization.
     /// </summary>
-    public class ExpressionModel
+    public partial class ExpressionModel
     {
         [JsonProperty(PropertyName ="code")]
         public string Code { get; private set; }

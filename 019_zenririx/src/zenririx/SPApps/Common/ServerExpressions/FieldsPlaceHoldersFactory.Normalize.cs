@@ -21,7 +21,7 @@ namespace zenririx.SPApps.Common.ServerExpressions
 
         /// <summary>
         /// The field internal name a placeholder names: without the field markers ("[[Title]]")
-        /// and without a property suffix ("Title_Url" gives "Title").
+        /// and without a property suffix ("Title_Url" gives "Title") or lookup path ("City.Title" gives "City").
         /// </summary>
         public static string NormalizePlaceHolder(string placeholder)
         {
@@ -29,6 +29,11 @@ namespace zenririx.SPApps.Common.ServerExpressions
             if (key.StartsWith(PlaceHolderConsts.PlaceHolderStart) && key.EndsWith(PlaceHolderConsts.PlaceHolderEnd))
             {
                 key = key.Substring(PlaceHolderConsts.PlaceHolderStart.Length, key.Length - PlaceHolderConsts.PlaceHolderStart.Length - PlaceHolderConsts.PlaceHolderEnd.Length);
+            }
+            // A lookup path ("City.Title") names the lookup field of the item first.
+            if (key.IndexOf('.') > 0)
+            {
+                key = key.Substring(0, key.IndexOf('.'));
             }
             int index = key.LastIndexOf('_');
             if (index > 0 && fieldPropertyKeys.Value.Contains(key.Substring(index + 1)))

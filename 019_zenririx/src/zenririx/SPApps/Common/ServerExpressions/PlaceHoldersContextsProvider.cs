@@ -64,22 +64,26 @@ namespace zenririx.SPApps.Common.ServerExpressions
             // The key is set after construction because handlers read it later to parse their
             // arguments.
             result.Key = key;
-            PlaceHolderContextDefinitionAttribute placeHolderContextAttr = GetTypeDefinitionAttribute(placeHolderContextType, @"[[@" + key);
+            PlaceHolderContextDefinitionAttribute placeHolderContextAttr = GetTypeDefinitionAttribute(placeHolderContextType, key);
             result.Data = placeHolderContextAttr.Data;
 
             return result;
         }
 
         /// <summary>
-        /// A key matches when it begins with "[[@" followed by any of the type's attribute keys.
+        /// A key matches when it begins with one of the type's attribute keys (they carry the "[[@");
+        /// a function's key ("[[@Loop('ListUrlOrTitleOrId', ...)]]") when it calls that function.
         /// </summary>
         bool MatchTypeDefinitionAttribute(Type t, string key)
-            => GetAvailablePlaceHolderContextTypeDefinitionAttributes(t)
-            .Any(placeHolderContextDefinitionAttribute => key.StartsWith(@"[[@" + placeHolderContextDefinitionAttribute.Key));
+            => GetTypeDefinitionAttribute(t, key) != null;
 
         static PlaceHolderContextDefinitionAttribute GetTypeDefinitionAttribute(Type t, string key)
             => GetAvailablePlaceHolderContextTypeDefinitionAttributes(t)
-            .FirstOrDefault(placeHolderContextDefinitionAttribute => key.StartsWith(@"[[@" + placeHolderContextDefinitionAttribute.Key));
+            .FirstOrDefault(placeHolderContextDefinitionAttribute => KeyMatches(placeHolderContextDefinitionAttribute.Key, key));
+
+        static bool KeyMatches(string attributeKey, string key)
+            => !string.IsNullOrEmpty(attributeKey) && (key.StartsWith(attributeKey)
+                || (attributeKey.IndexOf('(') > 0 && key.StartsWith(attributeKey.Substring(0, attributeKey.IndexOf('(') + 1))));
 
         /// <summary>
         /// Always searches this assembly first and then any extra assemblies in the given order.

@@ -13,7 +13,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
     /// One entry in the tree. Value is a string expression, or a nested List of ScopeData while a
     /// block is open.
     /// </summary>
-    public class ScopeData
+    public partial class ScopeData
     {
         #region[Properties]
         private string _key = null;

@@ -196,7 +196,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
             var normalizedKey = FieldsPlaceHoldersFactory.NormalizePlaceHolder(Key);
             foreach (var propertyInfo in props)
             {
-                var attribute = propertyInfo.GetCustomAttribute<PlaceHolderContextDefinitionAttribute>();
+                foreach (var attribute in propertyInfo.GetCustomAttributes<PlaceHolderContextDefinitionAttribute>())
                 // The property matches only when the full key equals the normalized key plus "_"
                 // plus the attribute key, e.g. "Title" + "_" + "IsChanged" == "Title_IsChanged"; a
                 // key without a suffix never matches.

@@ -6,6 +6,7 @@ using zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGene
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using zenririx.SPApps.Common.ServerUtilities;
 
 namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator.Templater.Processors.HTML
 {

@@ -31,9 +31,9 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts
 
         protected internal override void Evaluate(ExpressionDataSource dataSource)
         {
-            // The last dot-separated part picks the property, for example "Id]]" for
-            // "[[@Item.Id]]".
-            string key = this.Key.Split('.').Last();
+            // The last dot-separated part picks the property, for example "Id" for
+            // "[[@Item.Id]]" (without the closing brackets).
+            string key = this.Key.TrimEnd(']').Split('.').Last();
             switch (key)
             {
                 case "Id":

@@ -317,7 +317,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
             // Each lookup item must render as an integer item id; int.Parse throws otherwise. One
             // query per id is queued without running it.
             lookupValues
-                .Select(item => int.Parse(item.ToString()))
+                .Select(item => item is FieldLookupValue lookupValue ? lookupValue.LookupId : int.Parse(item.ToString()))
                 .ToList()
                 .ForEach(
                     itemId =>

@@ -179,11 +179,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                     WebUrl = WebUrl,
                     SolutionId = SolutionId,
                     ListId = ListId,
-                    FieldValues = listItemsFieldsConverters.Where(item => item.Key == itemId).ToDictionary(x => x.Key, x => x.Value).ToDictionary(x => x.Key, x => x.Value["value"].GetNormalizedValue()),
+                    FieldValues = listItemsFieldsConverters.Where(item => item.Key.EndsWith("_" + itemId)).ToDictionary(x => x.Key.Substring(0, x.Key.Length - itemId.Length - 1), x => x.Value).ToDictionary(x => x.Key, x => x.Value["value"].GetNormalizedValue()),
                     OriginalFieldValues = new Dictionary<string, string>(),
                     AdditionalFieldInfo = fieldsAdditionalInfo
                                             .ToDictionary(field => field.InternalName, field => GetColumnFieldInfo(field)),
-                    ItemRelatedData = new Dictionary<string, object>() { { "listId", this.ListId } },
+                    ItemRelatedData = new Dictionary<string, object>() { { Literals.ItemRelatedOptions.ListId, this.ListId } },
                     SharedData = new Dictionary<string, object>() { { "contextData", ContextData } },
                     VersionsUsed = false,
                     CustomNormalizers = GetCustomNormalizers(),

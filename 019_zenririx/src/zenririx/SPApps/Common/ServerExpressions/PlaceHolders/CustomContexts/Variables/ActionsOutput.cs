@@ -75,7 +75,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.V
 
             if (placeholderKey != null && placeholderKey.IndexOf(CtxVar_Actions) == 0)
             {
-                string[] parts = placeholderKey.Split('.');
+                string[] parts = placeholderKey.TrimEnd(']').Split('.');
 
                 if (parts.Length == 2 || parts.Length == 3)
                 {

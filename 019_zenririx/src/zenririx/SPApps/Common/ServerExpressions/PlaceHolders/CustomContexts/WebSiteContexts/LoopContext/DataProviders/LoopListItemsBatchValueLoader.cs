@@ -15,6 +15,10 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.W
         private Expression<Func<ListItemCollection, object>>[] retrievals = null;
         #endregion
 
+        public LoopListItemsBatchValueLoader(ClientContext context, BatchListItemsParameters parameters, ILogger logger) : base(context, parameters, logger)
+        {
+        }
+
         #region Overloaded methods
         private Expression<Func<ListItemCollection, object>>[] GetRetrievals()
         {

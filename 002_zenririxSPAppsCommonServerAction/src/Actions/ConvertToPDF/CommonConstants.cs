@@ -1,0 +1,8 @@
+namespace zenririx.SPApps.Common.ServerActions.Common
+{
+    /// <summary>Values the file actions share.</summary>
+    public static partial class CommonConstants
+    {
+        public const string PDF_FILE_EXTENSION = ".pdf";
+    }
+}

@@ -1,0 +1,99 @@
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using Microsoft.SharePoint.Client;
+using Xunit;
+using zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument;
+using zenririx.Tests.CSOM;
+
+namespace zenririx.Tests.Actions
+{
+    /// <summary>Document generation (zenririxDocumentGenerator_Action): a .docx template of a library filled with an item's values.</summary>
+    public class DocxTests
+    {
+        /// <summary>A .docx whose paragraphs hold the given texts, each paragraph's texts as its runs.</summary>
+        static byte[] Template(params string[][] paragraphs)
+        {
+            var stream = new MemoryStream();
+            using (var doc = WordprocessingDocument.Create(stream, WordprocessingDocumentType.Document))
+            {
+                doc.AddMainDocumentPart().Document = new Document(new Body(paragraphs.Select(p =>
+                    new Paragraph(p.Select(t => new Run(new Text(t) { Space = SpaceProcessingModeValues.Preserve }))))));
+            }
+            return stream.ToArray();
+        }
+
+        static string[] Upload(string site, string name, byte[] content)
+        {
+            var docs = new System.Uri(site).AbsolutePath + "/Shared Documents";
+            using (var ctx = new ClientContext(site))
+            {
+                ctx.Web.GetFolderByServerRelativeUrl(docs).Files.Add(new FileCreationInformation { Url = name, Content = content });
+                ctx.ExecuteQuery();
+            }
+            return new[] { docs, docs + "/" + name };
+        }
+
+        /// <summary>The paragraphs' texts of the .docx at the server-relative url.</summary>
+        static string[] Paragraphs(string site, string url) => Body(site, url).Elements<Paragraph>().Select(p => p.InnerText).ToArray();
+
+        static Body Body(string site, string url)
+        {
+            using (var ctx = new ClientContext(site))
+            {
+                var file = ctx.Web.GetFileByServerRelativeUrl(url).OpenBinaryStream();
+                ctx.ExecuteQuery();
+                var copy = new MemoryStream();
+                file.Value.CopyTo(copy);
+                using (var doc = WordprocessingDocument.Open(copy, false))
+                    return doc.MainDocumentPart.Document.Body;
+            }
+        }
+
+        static GenerateDocumentActionData Action(string site, string template, string docs, string source)
+        {
+            return FlowRun.Data<GenerateDocumentActionData>("{'ActionType':'zenririxDocumentGenerator_Action','type':'Action','Title':'Doc'," +
+                "'Template':{'TemplateUrlType':'STATIC','TemplateRelativePath':'" + template + "'}," +
+                "'Data':{" + source + ",'ListName':'Tasks','ListUrl':'" + FlowRun.TasksUrl(site) + "'}," +
+                "'Target':{'TargetType':'STATIC','TargetLibraryName':'Documents','TargetLibraryUrl':'" + docs + "'," +
+                "'Subfolder':'Reports','FileName':'Report {{Title}}','ShouldOverwrite':false}}");
+        }
+
+        [Fact]
+        public void GenerateDocumentFillsTheTemplateWithTheItemsValues()
+        {
+            var site = FlowRun.NewSite();
+            // a placeholder split over runs (as Word saves it) and an if block on the item's score
+            var tpl = Upload(site, "Tpl.docx", Template(new[] { "Task {{Title}} is {{Status}}" }, new[] { "Score: {{Sc", "ore}}" },
+                new[] { "{{if {{Score}} > 3}}", "high", "{{end if}}" }, new[] { "{{if {{Score}} > 8}}", "top", "{{end if}}" }));
+            var run = FlowRun.Run(site, 1, Action(site, tpl[1], tpl[0], "'DataSourceType':'SINGLE_ITEM','ItemID':'1','Query':'','View':''"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { "Task A is Open", "Score: 5", "high", "" }, Paragraphs(site, tpl[0] + "/Reports/Report A.docx"));
+        }
+
+        [Fact]
+        public void GenerateDocumentTurnsRichTextIntoFormattedParagraphs()
+        {
+            var site = TestSite.Create(TestSite.Tasks.Replace("{ 'InternalName': 'Due', 'Type': 'DateTime' }",
+                "{ 'InternalName': 'Due', 'Type': 'DateTime' }, { 'InternalName': 'Notes', 'Type': 'Note', 'SchemaXml': '<Field Type=\"Note\" Name=\"Notes\" RichText=\"TRUE\" />' }")
+                .Replace("'Title': 'A',", "'Title': 'A', 'Notes': '<div><b>Bold</b> and plain</div>',"));
+            var tpl = Upload(site, "Tpl.docx", Template(new[] { "{{Notes}}" }));
+            var run = FlowRun.Run(site, 1, Action(site, tpl[1], tpl[0], "'DataSourceType':'SINGLE_ITEM','ItemID':'1','Query':'','View':''"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { "Bold and plain" }, Paragraphs(site, tpl[0] + "/Reports/Report A.docx"));
+            Assert.Equal("Bold", Body(site, tpl[0] + "/Reports/Report A.docx").Descendants<Run>().Single(r => r.RunProperties?.Bold != null).InnerText);
+        }
+
+        [Fact]
+        public void GenerateDocumentRefusesATemplateThatIsNoWordFile()
+        {
+            var site = FlowRun.NewSite();
+            var tpl = Upload(site, "Tpl.txt", Template(new[] { "{{Title}}" }));
+            var run = FlowRun.Run(site, 1, Action(site, tpl[1], tpl[0], "'DataSourceType':'SINGLE_ITEM','ItemID':'1','Query':'','View':''"));
+            Assert.False(run.Succeeded);
+            Assert.Contains("not supported", run.Telemetry);
+        }
+    }
+}
