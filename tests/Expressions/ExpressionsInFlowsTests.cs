@@ -6,6 +6,7 @@ using zenririx.Common.ServiceData.Calculations.CalculatedExpression;
 using zenririx.CSOM.ColumnDataRetrievers;
 using zenririx.CSOM.Normalizers;
 using zenririx.SPApps.Common.ServerActions.Actions.AddListItem;
+using zenririx.SPApps.Common.ServerActions.Actions.InitializeVariables;
 using zenririx.SPApps.Common.ServerActions.Actions.UpdateListItem;
 using zenririx.SPApps.Common.ServerExpressions;
 using zenririx.SPApps.Common.ServerExpressions.FieldsInfo;
@@ -53,15 +54,16 @@ namespace zenririx.Tests.Expressions
         }
 
         [Fact]
-        public void ALaterStepReadsAnEarlierStepsOutput()
+        public void ALaterStepReadsAnEarlierStepsOutputAndTheRunsVariables()
         {
             var site = FlowRun.NewSite();
-            var run = FlowRun.Run(site, 1, FlowRun.Data<AddListItemActionData>("{'ActionType':'ADD_LIST_ITEM','type':'Action','Title':'Add','InternalName':'Add','ListUrl':'" +
+            var run = FlowRun.Run(site, 1, FlowRun.Data<InitializeVariablesActionData>("{'ActionType':'INITALIZE_VARIABLES','type':'Action','Title':'Init'," +
+                "'Variables':[{'VariableName':'who','Value':'{{Title}}'}]}"), FlowRun.Data<AddListItemActionData>("{'ActionType':'ADD_LIST_ITEM','type':'Action','Title':'Add','InternalName':'Add','ListUrl':'" +
                 FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','Folder':'','ContentTypeId':'0x01','FieldsData':{'Title':'New'}}"),
                 FlowRun.Data<UpdateListItemActionData>("{'ActionType':'UPDATE_LIST_ITEM','type':'Action','Title':'Set','ListUrl':'" + FlowRun.TasksUrl(site) +
-                "','ListUrlType':'CURRENTSITE','ContentTypeId':'0x01','ListItemId':'2','UpdateBehavior':2,'FieldsData':{'Title':'Added {{[[@Actions.Add.ItemID]]}}'}}"));
+                "','ListUrlType':'CURRENTSITE','ContentTypeId':'0x01','ListItemId':'2','UpdateBehavior':2,'FieldsData':{'Title':'Added {{[[@Actions.Add.ItemID]]}} by {{[[@Variables.who]]}}'}}"));
             Assert.True(run.Succeeded, run.ToString());
-            Assert.Equal("Added 6", run.Items()[2]);
+            Assert.Equal("Added 6 by A", run.Items()[2]);
         }
 
         [Fact]

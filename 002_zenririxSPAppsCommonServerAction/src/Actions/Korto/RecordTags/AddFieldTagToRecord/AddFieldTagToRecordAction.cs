@@ -106,8 +106,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.RecordTags.AddField
         }
 
         /// <summary>
-        /// Resolves each configured expression to its evaluated value; the lookup keys are the raw
-        /// expression strings held in the action data.
+        /// Resolves each configured expression to its evaluated value; the lookup keys are the
+        /// settings' names.
         /// </summary>
         private AdjustedActionData AdjustActionData(List<ExpressionEvaluationResult> evaluationResults)
         {

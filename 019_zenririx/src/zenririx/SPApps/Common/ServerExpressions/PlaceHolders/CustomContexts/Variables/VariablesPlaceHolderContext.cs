@@ -140,8 +140,8 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.V
             //[[@Variables.xxxxxx]]                                                                 
             if (placeholderKey != null && placeholderKey.IndexOf(CtxVar_Vars) == 0)
             {
-                // "[[@Variables.tags.?]]" gives "tags.?]]".
-                return placeholderKey.Substring(placeholderKey.IndexOf(".") + 1);
+                // "[[@Variables.tags.?]]" gives "tags.?" (without the closing brackets).
+                return placeholderKey.TrimEnd(']').Substring(placeholderKey.IndexOf(".") + 1);
             }
             else
             {
