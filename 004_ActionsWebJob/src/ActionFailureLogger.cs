@@ -12,7 +12,7 @@ internal sealed class ActionFailureLogger : ActionFailureHandler
     /// <summary>
     /// Only records a ResumeStatusesFromAction telemetry event with the action's log properties.
     /// </summary>
-    public override void OnActionFailed(zenririx.SPNotifications.DataAccess.Entities.Action action, BaseAction fromAction, AggregateException exceptions)
+    public override void HandleFailure(zenririx.SPNotifications.DataAccess.Entities.Action action, BaseAction fromAction, AggregateException exceptions)
     {
         TelemetryLogger.TrackEvent("ResumeStatusesFromAction", ActionLogger.GetLogInfo(action, fromAction.GetActionName()).Properties, null);
     }

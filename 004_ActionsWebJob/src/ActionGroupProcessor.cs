@@ -15,19 +15,19 @@ internal sealed class ActionGroupProcessor : TextWriterBase
     /// </summary>
     public void ProcessActionGroups(List<Action> actions)
     {
-        foreach (var group in actions.GroupBy(a => a.ListId).ToList())
+        foreach (var group in actions.GroupBy(a => a.TenantId).ToList())
         {
             var transactionIds = group
                 .SelectMany(a => a.Locks)
-                .Select(l => l.TransactionId)
+                .Select(l => l.Key)
                 .Distinct()
                 .ToList();
             // Ids are deduplicated so the lock service is asked once per transaction.
             var lockedIds = TransactionLockService.GetLockedTransactionIds(transactionIds);
 
             var action = group
-                .Where(a => a.Locks.Any(l => lockedIds.Contains(l.TransactionId)))
-                .OrderBy(a => a.Type)
+                .Where(a => a.Locks.Any(l => lockedIds.Contains(l.Key)))
+                .OrderBy(a => a.ActionType)
                 .ThenBy(a => a.Status)
                 .FirstOrDefault();
             // Lists where no action holds a locked transaction produce no report.

@@ -6,7 +6,7 @@ using System.Linq;
 using zenririx.SPNotifications.DataAccess;
 using System.IO;
 
-internal sealed class ActionLockScheduler : ActionLogWriterBase
+internal sealed class ActionLockScheduler : TextWriterBase
 {
     private readonly string _sourceListUrl;
 
@@ -21,19 +21,19 @@ internal sealed class ActionLockScheduler : ActionLogWriterBase
     public void ScheduleLockedActions(List<zenririx.SPNotifications.DataAccess.Entities.Action> actionsToExecute)
     {
         var distinctItems = actionsToExecute
-            .GroupBy(e => e.ReferenceId)
+            .GroupBy(e => e.TenantId)
             .ToList();
 
         foreach (var currentDistinctItemsActions in distinctItems)
         {
             // Starts from the resources that GetLockedTransactions reports as locked, asking only
             // about this group's lock ids.
-            var runtimeLocks = new HashSet<Guid>(ActionClaimService.GetLockedTransactions(currentDistinctItemsActions.SelectMany(e => e.Locks).Select(l => l.LockingResourceId).Distinct().ToList()));
+            var runtimeLocks = new HashSet<Guid>(ActionClaimService.GetLockedTransactions(currentDistinctItemsActions.SelectMany(e => e.Locks).Select(l => l.Key).Distinct().ToList()));
 
             // This order decides which action in the group gets the first chance to be claimed.
-            foreach (var currentAction in currentDistinctItemsActions.OrderBy(e => e.Type).ThenBy(e => e.Status).ThenBy(e => e.Id))
+            foreach (var currentAction in currentDistinctItemsActions.OrderBy(e => e.ActionType).ThenBy(e => e.Status).ThenBy(e => e.Id))
             {
-                var currentLocksIdCollection = currentAction.Locks.Select(r => r.LockingResourceId).ToList();
+                var currentLocksIdCollection = currentAction.Locks.Select(r => r.Key).ToList();
 
                 // An action is skipped if any of its lock resources is already held.
                 if (!currentLocksIdCollection.Any(r => runtimeLocks.Contains(r)))
@@ -44,7 +44,7 @@ internal sealed class ActionLockScheduler : ActionLogWriterBase
                     {
                         currentAction.Status = statusToWriteBack.Value;
 
-                        ActionRunLogger actionRunLogger = new ActionRunLogger(pd(), this._sourceListUrl);
+                        ActionRunLogger actionRunLogger = new ActionRunLogger(GetWriter(), this._sourceListUrl);
                         actionRunLogger.RunAction(currentAction);
                         break;
                     }

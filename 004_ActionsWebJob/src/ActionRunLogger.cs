@@ -8,7 +8,7 @@ using zenririx.SPNotifications.DataAccess.Entities;
 /// Logs an action's state, registers its cancellation token and starts its handler in the
 /// background.
 /// </summary>
-internal sealed class ActionRunLogger : ActionLogWriterBase
+internal sealed class ActionRunLogger : TextWriterBase
     {
         private readonly string TenantId;
 
@@ -27,8 +27,8 @@ internal sealed class ActionRunLogger : ActionLogWriterBase
             GetWriter().WriteLine("Action TenantId is {0}", action.TenantId);
             GetWriter().WriteLine("ActionsCancellationManager.GetCount(): {0}", ActionsCancellationManager.GetCount());
 
-            ActionProcessorFactory actionsHandlerFactory = new ActionProcessorFactory();
-            BaseAction actionHandler = actionsHandlerFactory.GetActionHandler(action.ActionType);
+            ActionFactory actionsHandlerFactory = new ActionFactory();
+            BaseAction actionHandler = actionsHandlerFactory.CreateAction(action.ActionType);
 
             ActionInfo actionInfo = new ActionInfo();
             actionInfo.ActionId = action.Id;
@@ -42,7 +42,7 @@ internal sealed class ActionRunLogger : ActionLogWriterBase
             Task.Run(
                 async () =>
                 {
-                    await actionHandler.Process(actionInfo);
+                    await Task.Run(() => actionHandler.Execute(actionInfo));
                 });
 
             GetWriter().WriteLine("==========================Finished action processing==========================");

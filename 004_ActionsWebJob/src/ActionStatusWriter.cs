@@ -36,7 +36,7 @@ internal sealed partial class ActionStatusWriter : TextWriterBase
         {
             ActionId = state.action.Id,
             WasFailed = state.action.IsFailed() || state.action.IsInProgress(),
-            CancellationToken = ActionsCancellationManager.AddActionCancellation(state.action.Id)
+            CancellationToken = ActionsCancellationManager.AddActionCancellation(state.action.Id, state.action.ActionType)
         };
 
         // The token is registered with the cancellation manager under the action id, so the action

@@ -10,7 +10,7 @@ internal sealed class ActivityFactory
     /// DateTime values accept only statistics types 2, 3 and 4. Other value types accept 1 to 5.
     /// Any other number throws.
     /// </summary>
-    public AggregationQuery Create(int statsType, string valueType)
+    public IAggregationProcessor Create(int statsType, string valueType)
     {
         // The comparison is exact and case-sensitive. Any other value type, including null, goes
         // to the number switch.
@@ -19,11 +19,11 @@ internal sealed class ActivityFactory
             switch (statsType)
             {
                 case 3:
-                    return new DateTimeMinAggregation();
+                    return new DateTimeMinAggregator();
                 case 4:
                     return new DateTimeMaxAggregation();
                 case 2:
-                    return new CountAggregationQuery();
+                    return new CountAggregationBuilder();
                 default:
                     throw new Exception("The statistics type is not supported.");
             }
@@ -32,15 +32,15 @@ internal sealed class ActivityFactory
         switch (statsType)
         {
             case 1:
-                return new SumAggregationQuery();
+                return new SumAggregationCalculation();
             case 3:
-                return new NumberAggregationQuery2();
+                return new MinAggregationBuilder();
             case 4:
                 return new NumberAggregationQuery();
             case 2:
-                return new CountAggregationQuery();
+                return new CountAggregationBuilder();
             case 5:
-                return new AverageAggregationQuery();
+                return new AverageAggregationCalculation();
             default:
                 throw new Exception("The statistics type is not supported.");
         }

@@ -9,6 +9,7 @@ using zenririx.SPNotifications.DataAccess.Repositories.Aggregations.Values;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Common.Values.CAML;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations.Calculations.DataObjects;
 using zenririx.SPNotifications.Common.Providers;
+using zenririx.Common.SPAccessProvider.ContextProviders;
 using System.Threading;
 using System.Globalization;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Common.Values.BatchValueLoaders;
@@ -51,14 +52,14 @@ internal sealed partial class AggregationValueLoader
 
         // Ids are written with the invariant culture so the query text does not depend on the
         // machine's regional settings.
-        parentIds.ToList().ForEach(pid => configuration.AddTargetColumValue(pid.ToString(CultureInfo.InvariantCulture)));
+        parentIds.ToList().ForEach(pid => configuration.AddValue(pid));
 
         var enumerator = configuration.GetBatchEnumerator();
 
         var captureList = this.GetCaptureModelList();
 
         // The same callback instance is shared by every batch below.
-        Action<Dictionary<int, System.Collections.Generic.IList<ListItemFormUpdateValue>>> processItems = values => captureList.UpdateByParent(values);
+        Action<Dictionary<int, System.Collections.Generic.IList<ListItemFormUpdateValue>>> processItems = values => captureList?.ApplyFormUpdates(values);
 
         while (enumerator.MoveNext())
         {
@@ -90,7 +91,7 @@ internal sealed partial class AggregationValueLoader
     /// </summary>
     private void CalculateValue(CalculationBatchListItemsParameters batchListItemsParameters, Action<Dictionary<int, System.Collections.Generic.IList<ListItemFormUpdateValue>>> update, CancellationToken? token)
     {
-        IClientContextProvider ccProvider = new ClientContextProvider(this.aggregation, true);
+        IContextProvider ccProvider = new ClientContextProvider(this.aggregation, true);
 
         using (var clientContext = ccProvider.GetContext())
         {

@@ -57,6 +57,20 @@ internal sealed class AggregationValueMapper
         return values;
     }
 
+    /// <summary>
+    /// Adds to values one aggregation value per loaded item; what the resolver queued (parent
+    /// folders, lookups) is loaded first, in one round trip.
+    /// </summary>
+    public void PostProcess(ListItemCollection listItems, List<AggregationValueModel> values)
+    {
+        if (CanMap(listItems))
+        {
+            listItems.Context.ExecuteQuery();
+        }
+
+        values.AddRange(MapItems(listItems));
+    }
+
     private AggregationValueModel CreateModel(ListItem rawValue, int parentId, string relationshipRawValue)
     {
         return new AggregationValueModel

@@ -17,10 +17,10 @@ using View = zenririx.SPApps.Common.CamlQuery.CAML.View;
 internal sealed class AggregationValueBuilder
 {
     private readonly Aggregation Aggregation;
-    private readonly FieldReaderBase AggregationIdResolver;
+    private readonly IListItemResolver AggregationIdResolver;
 
     internal AggregationValueBuilder(Aggregation aggregation,
-        FieldReaderBase aggregationIdResolver)
+        IListItemResolver aggregationIdResolver)
     {
         this.Aggregation = aggregation;
         AggregationIdResolver = aggregationIdResolver;
@@ -39,11 +39,11 @@ internal sealed class AggregationValueBuilder
         var models = new List<AggregationValueModel>();
         foreach (var listItem in items)
         {
-            var aggregationId = AggregationIdResolver.GetItemId(listItem);
+            var aggregationId = AggregationIdResolver.GetVersionId(listItem);
             // -1 marks items with no resolved id, such as items outside a top-level folder or in a
             // folder with an empty lookup.
             var parentId = aggregationId ?? -1;
-            var relationshipRawValue = AggregationIdResolver.GetItemField(listItem, aggregationId);
+            var relationshipRawValue = AggregationIdResolver.FormatVersionLabel(listItem, aggregationId);
             models.Add(GetValue(listItem, parentId, relationshipRawValue));
         }
         return models;
@@ -69,7 +69,7 @@ internal sealed class AggregationValueBuilder
 /// Caches, per top-level folder name, the lookup id stored in that folder's relationship column.
 /// Folders are queried only once across batches.
 /// </summary>
-internal sealed class LookupFieldResolver : FieldReaderBase
+internal sealed class LookupFieldResolver : IListItemResolver
 {
     private readonly string relationshipColumnName;
     private readonly string ItemLinkDataBasePath;
@@ -150,7 +150,7 @@ internal sealed class LookupFieldResolver : FieldReaderBase
         return isLoaded;
     }
 
-    public int? GetItemId(ListItem listItem)
+    public int? GetVersionId(ListItem listItem)
     {
         int? aggregationId = default(int?);
 
@@ -176,7 +176,7 @@ internal sealed class LookupFieldResolver : FieldReaderBase
         return aggregationId;
     }
 
-    public string GetItemField(ListItem item, int? aggregationId)
+    public string FormatVersionLabel(ListItem item, int? aggregationId)
     {
         string fieldValue = this.GetItemLinkColumnValue(item);
         // For example, id 7 and FileLeafRef "Doc" give "7-Doc"; a null id gives "-1-Doc".

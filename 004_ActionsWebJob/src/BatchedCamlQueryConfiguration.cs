@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using zenririx.SPApps.Common.CamlQuery.CAML;
+using zenririx.SPApps.Common.CamlQuery.Common;
 using zenririx.SPApps.Common.CamlQuery.Configurations;
 using zenririx.SPApps.Common.CamlQuery.Filters;
 using zenririx.SPApps.Common.CamlQuery.Models;
@@ -15,11 +16,13 @@ internal sealed class BatchedCamlQueryConfiguration : BaseActionCamlConfiguratio
 
     private readonly List<string> _values;
     private readonly string _fieldName;
+    private readonly string _lookupName;
 
     internal BatchedCamlQueryConfiguration(CamlConfigurationModel configuration, string fieldName)
         : base(configuration)
     {
         _fieldName = fieldName;
+        _lookupName = configuration.LookupName;
         _values = new List<string>();
     }
 
@@ -35,7 +38,7 @@ internal sealed class BatchedCamlQueryConfiguration : BaseActionCamlConfiguratio
 
     public bool HasAnyValues()
     {
-        return CollectionHelper.HasAny(GetValues());
+        return zenririx.SPNotifications.Common.CollectionHelper.HasContent(GetValues());
     }
 
     public IEnumerator<View> CreateViews()
@@ -48,7 +51,7 @@ internal sealed class BatchedCamlQueryConfiguration : BaseActionCamlConfiguratio
             var view = (View)View.Clone();
 
             var orFilter = new OrFilter();
-            orFilter.FilterElements = batch.Select(value => new BeginsWithFilter(value)).ToArray();
+            orFilter.FilterElements = batch.Select(value => new BeginsWithFilter { FieldRef = new FieldRef { Name = _lookupName }, Value = new ExpectedValue { Type = "Text", Value = value } }).ToArray();
             orFilter.Normalize();
 
             // A single-element OR filter is unwrapped to that element.

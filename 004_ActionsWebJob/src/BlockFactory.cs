@@ -12,7 +12,7 @@ internal sealed class BlockFactory
     /// </summary>
     public IAggregationProcessor CreateBlock(int aggregationType, string fieldType)
     {
-        if (fieldType == "<date-time-field-type>")
+        if (fieldType == "DateTime")
         {
             switch (aggregationType)
             {

@@ -35,15 +35,15 @@ internal sealed class CalculatedExpressionProcessor : InitActionItemsProcessor
         // The base processing runs first, so the items are prepared before values are computed.
         base.Process(configuration, items,sourceValues);
 
-        var expressionConverter = new CalculatedExpressionConverter();
-        var valuesManager = expressionConverter.Convert(_calculatedExpression);
+        var expressionConverter = new CalculatedExpressionFactory();
+        var valuesManager = expressionConverter.BuildCalculatedExpression(_calculatedExpression);
 
         // Ids of every source value, with duplicates kept, refresh the change-log values before
         // the target values are read.
         var parentUpdateIds = sourceValues.Select(item => item.ItemId).ToArray();
-        valuesManager.UpdateChangeLogValues(parentUpdateIds);
+        valuesManager.PrepareDataSources(parentUpdateIds);
 
-        var itemsToUpdate = valuesManager.GetItemValues(
+        var itemsToUpdate = valuesManager.EvaluateConverters(
                                     items,
                                     _context,
                                     _calculatedExpression.TargetColumnType,

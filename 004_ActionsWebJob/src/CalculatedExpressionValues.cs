@@ -157,7 +157,7 @@ internal sealed class CalculatedExpressionValues : ExpressionValuesManager
             if (changeLogId.HasValue)
             {
                 var repositories = new ListValuesRepositoryFactory(unitOfWork).GetAllRepositiries();
-                repositories.ForEach(repo => allValues.AddRange(repo.GetListValuesByChangeLogIdAndFieldName(changeLogId.Value, null, evaluationItems, null, null, true)));
+                repositories.ForEach(repo => allValues.AddRange(repo.GetValues(evaluationItems.ToList(), changeLogId.Value)));
                 allColumns = unitOfWork.ChangeLogRepository.GetByID(changeLogId.Value).Columns;
             }
 
@@ -168,8 +168,8 @@ internal sealed class CalculatedExpressionValues : ExpressionValuesManager
             // one item makes ToDictionary throw.
             this.dataSource = allValues.GroupBy(value => value.ItemId).Select(g => new ExpressionDataSource
             {
-                SearchKeyField = nameof(BaseListValue.ItemId),
-                ListValuesProvider = g.ToDictionary(val => val.ItemId + val.FieldName, item => item.RawValue)
+                ItemId = g.Key,
+                FieldValues = g.ToDictionary(val => val.FieldName, item => item.RawValue)
             }).ToList();
         }
     }

@@ -65,7 +65,7 @@ internal sealed class ChangeLogLookupLoader : ListValueProviderBase<List<LookupL
                     ChangeLogId = changeLog.Id,
                     FieldName = GetChangeColumn().GetDbFieldName(),
                     LastChangeLogToken = lastChangeLogToken,
-                    IsCheckedOut = updater.IsCheckedOut(),
+                    IsCheckedOut = updater.IsFieldSet(),
                     ItemId = item.Id,
                     IsFolder = item.FileSystemObjectType == FileSystemObjectType.Folder
                 };

@@ -46,9 +46,9 @@ internal sealed partial class ChangeLogSynchronizer
                 // related list url all match; a column missing any match gets a new reference.
                 if (!columnReferences
                     .Any(s =>
-                        s.RelatedList.ListId == listData.ListId && s.RelatedList.ListUrl == listData.ListUrl
-                        && s.RelatedListColumn.FieldName == viewField.FieldName
-                        && s.RelatedListColumn.RelatedListUrl == viewField.RelatedListUrl))
+                        s.ChangeLogColumn.ChangeLog.ListId == listData.ListId && s.ChangeLogColumn.ChangeLog.ListUrl == listData.ListUrl
+                        && s.ChangeLogColumn.FieldName == viewField.FieldName
+                        && s.ChangeLogColumn.RelatedListUrl == viewField.RelatedListUrl))
                 {
                     var refreshColumn = new ChangeLogColumn
                     {

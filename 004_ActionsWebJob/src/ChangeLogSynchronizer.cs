@@ -37,7 +37,7 @@ internal sealed partial class ChangeLogSynchronizer
             GetChangeItemQuery(lastChangeToken));            
 
         // Create result
-        ChangeLogConfiguration changeLogConfiguration = new ChangeLogConfiguration(AggregationHelper.ha(this._aggregationToProcess, false));
+        ChangeLogConfiguration changeLogConfiguration = new ChangeLogConfiguration(CamlConfigurationFactory.BuildCamlConfiguration(this._aggregationToProcess, false));
 
         // Iterate processes changes
         foreach (Change sourceListChange in sourceListChanges)
@@ -61,7 +61,7 @@ internal sealed partial class ChangeLogSynchronizer
                 // Deletions and moves out of the list are recorded apart from adds and updates.
                 case ChangeType.DeleteObject:
                 case ChangeType.MoveAway:
-                    changeLogConfiguration.aal(sourceListItemChange.ItemId);
+                    changeLogConfiguration.MarkForDelete(sourceListItemChange.ItemId);
                     break;
             }
 

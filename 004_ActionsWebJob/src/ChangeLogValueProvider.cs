@@ -43,7 +43,7 @@ internal sealed class ChangeLogValueProvider : ListValueProviderBase<List<ListVa
                     ChangeLogId = changeLog.Id,
                     FieldName = GetChangeColumn().GetDbFieldName(),
                     LastChangeLogToken = lastChangeLogToken,
-                    IsCheckedOut = listItemUpdater.IsCheckedOut(),
+                    IsCheckedOut = listItemUpdater.IsFieldSet(),
                     ItemId = item.Id,
                     RawValue = ConvertValue(item.Id, item.FieldValues[GetChangeColumn().FieldName])
                 });

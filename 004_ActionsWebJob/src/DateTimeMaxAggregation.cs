@@ -4,14 +4,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 
-internal sealed class DateTimeMaxAggregation : AggregationQueryBase<DateTimeValue>
+internal sealed class DateTimeMaxAggregation : GroupAggregatorBase<DateTimeValue>
 {
     public DateTimeMaxAggregation()
     {
         
     }
 
-    protected override List<ItemAggregationValue> BuildItemAggregations(IQueryable<IGrouping<int, DateTimeValue>> queryResult)
+    protected override List<ItemAggregationValue> AggregateGroups(IQueryable<IGrouping<int, DateTimeValue>> queryResult)
     {
         // Yields one value per item id, the latest Value in its group, so an item with two dates
         // gets the later one.

@@ -15,8 +15,8 @@ internal class ListItemFormUpdateManager : ItemsProcessingBaseManager
 
     protected void SaveFormUpdates(Dictionary<int, IList<ListItemFormUpdateValue>> aggregationsFieldValues, UnitOfWork unitOfWork)
     {
-        var listItemsWithRelationships = new ListItemErrorLogger(Logger, unitOfWork);
-        listItemsWithRelationships.LogListItemErrors(aggregationsFieldValues);
+        var listItemsWithRelationships = new FormUpdateErrorReporter(Logger, unitOfWork);
+        listItemsWithRelationships.ReportFormUpdateErrors(aggregationsFieldValues);
     }
 
     /// <summary>

@@ -36,11 +36,11 @@ internal sealed class ListItemVersionHandler: zenririx.SPApps.Common.ServerActio
             {
                 return;
             }
-            if(deleteActions.Any(w => w.ActionType == zenririx.SPNotifications.DataAccess.Entities.Enum.TriggeringActionsType.Delete))
+            if(deleteActions.Any(w => w.ChangeLog != null))
             {
                 // Takes the first change log with a delete action type; if none matches, changeLog
                 // is null and reading its Id throws inside the try, where it is only tracked.
-                zenririx.SPNotifications.DataAccess.Entities.ChangeLog changeLog = deleteActions.Select(w => w.ChangeLog).FirstOrDefault(w => w.ActionType == zenririx.SPNotifications.DataAccess.Entities.Enum.TriggeringActionsType.Delete);
+                zenririx.SPNotifications.DataAccess.Entities.ChangeLog changeLog = deleteActions.Select(w => w.ChangeLog).FirstOrDefault(w => w != null);
                 var versionValue = listItem.FieldValues.GetVersionValue();
                 try
                 {

@@ -54,6 +54,15 @@ internal abstract class ListValueProviderBase<T0> : IChangeColumnResolver
         return (IEnumerable<BaseListValue>)this.GetListValues(items);
     }
 
+    public ChangeLogColumn Column => this.GetChangeColumn();
+
+    // The loader reads the values through this: the converters of the items are prepared first, as ConvertValue needs them.
+    public IEnumerable<BaseListValue> GetBaseListValues(ListItemCollection items)
+    {
+        this.HasChanges(items, (ClientContext)items.Context);
+        return ((IChangeColumnResolver)this).GetListValues(items);
+    }
+
     #endregion
 
     #region Public Methods

@@ -1,6 +1,6 @@
 using Microsoft.SharePoint.Client;
 
-internal sealed class LookupIdFieldReader : FieldReaderBase
+internal sealed class LookupIdFieldReader : IListItemResolver
 {
     private readonly string _internalFieldName;
 
@@ -23,7 +23,7 @@ internal sealed class LookupIdFieldReader : FieldReaderBase
     /// <summary>
     /// Returns null when the field holds no single lookup value, for example when it is empty.
     /// </summary>
-    public int? GetItemId(ListItem item)
+    public int? GetVersionId(ListItem item)
     {
         int? lookupId = null;
 
@@ -37,7 +37,7 @@ internal sealed class LookupIdFieldReader : FieldReaderBase
         return lookupId;
     }
 
-    public string GetItemField(ListItem item, int? referenceItemId)
+    public string FormatVersionLabel(ListItem item, int? referenceItemId)
     {
         if (referenceItemId.HasValue)
         {

@@ -54,7 +54,7 @@ internal sealed class LookupItemsSynchronizer : IListItemResolver
             .Distinct()
             .Where(key => !this.lookupIds.ContainsKey(key))
             .ToList();
-        if (CollectionHelper.HasAny(missingKeys))
+        if (zenririx.SPNotifications.Common.CollectionHelper.HasContent(missingKeys))
         {
             // Indexing at 0 is safe here because missingKeys is only non-empty when listItems has
             // items.

@@ -13,7 +13,7 @@ using zenririx.SPNotifications.DataAccess.Entities.Aggregations.Values;
 using zenririx.SPNotifications.DataAccess.Repositories.ListValues;
 using Calc = zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations.Calculations;
 
-internal sealed class NumberAggregationQuery : AggregationQueryBase<NumberValue>
+internal sealed class NumberAggregationQuery : GroupAggregatorBase<NumberValue>
 {
     public NumberAggregationQuery()
     {
@@ -24,7 +24,7 @@ internal sealed class NumberAggregationQuery : AggregationQueryBase<NumberValue>
     /// Because the source is IQueryable, Max runs in the query provider before ToList. For example,
     /// values 3, 7 and 5 for item 12 give item 12 with 7.
     /// </summary>
-    protected override List<ItemAggregationValue> BuildItemAggregations(IQueryable<IGrouping<int, NumberValue>> itemsGroupedBySearchKey)
+    protected override List<ItemAggregationValue> AggregateGroups(IQueryable<IGrouping<int, NumberValue>> itemsGroupedBySearchKey)
     {
         return itemsGroupedBySearchKey
             .Select(aggregation => new NumberItemAggregationValue

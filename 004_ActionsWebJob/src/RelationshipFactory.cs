@@ -20,9 +20,9 @@ internal sealed class RelationshipFactory
     /// <param name="targetListInternalName"></param>
     /// <returns></returns>
     /// <exception cref="NotSupportedException"></exception>
-    public static FieldReaderBase CreateRelationship(RelationshipMode mode, string fieldName, string listUrl, string targetListInternalName)
+    public static IListItemResolver CreateRelationship(RelationshipMode mode, string fieldName, string listUrl, string targetListInternalName)
     {
-        FieldReaderBase relationshipValueProvider = null;
+        IListItemResolver relationshipValueProvider = null;
 
         switch (mode)
         {
@@ -30,7 +30,7 @@ internal sealed class RelationshipFactory
                 relationshipValueProvider = new LookupIdFieldReader(fieldName);
                 break;
             case RelationshipMode.ListReceivingField:
-                relationshipValueProvider = new ListReceivingFieldValueProvider(listUrl, targetListInternalName);
+                relationshipValueProvider = new ListItemIdResolver(listUrl, targetListInternalName);
                 break;
             case RelationshipMode.RelatedList:
                 relationshipValueProvider = new LookupFieldResolver(fieldName, listUrl);

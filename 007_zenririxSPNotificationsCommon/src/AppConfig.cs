@@ -3,7 +3,7 @@ using System.Configuration;
 
 namespace zenririx.SPNotifications.Common
 {
-    public static class AppConfig
+    public static partial class AppConfig
     {
         public static int ItemsPostponeBatch => int.Parse(ConfigurationManager.AppSettings["ItemsPostponeBatch"]);
         public static int MaxThreadsNumber => int.Parse(ConfigurationManager.AppSettings["MaxThreadsNumber"]);

@@ -65,7 +65,20 @@ namespace zenririx.SPNotifications.DataAccess.Entities
         StartRunTriggeredAction = InitTriggeredAction,
         RollbackTriggeredAction = DeleteTriggeredAction,
         DeleteTriggeredActionWithAcquiredLock = SoftDeleteTriggeredAction,
-        DeleteTriggeredActionWithoutLock = DisableTriggeredAction
+        DeleteTriggeredActionWithoutLock = DisableTriggeredAction,
+
+        // 004's BaseDeleteTriggeredAction: the webhook definition kinds of a triggered action. Its
+        // InitTriggeredAction stores the run's; the trigger kinds no file here stores get new values.
+        TriggeredAction = RunTriggeredAction,
+        MetadataTrigger = 441,
+        HttpGetTrigger = 442,
+        HttpPostTrigger = 443,
+        ValidateFormsTrigger = 444,
+        CreateMessageReportTrigger = 445,
+        UpdateMessageReportTrigger = 446,
+
+        // 004's ActionFactory2: the handler kind of a failed action (ActionFailureTracker); no row stores it yet.
+        ActionFailure = 500
     }
 
     /// <summary>

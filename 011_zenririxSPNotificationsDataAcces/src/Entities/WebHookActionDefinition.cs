@@ -7,7 +7,7 @@ namespace zenririx.SPNotifications.DataAccess.Entities
     /// <summary>
     /// Action registered against a webhook state key.
     /// </summary>
-    public class WebHookActionDefinition
+    public partial class WebHookActionDefinition
     {
         [Key]
         public int Id { get; set; }

@@ -19,5 +19,9 @@ namespace zenririx.CSOM.Normalizers
         PlaceHolders = FromRaw,
         // 019's lookup placeholder reads the looked-up items' values as ToRaw gives them.
         LookupData = ToRaw,
+        // 004's processors write values through ValidateUpdateListItem (Set); its expression values manager reads items (ToRaw).
+        Update = Set,
+        DEFAULT = Set,
+        Read = ToRaw,
     }
 }

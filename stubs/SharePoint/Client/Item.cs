@@ -148,7 +148,7 @@ namespace Microsoft.SharePoint.Client
         public string this[string fieldName] => FieldValues.TryGetValue(fieldName, out var v) ? (string)v : null;
     }
 
-    public class ListItemFormUpdateValue
+    public partial class ListItemFormUpdateValue
     {
         public string FieldName { get; set; }
         public string FieldValue { get; set; }

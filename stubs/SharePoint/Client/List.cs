@@ -72,7 +72,7 @@ namespace Microsoft.SharePoint.Client
 
     public enum QuickLaunchOptions { Off, On, DefaultValue }
 
-    public class List : SecurableObject
+    public partial class List : SecurableObject
     {
         readonly Func<ListData> find;
         readonly string name;

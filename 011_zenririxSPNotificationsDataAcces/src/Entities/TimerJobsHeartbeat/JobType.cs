@@ -7,6 +7,7 @@ namespace zenririx.SPNotifications.DataAccess.Entities.TimerJobsHeartbeat
     {
         Actions = 0,
         SA = 1,
-        HttpTrigger = 2
+        HttpTrigger = 2,
+        ActionsWebJob = Actions // the name 004's Functions uses
     }
 }

@@ -14,6 +14,7 @@ using Entities = zenririx.SPNotifications.DataAccess.Entities;
 
 namespace zenririx.SPNotifications.ActionsWebJob.Actions
 {
+    using Entities = zenririx.SPNotifications.DataAccess.Entities; // inside the namespace: zenririx.SPNotifications.Entities (011) hides the alias above
     /// <summary>
     /// Base for actions that remove a configuration's data. Lock cleanup is registered as the step
     /// that runs when the transaction completes.
@@ -51,7 +52,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
                 bool allLocks = locking.Actions.All(a => a.Id == action.Id);
 
                 var webHookActionDefinitions = unit.WebHookActionDefinitionRepository.GetByClientStateKey(locking.Key.ToString());
-                bool isSourceWebHookActionDefinition = CollectionHelper.HasItems(webHookActionDefinitions);
+                bool isSourceWebHookActionDefinition = CollectionHelper.HasContent(webHookActionDefinitions);
                 bool deleteLock = !isSourceWebHookActionDefinition && allLocks;
                 if (!deleteLock) continue;
 
@@ -85,7 +86,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
         private void DeleteListValues(int changeLogId, string dbFieldName)
         {
             new ListValuesRepositoryFactory(BaseDeleteActionConfiguration.UnitOfWork).GetAllRepositiries()
-                 .ForEach(x => x.DeleteListValues(changeLogId, dbFieldName));
+                 .ForEach(x => x.DeleteValues(changeLogId, dbFieldName));
             BaseDeleteActionConfiguration.UnitOfWork.Save();
         }
 
@@ -149,6 +150,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
 
             foreach (WebHookActionDefinition definition in definitions)
             {
+                definition.IsActionDeleted = true;
                 BaseDeleteActionConfiguration.UnitOfWork.WebHookActionDefinitionRepository.Delete(definition);
                 DeleteEventRecieversSubscription(definition);
             }

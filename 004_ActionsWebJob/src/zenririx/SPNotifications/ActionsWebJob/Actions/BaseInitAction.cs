@@ -10,6 +10,7 @@ using Entities = zenririx.SPNotifications.DataAccess.Entities;
 
 namespace zenririx.SPNotifications.ActionsWebJob.Actions
 {
+    using Entities = zenririx.SPNotifications.DataAccess.Entities; // inside the namespace: zenririx.SPNotifications.Entities (011) hides the alias above
     /// <summary>
     /// Base for initial runs that page through list items. Progress is kept as the last processed
     /// item id in Action.ActionData.

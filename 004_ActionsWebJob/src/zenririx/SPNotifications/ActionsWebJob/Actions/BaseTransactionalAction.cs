@@ -158,6 +158,42 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
         {
             _performed.Dispose();
         }
+
+        /// <summary>
+        /// True once the action's cancellation was requested (ActionsCancellationManager.CancelAction).
+        /// </summary>
+        protected bool IsCancelled => CancellationToken.IsCancellationRequested;
+
+        /// <summary>
+        /// The first pass: runs the action inside a serializable transaction that is never committed,
+        /// so its database changes are rolled back; a failure clears isRunnable. Always signals _performed.
+        /// </summary>
+        private void ActionCasted(ActionInfo info, ref bool isRunnable)
+        {
+            try
+            {
+                Transaction.Current = new CommittableTransaction(new TransactionOptions
+                {
+                    IsolationLevel = IsolationLevel.Serializable,
+                    Timeout = new TimeSpan(hours: 0, minutes: AppConfig.TimeoutMinutes, seconds: 0)
+                });
+                base.Execute(info);
+            }
+            catch (NeedPostponeActionException)
+            {
+                isRunnable = false;
+            }
+            catch (Exception ex)
+            {
+                isRunnable = false;
+                TelemetryLogger.TrackException(ex, new Dictionary<string, string> { { "actionId", info.ActionId.ToString() }, { "pollerId", _pollerId } });
+                HandleError(info.ActionId);
+            }
+            finally
+            {
+                _performed.Set();
+            }
+        }
         
         private void BypassTransactionLog(string fieldName, object value)
         {

@@ -42,7 +42,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations {
     /// SharePoint web hook, event receivers, change log, sibling actions and user errors;
     /// subclasses decide how the configuration itself is removed.
     /// </summary>
-    public abstract class BaseDeleteAggregationAction : zenririx.SPNotifications.ActionsWebJob.Actions.Common.BaseTransactionalAction{
+    public abstract class BaseDeleteAggregationAction : zenririx.SPNotifications.ActionsWebJob.Actions.BaseTransactionalAction{
         private zenririx.SPNotifications.DataAccess.Entities.ActionType[] subscribedChangeActionTypes;
         private readonly bool allowDeleteUserErrors;
         /// <summary>

@@ -170,5 +170,15 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations
                 aggregation.Id, expirationTime);
             UnitOfWork.Save();
         }
+
+        /// <summary>
+        /// Stores a processed batch of source values as the aggregation's values (each tagged with
+        /// the aggregation's id); the caller saves the unit of work after each batch.
+        /// </summary>
+        private void PostProcessRecords(IValuesRepository repository, System.Collections.Generic.List<AggregationValueModel> values, Aggregation aggregation)
+        {
+            values.ForEach(value => value.AggregationId = aggregation.Id);
+            repository.AddOrUpdateValues(values);
+        }
     }
 }

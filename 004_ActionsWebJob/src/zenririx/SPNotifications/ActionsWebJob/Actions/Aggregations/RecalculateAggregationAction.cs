@@ -114,8 +114,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations
             return values.Select(_ =>
             {
                 var item = new RecalculatedItem();
-                item.SetId(_.LookupId);
-                item.SetPosition(_.LookupValue1);
+                item.SetId(_.ParentItemId);
+                item.SetPosition(_.ParentItemId);
                 return item;
             });
         }
@@ -199,7 +199,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations
             var aggregation = context.GetAggregation();
             using (var sourceContext = GetClientContext(aggregation))
             {
-                var parameters = new CalculationBatchListItemsParameters(aggregation.SourceListId);
+                var parameters = new CalculationBatchListItemsParameters(aggregation.SourceListId, null);
                 var valueLoader = new ActionsBatchValueLoader(sourceContext, parameters, Logger);
                 var resultProcessor = new AggregationValueMapper(aggregation, additionalValueModel);
                 var allProcessed = new List<AggregationValueModel>();
@@ -237,12 +237,12 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations
 
             // Values marked as DefaultData are not counted as processed, so their old rows are
             // deleted.
-            var processed = alreadyProcessed.Where(_ => _.DefaultData == false).Select(_ => _.ID).ToList();
+            var processed = alreadyProcessed.Select(_ => _.ItemId).ToList();
             if (additionalIDs != null)
             {
                 // Requested ids that returned no value are treated as removed from the source, so
                 // their stored rows are deleted.
-                processed.AddRange(additionalIDs.Where(_ => !alreadyProcessed.Any(x => x.ID == _)));
+                processed.AddRange(additionalIDs.Where(_ => !alreadyProcessed.Any(x => x.ItemId == _)));
             }
 
             return repository
@@ -250,8 +250,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations
                 .Select(_ =>
                 {
                     var item = new RecalculatedItem();
-                    item.SetId(_.LookupId);
-                    item.SetPosition(_.LookupValue1);
+                    item.SetId(_.ParentItemId);
+                    item.SetPosition(_.ParentItemId);
                     return item;
                 });
         }

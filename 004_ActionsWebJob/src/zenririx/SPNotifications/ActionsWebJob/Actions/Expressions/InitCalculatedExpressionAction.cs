@@ -176,5 +176,16 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Expressions
             columnReferences.ForEach(columnReference => this.CalculationEntity.ChangeLogColumnRefs.Add(columnReference));
             this.UnitOfWork.Save();
         }
+
+        /// <summary>
+        /// Keeps the count of items processed so far in the expression's Info (InitComplete keeps it
+        /// when the initialization completes) and saves it, so the progress is seen while it runs.
+        /// </summary>
+        private void SetCountOfProcessedItems(int count, InfoModel infoModel)
+        {
+            infoModel.ItemsProcessed = count;
+            CalculationEntity.Info = infoModel.ToJson();
+            UnitOfWork.Save();
+        }
     }
 }

@@ -28,7 +28,7 @@ using zenririx.SPNotifications.Common.Providers;
 using zenririx.SPNotifications.WebJob;
 using zenririx.SPNotifications.Common;
 using zenririx.PartnerPortal.Connectors;
-using zenririx.SPNotifications.DataAccess.Repositories.Entities;
+using zenririx.SPNotifications.DataAccess.Repositories;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Common.Values.ValueProviders;
 using zenririx.SPApps.Common.ServerExpressions.Expressions;
 

@@ -10,6 +10,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.CAML
     using zenririx.SPApps.Common.CamlQuery.Models;
     using zenririx.SPNotifications.ActionsWebJob.Actions.Common.Values.CAML;
     using Microsoft.SharePoint.Client;
+    using View = zenririx.SPApps.Common.CamlQuery.CAML.View; // the CAML view, as in the base ChangeLogConfiguration
 
     /// <summary>
     /// Change-log configuration for triggered actions: collects the changed item IDs with the kind
@@ -126,7 +127,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.CAML
                 var clonedView = (View)View.Clone();
                 // Throws if the Where clause has no In filter on the ID field, so SetFilters must
                 // have been applied before this runs.
-                clonedView.Query.Where.FindFilterElements<InFilter>().First(x => x.Field.Name == "ID").Values = values;
+                clonedView.Query.Where.FindFilterElements<InFilter>().First(x => x.FieldRef.Name == "ID").Values = values;
 
                 yield return clonedView;
             }

@@ -29,6 +29,7 @@ using System.Threading.Tasks;
 
 namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.Managers
 {
+    using CalculatedExpression = zenririx.Common.ServiceData.Calculations.CalculatedExpression; // the namespace of ExpressionAcceleratorType (009)
     /// <summary>
     /// Runs the triggered actions of one list, limited to the items whose ids are keys of the
     /// versions map, and saves each processed item's version as soon as it is handled.
@@ -73,7 +74,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.Manage
 
             // Actions of every run info are flattened so the view fields cover every column that
             // any configured action uses.
-            var actionsData = _triggeredActionsRunInfo.SelectMany(mapElement => mapElement.Actions).ToList();
+            var actionsData = _triggeredActionsRunInfo.SelectMany(mapElement => mapElement.ActionsTree).ToList();
 
             var listFieldsToRetrive = GetListFieldsUsedInAtions(actionsData, listFields);
 

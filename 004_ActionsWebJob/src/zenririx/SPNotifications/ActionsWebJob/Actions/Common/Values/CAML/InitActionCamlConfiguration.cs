@@ -65,7 +65,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Common.Values.CAML
                         {
                             new AndFilter()
                             {
-                                FilterElements = new[]
+                                FilterElements = new FilterElement[]
                                 {
                                     new GreaterOrEqualsFilter()
                                     {
