@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.StandIn;
 using Newtonsoft.Json.Linq;
@@ -235,7 +236,7 @@ namespace zenririx.Tests.Actions
             {
                 listener.Prefixes.Add("http://127.0.0.1:8095/api/");
                 listener.Start();
-                new Thread(() => { while (listener.IsListening) try { Serve(listener.GetContext()); } catch (Exception) { } }) { IsBackground = true }.Start();
+                serving = Task.Run(() => { while (listener.IsListening) { HttpListenerContext c; try { c = listener.GetContext(); } catch { return; } Serve(c); } });
             }
 
             void Serve(HttpListenerContext c)
@@ -262,7 +263,9 @@ namespace zenririx.Tests.Actions
                 c.Response.Close();
             }
 
-            public void Dispose() => listener.Stop();
+            readonly Task serving;
+
+            public void Dispose() { listener.Stop(); serving.Wait(); }
         }
 
         [Fact]

@@ -158,13 +158,13 @@ namespace zenririx.Tests.Actions
             {
                 ox.Prefixes.Add("http://127.0.0.1:8095/api/Customer/M1/");
                 ox.Start();
-                new Thread(() =>
+                var serving = Task.Run(() =>
                 {
                     while (ox.IsListening)
                     {
-                        try
+                        HttpListenerContext c;
+                        try { c = ox.GetContext(); } catch { return; }
                         {
-                            var c = ox.GetContext();
                             var body = new StreamReader(c.Request.InputStream).ReadToEnd();
                             if (c.Request.HttpMethod == "POST") { posts.Add(c.Request.Url.AbsolutePath + " " + body); project.Merge(JObject.Parse(body), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace }); }
                             c.Response.StatusCode = c.Request.Headers["ApiKey"] == "k" && c.Request.Url.AbsolutePath.EndsWith("/Project/P1") ? 200 : 404;
@@ -172,9 +172,8 @@ namespace zenririx.Tests.Actions
                             c.Response.OutputStream.Write(bytes, 0, bytes.Length);
                             c.Response.Close();
                         }
-                        catch (Exception) { }
                     }
-                }) { IsBackground = true }.Start();
+                });
                 BaseActionData Add(string email, string name) => FlowRun.Data<AddOxProjectMemberActionData>("{'ActionType':'OX_PROJECT_MEMBER_ADD','type':'Action','Title':'Member'," +
                     "'ApiKey':'k','CustomerId':'M1','ProjectId':'P1','UserEmail':'" + email + "','UserName':'" + name + "','UserPhone':'','UserRole':'Crew'}");
                 var run = FlowRun.Run(FlowRun.NewSite(), 1, Add("eve@bau.de", "Eve"), Add("BOB@bau.de", ""));
@@ -186,6 +185,8 @@ namespace zenririx.Tests.Actions
                 Assert.False(nameless.Succeeded);
                 Assert.Contains("UserName is required to add new user", nameless.ToString());
                 Assert.Equal(2, posts.Count);
+                ox.Stop();
+                serving.Wait();
             }
         }
 
