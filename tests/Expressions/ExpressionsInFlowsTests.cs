@@ -34,16 +34,12 @@ namespace zenririx.Tests.Expressions
             return run.Items()[2];
         }
 
-        [Fact]
-        public void APersonFieldPlaceholderGivesThePersonsName()
+        [Theory]
+        [InlineData("{{Owner}}", "Anna")] // a person field gives the person's name
+        [InlineData("{{Score}}", "5")]    // a number field gives the number
+        public void AFieldPlaceholderGivesTheFieldsValue(string placeholder, string value)
         {
-            Assert.Equal("Anna", TitleSetTo("{{Owner}}"));
-        }
-
-        [Fact]
-        public void ANumberFieldPlaceholderGivesTheNumber()
-        {
-            Assert.Equal("5", TitleSetTo("{{Score}}"));
+            Assert.Equal(value, TitleSetTo(placeholder));
         }
 
         [Fact]

@@ -1,3 +1,5 @@
+// Stand-in for the HtmlToOpenXml library (not served by NuGet here), beside its enums the first commit carries
+// in this folder: only the members 002 calls, written from those callers.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
