@@ -13,6 +13,9 @@ namespace zenririx.SPNotifications.ActionsWebJob.SP2019
         /// </summary>
         static void Main()
         {
+            // On Mono the first HttpUtility call would switch the configuration to web.config for good.
+            System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
+
             // Configure log4net before getting the logger, so the startup message uses the
             // configured output.
             log4net.Config.XmlConfigurator.Configure();

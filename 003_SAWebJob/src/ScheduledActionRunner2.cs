@@ -4,6 +4,7 @@ using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
 using zenririx.SPNotifications.Common.TriggeringActions;
 using zenririx.SPNotifications.DataAccess;
 using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.ScheduledActions;
+using zenririx.SPNotifications.SAWebJob;
 using zenririx.SPNotifications.SAWebJob.Actions;
 using System;
 using System.Collections.Generic;

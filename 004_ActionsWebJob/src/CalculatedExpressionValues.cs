@@ -169,7 +169,8 @@ internal sealed class CalculatedExpressionValues : ExpressionValuesManager
             this.dataSource = allValues.GroupBy(value => value.ItemId).Select(g => new ExpressionDataSource
             {
                 ItemId = g.Key,
-                FieldValues = g.ToDictionary(val => val.FieldName, item => item.RawValue)
+                FieldValues = g.ToDictionary(val => val.FieldName, item => item.RawValue),
+                OriginalFieldValues = new Dictionary<string, string>(), AdditionalFieldInfo = allColumns.ToDictionary(column => column.GetDbFieldName(), column => column.ColumnData), ItemRelatedData = new Dictionary<string, object>(), SharedData = new Dictionary<string, object>()
             }).ToList();
         }
     }

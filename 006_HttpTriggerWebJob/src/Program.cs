@@ -79,12 +79,12 @@ internal sealed class HttpTriggerProcessor
     private List<BaseActionData> BuildActionTree(TriggeredAction action)
     {
         var actions = action.ExecutingConfigurations.Select(x =>
-            new ActionInfo
+            new ActionInfo(x.Id, x.ActionConfigurationInfo, x.ParentActionId, x.Order)
             {
                 Id = x.Id,
-                ParentId = x.ParentId,
+                ParentActionId = x.ParentActionId,
                 Order = x.Order,
-                ActionConfiguration = x.ActionParameters
+                ActionConfigurationInfo = x.ActionConfigurationInfo
             }).ToList();
 
         return ActionTypesProvider.BuildActionsTree(actions);

@@ -84,7 +84,7 @@ internal sealed class TriggeredActionRunner
 
         // The history logger wraps the entity from the run info, so the started and completed
         // entries are written for that same task record.
-        var actionHistoryLogger = new TriggeredActionHttpTriggerHistoryLogger(historyLogEntity);
+        IActionHistoryLogger actionHistoryLogger = new TriggeredActionHttpTriggerHistoryLogger(historyLogEntity);
 
         //log process started in DB
         actionHistoryLogger.LogStarted();

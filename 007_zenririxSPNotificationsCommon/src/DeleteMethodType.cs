@@ -17,6 +17,14 @@ namespace zenririx.SPNotifications.Common
         NonFinalizableRollback = Disable,
         Delete = PermanentDelete,
         DeleteAndUninstall = SoftDelete,
-        DeleteAndUninstallForceCenter = Disable
+        DeleteAndUninstallForceCenter = Disable,
+
+        // 010's clean-up jobs: an expression whose fields are gone is deleted (Full); an expression whose
+        // action is stuck, a configuration failing for good and an HTTP trigger whose list is gone are
+        // disabled, their owner mailed (SpecificBySource, Update, Single).
+        Full = PermanentDelete,
+        SpecificBySource = Disable,
+        Update = Disable,
+        Single = Disable
     }
 }

@@ -7,7 +7,7 @@ using zenririx.SPNotifications.DataAccess.Entities;
 [AttributeUsage(AttributeTargets.Class)]
 internal sealed class ActionTypesAttribute : Attribute
 {
-    public ActionTypesAttribute(ActionType[] actionTypes)
+    public ActionTypesAttribute(params ActionType[] actionTypes)
     {
         ActionTypes = actionTypes;
     }

@@ -17,10 +17,10 @@ internal sealed class AggregationValidator : ClientContextHolderBase<Aggregation
     {
         // Function id 2 skips the source column check; the lookup column is checked only when a
         // name is set.
-        return Context().MetadataExistsOnLists(Configuration().TargetListUrl, Configuration().TargetColumnName) ||
-                (Configuration().FunctionId != 2 && Context().MetadataExistsOnLists(Configuration().SourceListUrl, Configuration().SourceColumnName))
-            || (!string.IsNullOrEmpty(Configuration().SourceLookupColumnName)
-            && Context().MetadataExistsOnLists(Configuration().SourceListUrl, Configuration().SourceLookupColumnName));
+        return Context.FieldExists(Configuration.TargetListUrl, Configuration.TargetColumnName) ||
+                (Configuration.FunctionId != 2 && Context.FieldExists(Configuration.SourceListUrl, Configuration.SourceColumnName))
+            || (!string.IsNullOrEmpty(Configuration.SourceLookupColumnName)
+            && Context.FieldExists(Configuration.SourceListUrl, Configuration.SourceLookupColumnName));
     }
 
 }

@@ -9,7 +9,7 @@ using CalculatedExpressionEntity = zenririx.SPNotifications.DataAccess.Entities.
 [ActionTypes(ActionType.CreateConfiguraitonCA)]
 sealed class CalculatedExpressionHandler : ConfigurationAccessorBase<IRetrievableConfiguration>
 {
-    public override IRetrievableConfiguration GetConfigurationById(UnitOfWork uow, int id)
+    public override IRetrievableConfiguration GetConfiguration(UnitOfWork uow, int id)
     {
         return uow.CalculatedExpressionRepository.GetExpressionById(id);
     }
@@ -21,7 +21,7 @@ sealed class CalculatedExpressionHandler : ConfigurationAccessorBase<IRetrievabl
     public override ChangeLog GetChangeLog(IRetrievableConfiguration configuration)
     {
         return ((CalculatedExpressionEntity)configuration).ChangeLogColumnRefs
-            .Select(r => r.ChangeLog)
+            .Select(r => r.ChangeLogColumn.ChangeLog)
             .FirstOrDefault();
     }
 }

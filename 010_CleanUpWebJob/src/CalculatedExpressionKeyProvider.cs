@@ -13,7 +13,7 @@ internal sealed class CalculatedExpressionKeyProvider : SharePointSessionBase<Ca
     {
     }
 
-    protected override Guid GetTargetListId(CalculatedExpression calculatedExpression)
+    protected override Guid GetListId(CalculatedExpression calculatedExpression)
     {
         return calculatedExpression.TargetListId;
     }

@@ -31,7 +31,7 @@ internal sealed class CalculatedExpressionMessagesCleaner : CleanupJobBase
         List<DataAccess.Entities.Action> actions = uow.ActionsRepository.GetByStatusAndActionTypes(ActionStatus.Processed, new List<ActionType> { ActionType.CalculatedExpression });
         // Actions with no processing time are dropped first; only those processed at or before the
         // cutoff remain.
-        DataAccess.Entities.Action[] processedActionsOnly = actions.Where(a => a.ProcessingTime != null).Where(a => a.ProcessingTime <= expireDate).ToArray();
+        DataAccess.Entities.Action[] processedActionsOnly = actions.Where(a => a.CreatedTime != null).Where(a => a.CreatedTime <= expireDate).ToArray();
 
         Dictionary<string, string> eventProperties = new Dictionary<string, string>();
         eventProperties.Add("ProcessedActionCount", processedActionsOnly.Length.ToString());

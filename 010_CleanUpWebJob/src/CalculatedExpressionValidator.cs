@@ -11,6 +11,6 @@ internal sealed class CalculatedExpressionValidator : ClientContextHolderBase<Ca
 
     public override bool IsAvailable()
     {
-        return Context().MetadataExistsOnLists(Configuration().TargetListUrl, Configuration().TargetColumnName);
+        return Context.FieldExists(Configuration.TargetListUrl, Configuration.TargetColumnName);
     }
 }

@@ -19,7 +19,7 @@ using Field = Microsoft.SharePoint.Client.Field;
 /// </summary>
 internal sealed partial class ExpiredCalculatedExpressionCleanup : CleanupJobBase
 {
-    public override void CleanUpExpiredExpressions(UnitOfWork unitOfWork)
+    public override void Run(UnitOfWork unitOfWork)
     {
         // The cutoff is 24 hours before the current UTC time and is passed to IsOlderThan for
         // every finished action.

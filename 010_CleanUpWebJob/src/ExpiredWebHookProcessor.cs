@@ -11,7 +11,7 @@ using zenririx.SPNotifications.Common.Subscriptions;
 /// Renews webhook subscriptions whose expiration falls in a window around today and clears the
 /// expiration of those whose configuration or change log can no longer be reached.
 /// </summary>
-internal sealed class ExpiredWebHookProcessor : CleanupJobBase
+internal sealed partial class ExpiredWebHookProcessor : CleanupJobBase
 {
     private readonly HandlerFactory<IRetrievableConfiguration> _handlerFactory;
     private readonly ActionTypeResolver<IRetrievableConfiguration> _actionTypeResolver;
@@ -22,9 +22,9 @@ internal sealed class ExpiredWebHookProcessor : CleanupJobBase
         _actionTypeResolver = new ActionTypeResolver<IRetrievableConfiguration>();
     }
 
-    public override bool IsEnabled
+    public override bool IsEnabled()
     {
-        get { return true; }
+        return true;
     }
 
     private HandlerFactory<IRetrievableConfiguration> GetHandlerFactory()
@@ -167,7 +167,7 @@ internal sealed class ExpiredWebHookProcessor : CleanupJobBase
 
     private IRetrievableConfiguration GetConfiguration(UnitOfWork s, int listId, ActionType actionType)
     {
-        return GetActionTypeResolver().GetHandler(actionType).GetById(s, listId);
+        return GetActionTypeResolver().GetHandler(actionType).GetConfiguration(s, listId);
     }
 
     private ChangeLog GetActionChangeLog(UnitOfWork s, IRetrievableConfiguration configuration, ActionType actionType)

@@ -28,17 +28,17 @@ internal sealed class HttpTriggerPostponeJob : CleanupJobBase
 
         var offlineHeartbeatsJobIds = unitOfWork.TimerJobsHeartbeatRepository
             .GetOfflineHeartbeats(JobType.HttpTriggerTimerJob, POSTPONE_PERIOD_MINUTES)
-            .Select(heartbeat => heartbeat.JobId).ToList();
+            .Select(heartbeat => heartbeat.InstanceId).ToList();
 
         // Processing actions whose id is not among the offline heartbeat job ids; ids are compared
         // as strings.
-        var inProgressHttpTriggerActionsWithNoHeartbeat = unitOfWork.HttpTriggerActionsRepository.GetByStatus(ActionStatus.Processing).Where(action => !offlineHeartbeatsJobIds.Contains(action.Id.ToString())).ToList();
+        var inProgressHttpTriggerActionsWithNoHeartbeat = unitOfWork.HttpTriggerActionsRepository.GetByStatus(ActionStatus.Processing).Where(action => offlineHeartbeatsJobIds.Contains(action.JobInstanceId)).ToList();
 
         var potentialPostponedActionsToCheck = notSuccessfulHttpTriggerActions.Concat(inProgressHttpTriggerActionsWithNoHeartbeat).ToList();
 
         // Grouping sends one mail and one soft delete per triggered action, however many web-call
         // actions it has.
-        var groupedHttpTriggerActions = potentialPostponedActionsToCheck.GroupBy(s => s.TriggeredActionsId);
+        var groupedHttpTriggerActions = potentialPostponedActionsToCheck.GroupBy(s => s.TriggeredActionId);
         int affectedRaws = 0;
         int successfulSentPostponedNotificationsMailsCount = 0;
         foreach (var httpTriggerActionGroup in groupedHttpTriggerActions)

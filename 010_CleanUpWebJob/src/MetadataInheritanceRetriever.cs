@@ -8,7 +8,7 @@ using zenririx.SPNotifications.DataAccess.Entities.MetadataInheritance;
 [ActionTypes(new ActionType[] { (ActionType)420 })]
 internal sealed class MetadataInheritanceRetriever : ConfigurationAccessorBase<IRetrievableConfiguration>
 {
-    public override IRetrievableConfiguration GetConfigurationById(UnitOfWork unitOfWork, int id)
+    public override IRetrievableConfiguration GetConfiguration(UnitOfWork unitOfWork, int id)
     {
         return unitOfWork.MetadataInheritanceRepository.GetMetadataById(id);
     }

@@ -12,7 +12,7 @@ internal sealed class MetadataInheritanceSourceListProvider : SharePointSessionB
     {
     }
 
-    protected override Guid GetSourceListId(MetadataInheritance meta)
+    protected override Guid GetListId(MetadataInheritance meta)
     {
         return meta.SourceListId;
     }

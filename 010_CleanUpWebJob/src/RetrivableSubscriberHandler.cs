@@ -56,7 +56,7 @@ internal sealed class TriggeredActionStore : NotificationHandler<TriggeringActio
 [ActionTypes(new[] { ActionType.HttpTrigger, ActionType.EmptyHttpTrigger, ActionType.HttpFileTrigger, ActionType.HttpFileTriggerMultipleSites, ActionType.HttpTriggerMultipleSites })]
 internal sealed class TriggeredActionHandler : ConfigurationAccessorBase<IRetrievableConfiguration>
 {
-    public override IRetrievableConfiguration GetById(UnitOfWork unitOfWork, int sourceId)
+    public override IRetrievableConfiguration GetConfiguration(UnitOfWork unitOfWork, int sourceId)
     {
         return unitOfWork.TriggeredActionsRepository.GetById(sourceId);
     }

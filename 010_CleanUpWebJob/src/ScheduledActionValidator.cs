@@ -11,6 +11,6 @@ internal sealed class ScheduledActionValidator : ClientContextHolderBase<Schedul
 
     public override bool IsAvailable()
     {
-        return Context().MetadataExistsOnLists(Configuration().TargetListUrl);
+        return Context.ListExists(Configuration.TargetListUrl);
     }
 }

@@ -11,6 +11,6 @@ internal sealed class TriggeredActionListChecker : ClientContextHolderBase<Trigg
 
     public override bool IsAvailable()
     {
-        return Context().CheckList(Configuration().TargetListUrl);
+        return Context.ListExists(Configuration.TargetListUrl);
     }
 }

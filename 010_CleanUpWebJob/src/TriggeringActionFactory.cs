@@ -15,7 +15,7 @@ internal sealed class TriggeringActionFactory : TypedFactoryBase<TriggeringActio
         foreach (Type handlerType in Enumerable.Where<Type>(Assembly.GetExecutingAssembly().GetTypes(), (Type s) => targetType.IsAssignableFrom(s) && !s.IsAbstract && !s.IsInterface))
         {
             // The first match wins, and null is returned when nothing matches.
-            if (Enumerable.Any(Enumerable.OfType<TriggeringActionTypeAttribute>(handlerType.GetCustomAttributes(typeof(TriggeringActionTypeAttribute), false)), (TriggeringActionTypeAttribute s) => Enumerable.Any(s.ActionTypes, (TriggeringActionType a) => a == type)))
+            if (Enumerable.Any(Enumerable.OfType<TriggeringActionTypeAttribute>(handlerType.GetCustomAttributes(typeof(TriggeringActionTypeAttribute), false)), (TriggeringActionTypeAttribute s) => Enumerable.Any(s.TriggeringActionTypes, (TriggeringActionType a) => a == type)))
             {
                 return (NotificationHandler<TriggeringActionBase>)Activator.CreateInstance(handlerType);
             }

@@ -20,7 +20,7 @@ namespace zenririx.SPNotifications.DataAccess
     /// made through several repositories are tracked together and committed by a single Save call.
     /// Not thread-safe: the lazy getters have no locking and the context is shared.
     /// </summary>
-    public class UnitOfWork : IDisposable
+    public partial class UnitOfWork : IDisposable
     {
         /// <summary>
         /// Created with the unit of work and released only by Dispose; every repository below

@@ -468,3 +468,11 @@ alter table dbo."triggeredactionactions" add constraint "triggeredactionaction_a
 alter table dbo."triggeredactionactions" add constraint "triggeredactionaction_triggeredaction" foreign key ("triggeredactionid") references dbo."triggeredactions"("id") on delete cascade;
 alter table dbo."triggeredactionexecutingconfigurations" add constraint "triggeredactionexecutingconfigurations_parentaction" foreign key ("parentactionid") references dbo."triggeredactionexecutingconfigurations"("id");
 alter table dbo."triggeredactionexecutingconfigurations" add constraint "triggeredactionexecutingconfigurations_triggeredaction" foreign key ("triggeredactionid") references dbo."triggeredactions"("id") on delete cascade;
+
+-- the rows 011's Migrations/Configuration.Seed adds (AddAggregationFunctions), in its order, so the ids are 1 to 5
+insert into dbo."aggregationfunctions" ("displayname", "order", "systemname", "onlyfornumbercalculations") values
+    ('∑ Total – sum of all values of a column in the sub items or documents', 1, 'Total', true),
+    ('# Count – number of sub items or documents', 2, 'Count', false),
+    ('< Min - lowest value of a column in the sub items or documents', 3, 'Min', false),
+    ('> Max - highest value of a column in the sub items or documents', 4, 'Max', false),
+    ('~ Average – average value of a column in the sub items or documents', 5, 'Average', true);

@@ -26,6 +26,7 @@ namespace zenririx.Tests.Notifications
     {
         private readonly Process server;
         private readonly HttpListener handler = new HttpListener();
+        private readonly System.Threading.Tasks.Task serving;
         public readonly ConcurrentQueue<string> ValidationTokens = new ConcurrentQueue<string>();
 
         public WebHookServers()
@@ -38,7 +39,7 @@ namespace zenririx.Tests.Notifications
             }
             handler.Prefixes.Add("http://127.0.0.1:8391/hook/");
             handler.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
+            serving = System.Threading.Tasks.Task.Run(Serve);
         }
 
         private void Serve()
@@ -55,7 +56,7 @@ namespace zenririx.Tests.Notifications
                     ctx.Response.OutputStream.Write(body, 0, body.Length);
                     ctx.Response.Close();
                 }
-                catch (Exception) when (!handler.IsListening) { }
+                catch (Exception) when (!handler.IsListening) { return; }
                 catch (HttpListenerException) { }
             }
         }
@@ -69,7 +70,9 @@ namespace zenririx.Tests.Notifications
         public void Dispose()
         {
             handler.Stop();
-            if (server != null && !server.HasExited) server.Kill();
+            serving.Wait();
+            // waited for, so the next fixture finds the port free and starts its own server
+            if (server != null && !server.HasExited) { server.Kill(); server.WaitForExit(); }
         }
     }
 
@@ -78,6 +81,7 @@ namespace zenririx.Tests.Notifications
     /// a list webhook (SharePoint validates the handler first) and records its id in the change log;
     /// a later run renews that same subscription instead of adding another.
     /// </summary>
+    [Collection("WebHookServers")] // one WebHookServers at a time: they listen on fixed ports
     public class WebHookSubscriptionTests : IClassFixture<WebHookServers>
     {
         private readonly WebHookServers servers;

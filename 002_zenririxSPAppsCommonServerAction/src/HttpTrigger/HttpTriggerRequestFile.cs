@@ -3,7 +3,7 @@ namespace zenririx.SPApps.Common.ServerActions.HttpTrigger
     /// <summary>
     /// Describes one file in an HTTP trigger request; Size is a long so files over 2 GB fit.
     /// </summary>
-    public class HttpTriggerRequestFile
+    public partial class HttpTriggerRequestFile
     {
         private string path;
         private string extension;

@@ -24,7 +24,7 @@ using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.ScheduledAc
 
 namespace zenririx.SPNotifications.Common.Managers
 {
-    public class NotificationsMailSender
+    public partial class NotificationsMailSender
     {
         private static readonly Dictionary<CalculationType, string> _calculationTypeNamesDictionary = new Dictionary<CalculationType, string>
         {

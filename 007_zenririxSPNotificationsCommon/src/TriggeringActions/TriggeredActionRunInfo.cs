@@ -9,7 +9,7 @@ namespace zenririx.SPNotifications.Common.TriggeringActions
 	/// Carries what one run of a triggered action needs: its id, the trigger that fired it, the
 	/// actions to run and the stored entity.
 	/// </summary>
-	public class TriggeredActionRunInfo
+	public partial class TriggeredActionRunInfo
 	{
 		public int TriggeredActionId { set; get; }
 		public TriggerType Trigger { get; set; }

@@ -16,7 +16,7 @@ namespace zenririx.SPNotifications.Common.TriggeringActions
     /// Maps an item ID to the version range and trigger data that drive its processing; items with
     /// no entry are skipped when versions load and produce no value providers.
     /// </summary>
-    public class VersionChangesMap : Dictionary<int, ItemVersionChanges> { }
+    public partial class VersionChangesMap : Dictionary<int, ItemVersionChanges> { }
     public class TriggeredActionsBatchValueLoader : BaseBatchValueLoaderAsync
     {
         public TriggeredActionsBatchValueLoader(ClientContext context, TriggeredActionsBatchListItemsParameters parameters, zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight.ILogger logger) : base(context, parameters, logger) { }

@@ -8,7 +8,7 @@ namespace zenririx.SPNotifications.DataAccess.Entities
     /// Row holding one field's value for one item under one change log. The composite key (ItemId,
     /// ChangeLogId, FieldName) allows only one row per field per item per log.
     /// </summary>
-    public class BaseListValue : IValue
+    public partial class BaseListValue : IValue
     {
         [Key]
         [Column(Order = 0)]

@@ -78,7 +78,45 @@ namespace zenririx.SPNotifications.DataAccess.Entities
         UpdateMessageReportTrigger = 446,
 
         // 004's ActionFactory2: the handler kind of a failed action (ActionFailureTracker); no row stores it yet.
-        ActionFailure = 500
+        ActionFailure = 500,
+
+        // 010's clean-up jobs (its hidden-name copy): each family's five (six) kinds in the order of the
+        // handlers' lists (Delete, SoftDelete, Disable, Init, Recalculate). Accessors and sessions of the
+        // webhook renewal are picked by the Recalculate kinds the webhook definitions are stored under.
+        CalculatedColumn = DeleteCalculatedExpression,
+        EmptyCalculatedColumn = SoftDeleteCalculatedExpression,
+        CalculateFileOrFolderLink = DisableCalculatedExpression,
+        CalculateFileOrFolderLinkMultipleSites = InitCalculatedExpression,
+        CalculatedColumnMultipleSites = RecalculateCalculatedExpression,
+        CreateConfiguraitonCA = RecalculateCalculatedExpression,
+        CalculatedExpression = RecalculateCalculatedExpression,
+        HttpTrigger = DeleteTriggeredAction,
+        EmptyHttpTrigger = SoftDeleteTriggeredAction,
+        HttpFileTrigger = DisableTriggeredAction,
+        HttpFileTriggerMultipleSites = InitTriggeredAction,
+        HttpTriggerMultipleSites = RunTriggeredAction,
+        // The retry jobs' lists: per kind a triplet (aggregation, metadata, expression) or the triggered action.
+        FlowRun_SPN_AvgApplyOnTriggeredFlow = DeleteAggregation,
+        FlowRun_SPN_SumApplyOnTriggeredFlow = DeleteMetadata,
+        FlowRun_SPN_CountApplyOnTriggeredFlow = DeleteCalculatedExpression,
+        FlowRun_SPN_TriggeringApplyOnTriggeredFlow = DeleteTriggeredAction,
+        FlowRun_SPN_AvgApplyOnScheduledFlow = SoftDeleteAggregation,
+        FlowRun_SPN_SumApplyOnScheduledFlow = SoftDeleteMetadata,
+        FlowRun_SPN_CountApplyOnScheduledFlow = SoftDeleteCalculatedExpression,
+        FlowRun_SPN_TriggeringApplyOnScheduledFlow = SoftDeleteTriggeredAction,
+        FlowRun_SPN_AvgApplyOnHttpTriggeredFlow = DisableAggregation,
+        FlowRun_SPN_SumApplyOnHttpTriggeredFlow = DisableMetadata,
+        FlowRun_SPN_CountApplyOnHttpTriggeredFlow = DisableCalculatedExpression,
+        HttpTriggeringCalculation = DisableTriggeredAction,
+        WebhookApplied_SiteColumn_Aggregation_Avg = InitAggregation,
+        WebhookApplied_SiteColumn_Aggregation_Sum = InitMetadata,
+        WebhookApplied_SiteColumn_Aggregation_Count = InitCalculatedExpression,
+        WebhookApplied_SiteColumn_Triggering = InitTriggeredAction,
+        WebhookApplied_Aggregation_Avg = RecalculateAggregation,
+        WebhookApplied_Aggregation_Sum = RecalculateMetadataSource,
+        WebhookApplied_Aggregation_Count = RecalculateCalculatedExpression,
+        MetadataInheritanceCalculationForWebhook = RecalculateMetadataTarget,
+        TriggeringCalculationForWebhook = RunTriggeredAction
     }
 
     /// <summary>
@@ -90,7 +128,13 @@ namespace zenririx.SPNotifications.DataAccess.Entities
         InProgress = 1, 
         Failed = 2, 
         Completed = 3,
-        Postponed = 4
+        Postponed = 4,
+
+        // 010's names: a failed action, one running (processing), one done.
+        Fail = Failed,
+        Processing = InProgress,
+        Processed = InProgress,
+        Finished = Completed
     }
 
     public enum ModerationStatus
@@ -98,7 +142,8 @@ namespace zenririx.SPNotifications.DataAccess.Entities
         Approved = 0,
         Rejected = 1,
         Pending = 2,
-        Draft = 3
+        Draft = 3,
+        Unknown = -1
     }
 
     public enum HistoryStatus

@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace zenririx.SPNotifications.DataAccess.Repositories
 {
-    public class ScheduledActionsRepository : RetrieveActionConfigurationBaseRepository<ScheduledAction>
+    public partial class ScheduledActionsRepository : RetrieveActionConfigurationBaseRepository<ScheduledAction>
     {
 
         /// <summary>

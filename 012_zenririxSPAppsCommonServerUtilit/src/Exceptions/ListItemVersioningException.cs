@@ -6,7 +6,7 @@ namespace zenririx.SPApps.Common.ServerUtilities.Exceptions
     /// This class is the exception that is thrown when the list item updates fail due to the need to update fields
     /// on the list and Event Receivers are currently disabled.
     /// </summary>
-    public class ListItemVersioningException : Exception
+    public partial class ListItemVersioningException : Exception
     {
         public ListItemVersioningException()
         { }

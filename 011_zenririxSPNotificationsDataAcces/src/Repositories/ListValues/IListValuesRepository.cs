@@ -6,7 +6,7 @@ namespace zenririx.SPNotifications.DataAccess.Repositories.ListValues
     /// <summary>
     /// Storage of list field values grouped by change log.
     /// </summary>
-    public interface IListValuesRepository
+    public partial interface IListValuesRepository
     {
 
         void AddOrUpdate(IEnumerable<BaseListValue> values);

@@ -8,7 +8,7 @@ namespace zenririx.SPNotifications.DataAccess.Repositories.ListValues
     /// Represents repository for working with list item values
     /// </summary>
     /// <typeparam name="T"></typeparam>
-    public abstract class ListValuesBaseRepository<T> : GenericRepository<T>, IListValuesRepository where T : BaseListValue
+    public abstract partial class ListValuesBaseRepository<T> : GenericRepository<T>, IListValuesRepository where T : BaseListValue
     {
         /// <summary>
         /// Constructor

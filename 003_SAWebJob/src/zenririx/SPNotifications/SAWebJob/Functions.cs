@@ -6,6 +6,7 @@ using zenririx.SPNotifications.SAWebJob.QueueMessages;
 using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
 using zenririx.SPNotifications.WebJob.Common;
 using zenririx.Common.Queue.QueueMessage;
+using zenririx.Common.Queue.Exceptions;
 
 namespace zenririx.SPNotifications.SAWebJob
 {

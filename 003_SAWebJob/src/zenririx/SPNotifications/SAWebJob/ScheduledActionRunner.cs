@@ -17,6 +17,8 @@ using System.Threading.Tasks;
 
 namespace zenririx.SPNotifications.SAWebJob
 {
+    // The batch enumerator yields the CAML query library's View, not the SharePoint client's (both namespaces are imported).
+    using View = zenririx.SPApps.Common.CamlQuery.CAML.View;
 
     #region Scheduled Actions
     /// <summary>

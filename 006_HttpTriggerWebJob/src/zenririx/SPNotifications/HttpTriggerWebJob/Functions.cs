@@ -107,8 +107,9 @@ namespace zenririx.SPNotifications.HttpTriggerWebJob
                 // Execute the picked actions
                 if (count != 0)
                 {
-                    Runner wd = new Runner(log);
-                    wd.LaunchActions(count);
+                    // ClaimNext returns the id of the action it claimed; it runs in the background as
+                    // Functions.2.cs hands it on (Runner.cs, the older copy, loads what 011 does not have).
+                    new WriterHolder(log).RunInBackground(count);
                 }
             }
             catch (Exception ex)

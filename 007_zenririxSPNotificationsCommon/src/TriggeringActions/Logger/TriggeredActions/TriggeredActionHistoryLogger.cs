@@ -5,7 +5,7 @@ using zenririx.SPNotifications.DataAccess.Repositories;
 
 namespace zenririx.SPNotifications.Common.TriggeringActions.Logger.TriggeredActions
 {
-	public class TriggeredActionHistoryLogger : BaseActionHistoryLogger<TriggeredAction, TAHistoryLog>
+	public partial class TriggeredActionHistoryLogger : BaseActionHistoryLogger<TriggeredAction, TAHistoryLog>
 	{
 		public TriggeredActionHistoryLogger(TriggeredAction action) : base(action, new TriggeredActionsLogger(action))
 		{

@@ -69,7 +69,7 @@ namespace zenririx.SPNotifications.CleanUpWebJob
                             try
                             {
 
-                                provider.CleanUpExpiredExpressions(unitOfWork);
+                                provider.Run(unitOfWork);
 
                             }
                             catch (Exception e)

@@ -10,7 +10,7 @@ namespace zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.Schedul
     /// <summary>
     /// Step of a scheduled action. The parent link nests steps under other steps.
     /// </summary>
-    public class ScheduledActionExecutingConfigurations : TriggeringActionExecutingConfigurationsBase
+    public partial class ScheduledActionExecutingConfigurations : TriggeringActionExecutingConfigurationsBase
     {
         [Required]
         public Guid ScheduledActionId { get; set; }

@@ -12,7 +12,7 @@ namespace zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.Trigger
     /// <summary>
     /// Stored configuration for an action fired by list changes or web requests.
     /// </summary>
-    public class TriggeredAction : TriggeringActionBase, IActionsToExecute, IRetrievableConfiguration, IInitCalculationInfo, IUserNotification
+    public partial class TriggeredAction : TriggeringActionBase, IActionsToExecute, IRetrievableConfiguration, IInitCalculationInfo, IUserNotification
     {
         public TriggeredAction()
         {

@@ -62,6 +62,7 @@ namespace zenririx.SPNotifications.SAWebJob.Actions
                                     .WithIdentity(jobConfiguration.JobName, jobConfiguration.JobGroupName)
                                     .RequestRecovery(true)
                                     .UsingJobData(Constants.QUARTZ_JOB_CONFIGURATION_ID_KEY, XmlSerializationHelper.SerializeToXml(jobConfiguration))
+                                    .UsingJobData(nameof(QuartzJobConfiguration.TriggerActionId), jobConfiguration.TriggerActionId.ToString())
                                     .Build();
 
                 // An empty or null time zone id means UTC; an unknown id throws from

@@ -38,7 +38,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
             }
 
             bool isRunnable = true;
-            Task.Run(() => ActionCasted(info, ref isRunnable));
+            // The claim holds its thread for the whole run: a thread of its own, so the pool's queue cannot starve it.
+            Task.Factory.StartNew(() => ActionCasted(info, ref isRunnable), TaskCreationOptions.LongRunning);
 
             // isRunnable is read only after this wait, so a change made through the ref in
             // ActionCasted is seen.
@@ -165,34 +166,49 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
         protected bool IsCancelled => CancellationToken.IsCancellationRequested;
 
         /// <summary>
-        /// The first pass: runs the action inside a serializable transaction that is never committed,
-        /// so its database changes are rolled back; a failure clears isRunnable. Always signals _performed.
+        /// The action's claim while Execute runs it: on this pool thread a serializable transaction inserts a
+        /// TransactionalLocks row for each of the action's lock keys (ActionClaimService and TransactionLockService read
+        /// them uncommitted to skip actions whose locks are taken), signals Execute, and waits for Execute's signal at
+        /// the end of its run. The rows are never committed: the transaction is rolled back then. A claim that fails
+        /// clears isRunnable.
         /// </summary>
         private void ActionCasted(ActionInfo info, ref bool isRunnable)
         {
+            CommittableTransaction transaction = null;
             try
             {
-                Transaction.Current = new CommittableTransaction(new TransactionOptions
+                transaction = new CommittableTransaction(new TransactionOptions
                 {
                     IsolationLevel = IsolationLevel.Serializable,
                     Timeout = new TimeSpan(hours: 0, minutes: AppConfig.TimeoutMinutes, seconds: 0)
                 });
-                base.Execute(info);
-            }
-            catch (NeedPostponeActionException)
-            {
-                isRunnable = false;
+                Transaction.Current = transaction;
+                using (var unitOfWork = new UnitOfWork())
+                {
+                    var action = GetAction(unitOfWork, info.ActionId);
+                    foreach (var @lock in action?.Locks ?? new List<Lock>())
+                    {
+                        unitOfWork.TransactionalLockRepository.Insert(new TransactionalLock { LockKey = @lock.Key });
+                    }
+                    unitOfWork.Save();
+                }
             }
             catch (Exception ex)
             {
                 isRunnable = false;
                 TelemetryLogger.TrackException(ex, new Dictionary<string, string> { { "actionId", info.ActionId.ToString() }, { "pollerId", _pollerId } });
-                HandleError(info.ActionId);
             }
             finally
             {
+                Transaction.Current = null;
                 _performed.Set();
             }
+
+            if (isRunnable)
+            {
+                _performed.WaitOne();
+            }
+            transaction?.Rollback();
         }
         
         private void BypassTransactionLog(string fieldName, object value)

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace zenririx.SPNotifications.CleanUpWebJob.Providers
 {
-    public class NightTimeRangeProvider
+    public partial class NightTimeRangeProvider
 
     {
         /// <summary>

@@ -20,7 +20,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Calculating
     /// Base for recalculation actions: syncs stored list values with the change log, runs the
     /// subclass work, then drops stored values nobody refers to.
     /// </summary>
-    public abstract class RecalculateBaseAction : BaseTransactionalAction
+    public abstract partial class RecalculateBaseAction : BaseTransactionalAction
     {
         protected abstract void ProcessData(UnitOfWork unitOfWork, RecalculateActionConfiguration configuration, bool wasFailed);
 
@@ -103,7 +103,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Calculating
             {
                 liveValuesFactory.GetAllRepositiries().ForEach(repository =>
                 {
-                    repository.RemoveRangeByIds(getChangeLogConfiguration.IDsForDelete.ToList());
+                    repository.RemoveRangeByIds(getChangeLogConfiguration.IDsForDelete.ToList(), changeLog.Id);
                 });
             }
 
@@ -156,7 +156,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Calculating
         {
             bool existAnyReference = unitOfWork
                 .ChangeLogRepository.GetChangeLogColumnRefs(changeLog)
-                .Any(refColumn => refColumn.ListColumnRefName == changeLog.ListUrl);
+                .Any(refColumn => refColumn.ChangeLogColumn.ChangeLog.ListUrl == changeLog.ListUrl);
 
             if (!existAnyReference)
             {

@@ -32,7 +32,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Expressions
     /// Recalculates target values for items recorded in the expression's change logs, fetching the
     /// affected items in CAML batches.
     /// </summary>
-    public class RecalculateCalculatedExpressionAction : RecalculateBaseAction
+    public partial class RecalculateCalculatedExpressionAction : RecalculateBaseAction
     {
         protected override void ProcessData(UnitOfWork unitOfWork, RecalculateActionConfiguration configuration, bool wasFailed)
         {
@@ -43,11 +43,11 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Expressions
             // On a retry after a failure, only references never processed (no LastProcessTime, or
             // 0) are used again; on a normal run all references are used.
             IEnumerable<BaseListValue> notProcessedItems = expression.ChangeLogColumnRefs
-                .Where(reference => !wasFailed || !reference.LastProcessTime.HasValue || reference.LastProcessTime.Value == 0).SelectMany(reference =>
+                .Where(reference => !wasFailed || reference.LastExecutedTime == 0).SelectMany(reference =>
                 {
-                    IListValuesRepository<BaseListValue> listValuesRepository =
-                        listValuesRepositoryFactory.GetRepositoryByFieldType(reference.Column.ColumnType);
-                    return listValuesRepository.GetValuesByReference(reference, true);
+                    var listValuesRepository =
+                        listValuesRepositoryFactory.GetRepository(reference.ChangeLogColumn.FieldType);
+                    return listValuesRepository.GetUpdatedValues(reference.ChangeLogColumn.GetDbFieldName(), reference.GetChangeLogId(), reference.LastExecutedTime);
                 }).ToArray();
 
             // With no stored changes there is nothing to query, and no SharePoint context is
@@ -62,7 +62,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Expressions
             {
                 // View fields use the same retry filter as the values above, plus the target
                 // column so existing results are read back.
-                List<string> viewFields = expression.ChangeLogColumnRefs.Where(column => !wasFailed || !column.LastProcessTime.HasValue || column.LastProcessTime.Value == 0).Select(column => column.Column.ColumnName).ToList();
+                List<string> viewFields = expression.ChangeLogColumnRefs.Where(column => !wasFailed || column.LastExecutedTime == 0).Select(column => column.ChangeLogColumn.FieldName).ToList();
                 viewFields.Add(expression.TargetColumnName);
 
                 // The CAML starts empty; the batch enumerator builds each batch's query.
@@ -73,6 +73,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Expressions
 
                 // Every pending value is flagged for recalculation before the batches start.
                 notProcessedItems.ToList().ForEach(item => item.NeedToRecalculate = true);
+                notProcessedItems.ToList().ForEach(item => camlChangeLogModelConfiguration.AddValue(item.ItemId));
 
                 var context1 = context;
                 // PopulateValues is false, so the loader only fetches items and the ProcessItems
@@ -118,7 +119,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Expressions
                 {
                     Logger = new CalculatedExpressionAction(expression, action, this.GetActionName()),
                     Action = action,
-                    LastExecutedTime = expression.ChangeLogColumnRefs.Min(reference => reference.ChangeLogColumn.ChangeLog.LastProcessTime),
+                    LastExecutedTime = expression.ChangeLogColumnRefs.Min(reference => reference.ChangeLogColumn.ChangeLog.GetTokenTicks()),
                     ChangeLog = unitOfWork.ChangeLogRepository.GetByID(expression.ChangeLogColumnRefs.First().ChangeLogColumn.ChangeLogId)
                 };
                 configuration.ValueProviderConfiguration = new ValueProviderConfiguration
@@ -146,8 +147,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Expressions
             DataAccess.Entities.ChangeLog changeLog = (configuration as RecalculateCEActionConfiguration).ChangeLog;
 
             (configuration as RecalculateCEActionConfiguration).Expression.ChangeLogColumnRefs
-                .Where(item => item.ChangeLogColumn.ChangeLogId == changeLog.ID).ToList()
-                .ForEach(item => item.LastProcessTime = changeLog.LastProcessTime);
+                .Where(item => item.ChangeLogColumn.ChangeLogId == changeLog.Id).ToList()
+                .ForEach(item => item.SetLastExecutedTimeFromChangeLog(changeLog));
         }
     }
 }

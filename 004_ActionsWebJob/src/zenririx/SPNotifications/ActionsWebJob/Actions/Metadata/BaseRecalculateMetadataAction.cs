@@ -6,7 +6,7 @@ using Action = zenririx.SPNotifications.DataAccess.Entities.Action;
 
 namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
 {
-    public abstract class BaseRecalculateMetadataAction : RecalculateBaseAction
+    public abstract partial class BaseRecalculateMetadataAction : RecalculateBaseAction
     {
         /// <summary>
         /// Returns null when the action has no metadata configuration. The logger is set before the

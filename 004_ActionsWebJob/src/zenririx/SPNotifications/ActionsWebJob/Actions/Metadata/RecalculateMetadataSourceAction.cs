@@ -42,7 +42,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
             // read, so each run handles just the new changes.
             var values = repos.GetUpdatedValues(md.SourceColumnName, configuration.ChangeLog.Id, md.SourceChangeLogColumnRef.LastExecutedTime);
 
-            var parentIds = values.Select(x => x.ParentId).ToArray();
+            var parentIds = values.Select(x => x.ItemId).ToArray();
             var changeLogId = md.TargetChangeLogColumnRef.GetChangeLogId();
 
             // Finds target items whose tracked link column points at one of the changed source
@@ -55,11 +55,11 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
             }
 
             var config = new ChangeLogConfiguration(new CamlConfigurationModel {Caml = string.Empty});
-            config.SetViewFields(md.TargetColumnName);
+            config.SetViewFields(new[] { md.TargetColumnName });
 
             // Builds one equality condition per linked item id. The batch enumerator below splits
             // them into several CAML views, so each query stays bounded.
-            lookupValues.ToList().ForEach(x => config.AddWhereClause(WhereType.EqualTo, targetChangeLogColumnId, x.DataEntityID.ToString()));
+            lookupValues.ToList().ForEach(x => config.AddValue(x.ItemId));
             var logInfo = configuration.Logger.GetLogInfo();
 
             using (var ctx = GetClientContext(md))
@@ -77,7 +77,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
                 var loader = new ActionsBatchValueLoader(ctx, parameters, configuration.Logger);
                 loader.ProcessItems += (items, data) =>
                 {
-                    var itemByChangeLogId = GetItemDictionary(items, lookupValues, data);
+                    var itemByChangeLogId = GetItemDictionary(items, lookupValues, values);
 
                     UpdateItems(unitOfWork, md, itemByChangeLogId, configuration);
                 };
@@ -107,10 +107,10 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
 
             foreach (var item in items)
             {
-                var lookupValue = lookupValues.FirstOrDefault(x => item.Id == x.ListItemID);
+                var lookupValue = lookupValues.FirstOrDefault(x => item.Id == x.ItemId);
                 // The lookupValue null check is inside the predicate, so an unlinked item yields
                 // null rather than throwing.
-                var sourceValue = sourceValues.FirstOrDefault(x => lookupValue != null && x.ParentId == lookupValue.ParentId);
+                var sourceValue = sourceValues.FirstOrDefault(x => lookupValue != null && x.ItemId == lookupValue.ParentId);
 
                 var newValue = sourceValue != null && !sourceValue.MarkedForDelete ? sourceValue.RawValue : null;
                 itemByValueId.Add(item, newValue);

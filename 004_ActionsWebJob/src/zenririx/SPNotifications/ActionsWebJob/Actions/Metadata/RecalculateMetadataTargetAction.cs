@@ -58,8 +58,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
             {
                 // Entries with LookupId 0 point at no item and are left out of the source lookup.
                 var lookupIds = lookupListValues
-                            .Where(lv => lv.LookupId != 0)
-                            .Select(lv => lv.LookupId).ToArray();
+                            .Where(lv => (lv.ParentId ?? 0) != 0)
+                            .Select(lv => lv.ParentId.Value).ToArray();
 
                 var sourceItemsIds = metadataInheritanceConfiguration.SourceChangeLogColumnRef.GetChangeLogId();
                 var repository = new ListValuesRepositoryFactory(unitOfWork)
@@ -82,7 +82,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
                 // This runs GetValueFromSource once per lookup value, and the result is discarded.
                 lookupListValues
                     .ToList()
-                    .ForEach(lv => GetValueFromSource(lv.LookupId, sourceValues));
+                    .ForEach(lv => GetValueFromSource(lv.ParentId, sourceValues));
+                lookupListValues.ToList().ForEach(lv => camlConfiguration.AddValue(lv.ItemId));
 
                 var telemetryInfo = configuration.Logger.GetLogInfo();
                 using (var cc = GetClientContext(metadataInheritanceConfiguration))
@@ -97,7 +98,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
                     var loader = new ActionsBatchValueLoader(cc, listItemParameters, configuration.Logger);
                     // The handler is attached before any batch is loaded, so every batch written
                     // by GetAndProcessValues uses the same lookup and source values.
-                    loader.ProcessItems += (items, values) => ProcessItemsSingleThread(items, lookupListValues, values);
+                    loader.ProcessItems += (items, values) => UpdateItems(unitOfWork, metadataInheritanceConfiguration, ProcessItemsSingleThread(items, lookupListValues, sourceValues), configuration);
 
                     // The metadataInheritanceConfiguration contains one calculation value (the condition for the
                     // calculation) but we need the one for the target item, and the lookupListValue is that value
@@ -185,9 +186,9 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
             {
                 //Id in LookupListValue keeps the target.Id field
                 //the same in LookupValueId is in ListItem from BatchValueLoader
-                var lookupListValue = lookupListValues.First(lv => lv.LookupId == item.Id);
+                var lookupListValue = lookupListValues.First(lv => lv.ItemId == item.Id);
                 // Value keeps the value in target field 
-                var value = values.FirstOrDefault(v => v.LookupId == lookupListValue.Id);
+                var value = values.FirstOrDefault(v => v.ItemId == lookupListValue.ParentId);
                 var valueToSet = value != null && !value.MarkedForDelete ? value.RawValue : null;
                 itemsDictionary.Add(item, valueToSet);
             }

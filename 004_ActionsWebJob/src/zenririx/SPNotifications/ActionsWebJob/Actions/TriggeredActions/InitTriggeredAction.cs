@@ -143,7 +143,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                 entityRetriever.ProcessItems += (_, valuesToProcess) =>
                     {
                         // Stores the paging position so processing can resume from the next page.
-                        Position = _.IncludeNextPageInfo ? _.ListItemCollectionPosition : null;
+                        SaveActionLastItemID(_);
 
                         for (int index = 0; index <= valuesToProcess.Count() - 1; index++)
                         {
@@ -159,11 +159,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                                 continue;
                             }
 
-                            listValueRepository.UpdateFromLatestChanges(
-                                currentValue.ItemId,
-                                currentValue.TenantId,
-                                currentValue.ListId,
-                                currentValue.ListItemVersionId);
+                            listValueRepository.AddOrUpdate(currentValue);
                         }
                     };
 

@@ -39,7 +39,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
     /// log and runs the eligible configurations that have changes. It records success or failure
     /// history for each configuration, then saves the change state and clears marked values.
     /// </summary>
-    public class RunTriggeredAction : BaseTransactionalAction
+    public partial class RunTriggeredAction : BaseTransactionalAction
     {
         public RunTriggeredAction()
         {
@@ -125,7 +125,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                 {
                     // A configuration with no execution keyed by its id gets no history entry at
                     // all.
-                    if (taVersionChangesCollection.Any(tavcc => tavcc.Key == taItem.Id))
+                    if (taVersionChangesCollection.Any(tavcc => (tavcc.Value.Trigger & taItem.Trigger) != 0))
                     {
                         var initInfoModel = InfoModel.FromJson(taItem.Info);
                         // A configuration runs only if its initialization is completed and it is
@@ -171,11 +171,11 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                     }
                 }
 
-                if (intializationNotCompletedTriggeredActionData.HasElements())
+                if (zenririx.SPNotifications.Common.CollectionHelper.HasContent(intializationNotCompletedTriggeredActionData))
                 {
                     var taRunInfoList
                         = intializationNotCompletedTriggeredActionData
-                            .Select(inctad => new TriggeredActionRunInfo(inctad.TargetWebId, inctad.TargetListId, inctad.Id))
+                            .Select(inctad => new TriggeredActionRunInfo(inctad.WebUrl, inctad.TargetListId, inctad.Id) { Trigger = inctad.Trigger, ActionsTree = GetBaseActionsData(inctad), TriggeredActionEntity = inctad })
                             .ToList();
                     var listId = ta.TargetListId;
 
@@ -216,7 +216,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                             // failure handlers instead.
                             taRunInfoList.ForEach(taRunInfo =>
                             {
-                                ApplicationEventSource.Log.ActionExecutionSuccess(actionType: ((zenririx.Common.ServiceData.ActionType)action.ActionType).ToString(), dbActionId: _action.Id);
+                                ApplicationEventSource.Log.ActionExecutionSuccess(actionType: ((DataAccess.Entities.ActionType)action.ActionType).ToString(), dbActionId: _action.Id);
 
                                 var taHistoryLoggerForSuccess = new SuccessTriggeredActionHistoryLogger(intializationNotCompletedTriggeredActionData.First(candidate => candidate.Id == taRunInfo.TriggeredActionId));
                                 taHistoryLoggerForSuccess.LogSucceeded();
@@ -245,7 +245,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                                         sourceWebUrl: taRunInfo.WebUrl,
                                         sourceListId: taRunInfo.ListId,
                                         actionId: action.Id.ToString(),
-                                        actionType: ((zenririx.Common.ServiceData.ActionType)action.ActionType).ToString(),
+                                        actionType: ((DataAccess.Entities.ActionType)action.ActionType).ToString(),
                                         triggeredActionId: taRunInfo.TriggeredActionId,
                                         exception: lex.GetFormatException(),
                                         additionalMessage: "Trigger action removed. List item versioning exception (list not exist)."
@@ -261,7 +261,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                                 {
                                     // The returned id links the triggered-action error entry below
                                     // to this versioning error.
-                                    var exceptionId = ApplicationEventSource.Log.ListItemVersioningError(exception: lex.GetFormatException(), sourceListId: lex.ListId, sourceWebUrl: lex.WebUrl, webUrl: taRunInfo.WebUrl, additionalMessage: lex.Message, versionType: lex.VersionType.ToString(), targetFieldId: listId.ToString(), expressionType: ((Expression)action.Expression).Name, actionId: action.Id.ToString(), quotaExceededType: ExceptionHelpers.GetQuotaExceededType(lex)?.ToString(), quotaThresholdType: ExceptionHelpers.GetQuotaThresholdType(lex)?.ToString());
+                                    var exceptionId = ApplicationEventSource.Log.ListItemVersioningError(exception: lex.GetFormatException(), sourceListId: lex.ListId, sourceWebUrl: lex.WebUrl, webUrl: taRunInfo.WebUrl, additionalMessage: lex.Message, versionType: lex.VersionType.ToString(), targetFieldId: listId.ToString(), expressionType: ta.GetCalculationType().ToString(), actionId: action.Id.ToString(), quotaExceededType: ExceptionHelpers.GetQuotaExceededType(lex)?.ToString(), quotaThresholdType: ExceptionHelpers.GetQuotaThresholdType(lex)?.ToString());
 
                                     ApplicationEventSource.Log.TriggeredActionError(
                                         webUrl: taRunInfo.WebUrl,
@@ -269,7 +269,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                                         sourceWebUrl: taRunInfo.WebUrl,
                                         sourceListId: taRunInfo.ListId,
                                         actionId: action.Id.ToString(),
-                                        actionType: ((zenririx.Common.ServiceData.ActionType)action.ActionType).ToString(),
+                                        actionType: ((DataAccess.Entities.ActionType)action.ActionType).ToString(),
                                         triggeredActionId: taRunInfo.TriggeredActionId,
                                         parentExceptionMessageId: exceptionId.ToString(),
                                         exceptionId: exceptionId,
@@ -294,7 +294,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                             {
                                 // With no version details available, the target list and
                                 // VersionType.Last are reported.
-                                var exceptionId = ApplicationEventSource.Log.ListItemVersioningError(exception: ex.GetFormatException(), sourceListId: ta.TargetListId, sourceWebUrl: ta.TargetWebUrl, webUrl: taRunInfo.WebUrl, versionType: VersionType.Last.ToString(), targetFieldId: listId.ToString(), expressionType: ((Expression)action.Expression).Name, actionId: action.Id.ToString());
+                                var exceptionId = ApplicationEventSource.Log.ListItemVersioningError(exception: ex.GetFormatException(), sourceListId: ta.TargetListId, sourceWebUrl: ta.TargetWebUrl, webUrl: taRunInfo.WebUrl, versionType: VersionType.Last.ToString(), targetFieldId: listId.ToString(), expressionType: ta.GetCalculationType().ToString(), actionId: action.Id.ToString());
 
                                 ApplicationEventSource.Log.TriggeredActionError(
                                     webUrl: taRunInfo.WebUrl,
@@ -302,7 +302,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                                     sourceWebUrl: taRunInfo.WebUrl,
                                     sourceListId: taRunInfo.ListId,
                                     actionId: action.Id.ToString(),
-                                    actionType: ((zenririx.Common.ServiceData.ActionType)action.ActionType).ToString(),
+                                    actionType: ((DataAccess.Entities.ActionType)action.ActionType).ToString(),
                                     triggeredActionId: taRunInfo.TriggeredActionId,
                                     parentExceptionMessageId: exceptionId.ToString(),
                                     exceptionId: exceptionId,
@@ -352,7 +352,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
             }
             var tavInformer = _unitOfWork.TriggeredActionsRepository.GetActiveByListId(sourceListId, sourceListIdFromLock)
                                                                     .ToList();
-            if (!tavInformer.HasElements())
+            if (!zenririx.SPNotifications.Common.CollectionHelper.HasContent(tavInformer))
             {
                 throw new Exception(Resources.TriggeredActionsResource.TriggeredActionsNotFoundError + sourceListId);
             }
@@ -390,11 +390,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
         {
             var actionsData =
                 ta.ExecutingConfigurations.Select(etci =>
-                        new ActionInfo(string.Empty,
-                        etci.ConditionType,
-                        etci.ActionType ?? -1,
-                        etci.DriverType,
-                        etci.MeasurementUnit))
+                        new zenririx.SPApps.Common.ServerActions.ActionInfo(etci.Id, etci.ActionConfigurationInfo, etci.ParentActionId, etci.Order))
                         .ToList();
 
             return ActionTypesProvider.BuildActionsTree(actionsData);

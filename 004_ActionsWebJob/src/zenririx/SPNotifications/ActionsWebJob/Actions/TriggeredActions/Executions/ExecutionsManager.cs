@@ -105,11 +105,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.Execut
                                 var itemVersionChanges = this.GetVersionChanges(currentValue, previousValue, triggerTypes, changeTriggerType);
                                 if (itemVersionChanges.Trigger != TriggerType.None)
                                 {
-                                    UnitOfWork.ListItemVersionValuesRepository.UpdateFromLatestChanges(
-                                        currentValue.ItemId,
-                                        currentValue.TenantId,
-                                        currentValue.ListId,
-                                        currentValue.ListItemVersionId);
+                                    UnitOfWork.ListItemVersionValuesRepository.AddOrUpdate(currentValue);
+                                    itemVersionChanges.ItemVersionDBValueToUpdate = currentValue;
 
                                     // TryAdd keeps the first change found for an item, so a later
                                     // version in the same group does not overwrite it.

@@ -34,7 +34,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.Manage
     /// Runs the triggered actions of one list, limited to the items whose ids are keys of the
     /// versions map, and saves each processed item's version as soon as it is handled.
     /// </summary>
-    public class TriggeredActionsActionExecutingConfigRunner : GenericActionExecutingConfigRunner<TriggeredActionExecutingConfigurations>
+    public partial class TriggeredActionsActionExecutingConfigRunner : GenericActionExecutingConfigRunner<TriggeredActionExecutingConfigurations>
     {
         private readonly Guid _targetListId;
 

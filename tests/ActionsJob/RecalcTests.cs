@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Client;
+using Xunit;
+using zenririx.Common.ServiceData.Calculations;
+using zenririx.CSOM.DataProviders;
+using zenririx.SPNotifications.ActionsWebJob.Actions;
+using zenririx.SPNotifications.ActionsWebJob.Actions.Expressions;
+using zenririx.SPNotifications.ActionsWebJob.Actions.Metadata;
+using zenririx.SPNotifications.DataAccess;
+using zenririx.SPNotifications.DataAccess.Entities;
+using zenririx.SPNotifications.DataAccess.Entities.CalculatedExpression;
+using zenririx.SPNotifications.DataAccess.Entities.MetadataInheritance;
+using zenririx.Tests.CSOM;
+using Action = zenririx.SPNotifications.DataAccess.Entities.Action;
+
+namespace zenririx.Tests.ActionsJob
+{
+    /// <summary>
+    /// Part 004's recalculation actions (RecalculateBaseAction.DoInternalWork, what BaseAction.Execute runs), on the
+    /// SharePoint and SQL Server stand-ins, in the state an init leaves: change logs at the lists' current tokens,
+    /// their column references at the same time, the target items' lookups stored. An item then changes in
+    /// SharePoint; the action reads the change log and writes the recomputed value to the target items.
+    /// </summary>
+    public class RecalcTests
+    {
+        private const string Lists = @"{ 'Webs': [ { 'Title': 'Recalc', 'Lists': [
+            { 'Title': 'Parents', 'Url': 'Lists/Parents', 'Id': '5a1e0c2d-1111-4b8a-9d36-2f1a4c5e7d01', 'Fields': [ { 'InternalName': 'Code' } ],
+              'Items': [ { 'Id': 1, 'Values': { 'Title': 'P1', 'Code': 'A' } }, { 'Id': 2, 'Values': { 'Title': 'P2', 'Code': 'K' } } ] },
+            { 'Title': 'Children', 'Url': 'Lists/Children', 'Id': '5a1e0c2d-2222-4b8a-9d36-2f1a4c5e7d01', 'Fields': [ { 'InternalName': 'Code' },
+                { 'InternalName': 'Parent', 'Type': 'Lookup', 'LookupList': '5a1e0c2d-1111-4b8a-9d36-2f1a4c5e7d01' }, { 'InternalName': 'Label' } ],
+              'Items': [ { 'Id': 10, 'Values': { 'Title': 'C10', 'Code': 'A', 'Parent': { 'LookupId': 1, 'LookupValue': 'P1' } } },
+                         { 'Id': 11, 'Values': { 'Title': 'C11', 'Code': 'A', 'Parent': { 'LookupId': 1, 'LookupValue': 'P1' } } },
+                         { 'Id': 12, 'Values': { 'Title': 'C12', 'Code': 'K', 'Parent': { 'LookupId': 2, 'LookupValue': 'P2' } } } ] } ] } ] }";
+
+        private static readonly Guid Parents = new Guid("5a1e0c2d-1111-4b8a-9d36-2f1a4c5e7d01"), Children = new Guid("5a1e0c2d-2222-4b8a-9d36-2f1a4c5e7d01");
+
+        /// <summary>A change log of the list at its current token, tracking one column, and a reference to it at that time.</summary>
+        private static ChangeLogColumnReference Track(UnitOfWork uow, ClientContext ctx, Guid tenant, Guid listId, string field, string type)
+        {
+            var column = new ChangeLogColumn { FieldName = field, FieldType = type };
+            var changeLog = new ChangeLog { TenantId = tenant, ListId = listId, ListUrl = "/Lists/" + (listId == Parents ? "Parents" : "Children"),
+                LastChangeToken = new ListDataProvider(ctx).GetCurrentChangeToken(listId).StringValue, Columns = new List<ChangeLogColumn> { column } };
+            uow.ChangeLogRepository.Add(changeLog);
+            var reference = new ChangeLogColumnReference { ChangeLogColumn = column };
+            reference.SetLastExecutedTimeFromChangeLog(changeLog);
+            return reference;
+        }
+
+        private static void Set(ClientContext ctx, Guid listId, int id, string field, object value)
+        {
+            var item = ctx.Web.Lists.GetById(listId).GetItemById(id);
+            item[field] = value;
+            item.Update();
+            ctx.ExecuteQuery();
+        }
+
+        /// <summary>The action's work as BaseTransactionalAction.Execute runs it, then completed (so Functions.Run never takes it).</summary>
+        private static void Run(BaseAction recalculation, UnitOfWork uow, Action action)
+        {
+            try
+            {
+                recalculation.DoInternalWork(uow, action, false);
+            }
+            finally
+            {
+                uow.ActionsRepository.MakeCompleted(action);
+                uow.Save();
+            }
+        }
+
+        private static string[] Read(string url, string field)
+        {
+            using (var ctx = new ClientContext(url))
+            {
+                var items = ctx.Web.Lists.GetById(Children).GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                ctx.Load(items);
+                ctx.ExecuteQuery();
+                return items.Select(i => i.Id + ":" + i[field]).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Children 10 and 11 inherit Parents' Code through their Parent lookup (stored as the init stores it). With
+        /// changeSource, Parents item 2 is deleted too: its stored value goes, Children's item 2 row (another change log) stays.
+        /// </summary>
+        private static void RunMetadata(bool changeSource, BaseRecalculateMetadataAction recalculation, params string[] expected)
+        {
+            var url = TestSite.Create(Lists);
+            using (var ctx = new ClientContext(url))
+            using (var uow = new UnitOfWork())
+            {
+                var tenant = Guid.NewGuid();
+                var source = Track(uow, ctx, tenant, Parents, "Code", "Text");
+                var target = Track(uow, ctx, tenant, Children, "Parent", "Lookup");
+                var action = uow.ActionsRepository.Add(tenant, ActionType.RecalculateMetadataSource, new[] { "md-" + tenant }, "md-" + tenant);
+                uow.MetadataActionsRepository.Insert(new MetadataInheritanceAction { Action = action, MetadataInheritance = new MetadataInheritance
+                {
+                    TenantId = tenant, WebUrl = url, Info = "{}", Relationship = RelationshipMode.One, SourceListId = Parents, SourceListUrl = "/Lists/Parents",
+                    SourceColumnName = "Code", SourceColumnType = "Text", TargetListId = Children, TargetListUrl = "/Lists/Children",
+                    TargetColumnName = "Code", TargetLookupColumnName = "Parent", SourceChangeLogColumnRef = source, TargetChangeLogColumnRef = target
+                } });
+                uow.ListValuesRepository.AddOrUpdate(new[] { new ListValue { ItemId = 1, ChangeLogId = source.GetChangeLogId(), FieldName = "Code", RawValue = "A" },
+                    new ListValue { ItemId = 2, ChangeLogId = source.GetChangeLogId(), FieldName = "Code", RawValue = "K" },
+                    new ListValue { ItemId = 2, ChangeLogId = target.GetChangeLogId(), FieldName = "Code", RawValue = "x" } });
+                uow.LookupListValuesRepository.AddOrUpdate(new[] { 10, 11, 12 }.Select(id => new LookupListValue
+                    { ItemId = id, ChangeLogId = target.GetChangeLogId(), FieldName = "Parent", ParentId = id == 12 ? 2 : 1, RawValue = id == 12 ? "2" : "1" }));
+                uow.Save();
+
+                if (changeSource) Set(ctx, Parents, 1, "Code", "B");
+                else Set(ctx, Children, 12, "Parent", new FieldLookupValue { LookupId = 1 });
+                if (changeSource) ctx.Web.Lists.GetById(Parents).GetItemById(2).DeleteObject();
+                ctx.ExecuteQuery();
+
+                Run(recalculation, uow, action);
+                var left = uow.ListValuesRepository.GetValues(new List<int> { 2 }, source.GetChangeLogId()).Concat(uow.ListValuesRepository.GetValues(new List<int> { 2 }, target.GetChangeLogId()));
+                Assert.Equal(changeSource ? new[] { "x" } : new[] { "K", "x" }, left.Select(v => v.RawValue));
+            }
+
+            Assert.Equal(expected, Read(url, "Code"));
+        }
+
+        [Fact]
+        public void RecalculateMetadataSourceWritesTheChangedSourceValueToItsLinkedTargetItems()
+        {
+            RunMetadata(true, new RecalculateMetadataSourceAction(), "10:B", "11:B", "12:K");
+        }
+
+        [Fact]
+        public void RecalculateMetadataTargetWritesTheNewParentsValueToARelinkedTargetItem()
+        {
+            RunMetadata(false, new RecalculateMetadataTargetAction(), "10:A", "11:A", "12:A");
+        }
+
+        /// <summary>Label = "Order " + Code on Children; only the item whose Code changed is recalculated.</summary>
+        [Fact]
+        public void RecalculateCalculatedExpressionWritesTheChangedItemsNewResult()
+        {
+            var url = TestSite.Create(Lists);
+            using (var ctx = new ClientContext(url))
+            using (var uow = new UnitOfWork())
+            {
+                var tenant = Guid.NewGuid();
+                var reference = Track(uow, ctx, tenant, Children, "Code", "Text");
+                var action = uow.ActionsRepository.Add(tenant, ActionType.RecalculateCalculatedExpression, new[] { "ce-" + tenant }, "ce-" + tenant);
+                uow.CalculatedExpressionActionRepository.Insert(new CalculatedExpressionAction { Action = action, Expression = new CalculatedExpression
+                {
+                    TenantId = tenant, WebUrl = url, Info = "{}", Expression = "Order {{Code}}", TargetListId = Children, TargetListUrl = "/Lists/Children",
+                    TargetColumnName = "Label", TargetColumnType = "Text", ChangeLogColumnRefs = new List<ChangeLogColumnReference> { reference }
+                } });
+                uow.Save();
+                Set(ctx, Children, 11, "Code", "Z");
+
+                Run(new RecalculateCalculatedExpressionAction(), uow, action);
+            }
+
+            Assert.Equal(new[] { "10:", "11:Order Z", "12:" }, Read(url, "Label"));
+        }
+    }
+}
