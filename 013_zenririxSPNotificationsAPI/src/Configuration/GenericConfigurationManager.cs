@@ -8,7 +8,7 @@ using zenririx.SPNotifications.DataAccess.Entities;
 
 namespace zenririx.SPNotifications.API.Configuration
 {
-    internal abstract class
+    internal abstract partial class
         GenericConfigurationManager<TEntity, TModel> : IDisposable, IConfigurationManager, IBaseConfigurationManager
         where TEntity : CalculationBase, new()
         where TModel : CalculationConfigurationModel, new()
@@ -98,7 +98,7 @@ namespace zenririx.SPNotifications.API.Configuration
 
         public void Delete(DeleteMethodType deleteMethod)
         {
-            if (deleteMethod == DeleteMethodType.MarkDisabled)
+            if (deleteMethod == DeleteMethodType.Disable)
             {
                 this.Disable(true);
                 return;
@@ -122,7 +122,7 @@ namespace zenririx.SPNotifications.API.Configuration
             {
                 return;
             }
-            var message = GetDeleteMessage(DeleteMethodType.MarkDisabled);
+            var message = GetDeleteMessage(DeleteMethodType.Disable);
 
             Entity.Info = InfoModel.SetDisablingFlag(Entity.Info, bSendNotification);
 

@@ -18,7 +18,7 @@ namespace zenririx.SPNotifications.API.Configuration
       {
         // The delete message is read before the entity is marked, since DeleteEntity may clear the
         // manager's entity.
-        result = manager.GetDeleteMessage(SPNotifications.Common.DeleteMethodType.DeleteEntity);
+        result = manager.GetDeleteMessage(SPNotifications.Common.DeleteMethodType.Delete);
         manager.DeleteEntity();
       }
       return result;

@@ -9,7 +9,7 @@ namespace zenririx.SPNotifications.API.LoopVerification
     /// counts as related when one of its target lists has the same URL as the parent's source list
     /// and writes at least one field the parent reads.
     /// </summary>
-    internal class LoopVerificationManager
+    internal partial class LoopVerificationManager
     {
         private readonly AffectedModel currentAffectedModel;
         private readonly List<AffectedModel> otherAffectedModels;

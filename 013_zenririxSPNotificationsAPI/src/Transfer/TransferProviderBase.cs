@@ -122,12 +122,12 @@ namespace zenririx.SPNotifications.API.Transfer
 
             switch (item.ChangeType)
             {
-                case MapItemChangeType.Delete:
+                case MapItemChangeType.Removed:
                     {
                         transfer = EModelTransferType.Delete;
                         break;
                     }
-                case MapItemChangeType.Add:
+                case MapItemChangeType.New:
                     {
                         if (item.Model.ShouldBeIgnored())
                         {
@@ -139,7 +139,7 @@ namespace zenririx.SPNotifications.API.Transfer
                         }
                         break;
                     }
-                case MapItemChangeType.Update:
+                case MapItemChangeType.Exist:
                     {
                         if (item.Model.ShouldBeIgnored())
                         {
@@ -250,7 +250,7 @@ namespace zenririx.SPNotifications.API.Transfer
                 // separately while each list keeps its own order.
                 string key = GetSequenceMessageGroupKey(entry);
                 SequentialQueueMessage mainSequenceMessage = mainSequenceMessages.GetOrCreate(key);
-                DeleteEntitySync(entry, unitOfWork, mainSequenceMessage, DeleteMethodType.Normal);
+                DeleteEntitySync(entry, unitOfWork, mainSequenceMessage, DeleteMethodType.Delete);
             }
 
             foreach (var entry in entitiesToSkip)
@@ -407,7 +407,7 @@ namespace zenririx.SPNotifications.API.Transfer
         public void ClearConfigurationsForList(Guid solutionId, string webUrl, string listUrl, UnitOfWork unitOfWork)
         {
             var entities = GetRepository(unitOfWork).GetBySolutionIdAndListUrl(solutionId, webUrl, listUrl);
-            DeleteEntities(entities, unitOfWork, DeleteMethodType.Normal);
+            DeleteEntities(entities, unitOfWork, DeleteMethodType.Delete);
         }
 
         public void ClearConfigurationsForField(Guid solutionId, string webUrl, string listUrl, string fieldName, UnitOfWork unitOfWork)
@@ -419,7 +419,7 @@ namespace zenririx.SPNotifications.API.Transfer
                     .GetBySolutionIdAndListUrl(solutionId, webUrl, listUrl)
                     .OfType<ITargetFieldContainer>()
                     .Where(entity => entity.TargetColumnName == fieldName).OfType<TEntity>().ToList();
-            DeleteEntities(entities, unitOfWork, DeleteMethodType.Normal);
+            DeleteEntities(entities, unitOfWork, DeleteMethodType.Delete);
         }
 
         public void ClearConfigurationsForSolution(Guid solutionId, string webUrl, UnitOfWork unitOfWork)
@@ -427,7 +427,7 @@ namespace zenririx.SPNotifications.API.Transfer
             var entities = GetRepository(unitOfWork).GetBySolutionIdAndWebUrl(solutionId, webUrl);
             // Clearing a whole solution uses Unregister, while clearing a list or a field uses
             // Normal.
-            DeleteEntities(entities, unitOfWork, DeleteMethodType.Unregister);
+            DeleteEntities(entities, unitOfWork, DeleteMethodType.DeleteAndUninstall);
         }
 
         public void InitConfigurations(PublishData publishData, UnitOfWork unitOfWork)
@@ -459,7 +459,7 @@ namespace zenririx.SPNotifications.API.Transfer
             {
                 string key = GetSequenceMessageGroupKey(entity);
                 SequentialQueueMessage mainSequenceMessage = mainMessages.GetOrCreate(key);
-                DeleteEntitySync(entity, unitOfWork, mainSequenceMessage, DeleteMethodType.Normal);
+                DeleteEntitySync(entity, unitOfWork, mainSequenceMessage, DeleteMethodType.Delete);
             }
             mainMessages.EnqueueAll(Manager);
         }

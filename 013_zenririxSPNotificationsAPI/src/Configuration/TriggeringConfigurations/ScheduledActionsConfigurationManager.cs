@@ -47,7 +47,7 @@ namespace zenririx.SPNotifications.API.Configuration.TriggeringConfigurations
         #endregion
         public bool ActionIsRunning()
         {
-            return (Entity.Status == zenririx.SPNotifications.DataAccess.Entities.ActionStatus.INPROGRESS);
+            return (Entity.Status == zenririx.SPNotifications.DataAccess.Entities.ActionStatus.InProgress);
         }
 
         /// <summary>

@@ -161,7 +161,7 @@ namespace zenririx.SPNotifications.API.Configuration.TriggeringConfigurations
                 var queue = new SequentialQueueMessage();
                 // Must be built while Entity is still the old action; the next lines switch Entity
                 // to the new one.
-                var deleteMessage = GetDeleteMessage(DeleteMethodType.SystemDelete);
+                var deleteMessage = GetDeleteMessage(DeleteMethodType.Delete);
                 if (deleteMessage != null) queue.Messages.Add(deleteMessage);
 
                 DeleteEntity();

@@ -4,7 +4,7 @@ using System;
 
 namespace zenririx.SPNotifications.API.Transfer.Models
 {
-	public class TransferContainerModel
+	public partial class TransferContainerModel
 	{
 		public Guid SolutionId { get; private set; }
 

@@ -5,7 +5,7 @@ using zenririx.Common.ServiceData.TriggeringActions.TriggeredActions;
 
 namespace zenririx.SPNotifications.API.Transfer.Models
 {
-    public class TriggeredActionTransfer : BaseTriggeringActionTransferModel
+    public partial class TriggeredActionTransfer : BaseTriggeringActionTransferModel
     {
         [XmlAttribute]
         public Guid TargetListId { get; set; }

@@ -100,7 +100,7 @@ namespace zenririx.SPNotifications.API.LoopVerification.AffectedModelManagers.Tr
             var actionsOrderedTree = ActionTypesProvider.ConvertActionsTreeToList(ActionTypesProvider.BuildActionsTree(triggeredActionConfig.ExecutingConfigurations.Select(ea => new ActionInfo(ea.Id, ea.ActionConfigurationInfo, ea.ParentActionId, ea.Order))), false);
 
             // deleting actions on lists
-            foreach (var actionData in actionsOrderedTree.Where(x => x.GetActionType() == ActionTypes.DeleteListItem && !x.Disabled))
+            foreach (var actionData in actionsOrderedTree.Where(x => x.GetActionType() == ActionTypes.DELETE_LIST_ITEM && !x.Disabled))
             {
                 var deleteListItemActionData = (ListActionData)actionData;
                 var targetListRelativeUrl = UrlUtility.CombineUrl(triggeredActionWebRelativeUrl, deleteListItemActionData.ListUrl);
@@ -120,21 +120,21 @@ namespace zenririx.SPNotifications.API.LoopVerification.AffectedModelManagers.Tr
             };
 
             // adding and updating on lists
-            foreach (var actionData in actionsOrderedTree.Where(x => (x.GetActionType() == ActionTypes.AddListItem || x.GetActionType() == ActionTypes.UpdateListItem) && !x.Disabled))
+            foreach (var actionData in actionsOrderedTree.Where(x => (x.GetActionType() == ActionTypes.ADD_LIST_ITEM || x.GetActionType() == ActionTypes.UPDATE_LIST_ITEM) && !x.Disabled))
             {
                 var listItemActionData = (ListItemActionData)actionData;
                 var fields = new List<string>();
-                if (actionData.GetActionType() == ActionTypes.AddListItem)
+                if (actionData.GetActionType() == ActionTypes.ADD_LIST_ITEM)
                 {
                     fields.Add("ID");
                 }
 
                 fields.AddRange(GetFieldsFromListItemAction(listItemActionData));
-                var description = actionData.GetActionType() == ActionTypes.AddListItem ? $"adds items to" : "updates items in";
+                var description = actionData.GetActionType() == ActionTypes.ADD_LIST_ITEM ? $"adds items to" : "updates items in";
                 var updateListItemActionData = actionData as UpdateListItemActionData;
                 // Only update actions with OnlyIfNewValues count as raising the version. This is
                 // the field that UpdatesOwnListWithVersionIncrease looks for.
-                var shallIncrementVersion = updateListItemActionData != null && updateListItemActionData.UpdateBehavior == UpdateBehavior.OnlyIfNewValues;
+                var shallIncrementVersion = updateListItemActionData != null && updateListItemActionData.UpdateBehavior == UpdateBehavior.UPDATEINCREASEVERSION;
                 if (shallIncrementVersion)
                 {
                     fields.Add(TriggerringActionsFieldConstants.FIELD_UIVersionLabel);
