@@ -8,6 +8,7 @@ using Xunit;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations.Calculations.DataObjects;
 using zenririx.SPNotifications.DataAccess;
+using zenririx.SPNotifications.DataAccess.Entities;
 using zenririx.SPNotifications.DataAccess.Entities.Aggregations;
 using zenririx.SPNotifications.DataAccess.Factories;
 using zenririx.SPNotifications.DataAccess.Models;
@@ -120,6 +121,41 @@ namespace zenririx.Tests.ActionsJob
 
                 var min = Aggregate(3, "DateTime", repository.GetQueryByAggregationIdAndParentListItems(aggregation.Id, new[] { 7 }));
                 Assert.Equal(may3, Assert.Single(min).Value);
+            }
+        }
+
+        /// <summary>
+        /// A delete (BaseDeleteAggregationAction.DoInternalWork, what Execute runs): the aggregation's webhook
+        /// definitions (stored under ActionType.Aggregation by the init) and its row go; another one's definition stays.
+        /// </summary>
+        [Fact]
+        public void DeleteRemovesTheAggregationAndOnlyItsWebhookDefinitions()
+        {
+            using (var uow = new UnitOfWork())
+            {
+                Aggregation New() => new Aggregation { TenantId = Guid.NewGuid(), WebUrl = "http://127.0.0.1:8089/sites/del", SourceListUrl = "/Lists/S",
+                    SourceListId = Guid.NewGuid(), TargetListUrl = "/Lists/T", TargetListId = Guid.NewGuid(), FunctionId = 1 };
+                Aggregation doomed = New(), kept = New();
+                uow.AggregationRepository.Insert(doomed);
+                uow.AggregationRepository.Insert(kept);
+                uow.Save();
+                string doomedKey = Guid.NewGuid().ToString(), keptKey = Guid.NewGuid().ToString();
+                uow.WebHookActionDefinitionRepository.AddOrUpdate(doomedKey, ActionType.Aggregation, doomed.Id, DateTime.UtcNow.AddDays(30));
+                uow.WebHookActionDefinitionRepository.AddOrUpdate(keptKey, ActionType.Aggregation, kept.Id, DateTime.UtcNow.AddDays(30));
+                var action = uow.ActionsRepository.Add(doomed.TenantId, ActionType.DeleteAggregation, new[] { "del-" + doomedKey }, "del-" + doomedKey);
+                uow.AggregationActionsRepository.Insert(new AggregationAction { Action = action, Aggregation = doomed });
+                uow.Save();
+
+                new DeleteAggregationAction().DoInternalWork(uow, action, false);
+                // as Execute ends it, so Functions.Run never takes it
+                uow.ActionsRepository.MakeCompleted(action);
+                uow.Save();
+
+                using (var db = new NotificationsContext())
+                {
+                    Assert.Empty(db.Aggregations.Where(a => a.Id == doomed.Id).ToList());
+                    Assert.Equal(new[] { kept.Id }, db.WebHookActionDefinitions.Where(d => d.StateKey == doomedKey || d.StateKey == keptKey).Select(d => d.SourceId).ToList());
+                }
             }
         }
     }

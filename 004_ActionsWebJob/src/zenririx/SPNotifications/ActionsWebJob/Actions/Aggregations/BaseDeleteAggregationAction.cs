@@ -43,7 +43,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations {
     /// subclasses decide how the configuration itself is removed.
     /// </summary>
     public abstract class BaseDeleteAggregationAction : zenririx.SPNotifications.ActionsWebJob.Actions.BaseTransactionalAction{
-        private zenririx.SPNotifications.DataAccess.Entities.ActionType[] subscribedChangeActionTypes;
+        // The kind InitAggregationAction stores the aggregation's webhook definitions under.
+        private zenririx.SPNotifications.DataAccess.Entities.ActionType[] subscribedChangeActionTypes = { zenririx.SPNotifications.DataAccess.Entities.ActionType.Aggregation };
         private readonly bool allowDeleteUserErrors;
         /// <summary>
         /// Gets or sets action
