@@ -62,27 +62,24 @@ namespace zenririx.Tests.ActionsJob
             int initId, orphanId;
             using (var uow = new UnitOfWork())
             {
-                // The function ids as 011's migration seed numbers them (1 Total = sum).
-                var aggregation = new Aggregation { TenantId = tenant, WebUrl = url, SourceListUrl = "Lists/Costs", SourceListId = new Guid(Costs),
-                    TargetListUrl = "Lists/Projects", TargetListId = new Guid(Projects), TargetColumnName = "Total", SourceColumnName = "Amount",
-                    SourceColumnType = "Number", FunctionId = 1, SourceLookupColumnName = "Project", Relationship = RelationshipMode.SPLookup };
-                uow.AggregationRepository.Insert(aggregation);
-                uow.Save();
-                var init = uow.ActionsRepository.Add(tenant, ActionType.InitAggregation, new[] { ActionIdentityProvider.GenerateLockId(tenant, "Lists/Costs") },
-                    ActionIdentityProvider.GenerateHashForConfiguration(aggregation.Id, ActionType.InitAggregation));
-                uow.AggregationActionsRepository.Insert(new AggregationAction { Action = init, Aggregation = aggregation });
+                // An init of the sum of Amount per Project (function 1 as 011's migration seed numbers it), queued as
+                // the notifications job queues it.
+                int QueueInit(Guid tenantId, string sourceListUrl, Guid sourceListId)
+                {
+                    var aggregation = new Aggregation { TenantId = tenantId, WebUrl = url, SourceListUrl = sourceListUrl, SourceListId = sourceListId,
+                        TargetListUrl = "Lists/Projects", TargetListId = new Guid(Projects), TargetColumnName = "Total", SourceColumnName = "Amount",
+                        SourceColumnType = "Number", FunctionId = 1, SourceLookupColumnName = "Project", Relationship = RelationshipMode.SPLookup };
+                    uow.AggregationRepository.Insert(aggregation);
+                    uow.Save();
+                    var init = uow.ActionsRepository.Add(tenantId, ActionType.InitAggregation, new[] { ActionIdentityProvider.GenerateLockId(tenantId, sourceListUrl) },
+                        ActionIdentityProvider.GenerateHashForConfiguration(aggregation.Id, ActionType.InitAggregation));
+                    uow.AggregationActionsRepository.Insert(new AggregationAction { Action = init, Aggregation = aggregation });
+                    uow.Save();
+                    return init.Id;
+                }
+                initId = QueueInit(tenant, "Lists/Costs", new Guid(Costs));
                 // an init whose source list the site does not have
-                var gone = new Aggregation { TenantId = orphanTenant, WebUrl = url, SourceListUrl = "Lists/Gone", SourceListId = Guid.NewGuid(),
-                    TargetListUrl = "Lists/Projects", TargetListId = new Guid(Projects), TargetColumnName = "Total", SourceColumnName = "Amount",
-                    SourceColumnType = "Number", FunctionId = 1, SourceLookupColumnName = "Project", Relationship = RelationshipMode.SPLookup };
-                uow.AggregationRepository.Insert(gone);
-                uow.Save();
-                var orphan = uow.ActionsRepository.Add(orphanTenant, ActionType.InitAggregation, new[] { ActionIdentityProvider.GenerateLockId(orphanTenant, "Lists/Gone") },
-                    ActionIdentityProvider.GenerateHashForConfiguration(gone.Id, ActionType.InitAggregation));
-                uow.AggregationActionsRepository.Insert(new AggregationAction { Action = orphan, Aggregation = gone });
-                uow.Save();
-                initId = init.Id;
-                orphanId = orphan.Id;
+                orphanId = QueueInit(orphanTenant, "Lists/Gone", Guid.NewGuid());
             }
 
             var output = new StringWriter();
