@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -166,32 +167,30 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
         protected bool IsCancelled => CancellationToken.IsCancellationRequested;
 
         /// <summary>
-        /// The action's claim while Execute runs it: on this pool thread a serializable transaction inserts a
+        /// The action's claim while Execute runs it: on its own thread a serializable database transaction inserts a
         /// TransactionalLocks row for each of the action's lock keys (ActionClaimService and TransactionLockService read
         /// them uncommitted to skip actions whose locks are taken), signals Execute, and waits for Execute's signal at
-        /// the end of its run. The rows are never committed: the transaction is rolled back then. A claim that fails
-        /// clears isRunnable.
+        /// the end of its run, at most TimeoutMinutes. The rows are never committed: the transaction is rolled back then.
+        /// A claim that fails clears isRunnable.
         /// </summary>
         private void ActionCasted(ActionInfo info, ref bool isRunnable)
         {
-            CommittableTransaction transaction = null;
+            NotificationsContext claim = null;
+            System.Data.Entity.DbContextTransaction transaction = null;
             try
             {
-                transaction = new CommittableTransaction(new TransactionOptions
-                {
-                    IsolationLevel = IsolationLevel.Serializable,
-                    Timeout = new TimeSpan(hours: 0, minutes: AppConfig.TimeoutMinutes, seconds: 0)
-                });
-                Transaction.Current = transaction;
+                List<Lock> locks;
                 using (var unitOfWork = new UnitOfWork())
                 {
-                    var action = GetAction(unitOfWork, info.ActionId);
-                    foreach (var @lock in action?.Locks ?? new List<Lock>())
-                    {
-                        unitOfWork.TransactionalLockRepository.Insert(new TransactionalLock { LockKey = @lock.Key });
-                    }
-                    unitOfWork.Save();
+                    locks = GetAction(unitOfWork, info.ActionId)?.Locks.ToList() ?? new List<Lock>();
                 }
+                claim = new NotificationsContext();
+                transaction = claim.Database.BeginTransaction(System.Data.IsolationLevel.Serializable);
+                foreach (var @lock in locks)
+                {
+                    claim.TransactionLocks.Add(new TransactionalLock { LockKey = @lock.Key });
+                }
+                claim.SaveChanges();
             }
             catch (Exception ex)
             {
@@ -200,15 +199,15 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
             }
             finally
             {
-                Transaction.Current = null;
                 _performed.Set();
             }
 
             if (isRunnable)
             {
-                _performed.WaitOne();
+                _performed.WaitOne(TimeSpan.FromMinutes(AppConfig.TimeoutMinutes));
             }
             transaction?.Rollback();
+            claim?.Dispose();
         }
         
         private void BypassTransactionLog(string fieldName, object value)
