@@ -25,6 +25,10 @@ namespace zenririx.SPNotifications.Common
         Full = PermanentDelete,
         SpecificBySource = Disable,
         Update = Disable,
-        Single = Disable
+        Single = Disable,
+
+        // The API's deletes of a triggered action (by its user) and of a scheduled action (its timer job removed).
+        User = PermanentDelete,
+        InTimerJob = PermanentDelete
     }
 }

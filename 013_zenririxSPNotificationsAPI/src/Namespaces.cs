@@ -22,3 +22,55 @@ namespace zenririx.SPNotifications.DataAccess.Entities.ShapingServices
 namespace zenririx.SPNotifications.DataAccess.Repositories.Entity
 {
 }
+
+namespace zenririx.SPNotifications.Common.Extensions
+{
+}
+
+namespace zenririx.Common.ServiceData.Exceptions
+{
+}
+
+namespace zenririx.CSOM.Normalizers.Normalizers
+{
+}
+
+namespace zenririx.SPNotifications.API.Storage.QueryModels
+{
+}
+
+namespace zenririx.SPApps.Common.ServerExpressions.Executors
+{
+}
+
+namespace zenririx.Common.SPAccessProvider.ContextProviders.Contexts
+{
+}
+
+namespace zenririx.SPNotifications.Common.Expressions.Contexts
+{
+}
+
+namespace zenririx.SPNotifications.API.Logger
+{
+}
+
+namespace zenririx.SPApps.Common.ServerExpressions.Modifiers
+{
+}
+
+namespace zenririx.Common.ServiceData.Help
+{
+}
+
+namespace zenririx.SPNotifications.DataAccess.Connector
+{
+}
+
+namespace zenririx.SPNotifications.WebJob.Conectors
+{
+}
+
+namespace zenririx.SPApps.Common.ServerExpressions.Executors.Loggers
+{
+}

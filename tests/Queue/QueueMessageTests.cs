@@ -16,6 +16,7 @@ namespace zenririx.Tests.Queue
     /// <summary>
     /// Messages go through the real broker (rabbitmq-server on 127.0.0.1, started by stubs/rabbitmq/start.sh).
     /// </summary>
+    [Collection("NotificationsQueue")] // the tests that read the notifications queue (QueueName) take turns
     public class QueueMessageTests
     {
         public class RecordingHandler : NotificationMessageHandler

@@ -37,7 +37,7 @@ namespace zenririx.SPNotifications.Common.Providers
         /// <summary>
         /// Only webUrl is used; every deployment type gets the SP2019 provider.
         /// </summary>
-        public static IContextProvider CreateContextProvider(Guid tenantId, string webUrl, DeploymentContextType? contextType, bool hasPublishData)
+        public static IContextProvider CreateContextProvider(Guid tenantId, string webUrl, DeploymentContextType? contextType = null, bool hasPublishData = false)
         {
             return new SP2019DeploymentContextProvider(webUrl);
         }

@@ -23,5 +23,7 @@ namespace zenririx.CSOM.Normalizers
         Update = Set,
         DEFAULT = Set,
         Read = ToRaw,
+        // 013's expression test converts the item's raw values as the placeholders do, with no site culture.
+        LocaleInvariant = FromRaw,
     }
 }

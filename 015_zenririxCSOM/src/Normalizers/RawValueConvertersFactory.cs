@@ -167,7 +167,7 @@ namespace zenririx.CSOM.Normalizers
             return converter2;
         }
 
-        public ISPFieldValueConverter GetFieldConverter(string fieldType, string fieldName, object value, string jsonFieldInfo)
+        public ISPFieldValueConverter GetFieldConverter(string fieldType, string fieldName, object value, string jsonFieldInfo = null)
         {
             // A converter registered by field name takes precedence over one registered by field
             // type.

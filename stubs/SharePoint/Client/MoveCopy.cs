@@ -116,9 +116,13 @@ namespace Microsoft.SharePoint.Client.EventReceivers
     public enum SPRemoteEventType { ItemAdding = 1, ItemUpdating = 2, ItemDeleting = 3, ItemAdded = 10001, ItemUpdated = 10002, ItemDeleted = 10003, ItemAttachmentAdded = 10009, ItemAttachmentDeleted = 10010, AppInstalled = 15001, AppUpgraded = 15002, AppUninstalling = 15003 }
     public enum SPRemoteEventServiceStatus { Continue, CancelNoError, CancelWithError, CancelWithRedirectUrl }
 
+    // The WCF contract a remote event receiver service implements (SharePoint calls it with SOAP).
+    [System.ServiceModel.ServiceContract(Namespace = "http://schemas.microsoft.com/sharepoint/remoteapp/")]
     public interface IRemoteEventService
     {
+        [System.ServiceModel.OperationContract]
         SPRemoteEventResult ProcessEvent(SPRemoteEventProperties properties);
+        [System.ServiceModel.OperationContract(IsOneWay = true)]
         void ProcessOneWayEvent(SPRemoteEventProperties properties);
     }
 

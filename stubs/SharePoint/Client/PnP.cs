@@ -1,6 +1,6 @@
 // Stand-in for the OfficeDevPnP.Core extension methods the project calls on client objects (ExecuteQueryRetry,
 // EnsureProperty, EnsureFolderPath, GetFieldByInternalName, feature helpers, Clone, GetAccessToken,
-// GetRequestDigestAsync), and for the client library's ExceptionHandlingScope and SharePointOnlineCredentials.
+// GetRequestDigestAsync), AuthenticationManager's app-only context, and for the client library's ExceptionHandlingScope and SharePointOnlineCredentials.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -178,6 +178,20 @@ namespace Microsoft.SharePoint.Client
         public string UserName { get; }
         public NetworkCredential GetCredential(Uri uri, string authType) => new NetworkCredential(UserName, "");
         public string GetAuthenticationCookie(Uri url) => "SPOIDCRL=" + Uri.EscapeDataString(UserName ?? "") + "; path=/";
+    }
+}
+
+namespace OfficeDevPnP.Core
+{
+    using System.Security.Cryptography.X509Certificates;
+    using Microsoft.SharePoint.Client;
+
+    // Sign-in is not rebuilt: the high-trust app-only context is a plain context for the site (the stand-in server
+    // asks for no token).
+    public class AuthenticationManager
+    {
+        public ClientContext GetHighTrustCertificateAppOnlyAuthenticatedContext(string siteUrl, string clientId, StoreName storeName,
+            StoreLocation storeLocation, string certificateThumbprint, string certificateIssuerId) => new ClientContext(siteUrl);
     }
 }
 

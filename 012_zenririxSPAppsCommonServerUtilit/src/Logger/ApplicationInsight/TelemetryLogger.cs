@@ -32,7 +32,7 @@ namespace zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight
             TrackException(exception, (IDictionary<string, string>)null);
         }
 
-        public static void TrackException(Exception exception, TelemetryInfo info)
+        public static void TrackException(this Exception exception, TelemetryInfo info)
         {
             Write("Exception", exception?.ToString(), info?.Properties, info?.Metrics);
         }

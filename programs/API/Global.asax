@@ -1,0 +1,1 @@
+<%@ Application Inherits="zenririx.SPNotifications.API.WebApiApplication" Language="C#" %>

@@ -1,0 +1,134 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
+using Xunit;
+using Microsoft.SharePoint.Client.EventReceivers;
+using zenririx.SPNotifications.API.Services;
+using zenririx.SPNotifications.Common.Messages;
+using zenririx.SPNotifications.DataAccess;
+using zenririx.SPNotifications.DataAccess.Entities;
+using zenririx.SPNotifications.WebJob.QueueMessages;
+using zenririx.SPNotifications.WebJob.QueueMessages.QueueMessageHandlers;
+using zenririx.SPNotifications.WebJob.QueueMessages.QueueMessageHandlers.WebHooks;
+
+namespace zenririx.Tests.API
+{
+    [Collection("NotificationsQueue")]
+    public class TriggeredActionApiTests
+    {
+        private static readonly string Queue = System.Configuration.ConfigurationManager.AppSettings["QueueName"];
+
+        private static object TriggeredAction(Guid solutionId, string title) => new
+        {
+            Title = title, TargetListUrl = "Lists/Orders", TargetListId = Guid.NewGuid(), Trigger = 1, SolutionId = solutionId,
+            TenantId = Guid.NewGuid(), WebUrl = "http://127.0.0.1:8089/sites/api-" + solutionId.ToString("N"),
+            ActionsData = "[{\"ActionType\":\"UPDATE_LIST_ITEM\",\"type\":\"Action\",\"Title\":\"Set\",\"InternalName\":\"Set\",\"FieldsData\":{\"Amount\":\"1\"}}]"
+        };
+
+        [Fact]
+        public async Task AddedTriggeredActionIsReadBackAndItsStartIsQueued()
+        {
+            var solutionId = Guid.NewGuid();
+            dynamic body = TriggeredAction(solutionId, "Order received");
+            using (var api = new ApiServer())
+            {
+                ApiServer.Drain(Queue);
+                var created = await api.PostAsync("api/triggered-action/add", body);
+                int id = (int)created["Result"]["Id"];
+
+                var read = await api.GetAsync($"api/triggered-action/get?solutionId={solutionId}&webUrl={Uri.EscapeDataString((string)body.WebUrl)}");
+                var model = Assert.Single(read["Result"]);
+                Assert.Equal(id, (int)model["Id"]);
+                Assert.Equal("Order received", (string)model["Title"]);
+                Assert.Contains("UPDATE_LIST_ITEM", (string)model["ActionsData"]);
+
+                Assert.Equal(ActionType.StartRunTriggeredAction, QueuedFor(id).Type);
+
+                // The user's delete marks the row and asks the jobs to delete it.
+                var deleted = await api.PostAsync("api/triggered-action/delete", new { Id = id, SolutionId = solutionId });
+                Assert.True((bool)deleted["Result"]);
+                Assert.Equal(ActionType.RollbackTriggeredAction, QueuedFor(id).Type);
+                using (var unitOfWork = new UnitOfWork())
+                {
+                    Assert.True(unitOfWork.TriggeredActionsRepository.GetByID(id).NeedToDelete);
+                }
+            }
+        }
+
+        private static NotificationMessageHandler QueuedFor(int triggeredActionId) =>
+            (NotificationMessageHandler)ApiServer.Drain(Queue).OfType<NotificationsQueueMessage>()
+                .Single(m => m.MessageData.TryGetValue("TriggeredActionId", out var value) && Convert.ToInt32(value) == triggeredActionId).MessageHandler;
+
+        [Fact]
+        public async Task TriggeredActionRulesAnswerTheirErrors()
+        {
+            var solutionId = Guid.NewGuid();
+            using (var api = new ApiServer())
+            {
+                var untitled = await api.PostAsync("api/triggered-action/add", TriggeredAction(solutionId, ""));
+                Assert.Equal("Title field is required.", (string)untitled["Error"]["ErrorMessage"]);
+
+                var created = await api.PostAsync("api/triggered-action/add", TriggeredAction(solutionId, "Kept"));
+                int id = (int)created["Result"]["Id"];
+                var otherSolution = await api.PostAsync("api/triggered-action/delete", new { Id = id, SolutionId = Guid.NewGuid() });
+                Assert.Equal("Cannot find the triggered action.", (string)otherSolution["Error"]["ErrorMessage"]);
+                await api.PostAsync("api/triggered-action/delete", new { Id = id, SolutionId = solutionId });
+            }
+        }
+
+        [Fact]
+        public async Task RequestWithoutTheApiKeyIsRefusedAndWebHooksNeedNone()
+        {
+            using (var api = new ApiServer())
+            {
+                var refused = await api.Anonymous.PostAsync("api/triggered-action/add", ApiServer.Json(TriggeredAction(Guid.NewGuid(), "Refused")));
+                Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
+                var wrongKey = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "api/triggered-action/get?solutionId=" + Guid.NewGuid() + "&webUrl=x");
+                wrongKey.Headers.Add("SB-ApiKey", "wrong");
+                Assert.Equal(HttpStatusCode.Unauthorized, (await api.Anonymous.SendAsync(wrongKey)).StatusCode);
+
+                // SharePoint checks a new webhook address by posting a validation token, which must come back as it is.
+                var validation = await api.Anonymous.PostAsync("api/webhooks/subscribe?validationtoken=token-42", ApiServer.Json(""));
+                Assert.Equal(HttpStatusCode.OK, validation.StatusCode);
+                Assert.Equal("token-42", await validation.Content.ReadAsStringAsync());
+            }
+        }
+
+        [Fact]
+        public async Task WebHookNotificationIsQueuedWithItsClientState()
+        {
+            using (var api = new ApiServer())
+            {
+                ApiServer.Drain(Queue);
+                var clientState = Guid.NewGuid().ToString();
+                var notification = "{\"value\":[{\"subscriptionId\":\"s1\",\"clientState\":\"" + clientState + "\",\"resource\":\"r1\",\"tenantId\":\"t1\"}]}";
+                var answer = await api.Anonymous.PostAsync("api/webhooks/subscribe", ApiServer.Json(notification));
+                Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+
+                var message = ApiServer.Drain(Queue).OfType<NotificationsQueueMessage>()
+                    .Single(m => m.MessageData.TryGetValue("ClientStateKey", out var value) && (string)value == clientState);
+                Assert.IsType<WebHookDataMessageHandler>(message.MessageHandler);
+            }
+        }
+
+        [Fact]
+        public void RemoteItemEventIsQueuedWithItsListsClientState()
+        {
+            var listId = Guid.NewGuid();
+            var webUrl = CSOM.TestSite.Create(@"{ 'Webs': [ { 'Title': 'Shop', 'Lists': [ { 'Title': 'Orders', 'Id': '" + listId +
+                @"', 'EventReceivers': [ { 'ReceiverName': 'SPBots#orders-state', 'EventType': 10001 } ] } ] } ] }");
+            ApiServer.Drain(Queue);
+
+            new RemoteEventReciever().ProcessOneWayEvent(new SPRemoteEventProperties
+            {
+                EventType = SPRemoteEventType.ItemAdded,
+                ItemEventProperties = new SPRemoteItemEventProperties { ListId = listId, ListItemId = 1, WebUrl = webUrl }
+            });
+
+            var message = ApiServer.Drain(Queue).OfType<NotificationsQueueMessage>()
+                .Single(m => m.MessageData.TryGetValue("ClientStateKey", out var value) && (string)value == "orders-state");
+            Assert.IsType<WebHookDataMessageHandler>(message.MessageHandler);
+        }
+    }
+}
