@@ -189,7 +189,7 @@ namespace SqlServerOnPostgres
 
     public static class ParameterMapper
     {
-        public static string Trim(string name) => (name ?? "").TrimStart('@', ':');
+        public static string Trim(string name) => (name ?? "").Trim().TrimStart('@', ':');   // SQL Server ignores blanks around a declared parameter name
 
         public static NpgsqlParameter ToNpgsql(DbParameter p)
         {

@@ -144,6 +144,8 @@ namespace zenririx.Tests.ActionsJob
                 uow.WebHookActionDefinitionRepository.AddOrUpdate(keptKey, ActionType.Aggregation, kept.Id, DateTime.UtcNow.AddDays(30));
                 var action = uow.ActionsRepository.Add(doomed.TenantId, ActionType.DeleteAggregation, new[] { "del-" + doomedKey }, "del-" + doomedKey);
                 uow.AggregationActionsRepository.Insert(new AggregationAction { Action = action, Aggregation = doomed });
+                var keptAction = uow.ActionsRepository.Add(kept.TenantId, ActionType.InitAggregation, new[] { "init-" + keptKey }, "init-" + keptKey);
+                uow.AggregationActionsRepository.Insert(new AggregationAction { Action = keptAction, Aggregation = kept });
                 uow.Save();
 
                 new DeleteAggregationAction().DoInternalWork(uow, action, false);
@@ -155,6 +157,8 @@ namespace zenririx.Tests.ActionsJob
                 {
                     Assert.Empty(db.Aggregations.Where(a => a.Id == doomed.Id).ToList());
                     Assert.Equal(new[] { kept.Id }, db.WebHookActionDefinitions.Where(d => d.StateKey == doomedKey || d.StateKey == keptKey).Select(d => d.SourceId).ToList());
+                    // the other aggregation's pending action stays
+                    Assert.Equal(new[] { keptAction.Id }, db.AggregationActions.Where(a => a.AggregationId == kept.Id).Select(a => a.ActionId).ToList());
                 }
             }
         }
