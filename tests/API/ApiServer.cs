@@ -46,14 +46,16 @@ namespace zenririx.Tests.API
 
         public async Task<JObject> GetAsync(string url) => JObject.Parse(await Client.GetStringAsync(url));
 
-        /// <summary>Takes every message waiting on the queue (a plain name is a private queue), as the jobs read them.</summary>
+        /// <summary>Takes every message waiting on the queue (a plain name is a private queue), as the jobs read them; a
+        /// sequential message gives its parts, in their order.</summary>
         public static System.Collections.Generic.List<QueueMessage> Drain(string queueName)
         {
             var manager = new MsmqQueueManager(queueName);
             var messages = new System.Collections.Generic.List<QueueMessage>();
             for (var item = manager.Receive(TimeSpan.FromSeconds(2)); item != null; item = manager.Receive(TimeSpan.FromMilliseconds(300)))
             {
-                messages.Add(JsonConvert.DeserializeObject<QueueMessage>(item.Body, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All }));
+                var message = JsonConvert.DeserializeObject<QueueMessage>(item.Body, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All });
+                messages.AddRange(message is SequentialQueueMessage sequence ? sequence.Messages : new System.Collections.Generic.List<QueueMessage> { message });
             }
             return messages;
         }

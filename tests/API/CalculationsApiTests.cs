@@ -47,8 +47,7 @@ namespace zenririx.Tests.API
 
         /// <summary>The messages for the configuration id taken from the notifications queue (a sequence's inner ones too).</summary>
         private static NotificationsQueueMessage[] Queued(string dataKey, int id) =>
-            ApiServer.Drain(ConfigurationManager.AppSettings["QueueName"])
-                .SelectMany(m => m is SequentialQueueMessage s ? s.Messages : new List<QueueMessage> { m }).OfType<NotificationsQueueMessage>()
+            ApiServer.Drain(ConfigurationManager.AppSettings["QueueName"]).OfType<NotificationsQueueMessage>()
                 .Where(m => m.MessageData.TryGetValue(dataKey, out var value) && Convert.ToInt32(value) == id).ToArray();
 
         [Fact]

@@ -49,7 +49,6 @@ namespace zenririx.Tests.API
 
         // The messages waiting for these actions (a sequential message's parts in their order): action id and type.
         private static (Guid, ScheduledActionsActionType)[] Queued(params Guid[] ids) => ApiServer.Drain(Queue)
-            .SelectMany(m => m is SequentialQueueMessage s ? s.Messages : new List<QueueMessage> { m })
             .Select(m => (Guid.Parse(m.MessageData[MessageAttribues.ActionId].ToString()), Assert.IsType<ScheduledActionMessageHandler>(m.MessageHandler).ActionType))
             .Where(m => ids.Contains(m.Item1)).ToArray();
 
