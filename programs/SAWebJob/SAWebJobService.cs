@@ -18,8 +18,9 @@ namespace zenririx.SPNotifications.SAWebJob.SP2019
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(SAWebJobService));
         private readonly object _runLock = new object();
+        private const string PriorityQueueName = "priority";
         private readonly TimeSpan _receiveTimeout = TimeSpan.FromSeconds(1);
-        private MsmqQueueManager _queueManager;
+        private MsmqQueueManager[] _queueManagers;
         private Timer _timer;
         private IContainer components;
 
@@ -34,10 +35,11 @@ namespace zenririx.SPNotifications.SAWebJob.SP2019
             // Builds and starts the Quartz scheduler from appSettings (the quartz.* keys).
             Functions.Init().GetAwaiter().GetResult();
 
-            // The queue the API sends the scheduled actions' add, delete, disable and run commands to.
+            // The queue the API sends the scheduled actions' add, delete, disable and run commands to, and the queue
+            // "priority" that Functions puts a failed message on again (with ErrorsCount + 1).
             var queueName = ConfigurationManager.AppSettings["QueueName"];
-            _queueManager = new MsmqQueueManager(queueName);
-            Log.Info($"Scheduler started; receiving from queue {queueName}");
+            _queueManagers = new[] { new MsmqQueueManager(queueName), new MsmqQueueManager(PriorityQueueName) };
+            Log.Info($"Scheduler started; receiving from queues {queueName} and {PriorityQueueName}");
 
             _timer = new Timer(1000);
             // One-shot timer, re-armed after each run, so runs never overlap.
@@ -85,17 +87,20 @@ namespace zenririx.SPNotifications.SAWebJob.SP2019
             {
                 try
                 {
-                    while (_timer != null)
+                    foreach (var queueManager in _queueManagers)
                     {
-                        var item = _queueManager.Receive(_receiveTimeout);
-                        if (item == null)
+                        while (_timer != null)
                         {
-                            break;
-                        }
+                            var item = queueManager.Receive(_receiveTimeout);
+                            if (item == null)
+                            {
+                                break;
+                            }
 
-                        Log.Info($"Message {item.Id} received");
-                        // Functions logs a failed message and puts it on the queue "priority" itself.
-                        Functions.ProcessQueueMessage(item.Body).GetAwaiter().GetResult();
+                            Log.Info($"Message {item.Id} received");
+                            // Functions logs a failed message and puts it on the queue "priority" itself.
+                            Functions.ProcessQueueMessage(item.Body).GetAwaiter().GetResult();
+                        }
                     }
                 }
                 catch (Exception e)
