@@ -78,6 +78,23 @@ namespace zenririx.Tests.API
         }
 
         [Fact]
+        public async Task HasConfigurationsIsTrueForTheSolutionOfATriggeredActionOnTheSite()
+        {
+            var solutionId = Guid.NewGuid();
+            var site = "http://127.0.0.1:8089/sites/has-" + solutionId.ToString("N");
+            var body = Newtonsoft.Json.Linq.JObject.FromObject(TriggeredAction(solutionId, "Configured"));
+            body["WebUrl"] = site + "/sites/worklight"; // the solution's site, as SiteUrlNormalizer names it
+            using (var api = new ApiServer())
+            {
+                await api.PostAsync("api/triggered-action/add", body.ToString());
+                Task<string> Has(Guid solution) => api.Client.GetStringAsync($"api/maintenance/hasconfigurations/{solution}?webUrl={Uri.EscapeDataString(site)}");
+
+                Assert.Equal("true", await Has(solutionId));
+                Assert.Equal("false", await Has(Guid.NewGuid()));
+            }
+        }
+
+        [Fact]
         public async Task RequestWithoutTheApiKeyIsRefusedAndWebHooksNeedNone()
         {
             using (var api = new ApiServer())

@@ -301,12 +301,12 @@ namespace zenririx.SPNotifications.API.Controllers
                     }
                 }
 
-                while (expression.PreparePlaceHoldersData(ctx, exData))
+                while (expression.PrepareDataForEvaluation(ctx, exData))
                 {
                     ctx.ExecuteQueryRetry();
                 }
 
-                return expression.Evaluate(exData);
+                return expression.EvaluateExpression(exData).EvaluationResult;
             }
             catch (Exception ex)
             {

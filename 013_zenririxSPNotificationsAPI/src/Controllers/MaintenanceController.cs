@@ -103,8 +103,6 @@ namespace zenririx.SPNotifications.API.Controllers
         {
             webUrl.ArgumentNotNull(nameof(webUrl));
 
-            webUrl = SiteUrlNormalizer.NormalizeSiteUrl(webUrl, solutionId);
-
             bool hasAccelerators = false;
             AcceleratorsProvider acceleratorsProvider = new AcceleratorsProvider(solutionId, webUrl);
             if (acceleratorsProvider.HasAnyAccelerator())

@@ -23,7 +23,7 @@ namespace zenririx.CSOM.Normalizers
         Update = Set,
         DEFAULT = Set,
         Read = ToRaw,
-        // 013's expression test converts the item's raw values as the placeholders do, with no site culture.
-        LocaleInvariant = FromRaw,
+        // 013's expression test turns the item's client values into the raw text the placeholders read, with no site culture.
+        LocaleInvariant = ToRaw,
     }
 }

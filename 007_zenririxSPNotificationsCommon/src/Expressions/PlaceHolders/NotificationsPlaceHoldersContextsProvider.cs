@@ -22,7 +22,8 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders
 
             ctxTypes.AddRange(GetAvailablePlaceHolderContextTypesFromAssembly(typeof(NotificationsPlaceHoldersContextsProvider).Assembly));
 
-            return ctxTypes;
+            // 007 and 019 build as one assembly here, so its types are in the base list already.
+            return ctxTypes.Distinct();
         }
     }
 }

@@ -31,8 +31,9 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
             var fields = contextData.GetFeilds().ToList();
             var preparedFields = fieldsManager.PrepareFields(fields);
             // The fields are keyed by internal name. Two fields with the same internal name make
-            // ToDictionary throw.
-            var fieldsDictionary = fields.AsEnumerable().ToDictionary(x => x.InternalName, y => new FieldsInfo.FieldInfo(y));
+            // ToDictionary throw. Lookups are described as LookupFieldInfo, which their placeholder
+            // and definition need.
+            var fieldsDictionary = fields.AsEnumerable().ToDictionary(x => x.InternalName, y => FieldsInfo.FieldsInfoProvider.CreateFromSPField(y));
 
             FieldsPlaceHoldersFactory fieldsPlaceholdersFactory = new FieldsPlaceHoldersFactory(fieldsDictionary);
             FieldsPlaceHoldersDefinitionsFactory fieldsPlacholdersDefinitionFactory = new FieldsPlaceHoldersDefinitionsFactory(fieldsDictionary, contextData);

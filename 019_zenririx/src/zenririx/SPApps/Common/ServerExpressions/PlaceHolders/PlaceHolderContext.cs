@@ -36,13 +36,14 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
         public virtual void BuildPlaceHolderDefinitions(PlaceholderDefinition definition, PlaceHolderContextData contextData, Dictionary<Type, List<PlaceHolderContextDefinitionAttribute>> allContextAttributes)
         {
             // Only attribute entries whose key type is not this class or one of its base classes
-            // are expanded here, so a context never recurses into its own type. Each kept list is
+            // are expanded here, and of those only the attributes that name this context as their
+            // ParentContext (its children), so the recursion follows the tree down and ends. Each kept list is
             // filtered by action type: an attribute with no ActionTypes always passes, otherwise
             // the current action type must match one comma-separated entry exactly, e.g.
             // "Create,Edit" matches "Edit" but not "edit" or " Edit".
             var placeHolders=allContextAttributes
                 .Where(x => x.Key.IsAssignableFrom(this.GetType()) == false)
-                .ToDictionary(x => x.Key, x => x.Value.Where(attr =>(string.IsNullOrEmpty(attr.ActionTypes) || (!string.IsNullOrEmpty(contextData.CurrentActionType) && attr.ActionTypes.Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries).Contains(contextData.CurrentActionType)))).Select(attr => GetDefinitionFromAttribute(attr)).ToList());
+                .ToDictionary(x => x.Key, x => x.Value.Where(attr => attr.ParentContext == GetType() && (string.IsNullOrEmpty(attr.ActionTypes) || (!string.IsNullOrEmpty(contextData.CurrentActionType) && attr.ActionTypes.Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries).Contains(contextData.CurrentActionType)))).Select(attr => GetDefinitionFromAttribute(attr)).ToList());
             // The definitions are added to the parent before any recursion, so the children built
             // below attach to these same objects.
             definition.PlaceHolders.AddRange(placeHolders.Values.SelectMany(x=>x));
@@ -54,8 +55,8 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
                 var instance = Activator.CreateInstance(type) as PlaceHolderContext;
                 foreach (var inner in placeHolders[type])
                 {
-                    // The whole attribute map is passed down unchanged, and only the type filter
-                    // above keeps the recursion from looping back to an ancestor.
+                    // The whole attribute map is passed down unchanged; the parent filter above
+                    // keeps the recursion from looping back to an ancestor.
                     instance.BuildPlaceHolderDefinitions(inner, contextData, allContextAttributes);
                 }
             }
@@ -151,9 +152,8 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
         public string Prefix => _prefix;
 
         /// <summary>
-        /// Returns visible fields that are neither calculated nor computed, followed by every
-        /// lookup field. Visible lookups therefore appear twice, and hidden lookups are still
-        /// included.
+        /// Returns visible fields that are neither calculated nor computed, followed by the
+        /// lookup fields not among them (hidden lookups are included).
         /// </summary>
         public IEnumerable<Field> GetFeilds()
         {
@@ -174,7 +174,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
                 }
             }
 
-            var possibleMasterfields = allFields.Where(f => f.FieldTypeKind == FieldType.Lookup).ToList();
+            var possibleMasterfields = allFields.Where(f => f.FieldTypeKind == FieldType.Lookup && !fields.Contains(f)).ToList();
             if (possibleMasterfields.Count > 0)
             {
                 fields.AddRange(possibleMasterfields);
