@@ -50,6 +50,13 @@ using zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument;
 using zenririx.SPApps.Common.ServerActions.Actions.ConvertToPDF;
 using zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel;
 using zenririx.SPApps.Common.ServerActions.Actions.MergePdfDocuments;
+using zenririx.SPApps.Common.ServerActions.Actions.AddPropertyBagValue;
+using zenririx.SPApps.Common.ServerActions.Actions.AddUsersToSite;
+using zenririx.SPApps.Common.ServerActions.Actions.AddSecureDomains;
+using zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectMember;
+using zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectSubcontractor;
+using zenririx.SPApps.Common.ServerActions.Actions.External.Ox.DuplicateOxProject;
+using zenririx.SPApps.Common.ServerActions.Actions.AppendToField;
 
 namespace zenririx.SPApps.Common.ServerActions
 {
@@ -194,6 +201,23 @@ namespace zenririx.SPApps.Common.ServerActions
                         return new GenerateExcelActionData();
                     case ActionTypes.MERGE_PDF_DOCUMENTS:
                         return new MergePdfDocumentsActionData();
+                    case ActionTypes.ADD_PROPERTY_BAG_VALUE:
+                        return new AddPropertyBagValueActionData();
+                    case ActionTypes.USERS_ADD_TO_SITE:
+                        return new AddUsersToSiteActionData();
+                    case ActionTypes.ADD_SECURE_DOMAINS:
+                        return new AddSecureDomainsActionData();
+                    case ActionTypes.OX_PROJECT_MEMBER_ADD:
+                        return new AddOxProjectMemberActionData();
+                    case ActionTypes.OX_PROJECT_DUPLICATE:
+                        return new DuplicateOxProjectActionData();
+                    case ActionTypes.OX_PROJECT_SUBCONTRACTOR_ADD:
+                        return new AddOxProjectSubcontractorActionData();
+                    // The two types that api/actions/runtestaction runs on an item.
+                    case ActionTypes.AppendToChoiceFieldAction:
+                        return new AppendToChoiceFieldActionData();
+                    case ActionTypes.AppendToMultilineFieldAction:
+                        return new AppendToMultilineFieldActionData();
                     // Any ActionTypes value without a case here, including a new enum member or an
                     // undefined integer cast to the enum, fails at run time with this message.
                     default:

@@ -139,6 +139,36 @@ namespace zenririx.Tests.API
         }
 
         [Fact]
+        public async Task ATestRunOfAnAppendActionAnswersTheColumnsNewValueAndLeavesTheItem()
+        {
+            var site = Actions.MoreActionsTests.AppendSite();
+            Guid listId;
+            using (var ctx = new Microsoft.SharePoint.Client.ClientContext(site))
+            {
+                var list = ctx.Web.Lists.GetByTitle("Tasks");
+                ctx.Load(list);
+                ctx.ExecuteQuery();
+                listId = list.Id;
+            }
+            async Task<string> Run(string type, string field, string value) => await (await api.Client.PostAsync("api/actions/runtestaction", ApiServer.Json(new
+            {
+                TenantId = Guid.NewGuid(), WebUrl = site, ListId = listId, ListItemId = 1, ActionData = Newtonsoft.Json.JsonConvert.SerializeObject(
+                    new { ActionType = type, type = "Action", Title = "Append", InternalName = "Append", FieldName = field, Value = value })
+            }))).Content.ReadAsStringAsync();
+
+            Assert.Equal("{\"Value\":[\"red\",\"blue A\"]}", await Run("AppendToChoiceFieldAction", "Tags", "blue {{Title}}"));
+            Assert.Equal("{\"Value\":\"first\\nsecond\"}", await Run("AppendToMultilineFieldAction", "Notes", "second"));
+            Assert.Contains("Wrong action type.", await Run("UPDATE_LIST_ITEM", "Notes", "second"));
+            using (var ctx = new Microsoft.SharePoint.Client.ClientContext(site))
+            {
+                var item = ctx.Web.Lists.GetByTitle("Tasks").GetItemById(1);
+                ctx.Load(item);
+                ctx.ExecuteQuery();
+                Assert.Equal("first", item["Notes"]);
+            }
+        }
+
+        [Fact]
         public async Task AReactivationTakesTheSitesTimeZoneAndQueuesTheSetupAgainButNotForAnotherSolution()
         {
             // the stand-in's web has the regional settings' default zone, "(UTC) Coordinated Universal Time"

@@ -171,6 +171,17 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
+        public void EveryActionDataClassWithAnExecutorIsMadeByTheFactoryForItsType()
+        {
+            var factory = new ActionsFactory();
+            var made = System.Enum.GetValues(typeof(ActionTypes)).Cast<ActionTypes>()
+                .Select(t => { try { return factory.GetAction(t).GetType(); } catch (System.Exception) { return null; } }).ToList();
+            var classes = typeof(BaseActionData).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseActionData)) && !t.IsAbstract
+                && t.GetMethod(nameof(BaseActionData.GetExecutor)).DeclaringType != typeof(BaseActionData));
+            Assert.Empty(classes.Except(made).Select(t => t.FullName));
+        }
+
+        [Fact]
         public void AStoredFlowIsReadThroughTheFactoryInOrderWithItsNestedSteps()
         {
             var site = FlowRun.NewSite();

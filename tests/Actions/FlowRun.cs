@@ -8,6 +8,7 @@ using zenririx.Common.ServiceData.Diagnostics;
 using zenririx.CSOM.ColumnDataRetrievers;
 using zenririx.SPApps.Common.ServerActions;
 using zenririx.SPApps.Common.ServerActions.Actions;
+using zenririx.SPApps.Common.ServerActions.Json;
 using zenririx.SPApps.Common.ServerActions.Logger;
 using zenririx.SPApps.Common.ServerActions.Models;
 using zenririx.SPApps.Common.ServerExpressions;
@@ -34,10 +35,19 @@ namespace zenririx.Tests.Actions
             SiteUrl = siteUrl;
         }
 
-        /// <summary>An action's data from its JSON, as a flow stores it.</summary>
+        /// <summary>
+        /// An action's data from its JSON, as a flow stores it, read as the programs read it (ActionSerializer: the
+        /// factory's class for its ActionType). A T derived from that class (a test's own client) is filled from the JSON.
+        /// </summary>
         public static T Data<T>(string json) where T : BaseActionData
         {
-            return JsonConvert.DeserializeObject<T>(json.Replace('\'', '"'));
+            json = json.Replace('\'', '"');
+            var data = ActionSerializer.Deserialize(json);
+            if (data is T typed) return typed;
+            Xunit.Assert.True(typeof(T).IsSubclassOf(data.GetType()), typeof(T) + " is not the factory's " + data.GetType());
+            typed = Activator.CreateInstance<T>();
+            JsonConvert.PopulateObject(json, typed);
+            return typed;
         }
 
         /// <summary>A new test site (TestSite.Tasks); its url.</summary>

@@ -10,6 +10,7 @@ using Microsoft.SharePoint.Client;
 using Newtonsoft.Json;
 using Xunit;
 using zenririx.SPApps.Common.ServerActions.Actions;
+using zenririx.SPApps.Common.ServerActions.Json;
 using zenririx.Tests.CSOM;
 
 namespace zenririx.Tests.Actions
@@ -20,9 +21,13 @@ namespace zenririx.Tests.Actions
     /// </summary>
     public class HttpActionsTests
     {
-        /// <summary>Data of an action type from its settings (an anonymous object), as a flow stores them.</summary>
-        static BaseActionData Data(string type, object settings) => (BaseActionData)JsonConvert.DeserializeObject(JsonConvert.SerializeObject(settings),
-            typeof(BaseActionData).Assembly.GetType("zenririx.SPApps.Common.ServerActions.Actions." + type, true));
+        /// <summary>Data of an action type from its settings (an anonymous object), as a flow stores them, read through ActionSerializer.</summary>
+        static BaseActionData Data(string type, object settings)
+        {
+            var data = ActionSerializer.Deserialize(JsonConvert.SerializeObject(settings));
+            Assert.Equal("zenririx.SPApps.Common.ServerActions.Actions." + type, data.GetType().FullName);
+            return data;
+        }
 
         /// <summary>Runs the action on item 1 of the site, then a probe step that takes the action's outputs.</summary>
         static Dictionary<string, object> Outputs(string site, BaseActionData action)
@@ -141,18 +146,20 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
-        public void GetUserProfileAndSPGroupsOutputTheUsersProfileAndTheSitesGroups()
+        public void GetUserProfileAndSPGroupsOutputTheUsersProfileAndTheUsersOwnGroups()
         {
             var site = TestSite.Create(TestSite.Tasks.Replace("'Email': 'anna@contoso.com' }", "'Email': 'anna@contoso.com', 'Profile': { 'Department': 'Sales' } }," +
-                " { 'Id': 8, 'IsGroup': true, 'Title': 'Crew', 'LoginName': 'Crew' }, { 'Id': 9, 'IsGroup': true, 'Title': 'Reviewers', 'LoginName': 'Reviewers' }"));
+                " { 'Id': 10, 'LoginName': 'i:0#.f|membership|bob@contoso.com', 'Title': 'Bob', 'Email': 'bob@contoso.com' }," +
+                " { 'Id': 8, 'IsGroup': true, 'Title': 'Crew', 'LoginName': 'Crew', 'Members': [ 7 ] }, { 'Id': 9, 'IsGroup': true, 'Title': 'Reviewers', 'LoginName': 'Reviewers', 'Members': [ 7 ] }," +
+                " { 'Id': 11, 'IsGroup': true, 'Title': 'Office', 'LoginName': 'Office', 'Members': [ 10 ] }"));
             var profile = Outputs(site, Data("GetUserProfile.GetUserProfileActionData", new { ActionType = "USER_PROFILE_GET", type = "Action", Title = "Profile",
                 InternalName = "Profile", User = "i:0#.f|membership|anna@contoso.com" }));
             var properties = (IDictionary<string, string>)profile["UserProfile"];
             Assert.Equal(new[] { "Anna", "Sales" }, new[] { properties["PreferredName"], properties["Department"] });
-            var groups = Outputs(site, Data("GetUserSPGroups.GetUserSPGroupsActionData", new { ActionType = "USER_SP_GROUPS_GET", type = "Action", Title = "Groups",
-                InternalName = "Groups", User = "anna@contoso.com" }));
-            Assert.Contains("Crew", (string[])groups["UserGroups"]);
-            Assert.DoesNotContain("Reviewers", (string[])groups["UserGroups"]);
+            BaseActionData Groups(string user) => Data("GetUserSPGroups.GetUserSPGroupsActionData", new { ActionType = "USER_SP_GROUPS_GET", type = "Action",
+                Title = "Groups", InternalName = "Groups", User = user });
+            Assert.Equal(new[] { "Crew" }, (string[])Outputs(site, Groups("anna@contoso.com"))["UserGroups"]); // Reviewers left out
+            Assert.Equal(new[] { "Office" }, (string[])Outputs(site, Groups("bob@contoso.com"))["UserGroups"]);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Linq;
 using Microsoft.SharePoint.Client;
 using Xunit;
 using zenririx.Common.ServiceData.Diagnostics;
+using zenririx.SPApps.Common.ServerActions.Actions;
 using zenririx.SPApps.Common.ServerActions.Actions.AddPropertyBagValue;
 using zenririx.SPApps.Common.ServerActions.Actions.AddSPGroupMembers;
 using zenririx.SPApps.Common.ServerActions.Actions.UnarchiveItem;
@@ -45,6 +46,33 @@ namespace zenririx.Tests.Actions
                 ctx.ExecuteQuery();
                 Assert.False(ctx.Web.AllProperties.FieldValueExists("Phase"));
             }
+        }
+
+        /// <summary>TestSite.Tasks with a multi-choice column Tags ('red') and a multi-line column Notes ('first') on item 1.</summary>
+        internal const string AppendColumns = "{ 'InternalName': 'Tags', 'Type': 'MultiChoice' }, { 'InternalName': 'Notes', 'Type': 'Note' }, { 'InternalName': 'Status', 'Type': 'Choice' }";
+
+        internal static string AppendSite() => TestSite.Create(TestSite.Tasks.Replace("{ 'InternalName': 'Status', 'Type': 'Choice' }", AppendColumns)
+            .Replace("'Title': 'A', 'Status': 'Open',", "'Title': 'A', 'Status': 'Open', 'Tags': [ 'red' ], 'Notes': 'first',"));
+
+        [Fact]
+        public void AppendStepsAddToTheItemsChoiceAndMultiLineColumnsAndRefuseAnotherColumn()
+        {
+            var site = AppendSite();
+            BaseActionData Append(string type, string field, string value) => FlowRun.Data<BaseActionData>("{'ActionType':'" + type + "','type':'Action'," +
+                "'Title':'" + field + "','FieldName':'" + field + "','Value':'" + value + "'}");
+            var run = FlowRun.Run(site, 1, Append("AppendToChoiceFieldAction", "Tags", "blue"), Append("AppendToMultilineFieldAction", "Notes", "second {{Title}}"));
+            Assert.True(run.Succeeded, run.ToString());
+            using (var ctx = new ClientContext(site))
+            {
+                var item = ctx.Web.Lists.GetByTitle("Tasks").GetItemById(1);
+                ctx.Load(item);
+                ctx.ExecuteQuery();
+                Assert.Equal(new[] { "red", "blue" }, (string[])item["Tags"]);
+                Assert.Equal("first\nsecond A", item["Notes"]);
+            }
+            var refused = FlowRun.Run(site, 1, Append("AppendToMultilineFieldAction", "Status", "x"));
+            Assert.False(refused.Succeeded);
+            Assert.Contains("The column Status is not a multi-line text column.", refused.ToString());
         }
 
         [Fact]

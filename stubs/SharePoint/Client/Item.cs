@@ -266,6 +266,7 @@ namespace Microsoft.SharePoint.Client
                 case string s when type == "Integer": return new JValue(int.Parse(s, CultureInfo.InvariantCulture));
                 case string s when type == "DateTime": return new JValue(DateTime.Parse(s, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal));
                 case string s when type == "Boolean": return new JValue(s == "1" || string.Equals(s, "true", StringComparison.OrdinalIgnoreCase) || string.Equals(s, "yes", StringComparison.OrdinalIgnoreCase));
+                case string[] a when type == "MultiChoice": return new JArray(a);
                 case string s when type == "MultiChoice": return new JArray(s.Split(new[] { s.Contains(";#") ? ";#" : ";" }, StringSplitOptions.RemoveEmptyEntries));
                 case string s when type == "LookupMulti": return new JArray(s.Split(new[] { ";#" }, StringSplitOptions.RemoveEmptyEntries).Where((x, i) => i % 2 == 0).Select(x => Lookup(site, field, int.Parse(x))));
                 case string s when type == "URL": var parts = s.Split(new[] { ", " }, 2, StringSplitOptions.None); return JObject.FromObject(new { Url = parts[0], Description = parts.Length > 1 ? parts[1] : parts[0] });

@@ -196,7 +196,8 @@ namespace Microsoft.SharePoint.Client
         public bool IsSiteAdmin { get => D.IsSiteAdmin; set => D.IsSiteAdmin = value; }
         public UserIdInfo UserId => new UserIdInfo { NameId = D.LoginName, NameIdIssuer = "urn:federation:microsoftonline" };
         public string UserPrincipalName => D.LoginName?.Split('|').Last();
-        public GroupCollection Groups => new GroupCollection(Ctx, () => Ctx.SiteData.Principals.Where(p => p.IsGroup && p.Members.Contains(D.Id)));
+        public GroupCollection Groups => new GroupCollection(Ctx, () => D == null ? throw new ServerException("User cannot be found.", "System.ArgumentException")
+            : Ctx.SiteData.Principals.Where(p => p.IsGroup && p.Members.Contains(D.Id)));
         public void Update() => Ctx.Queue(() => { });
     }
 

@@ -55,8 +55,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GetUserSPGroups
         #region Protected Methods
 
         /// <summary>
-        /// Takes the first user from the evaluated User expression; if the result is not a
-        /// UsersAndGroups, userId stays 0.
+        /// Takes the first user the evaluated User expression names (an e-mail, login, lookup id or
+        /// person value, resolved as the user profile action does); with no user, userId stays 0.
         /// </summary>
         protected override async Task ExecuteActionAsync(ListItem item, List<ExpressionEvaluationResult> evaluationResults)
         {
@@ -64,12 +64,12 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GetUserSPGroups
 
             int userId = 0;
 
-            UsersAndGroups usersAndGroups = evaluationResultModel[ExpressionModel.APP_UserExpression].EvaluationResult as UsersAndGroups;
+            UsersAndGroups usersAndGroups = await ParseUsersOrGroupsAsync(evaluationResultModel[ExpressionModel.APP_UserExpression].EvaluationResult, false);
 
             if (usersAndGroups != null)
             {
                 // Convert.ToInt32 turns a null Id into 0, so a missing user or Id also gives 0.
-                userId = System.Convert.ToInt32(usersAndGroups?.Users?[0]?.Id);
+                userId = System.Convert.ToInt32(usersAndGroups?.Users?.FirstOrDefault()?.Id);
             }
 
 
@@ -84,14 +84,15 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GetUserSPGroups
         #region Public Methods
 
         /// <summary>
-        /// Lists the titles of all site groups that are not hidden in the UI and not in
-        /// DefaultGroupsToIgnore; the output may be an empty array.
+        /// Lists the titles of the site groups the user with this id belongs to, leaving out those
+        /// hidden in the UI and those in DefaultGroupsToIgnore; the output may be an empty array.
+        /// An id the site does not know fails the query.
         /// </summary>
         public async Task GetUserSPGroupsAsync(int userId)
         {
-            GroupCollection userSPGroups = ExecutionContext.AppPrincialContext.Web.SiteGroups;
+            GroupCollection userSPGroups = ExecutionContext.AppPrincialContext.Web.SiteUsers.GetById(userId).Groups;
             ExecutionContext.AppPrincialContext.Load(userSPGroups);
-            // SiteGroups must be loaded and executed before the properties are read, or reading
+            // The groups must be loaded and executed before the properties are read, or reading
             // Title and IsHiddenInUI throws.
             await ExecutionContext.AppPrincialContext.ExecuteQueryAsync();
 
