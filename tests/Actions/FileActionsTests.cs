@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.StandIn;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using zenririx.Common.ServiceData.Diagnostics;
 using zenririx.SPApps.Common.ServerActions.Actions;
@@ -19,8 +16,6 @@ using zenririx.SPApps.Common.ServerActions.Actions.AddUsersToSite;
 using zenririx.SPApps.Common.ServerActions.Actions.CopyDocument;
 using zenririx.SPApps.Common.ServerActions.Actions.CopyFolder;
 using zenririx.SPApps.Common.ServerActions.Actions.CreateFolder;
-using zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectSubcontractor;
-using zenririx.SPApps.Common.ServerActions.Actions.External.Ox.DuplicateOxProject;
 using zenririx.SPApps.Common.ServerActions.Actions.GenerateArchive;
 using zenririx.SPApps.Common.ServerActions.Actions.MoveDocument;
 using zenririx.SPApps.Common.ServerActions.Actions.RemoveSPGroupMembers;
@@ -59,7 +54,7 @@ namespace zenririx.Tests.Actions
         }
     }
 
-    /// <summary>Part 002's file, folder, archive, group, sharing and Ox actions (issue 6, third round).</summary>
+    /// <summary>Part 002's file, folder, archive, group and sharing actions (issue 6, third round).</summary>
     public class FileActionsTests : IClassFixture<FilesServer>
     {
         static FileActionsTests()
@@ -226,68 +221,6 @@ namespace zenririx.Tests.Actions
             Assert.Contains("is not supported", users.ToString() + domains.ToString());
         }
 
-        /// <summary>The Ox REST API on 127.0.0.1:8095/api/ (tests/App.config Ox:ApiBaseUrl): projects by customer and id.</summary>
-        sealed class OxServer : IDisposable
-        {
-            readonly HttpListener listener = new HttpListener();
-            public readonly Dictionary<string, JObject> Projects = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
-
-            public OxServer()
-            {
-                listener.Prefixes.Add("http://127.0.0.1:8095/api/");
-                listener.Start();
-                serving = Task.Run(() => { while (listener.IsListening) { HttpListenerContext c; try { c = listener.GetContext(); } catch { return; } Serve(c); } });
-            }
-
-            void Serve(HttpListenerContext c)
-            {
-                var m = System.Text.RegularExpressions.Regex.Match(c.Request.Url.AbsolutePath, "^/api/Customer/([^/]+)/Project/([^/]+)(/Duplicate)?$");
-                var body = new StreamReader(c.Request.InputStream).ReadToEnd();
-                JToken answer = null;
-                lock (Projects)
-                {
-                    Projects.TryGetValue(m.Groups[1].Value + "/" + m.Groups[2].Value, out var project);
-                    c.Response.StatusCode = c.Request.Headers["ApiKey"] != "k" ? 401 : project == null ? 404 : 200;
-                    if (c.Response.StatusCode != 200) answer = new JObject { ["title"] = "Refused" };
-                    else if (c.Request.HttpMethod == "GET") answer = project;
-                    else if (m.Groups[3].Success)
-                    {
-                        var copy = (JObject)project.DeepClone();
-                        copy.Merge(JObject.Parse(body), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
-                        Projects[m.Groups[1].Value + "/" + copy["id"]] = copy;
-                    }
-                    else project.Merge(JObject.Parse(body), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
-                }
-                var bytes = Encoding.UTF8.GetBytes((answer ?? new JObject()).ToString());
-                c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                c.Response.Close();
-            }
-
-            readonly Task serving;
-
-            public void Dispose() { listener.Stop(); serving.Wait(); }
-        }
-
-        [Fact]
-        public void OxDuplicateProjectAndAddSubcontractorGoThroughTheOxApi()
-        {
-            var site = Site();
-            using (var ox = new OxServer())
-            {
-                ox.Projects["C1/P1"] = JObject.Parse("{'id':'P1','name':'Tower','services':['Print'],'subcontractors':[{'name':'Bau AG','email':'old@bau.de'}]}");
-                var run = FlowRun.Run(site, 1,
-                    FlowRun.Data<DuplicateOxProjectActionData>("{'ActionType':'OX_PROJECT_DUPLICATE','type':'Action','Title':'Dup','ApiKey':'k','CustomerId':'C1'," +
-                        "'SourceProjectId':'p1','TargetProjectId':'p2','Services':'print;files','TargetProjectName':'{{Title}} tower'}"),
-                    FlowRun.Data<AddOxProjectSubcontractorActionData>("{'ActionType':'OX_PROJECT_SUBCONTRACTOR_ADD','type':'Action','Title':'Sub','ApiKey':'k','CustomerId':'C1'," +
-                        "'ProjectId':'P2','Name':'bau ag','Email':'new@bau.de','Phone':'','Crew':'','Address':'','Area':'','Salutation':'','Contract':'','ContactPerson':''}"));
-                Assert.True(run.Succeeded, run.ToString());
-                var copy = ox.Projects["C1/P2"];
-                Assert.Equal("A tower", (string)copy["name"]);
-                Assert.Equal(new[] { "Print", "Files" }, copy["services"].Values<string>());
-                Assert.Equal("new@bau.de", (string)copy["subcontractors"].Single()["email"]);
-                Assert.Equal("old@bau.de", (string)ox.Projects["C1/P1"]["subcontractors"].Single()["email"]);
-            }
-        }
         [Fact]
         public void CopyJobCopiesTheFileAndReportsAFailedJobsError()
         {

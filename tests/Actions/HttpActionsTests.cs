@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.SharePoint.Client;
@@ -16,8 +14,8 @@ using zenririx.Tests.CSOM;
 namespace zenririx.Tests.Actions
 {
     /// <summary>
-    /// HTTP, mail v2, store-file, Autodesk and "get" actions of part 002, run by FlowRun on item 1 ('A', Open) of
-    /// TestSite.Tasks; a probe step after the action takes its outputs. Outside services are a listener on 127.0.0.1.
+    /// HTTP, mail v2, store-file and "get" actions of part 002, run by FlowRun on item 1 ('A', Open) of
+    /// TestSite.Tasks; a probe step after the action takes its outputs.
     /// </summary>
     public class HttpActionsTests
     {
@@ -39,34 +37,13 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
-        public void StartPowerAutomateFlowPostsTheBodyAndOutputsTheReply()
+        public void HttpRequestRefusesAnAddressThatIsNotHttps()
         {
-            using (var flow = new Listener(0, r => "{\"runId\":\"r-1\",\"steps\":[1,2]}"))
-            {
-                var site = FlowRun.NewSite();
-                var outputs = Outputs(site, Data("StartPowerAutomateFlow.StartPowerAutomateFlowActionData", new { ActionType = "START_POWER_AUTOMATE_FLOW",
-                    type = "Action", Title = "Flow", InternalName = "Flow", URL = flow.Url + "flows/7/run", JSONBody = "Task {{Title}}" }));
-                var request = flow.Requests.Single();
-                Assert.Equal("POST /flows/7/run \"Task A\"", request.Method + " " + request.Path + " " + request.Body);
-                Assert.StartsWith("application/json", request.Headers["Content-Type"]);
-                var reply = (IDictionary<string, object>)outputs["ResponseBody"];
-                Assert.Equal("r-1", reply["runId"]);
-                Assert.Equal(new object[] { 1L, 2L }, ((IEnumerable<object>)reply["steps"]).ToArray());
-            }
-        }
-
-        [Fact]
-        public void HttpRequestSendsNothingToAnAddressThatIsNotHttps()
-        {
-            using (var server = new Listener(0, r => "{}"))
-            {
-                var call = Data("HTTPRequest.HTTPRequestActionData", new { ActionType = "HTTP_REQUESTS", type = "Action", Title = "Call",
-                    Url = server.Url + "api?task={{Title}}", RequestType = "POST", Data = "{{Status}}", Headers = new[] { new { Key = "X-Task", Value = "{{Title}}" } } });
-                var run = FlowRun.Run(FlowRun.NewSite(), 1, call);
-                Assert.False(run.Succeeded);
-                Assert.Contains("Http Uri scheme is not allowed", run.ToString());
-                Assert.Empty(server.Requests);
-            }
+            var call = Data("HTTPRequest.HTTPRequestActionData", new { ActionType = "HTTP_REQUESTS", type = "Action", Title = "Call",
+                Url = "http://127.0.0.1:9/api?task={{Title}}", RequestType = "POST", Data = "{{Status}}", Headers = new[] { new { Key = "X-Task", Value = "{{Title}}" } } });
+            var run = FlowRun.Run(FlowRun.NewSite(), 1, call);
+            Assert.False(run.Succeeded);
+            Assert.Contains("Http Uri scheme is not allowed", run.ToString());
         }
 
         [Fact]
@@ -172,41 +149,6 @@ namespace zenririx.Tests.Actions
                 new[] { "Owners", "Members", "Visitors" }.Select(g => (string)outputs[g].GetType().GetProperty("Name").GetValue(outputs[g])));
         }
 
-        [Fact]
-        public void UploadFileToAutodeskCreatesTheBucketUploadsTheFileAndStartsTheTranslation()
-        {
-            var pdf = Convert.ToBase64String(Encoding.ASCII.GetBytes("%PDF-1.4 plan"));
-            var site = TestSite.Create(TestSite.Tasks.Replace("{ 'Title': 'Documents', 'BaseTemplate': 101, 'Url': 'Shared Documents' }",
-                "{ 'Title': 'Drawings', 'BaseTemplate': 101, 'Url': 'Drawings', 'Fields': [ { 'InternalName': 'File_x0020_Type', 'Type': 'Text' } ], 'Items': [ " +
-                "{ 'Id': 1, 'Values': { 'FileLeafRef': 'plan.pdf', 'File_x0020_Type': 'application/pdf' }, 'Content': '" + pdf + "' } ] }"));
-            byte[] uploaded = null;
-            using (var autodesk = new Listener(8397, r =>
-            {
-                switch (r.Method + " " + r.Path.Split('?')[0])
-                {
-                    case "POST /authentication/v2/token": return "{\"access_token\":\"tok-1\",\"expires_in\":3600}";
-                    case "GET /oss/v2/buckets/plans-7/details": return null;
-                    case "POST /oss/v2/buckets": return "{\"bucketKey\":\"plans-7\"}";
-                    case "GET /oss/v2/buckets/plans-7/objects/plan.pdf/signeds3upload": return "{\"uploadKey\":\"up-1\",\"urls\":[\"http://127.0.0.1:8397/s3/part-1\"]}";
-                    case "PUT /s3/part-1": uploaded = Encoding.ASCII.GetBytes(r.Body); return "";
-                    case "POST /oss/v2/buckets/plans-7/objects/plan.pdf/signeds3upload": return "{\"objectId\":\"urn:adsk.objects:os.object:plans-7/plan.pdf\"}";
-                    case "POST /modelderivative/v2/designdata/job": return "{\"result\":\"created\",\"urn\":\"dXJu\"}";
-                    default: return null;
-                }
-            }))
-            {
-                var outputs = Outputs(site, Data("Autodesk.UploadFileToAutodeskActionData", new { ActionType = "UPLOAD_FILE_TO_AUTODESK", type = "Action",
-                    Title = "Upload", InternalName = "Upload", ListUrl = new Uri(site).AbsolutePath + "/Drawings", ListUrlType = "CURRENTSITE", ListItemId = "1",
-                    ClientId = "id", ClientSecret = "secret", Bucket = "Plans-7", RetentionPolicy = "transient" }));
-                Assert.Equal("%PDF-1.4 plan", Encoding.ASCII.GetString(uploaded));
-                Assert.Equal("{\"bucketKey\":\"plans-7\",\"policyKey\":\"transient\"}", autodesk.Requests.Single(r => r.Method == "POST" && r.Path == "/oss/v2/buckets").Body);
-                Assert.All(autodesk.Requests.Where(r => r.Path.StartsWith("/oss")), r => Assert.Equal("Bearer tok-1", r.Headers["Authorization"]));
-                Assert.Contains("\"urn\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes("urn:adsk.objects:os.object:plans-7/plan.pdf")).TrimEnd('=') + "\"",
-                    autodesk.Requests.Last().Body);
-                Assert.Equal("urn:adsk.objects:os.object:plans-7/plan.pdf dXJu", outputs["AutodeskFileID"] + " " + outputs["AutodeskFileManifestURN"]);
-            }
-        }
-
         /// <summary>A step that takes the outputs an earlier step published under its internal name.</summary>
         sealed class Probe : BaseActionData
         {
@@ -224,58 +166,6 @@ namespace zenririx.Tests.Actions
                     return Task.CompletedTask;
                 }
             }
-        }
-
-        /// <summary>A small HTTP server on 127.0.0.1: records each request and answers with reply(request) as JSON (null: 404).</summary>
-        internal sealed class Listener : IDisposable
-        {
-            public sealed class Request
-            {
-                public string Method, Path, Body;
-                public Dictionary<string, string> Headers;
-            }
-
-            readonly HttpListener listener = new HttpListener();
-            public readonly List<Request> Requests = new List<Request>();
-            public readonly string Url;
-
-            public Listener(int port, Func<Request, string> reply)
-            {
-                if (port == 0)
-                {
-                    var probe = new TcpListener(IPAddress.Loopback, 0);
-                    probe.Start();
-                    port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                    probe.Stop();
-                }
-                Url = "http://127.0.0.1:" + port + "/";
-                listener.Prefixes.Add(Url);
-                listener.Start();
-                Task.Run(() =>
-                {
-                    while (listener.IsListening)
-                    {
-                        HttpListenerContext ctx;
-                        try { ctx = listener.GetContext(); } catch { return; }
-                        var request = new Request
-                        {
-                            Method = ctx.Request.HttpMethod,
-                            Path = ctx.Request.Url.PathAndQuery,
-                            Headers = ctx.Request.Headers.AllKeys.ToDictionary(k => k, k => ctx.Request.Headers[k], StringComparer.OrdinalIgnoreCase),
-                            Body = new StreamReader(ctx.Request.InputStream).ReadToEnd()
-                        };
-                        lock (Requests) Requests.Add(request);
-                        var answer = reply(request);
-                        var bytes = Encoding.UTF8.GetBytes(answer ?? "{}");
-                        ctx.Response.StatusCode = answer == null ? 404 : 200;
-                        ctx.Response.ContentType = "application/json";
-                        ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                        ctx.Response.Close();
-                    }
-                });
-            }
-
-            public void Dispose() => listener.Close();
         }
     }
 }

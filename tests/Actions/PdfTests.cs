@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -249,36 +248,23 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
-        public void ConvertToPdfSavesWhatTheConverterNamedInTheRenderedListDataReturns()
+        public void ConvertToPdfSavesThePdfOfTheDocumentsTextAndRefusesAFormatTheConverterDoesNotTake()
         {
-            var site = Site(8089, ("Report.docx", new byte[] { 80, 75, 3, 4 }));
-            string asked = null;
-            var converter = new HttpListener();
-            converter.Prefixes.Add("http://127.0.0.1:8396/transform/");
-            converter.Start();
-            System.Threading.Tasks.Task.Run(() =>
-            {
-                var ctx = converter.GetContext(); // the one request of the conversion: answer a one-page PDF
-                asked = ctx.Request.QueryString["inputFormat"] + " " + ctx.Request.QueryString["file"];
-                var pdf = Pdf(1);
-                ctx.Response.ContentType = "application/pdf";
-                ctx.Response.OutputStream.Write(pdf, 0, pdf.Length);
-                ctx.Response.Close();
-            });
-            try
-            {
-                var convert = FlowRun.Data<ConvertToPDFActionData>("{'ActionType':'COVERT_TO_PDF','type':'Action','Title':'Convert','ListUrl':'" + Docs(site) +
-                    "','ListUrlType':'CURRENTSITE','ListItemId':'1','TargetType':'SAVE_TO_LIBRARY','TargetListUrl':'" + Docs(site) +
-                    "','TargetListUrlType':'CURRENTSITE','TargetFolder':'pdf','NameConflictBehavior':2,'TargetFileName':'{{Title}} report'}");
-                var run = FlowRun.Run(site, 1, convert);
-                Assert.True(run.Succeeded, run.ToString());
-                Assert.Equal("docx " + new Uri(site).GetLeftPart(UriPartial.Authority) + Docs(site) + "/Report.docx", asked);
-                Assert.Equal(1, PdfReader.Open(new MemoryStream(Read(site, "pdf/A report.pdf")), PdfDocumentOpenMode.Import).PageCount);
-            }
-            finally
-            {
-                converter.Close();
-            }
+            var docx = new MemoryStream();
+            using (var word = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Create(docx, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+                word.AddMainDocumentPart().Document = new DocumentFormat.OpenXml.Wordprocessing.Document(new DocumentFormat.OpenXml.Wordprocessing.Body(
+                    new DocumentFormat.OpenXml.Wordprocessing.Paragraph(new DocumentFormat.OpenXml.Wordprocessing.Run(new DocumentFormat.OpenXml.Wordprocessing.Text("Quarterly report")))));
+            var site = Site(8089, ("Report.docx", docx.ToArray()), ("Old.doc", new byte[] { 208, 207, 17, 224 }));
+            BaseActionData Convert(int item) => FlowRun.Data<ConvertToPDFActionData>("{'ActionType':'COVERT_TO_PDF','type':'Action','Title':'Convert','ListUrl':'" + Docs(site) +
+                "','ListUrlType':'CURRENTSITE','ListItemId':'" + item + "','TargetType':'SAVE_TO_LIBRARY','TargetListUrl':'" + Docs(site) +
+                "','TargetListUrlType':'CURRENTSITE','TargetFolder':'pdf','NameConflictBehavior':2,'TargetFileName':'{{Title}} report'}");
+            var run = FlowRun.Run(site, 1, Convert(1));
+            Assert.True(run.Succeeded, run.ToString());
+            var pdf = PdfReader.Open(new MemoryStream(Read(site, "pdf/A report.pdf")), PdfDocumentOpenMode.Import);
+            Assert.Contains("(Quarterly report) Tj", System.Text.Encoding.ASCII.GetString(pdf.Pages[0].Contents.Elements.GetDictionary(0).Stream.UnfilteredValue));
+            var refused = FlowRun.Run(site, 1, Convert(2));
+            Assert.False(refused.Succeeded);
+            Assert.Contains("Conversion api returned invalid status code 415", refused.ToString());
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -11,12 +12,13 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.SharePoint.Client;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using zenririx.SPApps.Common.ServerActions;
 using zenririx.SPApps.Common.ServerActions.Actions;
+using zenririx.SPApps.Common.ServerActions.Actions.Autodesk;
 using zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectMember;
+using zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectSubcontractor;
+using zenririx.SPApps.Common.ServerActions.Actions.External.Ox.DuplicateOxProject;
 using zenririx.SPApps.Common.ServerActions.Actions.HTTPRequestFiles;
 using zenririx.SPApps.Common.ServerActions.Actions.InitializeHttpTrigger;
 using zenririx.SPApps.Common.ServerActions.Actions.Korto.Outputs;
@@ -27,18 +29,62 @@ using zenririx.SPApps.Common.ServerActions.Actions.Korto.RecordTags.AddFieldTagT
 using zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.CreateFieldTagDefinition;
 using zenririx.SPApps.Common.ServerActions.HttpTrigger;
 using zenririx.SPNotifications.Common.Providers;
+using zenririx.Tests.CSOM;
 using ExecutionContext = zenririx.SPApps.Common.ServerActions.ExecutionContext;
-using Listener = zenririx.Tests.Actions.HttpActionsTests.Listener;
 
 namespace zenririx.Tests.Actions
 {
     /// <summary>
-    /// Part 002's actions that call outside services (Korto, Ox, an https endpoint for files) or take an incoming HTTP request,
-    /// run by FlowRun on item 1 ('A', Open) of TestSite.Tasks; the services are listeners on 127.0.0.1.
+    /// The outside services' stand-in (stubs/OutsideServices) on 127.0.0.1:8095, where tests/App.config's Ox:ApiBaseUrl and
+    /// Autodesk:ApiBaseUrl point, over a fresh store folder; Store reads a service's JSON file (after change edits it).
     /// </summary>
-    public class ServiceActionsTests
+    public sealed class ServicesServer : IDisposable
     {
-        const string Record = "{\"id\":12,\"name\":\"plan.txt\",\"version\":2.0,\"externalId\":\"A\",\"tags\":[{\"tagId\":5,\"name\":\"Status\",\"stringValue\":\"Open\"}]}";
+        public const string Url = "http://127.0.0.1:8095";
+        public readonly string Folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "outside-services-store");
+        private readonly Process server;
+
+        public ServicesServer()
+        {
+            if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
+            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/OutsideServices/bin/Debug/net48/OutsideServices.exe"));
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port 8095 --store \"{Folder}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            server.OutputDataReceived += (s, e) => { };
+            server.BeginOutputReadLine();
+            for (int i = 0; i < 100; i++)
+            {
+                try { using (var c = new TcpClient()) { c.Connect("127.0.0.1", 8095); return; } }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+        }
+
+        public JObject Store(string service, Action<JObject> change = null)
+        {
+            var file = Path.Combine(Folder, service + ".json");
+            var json = System.IO.File.Exists(file) ? JObject.Parse(System.IO.File.ReadAllText(file)) : new JObject();
+            if (change != null)
+            {
+                change(json);
+                System.IO.File.WriteAllText(file, json.ToString());
+            }
+            return json;
+        }
+
+        public void Dispose()
+        {
+            if (!server.HasExited) server.Kill();
+        }
+    }
+
+    /// <summary>
+    /// Part 002's actions that call outside services (Korto, Ox, Autodesk, Power Automate: the stand-in of ServicesServer; an
+    /// https endpoint for files) or take an incoming HTTP request, run by FlowRun on item 1 ('A', Open) of TestSite.Tasks.
+    /// </summary>
+    public class ServiceActionsTests : IClassFixture<ServicesServer>
+    {
+        private readonly ServicesServer services;
+
+        public ServiceActionsTests(ServicesServer services) => this.services = services;
 
         /// <summary>A step that runs code with the run's context and takes the outputs the step Of published.</summary>
         sealed class Hook : BaseActionData
@@ -62,62 +108,12 @@ namespace zenririx.Tests.Actions
             }
         }
 
-        /// <summary>A Korto action's data from its JSON, with the listener as tenant and an API key from the item.</summary>
-        static T Korto<T>(Listener korto, string type, string json) where T : BaseActionData => FlowRun.Data<T>("{'ActionType':'" + type +
-            "','type':'Action','Title':'Korto','InternalName':'K','KortoTenantUrl':'" + korto.Url + "','ApiKey':'key-{{Status}}'," + json.Substring(1));
-
-        /// <summary>Runs the action on item 1 of the site, then takes its outputs; every request carried the API key.</summary>
-        static Dictionary<string, object> Outputs(Listener korto, BaseActionData action, string site = null)
-        {
-            var probe = new Hook { Of = "K" };
-            var run = FlowRun.Run(site ?? FlowRun.NewSite(), 1, action, probe);
-            Assert.True(run.Succeeded, run.ToString());
-            Assert.All(korto.Requests, r => Assert.Equal("ApiKey key-Open", r.Headers["Authorization"]));
-            return probe.Outputs;
-        }
+        /// <summary>A Korto step of the tenant "contoso" of the stand-in, with an API key from the item.</summary>
+        static T Korto<T>(string type, string name, string json) where T : BaseActionData => FlowRun.Data<T>("{'ActionType':'" + type + "','type':'Action'," +
+            "'Title':'" + name + "','InternalName':'" + name + "','KortoTenantUrl':'" + ServicesServer.Url + "/korto/contoso','ApiKey':'key-{{Status}}'," + json.Substring(1));
 
         [Fact]
-        public void KortoCreateFieldTagDefinitionPostsTheTagAndOutputsIt()
-        {
-            using (var korto = new Listener(0, r => "{\"id\":5,\"name\":\"Task A\",\"type\":1,\"valueType\":2}"))
-            {
-                var outputs = Outputs(korto, Korto<CreateFieldTagDefinitionActionData>(korto, "KORTO_TAG_CREATEFIELDTAG", "{'TagName':'Task {{Title}}','TagValueType':'Text'}"));
-                Assert.Equal("POST /api/tags?TagName=Task+A&TagSource=&TagValueType=Text", korto.Requests.Single().Method + " " + korto.Requests.Single().Path);
-                Assert.Equal("5 Task A 2", outputs["TagId"] + " " + outputs["TagName"] + " " + outputs["TagValueType"]);
-            }
-        }
-
-        [Fact]
-        public void KortoAddFieldTagToRecordPostsTheTagValueAndOutputsTheFirstRecord()
-        {
-            using (var korto = new Listener(0, r => "[" + Record + ",{\"id\":13}]"))
-            {
-                var outputs = Outputs(korto, Korto<AddFieldTagToRecordActionData>(korto, "KORTO_RECORDTAGS_ADDFIELDTAG", "{'RecordId':'12','ExternalRecordId':'{{Title}}','TagName':'Status','TagValue':'{{Status}} & due'}"));
-                Assert.Equal("POST /api/records/tagvalue?RecordId=12&TagName=Status&TagValue=Open+%26+due&ExternalRecordId=A",
-                    korto.Requests.Single().Method + " " + korto.Requests.Single().Path);
-                Assert.Equal(12, outputs["RecordId"]);
-                Assert.Equal("Status=Open", string.Join(",", ((List<TagValueOutput>)outputs["Tags"]).Select(t => t.TagName + "=" + t.StringValue)));
-            }
-        }
-
-        [Fact]
-        public void KortoGetAndDeleteRecordAddressTheRecordAndFailOnARefusal()
-        {
-            using (var korto = new Listener(0, r => r.Path.Contains("RecordId=404") ? null : r.Method == "GET" ? Record : ""))
-            {
-                var outputs = Outputs(korto, Korto<GetRecordActionData>(korto, "KORTO_RECORD_GET", "{'RecordId':'12','ExternalRecordId':'{{Title}}'}"));
-                Assert.Equal("plan.txt 2 A", outputs["RecordName"] + " " + outputs["RecordVersion"] + " " + outputs["RecordExternalId"]);
-                Assert.True(FlowRun.Run(FlowRun.NewSite(), 1, Korto<DeleteRecordActionData>(korto, "KORTO_RECORD_DELETE", "{'RecordId':'12','ExternalRecordId':'{{Title}}'}")).Succeeded);
-                Assert.Equal(new[] { "GET /api/records?RecordId=12&ExternalRecordId=A", "DELETE /api/records?RecordId=12&ExternalRecordId=A" },
-                    korto.Requests.Select(r => r.Method + " " + r.Path));
-                var refused = FlowRun.Run(FlowRun.NewSite(), 1, Korto<DeleteRecordActionData>(korto, "KORTO_RECORD_DELETE", "{'RecordId':'404','ExternalRecordId':''}"));
-                Assert.False(refused.Succeeded);
-                Assert.Contains("Failed to delete Korto record", refused.ToString());
-            }
-        }
-
-        [Fact]
-        public void KortoUploadRecordSendsTheItemsFileAndOutputsTheRecordWithTheFilesUrl()
+        public void KortoStepsKeepTheItemsFileAsARecordWithATagValueAndDeleteIt()
         {
             var site = FlowRun.NewSite();
             var docs = new Uri(site).AbsolutePath + "/Shared Documents";
@@ -126,18 +122,27 @@ namespace zenririx.Tests.Actions
                 ctx.Web.GetFolderByServerRelativeUrl(docs).Files.Add(new FileCreationInformation { Url = "plan.txt", Content = Encoding.UTF8.GetBytes("the plan") });
                 ctx.ExecuteQuery();
             }
-            using (var korto = new Listener(0, r => Record))
-            {
-                var outputs = Outputs(korto, Korto<UploadRecordActionData>(korto, "KORTO_RECORD_UPLOAD", "{'ListUrl':'" + docs + "','ListUrlType':'CURRENTSITE','ListItemId':'1'," +
-                    "'ExternalRecordId':'{{Title}}','Actor':'flow','CreatedBy':'anna@contoso.com'}"), site);
-                var request = korto.Requests.Single();
-                Assert.StartsWith("POST /api/records?filename=plan.txt&externalRecordId=A&fileUrl=" + Uri.EscapeDataString(site + "/Shared Documents/plan.txt") +
-                    "&createdAt=", request.Method + " " + request.Path);
-                Assert.EndsWith("&actor=flow&createdBy=anna%40contoso.com", request.Path);
-                Assert.Contains("filename=plan.txt", request.Body);
-                Assert.Contains("the plan", request.Body);
-                Assert.Equal("12 1 " + docs + "/plan.txt", outputs["RecordId"] + " " + outputs["ListItemId"] + " " + outputs["FileServerRelativeUrl"]);
-            }
+            var probe = new Hook { Of = "Get" };
+            var run = FlowRun.Run(site, 1,
+                Korto<UploadRecordActionData>("KORTO_RECORD_UPLOAD", "Up", "{'ListUrl':'" + docs + "','ListUrlType':'CURRENTSITE','ListItemId':'1'," +
+                    "'ExternalRecordId':'{{Title}}','Actor':'flow','CreatedBy':'anna@contoso.com'}"),
+                Korto<CreateFieldTagDefinitionActionData>("KORTO_TAG_CREATEFIELDTAG", "Tag", "{'TagName':'Phase','TagValueType':'Text'}"),
+                Korto<AddFieldTagToRecordActionData>("KORTO_RECORDTAGS_ADDFIELDTAG", "Set", "{'RecordId':'{{[[@Actions.Up.RecordId]]}}','ExternalRecordId':'{{Title}}'," +
+                    "'TagName':'Phase','TagValue':'{{Status}} & due'}"),
+                Korto<GetRecordActionData>("KORTO_RECORD_GET", "Get", "{'RecordId':'{{[[@Actions.Up.RecordId]]}}','ExternalRecordId':'{{Title}}'}"), probe);
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal("plan.txt 1 A flow", probe.Outputs["RecordName"] + " " + probe.Outputs["RecordVersion"] + " " + probe.Outputs["RecordExternalId"] + " " + probe.Outputs["RecordActor"]);
+            Assert.Equal("Phase=Open & due", string.Join(",", ((List<TagValueOutput>)probe.Outputs["Tags"]).Select(t => t.TagName + "=" + t.StringValue)));
+            var record = services.Store("korto")["contoso"]["Records"].Single();
+            Assert.Equal(site + "/Shared Documents/plan.txt", (string)record["fileUrl"]);
+            Assert.Equal("the plan", System.IO.File.ReadAllText(Path.Combine(services.Folder, "korto", "contoso", record["id"] + "-plan.txt")));
+
+            BaseActionData Delete() => Korto<DeleteRecordActionData>("KORTO_RECORD_DELETE", "Del", "{'RecordId':'" + record["id"] + "','ExternalRecordId':'A'}");
+            Assert.True(FlowRun.Run(site, 1, Delete()).Succeeded);
+            Assert.Empty(services.Store("korto")["contoso"]["Records"]);
+            var again = FlowRun.Run(site, 1, Delete());
+            Assert.False(again.Succeeded);
+            Assert.Contains("Failed to delete Korto record", again.ToString());
         }
 
         [Fact]
@@ -149,45 +154,70 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
-        public void OxAddProjectMemberAddsANewMemberAndUpdatesAKnownOneThroughTheOxApi()
+        public void OxAddProjectMemberAddsANewMemberAndUpdatesAKnownOne()
         {
-            // the Ox API of tests/App.config (Ox:ApiBaseUrl, port 8095), here only for customer M1 (FileActionsTests serves C1)
-            var project = JObject.Parse("{'id':'P1','name':'Tower','services':['Print'],'users':[{'email':'bob@bau.de','name':'Bob','role':'Lead'}]}");
-            var posts = new List<string>();
-            using (var ox = new HttpListener())
+            services.Store("ox", ox => ox["M1"] = JObject.Parse("{'P1':{'id':'P1','name':'Tower','services':['Print'],'users':[{'email':'bob@bau.de','name':'Bob','role':'Lead'}]}}"));
+            BaseActionData Add(string email, string name) => FlowRun.Data<AddOxProjectMemberActionData>("{'ActionType':'OX_PROJECT_MEMBER_ADD','type':'Action','Title':'Member'," +
+                "'ApiKey':'k','CustomerId':'M1','ProjectId':'P1','UserEmail':'" + email + "','UserName':'" + name + "','UserPhone':'','UserRole':'Crew'}");
+            var run = FlowRun.Run(FlowRun.NewSite(), 1, Add("eve@bau.de", "Eve {{Title}}"), Add("BOB@bau.de", ""));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { "bob@bau.de Bob Crew", "eve@bau.de Eve A Crew" }, services.Store("ox")["M1"]["P1"]["users"].Select(u => u["email"] + " " + u["name"] + " " + u["role"]));
+            foreach (var (step, error) in new[] { (Add("new@bau.de", ""), "UserName is required to add new user"), (Add("", "Eve"), "Please configure UserEmail") })
             {
-                ox.Prefixes.Add("http://127.0.0.1:8095/api/Customer/M1/");
-                ox.Start();
-                var serving = Task.Run(() =>
-                {
-                    while (ox.IsListening)
-                    {
-                        HttpListenerContext c;
-                        try { c = ox.GetContext(); } catch { return; }
-                        {
-                            var body = new StreamReader(c.Request.InputStream).ReadToEnd();
-                            if (c.Request.HttpMethod == "POST") { posts.Add(c.Request.Url.AbsolutePath + " " + body); project.Merge(JObject.Parse(body), new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace }); }
-                            c.Response.StatusCode = c.Request.Headers["ApiKey"] == "k" && c.Request.Url.AbsolutePath.EndsWith("/Project/P1") ? 200 : 404;
-                            var bytes = Encoding.UTF8.GetBytes(c.Request.HttpMethod == "GET" && c.Response.StatusCode == 200 ? project.ToString() : "{\"title\":\"Refused\"}");
-                            c.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                            c.Response.Close();
-                        }
-                    }
-                });
-                BaseActionData Add(string email, string name) => FlowRun.Data<AddOxProjectMemberActionData>("{'ActionType':'OX_PROJECT_MEMBER_ADD','type':'Action','Title':'Member'," +
-                    "'ApiKey':'k','CustomerId':'M1','ProjectId':'P1','UserEmail':'" + email + "','UserName':'" + name + "','UserPhone':'','UserRole':'Crew'}");
-                var run = FlowRun.Run(FlowRun.NewSite(), 1, Add("eve@bau.de", "Eve"), Add("BOB@bau.de", ""));
-                Assert.True(run.Succeeded, run.ToString());
-                Assert.Equal(2, posts.Count);
-                Assert.StartsWith("/api/Customer/M1/Project/P1 {\"id\":\"P1\",\"services\":[\"Print\"],\"users\":[", posts[0]);
-                Assert.Equal(new[] { "bob@bau.de Bob Crew", "eve@bau.de Eve Crew" }, project["users"].Select(u => u["email"] + " " + u["name"] + " " + u["role"]));
-                var nameless = FlowRun.Run(FlowRun.NewSite(), 1, Add("new@bau.de", ""));
-                Assert.False(nameless.Succeeded);
-                Assert.Contains("UserName is required to add new user", nameless.ToString());
-                Assert.Equal(2, posts.Count);
-                ox.Stop();
-                serving.Wait();
+                var refused = FlowRun.Run(FlowRun.NewSite(), 1, step);
+                Assert.False(refused.Succeeded);
+                Assert.Contains(error, refused.ToString());
             }
+            Assert.Equal(2, services.Store("ox")["M1"]["P1"]["users"].Count());
+        }
+
+        [Fact]
+        public void OxDuplicateProjectAndAddSubcontractorGoThroughTheOxApi()
+        {
+            services.Store("ox", ox => ox["C1"] = JObject.Parse("{'P1':{'id':'P1','name':'Tower','services':['Print'],'subcontractors':[{'name':'Bau AG','email':'old@bau.de'}]}}"));
+            var run = FlowRun.Run(FlowRun.NewSite(), 1,
+                FlowRun.Data<DuplicateOxProjectActionData>("{'ActionType':'OX_PROJECT_DUPLICATE','type':'Action','Title':'Dup','ApiKey':'k','CustomerId':'C1'," +
+                    "'SourceProjectId':'p1','TargetProjectId':'p2','Services':'print;files','TargetProjectName':'{{Title}} tower'}"),
+                FlowRun.Data<AddOxProjectSubcontractorActionData>("{'ActionType':'OX_PROJECT_SUBCONTRACTOR_ADD','type':'Action','Title':'Sub','ApiKey':'k','CustomerId':'C1'," +
+                    "'ProjectId':'P2','Name':'bau ag','Email':'new@bau.de','Phone':'','Crew':'','Address':'','Area':'','Salutation':'','Contract':'','ContactPerson':''}"));
+            Assert.True(run.Succeeded, run.ToString());
+            var projects = services.Store("ox")["C1"];
+            Assert.Equal("A tower", (string)projects["P2"]["name"]);
+            Assert.Equal(new[] { "Print", "Files" }, projects["P2"]["services"].Values<string>());
+            Assert.Equal("new@bau.de", (string)projects["P2"]["subcontractors"].Single()["email"]);
+            Assert.Equal("old@bau.de", (string)projects["P1"]["subcontractors"].Single()["email"]);
+        }
+
+        [Fact]
+        public void UploadFileToAutodeskKeepsTheFileInTheBucketAndTranslatesIt()
+        {
+            var pdf = Convert.ToBase64String(Encoding.ASCII.GetBytes("%PDF-1.4 plan"));
+            var site = TestSite.Create(TestSite.Tasks.Replace("{ 'Title': 'Documents', 'BaseTemplate': 101, 'Url': 'Shared Documents' }",
+                "{ 'Title': 'Drawings', 'BaseTemplate': 101, 'Url': 'Drawings', 'Fields': [ { 'InternalName': 'File_x0020_Type', 'Type': 'Text' } ], 'Items': [ " +
+                "{ 'Id': 1, 'Values': { 'FileLeafRef': 'plan.pdf', 'File_x0020_Type': 'application/pdf' }, 'Content': '" + pdf + "' } ] }"));
+            var probe = new Hook { Of = "Upload" };
+            var run = FlowRun.Run(site, 1, FlowRun.Data<UploadFileToAutodeskActionData>("{'ActionType':'UPLOAD_FILE_TO_AUTODESK','type':'Action','Title':'Upload'," +
+                "'InternalName':'Upload','ListUrl':'" + new Uri(site).AbsolutePath + "/Drawings','ListUrlType':'CURRENTSITE','ListItemId':'1','ClientId':'id'," +
+                "'ClientSecret':'secret','Bucket':'Plans-7','RetentionPolicy':'transient'}"), probe);
+            Assert.True(run.Succeeded, run.ToString());
+            var urn = Convert.ToBase64String(Encoding.UTF8.GetBytes("urn:adsk.objects:os.object:plans-7/plan.pdf")).TrimEnd('=');
+            Assert.Equal("urn:adsk.objects:os.object:plans-7/plan.pdf " + urn, probe.Outputs["AutodeskFileID"] + " " + probe.Outputs["AutodeskFileManifestURN"]);
+            var store = services.Store("autodesk");
+            Assert.Equal("transient 13", store["Buckets"]["plans-7"]["policyKey"] + " " + store["Buckets"]["plans-7"]["Objects"]["plan.pdf"]["size"]);
+            Assert.Equal("%PDF-1.4 plan", System.IO.File.ReadAllText(Path.Combine(services.Folder, "autodesk", "plans-7", "plan.pdf")));
+            Assert.Equal("success svf2", store["Jobs"][urn]["status"] + " " + store["Jobs"][urn]["derivatives"].Single()["outputType"]);
+        }
+
+        [Fact]
+        public void StartPowerAutomateFlowStartsARunWithTheBodyAndOutputsItsId()
+        {
+            var probe = new Hook { Of = "Flow" };
+            var run = FlowRun.Run(FlowRun.NewSite(), 1, FlowRun.Data<BaseActionData>("{'ActionType':'START_POWER_AUTOMATE_FLOW','type':'Action'," +
+                "'Title':'Flow','InternalName':'Flow','URL':'" + ServicesServer.Url + "/powerautomate/workflows/7/triggers/manual/paths/invoke?api-version=1','JSONBody':'Task {{Title}}'}"), probe);
+            Assert.True(run.Succeeded, run.ToString());
+            var started = services.Store("powerautomate")["Runs"].Single();
+            Assert.Equal("/powerautomate/workflows/7/triggers/manual/paths/invoke?api-version=1 Task A", started["flow"] + " " + started["body"]);
+            Assert.Equal((string)started["runId"], ((IDictionary<string, object>)probe.Outputs["ResponseBody"])["runId"]);
         }
 
         [Fact]

@@ -5,7 +5,7 @@
 // "SharePointStandIn.MediaTransformUrl" followed by "?inputFormat=<extension>&file=" and the template
 // "{.documentConvertUrlFile.Transform('url', 'fileUrl')}", which the caller fills with requiredFile's fileUrl: the
 // file's absolute URL, escaped for a query. Without the setting, or without a file row, nothing is added. The
-// conversion itself is the converter's (an outside service; nothing here converts).
+// conversion is the stand-in server's /transform/pdf (Server/MediaTransform.cs).
 using System;
 using System.Collections.Generic;
 using System.Configuration;

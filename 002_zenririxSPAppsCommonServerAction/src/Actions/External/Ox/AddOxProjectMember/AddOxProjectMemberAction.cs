@@ -25,19 +25,21 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectM
         protected AddOxProjectMemberActionData ActionData { get; set; }
 
         /// <summary>
-        /// Copies the configured values into a settings snapshot, validates it, then reads, edits
+        /// Copies the evaluated values into a settings snapshot, validates it, then reads, edits
         /// and writes back the remote project.
         /// </summary>
         protected override async Task ExecuteActionAsync(ListItem item,
             List<ExpressionEvaluationResult>? evaluationResults)
         {
-            var apiKey = ActionData.ApiKey;
-            var customerId = ActionData.CustomerId;
-            var projectId = ActionData.ProjectId;
-            var userEmail = ActionData.UserEmail;
-            var userName = ActionData.UserName;
-            var userPhone = ActionData.UserPhone;
-            var userRole = ActionData.UserRole;
+            var results = GetEvaluationResultModel(evaluationResults);
+            string Evaluated(string name) => results[name].EvaluationResult?.ToString();
+            var apiKey = Evaluated(nameof(ActionData.ApiKey));
+            var customerId = Evaluated(nameof(ActionData.CustomerId));
+            var projectId = Evaluated(nameof(ActionData.ProjectId));
+            var userEmail = Evaluated(nameof(ActionData.UserEmail));
+            var userName = Evaluated(nameof(ActionData.UserName));
+            var userPhone = Evaluated(nameof(ActionData.UserPhone));
+            var userRole = Evaluated(nameof(ActionData.UserRole));
 
             Settings = new MemberSettings
             {
