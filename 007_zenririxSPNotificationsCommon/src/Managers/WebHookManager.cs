@@ -148,7 +148,7 @@ namespace zenririx.SPNotifications.Common.Managers
                 var absoluteUrl = $"{siteUrl}/_api/web/lists/getbyid('{listId}')/subscriptions/{subscriptionId}";
 
                 var request = new HttpRequestMessage(HttpMethod.Delete, absoluteUrl);
-                request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json;odata=verbose"));
+                request.Headers.Accept.Add(MediaTypeWithQualityHeaderValue.Parse("application/json;odata=verbose"));
 
                 // Unlike the other calls, this sends a single attempt without RetryHelper.
                 using (var httpClient = SPHttpClientProvider.CreateSharePointAPIRequestClient(request, siteUrl, this._clientContext))

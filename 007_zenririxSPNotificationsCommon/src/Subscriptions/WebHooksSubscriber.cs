@@ -7,6 +7,7 @@ using zenririx.SPNotifications.DataAccess.Entities;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 
 namespace zenririx.SPNotifications.Common.Subscriptions
 {
@@ -67,6 +68,18 @@ namespace zenririx.SPNotifications.Common.Subscriptions
                 webHook = GetListWebHook(webHookManager, listIdText, changeLog.WebHookId);
             }
 
+            // One subscription a client state: the list's subscription that another configuration (its own
+            // change log) made with this client state is shared, as the deletes expect (a subscription stays
+            // while another change log or definition still uses it).
+            if (webHook == null)
+            {
+                webHook = GetListWebHookByClientState(webHookManager, listIdText, clientState);
+                if (webHook != null)
+                {
+                    changeLog.WebHookId = webHook.Id;
+                }
+            }
+
 
             var expirationDate = GenerateExpirationDate();
             // A stored id whose lookup failed or returned nothing also lands here, so a lost
@@ -123,6 +136,30 @@ namespace zenririx.SPNotifications.Common.Subscriptions
                 TelemetryLogger.TrackException(exceptionSolved, telemetryMessage);
             }
             return returnValue;
+        }
+
+        /// <summary>
+        /// The list's subscription with the client state, or null (also when the listing fails).
+        /// </summary>
+        private SubscriptionModel GetListWebHookByClientState(WebHookManager webHookManager, string listIdText, string clientState)
+        {
+            try
+            {
+                return webHookManager.GetListWebHooksAsync(listIdText).Result?.Value?.FirstOrDefault(w => w.ClientState == clientState);
+            }
+            catch (Exception e)
+            {
+                var exceptionSolved = SharePointErrorDiagnostics.Unwrap(e);
+                TelemetryLogger.TrackException(exceptionSolved, new TelemetryInfo
+                {
+                    Properties = SharePointErrorDiagnostics.Build(exceptionSolved, new Dictionary<string, string>
+                    {
+                        { TelemetryMethodKey, "WebHooksSubscriber.GetListWebHookByClientState" },
+                        { TelemetryListIdKey, listIdText },
+                    })
+                });
+                return null;
+            }
         }
 
         /// <summary>

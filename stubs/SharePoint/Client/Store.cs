@@ -390,6 +390,9 @@ namespace Microsoft.SharePoint.Client.StandIn
                         if (!item.Values.ContainsKey("GUID")) item.Values["GUID"] = NameGuid(list.Id + "|" + item.Id).ToString();
                         if (!item.Values.ContainsKey("Created")) item.Values["Created"] = fileTime;
                         CompleteItem(list, item, null);
+                        // an item the file gives without versions is at its current version (SharePoint's history holds it)
+                        var label = (string)item.Values["_UIVersionString"];
+                        if (item.Versions.Count == 0) item.Versions.Add(new VersionData { VersionLabel = label, VersionId = (int)(decimal.Parse(label, System.Globalization.CultureInfo.InvariantCulture) * 512), Created = (DateTime)item.Values["Modified"], CreatedById = 1073741823, Values = item.Values.ToDictionary(k => k.Key, k => k.Value.DeepClone(), StringComparer.OrdinalIgnoreCase), Content = item.Content });
                     }
                 }
             }

@@ -13,21 +13,11 @@ namespace zenririx.Common.ServiceData.TriggeringActions.TriggeredActions
         ItemAdded = 1,
         ItemUpdated = 2,
         FolderAdded = 4,
-        /// <summary>
-        /// The item's approval status changed (content approval).
-        /// </summary>
-        Moderated = 16,
-        /// <summary>
-        /// The file of an existing document was saved again.
-        /// </summary>
-        FileSaved = 32,
-        /// <summary>
-        /// A new document's file was saved for the first time.
-        /// </summary>
-        FileSavedNewFile = 64,
 
         // Other names the code uses for the flags above (one value, several names). A triggered
-        // action without an automatic trigger runs manually.
+        // action without an automatic trigger runs manually. Part 004 reads a new folder as
+        // Moderated and part 007 as FileSaved (both handled as a creation, beside Created /
+        // FileSavedNewFile, the new item); Edited is the update.
         Manual = None,
         Created = ItemAdded,
         ItemCreated = ItemAdded,
@@ -37,6 +27,9 @@ namespace zenririx.Common.ServiceData.TriggeringActions.TriggeredActions
         OnItemUpdated = ItemUpdated,
         ItemCreatedAndUpdated = ItemAdded | ItemUpdated,
         FolderCreated = FolderAdded,
+        Moderated = FolderAdded,
+        FileSaved = FolderAdded,
+        FileSavedNewFile = ItemAdded,
         WebRequest = HttpTrigger,
         HTTPRequest = HttpTrigger,
         HttpRequest = HttpTrigger,

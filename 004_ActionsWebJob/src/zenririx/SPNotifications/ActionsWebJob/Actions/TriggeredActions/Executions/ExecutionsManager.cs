@@ -88,6 +88,10 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.Execut
                         .ToList()
                         .ForEach(perItemChangesGroup =>
                         {
+                            // The version the item was last processed at (the init's baseline, a run's firing version, an
+                            // item the flows added) is the previous one: SharePoint gives only the current version.
+                            var processedValue = UnitOfWork.ListItemVersionValuesRepository
+                                .GetByChangeLogAndItemIds(valueProviderConfiguration.ChangeLog.Id, new List<int> { perItemChangesGroup.Key }).FirstOrDefault();
                             for (int index = 0; index < perItemChangesGroup.Count(); index++)
                             {
                                 // This is the same for every version in the group, so it could be
@@ -100,6 +104,10 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.Execut
                                 if (index < perItemChangesGroup.Count() - 1)
                                 {
                                     previousValue = perItemChangesGroup.ElementAt(index + 1);
+                                }
+                                else
+                                {
+                                    previousValue = processedValue;
                                 }
 
                                 var itemVersionChanges = this.GetVersionChanges(currentValue, previousValue, triggerTypes, changeTriggerType);
