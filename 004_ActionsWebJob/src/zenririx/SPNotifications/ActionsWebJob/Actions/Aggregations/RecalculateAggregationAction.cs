@@ -224,6 +224,19 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations
                 result.AddRange(deleted);
 
                 unitOfWork.Save();
+
+                // The re-read values take the place of their deleted rows, as the init stores them;
+                // their parents are recalculated too (a changed lookup gives an item a new parent).
+                context.GetValuesRepository().AddOrUpdateValues(allProcessed);
+                result.AddRange(allProcessed.Select(_ =>
+                {
+                    var item = new RecalculatedItem();
+                    item.SetId(_.ParentId);
+                    item.SetPosition(_.ParentId);
+                    return item;
+                }));
+
+                unitOfWork.Save();
             }
 
             return result;
@@ -235,8 +248,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations
             var aggregation = context.GetAggregation();
             var repository = context.GetValuesRepository();
 
-            // Values marked as DefaultData are not counted as processed, so their old rows are
-            // deleted.
+            // The stored rows of every re-read item are deleted (the caller stores their new values),
+            // which gives the parents they had.
             var processed = alreadyProcessed.Select(_ => _.ItemId).ToList();
             if (additionalIDs != null)
             {
