@@ -4,16 +4,17 @@ using zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations.Calculations.D
 using zenririx.SPNotifications.DataAccess.Entities.Aggregations.Values;
 
 /// <summary>
-/// Builds the count aggregation values of the grouped items
+/// Builds the count aggregation values of the grouped items. A count is offered for every column
+/// type, so it counts the rows of whichever values store the source column type chose.
 /// </summary>
 internal sealed class CountAggregationBuilder :
-    GroupAggregatorBase<CountValue>
+    GroupAggregatorBase<BaseValue>
 {
     public CountAggregationBuilder()
     { }
 
     protected override List<ItemAggregationValue> AggregateGroups(
-        IQueryable<IGrouping<int, CountValue>> results)
+        IQueryable<IGrouping<int, BaseValue>> results)
     {
         // Each group key becomes the item id and its row count the value, so an item with three
         // matching rows gets 3.

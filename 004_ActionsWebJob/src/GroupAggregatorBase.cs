@@ -12,7 +12,9 @@ internal abstract class GroupAggregatorBase<T0> : IAggregationProcessor where T0
 
     public List<ItemAggregationValue> AggregateItems(System.Linq.IQueryable query)
     {
-        var values = query.Cast<T0>();
+        // A query of a type derived from T0 is taken as it is (a count groups any values store):
+        // LINQ to Entities casts no entity to a type outside the model.
+        var values = query as IQueryable<T0> ?? query.Cast<T0>();
 
         var queryGroup = values.GroupBy(kp => kp.ParentItemId);
 
