@@ -209,7 +209,14 @@ namespace Microsoft.SharePoint.Client
         internal override IEnumerable<ListItem> Source => Results;
         public ListItemCollectionPosition ListItemCollectionPosition { get { var r = Results; return next; } }
         public ListItem GetById(int id) => Results.FirstOrDefault(i => i.Id == id) ?? list.GetItemById(id);
-        internal override void Validate() { results = null; var r = Results; }
+        /// <summary>Loaded again: the page is read again, and an item the collection already held stays the same
+        /// object (as the client library fills a loaded collection's items in place), so callers may key by item.</summary>
+        internal override void Validate()
+        {
+            var before = results;
+            results = null;
+            results = Results.Select(i => before?.FirstOrDefault(b => b.Id == i.Id) ?? i).ToList();
+        }
     }
 
     public class ListItemVersionCollection : ClientObjectCollection<ListItemVersion>
