@@ -21,6 +21,9 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
     {
         protected Action<UnitOfWork, Action> TransactionCompleting;
         private readonly AutoResetEvent _performed;
+        // The end of the run, which the claim waits for: on _performed the claim could take back its own signal before
+        // Execute's wait took it (Mono wakes either waiter), and Execute then waited for ever.
+        private readonly ManualResetEventSlim _runEnded = new ManualResetEventSlim(false);
         private bool _actionWasFailed;
         private string _pollerId = string.Empty;
 
@@ -87,6 +90,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
             finally
             {
                 // Always signals, whatever the outcome, so a waiter is released.
+                _runEnded.Set();
                 _performed.Set();
             }
         }
@@ -159,6 +163,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
         public void Dispose()
         {
             _performed.Dispose();
+            _runEnded.Dispose();
         }
 
         /// <summary>
@@ -170,7 +175,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
         /// The action's claim while Execute runs it: on its own thread a serializable database transaction inserts a
         /// TransactionalLocks row for each of the action's lock keys (ActionClaimService and TransactionLockService read
         /// them uncommitted to skip actions whose locks are taken), signals Execute, and waits for Execute's signal at
-        /// the end of its run, at most TimeoutMinutes. The rows are never committed: the transaction is rolled back then.
+        /// the end of its run (_runEnded), at most TimeoutMinutes. The rows are never committed: the transaction is rolled back then.
         /// A claim that fails clears isRunnable.
         /// </summary>
         private void ActionCasted(ActionInfo info, ref bool isRunnable)
@@ -204,7 +209,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
 
             if (isRunnable)
             {
-                _performed.WaitOne(TimeSpan.FromMinutes(AppConfig.TimeoutMinutes));
+                _runEnded.Wait(TimeSpan.FromMinutes(AppConfig.TimeoutMinutes));
             }
             transaction?.Rollback();
             claim?.Dispose();
