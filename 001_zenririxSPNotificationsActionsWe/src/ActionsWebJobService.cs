@@ -49,6 +49,13 @@ namespace zenririx.SPNotifications.ActionsWebJob.SP2019
             _timer = null;
 
             Functions.OnStop();
+
+            // On Mono the RabbitMQ connection threads of a queue this process sent to (a disabled configuration's
+            // message) keep the process alive: it is ended shortly after, when mono-service has removed its lock file.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                new System.Threading.Thread(() => { System.Threading.Thread.Sleep(2000); Environment.Exit(0); }) { IsBackground = true }.Start();
+            }
         }
 
         protected override void OnShutdown()
