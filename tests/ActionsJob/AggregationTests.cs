@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using Microsoft.SharePoint.Client;
 using Xunit;
+using zenririx.Common.ServiceData.Calculations;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Aggregations.Calculations.DataObjects;
 using zenririx.SPNotifications.DataAccess;
@@ -13,15 +12,18 @@ using zenririx.SPNotifications.DataAccess.Entities.Aggregations;
 using zenririx.SPNotifications.DataAccess.Factories;
 using zenririx.SPNotifications.DataAccess.Models;
 using zenririx.Tests.CSOM;
+using zenririx.Tests.Notifications;
 
 namespace zenririx.Tests.ActionsJob
 {
     /// <summary>
-    /// Part 004's aggregation calculation as AggregationValueLoader joins it: the processor BlockFactory picks for
-    /// the aggregation's function and source column type, run over the stored values of the chosen parents on the
-    /// SQL Server stand-in. BlockFactory and the processors are internal (global namespace): reached by name.
+    /// Part 004's aggregations: their init and recalculation actions, and the processor BlockFactory picks for the
+    /// aggregation's function and source column type, run over the stored values of the chosen parents on the
+    /// SQL Server stand-in. BlockFactory and the processors are internal (global namespace): reached by name. An init
+    /// subscribes its list's webhook: the SharePoint stand-in's server and the notifications handler run (WebHookServers).
     /// </summary>
-    public class AggregationTests
+    [Collection("WebHookServers")]
+    public class AggregationTests : IClassFixture<WebHookServers>
     {
         private static List<ItemAggregationValue> Aggregate(int functionId, string columnType, IQueryable values)
         {
@@ -31,66 +33,72 @@ namespace zenririx.Tests.ActionsJob
             return (List<ItemAggregationValue>)processor.GetType().GetMethod("AggregateItems").Invoke(processor, new object[] { values });
         }
 
-        private static object New(string type, params object[] args) => Activator.CreateInstance(typeof(InitAggregationAction).Assembly.GetType(type),
-            BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
+        private const string Projects = "1e2a6f8b-3c2d-4e5f-8a9b-0c1d2e3f4a71", Costs = "1e2a6f8b-3c2d-4e5f-8a9b-0c1d2e3f4a72";
 
-        private static void Call(object target, string method, params object[] args) => target.GetType().GetMethod(method).Invoke(target, args);
+        private static string[] Read(string url, params string[] fields)
+        {
+            using (var sp = new ClientContext(url))
+            {
+                var items = sp.Web.Lists.GetByTitle("Projects").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                sp.Load(items);
+                sp.ExecuteQuery();
+                return items.Select(i => i.Id + ":" + string.Join("|", fields.Select(f => Convert.ToString(i[f], System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
+            }
+        }
 
         /// <summary>
-        /// AggregationValueLoader.Calculate, the last step of an init: each target item gets the sum of the values
-        /// stored under it; an item without values gets the processor's fallback (0 for a sum). Then CalculateForItems,
-        /// the last step of a recalculation, for one parent.
+        /// Sum, max and count of the costs' Amount per project, and a count of their Title (a text column), each action
+        /// run as the ActionsWebJob runs it: the init, then, after a cost changed, one moved to another project and one
+        /// was added in SharePoint, the recalculation that the list's webhook queues. Project 3 has no cost at first.
         /// </summary>
         [Fact]
-        public void CalculateWritesEachTargetItemTheAggregateOfItsValues()
+        public void InitAndRecalculationWriteEachProjectTheAggregateOfItsCosts()
         {
-            var url = TestSite.Create(@"{ 'Webs': [ { 'Title': 'Agg', 'Lists': [ { 'Title': 'Totals', 'Url': 'Lists/Totals',
-                'Id': '0d7f3c52-8f7e-4f3e-9a55-1c2b3d4e5f60', 'Fields': [ { 'InternalName': 'Total', 'Type': 'Number' } ],
-                'Items': [ { 'Id': 7, 'Values': { 'Title': 'P7', 'Total': 1 } }, { 'Id': 8, 'Values': { 'Title': 'P8' } },
-                           { 'Id': 9, 'Values': { 'Title': 'P9', 'Total': 4 } } ] } ] } ] }");
+            var url = TestSite.Create(@"{ 'Webs': [ { 'Title': 'Agg', 'Lists': [
+                { 'Title': 'Projects', 'Url': 'Lists/Projects', 'Id': '" + Projects + @"', 'Fields': [ { 'InternalName': 'Total', 'Type': 'Number' },
+                    { 'InternalName': 'MaxCost', 'Type': 'Number' }, { 'InternalName': 'Count', 'Type': 'Number' }, { 'InternalName': 'Named', 'Type': 'Number' } ],
+                  'Items': [ { 'Id': 1, 'Values': { 'Title': 'P1' } }, { 'Id': 2, 'Values': { 'Title': 'P2' } }, { 'Id': 3, 'Values': { 'Title': 'P3' } } ] },
+                { 'Title': 'Costs', 'Url': 'Lists/Costs', 'Id': '" + Costs + @"', 'Fields': [ { 'InternalName': 'Amount', 'Type': 'Number' },
+                    { 'InternalName': 'Project', 'Type': 'Lookup', 'LookupList': '" + Projects + @"' } ],
+                  'Items': [ { 'Id': 1, 'Values': { 'Title': 'a', 'Amount': 1200, 'Project': { 'LookupId': 1, 'LookupValue': 'P1' } } },
+                             { 'Id': 2, 'Values': { 'Title': 'b', 'Amount': 800.5, 'Project': { 'LookupId': 1, 'LookupValue': 'P1' } } },
+                             { 'Id': 3, 'Values': { 'Title': 'c', 'Amount': 5000, 'Project': { 'LookupId': 2, 'LookupValue': 'P2' } } },
+                             { 'Id': 4, 'Values': { 'Title': 'd', 'Amount': 250, 'Project': { 'LookupId': 2, 'LookupValue': 'P2' } } } ] } ] } ] }");
+            var tenant = Guid.NewGuid();
+            // function ids as 011's seed numbers them: 1 sum, 2 count, 4 max
+            var aggregations = new[] { (1, "Amount", "Number", "Total"), (4, "Amount", "Number", "MaxCost"), (2, "Amount", "Number", "Count"), (2, "Title", "Text", "Named") }
+                .Select(a => new Aggregation { TenantId = tenant, WebUrl = url, SourceListUrl = "Lists/Costs", SourceListId = new Guid(Costs), TargetListUrl = "Lists/Projects",
+                    TargetListId = new Guid(Projects), FunctionId = a.Item1, SourceColumnName = a.Item2, SourceColumnType = a.Item3, TargetColumnName = a.Item4,
+                    SourceLookupColumnName = "Project", Relationship = RelationshipMode.SPLookup }).ToList();
             using (var uow = new UnitOfWork())
             {
-                var aggregation = new Aggregation { TenantId = Guid.NewGuid(), WebUrl = url, SourceListUrl = "Lists/Parts", SourceListId = Guid.NewGuid(),
-                    TargetListUrl = "Lists/Totals", TargetListId = new Guid("0d7f3c52-8f7e-4f3e-9a55-1c2b3d4e5f60"), TargetColumnName = "Total",
-                    SourceColumnName = "Amount", SourceColumnType = "Number", Function = new AggregationFunction { DisplayName = "Sum", SystemName = "Total", Order = 1 } };
-                uow.AggregationRepository.Insert(aggregation);
+                aggregations.ForEach(uow.AggregationRepository.Insert);
                 uow.Save();
-                // The function ids as 011's migration seed numbers them (1 Total = sum); the stand-in's schema does not seed them.
-                aggregation.FunctionId = 1;
-
-                var repository = new ValuesRepositoryFactory(uow).GetRepository("Number");
-                repository.AddOrUpdateValues(new[]
-                {
-                    new AggregationValueModel { ItemId = 1, ParentId = 7, Value = 2.5, AggregationId = aggregation.Id },
-                    new AggregationValueModel { ItemId = 2, ParentId = 7, Value = 4.0, AggregationId = aggregation.Id },
-                    new AggregationValueModel { ItemId = 3, ParentId = 8, Value = 10.0, AggregationId = aggregation.Id },
-                });
-                uow.Save();
-
-                var context = New("AggregationContext");
-                Call(context, "SetAggregation", aggregation);
-                Call(context, "SetValuesRepository", repository);
-                Call(context, "SetLogger", New("AggregationActionLog", aggregation, new zenririx.SPNotifications.DataAccess.Entities.Action(), "test"));
-                Call(New("AggregationValueLoader", context), "Calculate", new CancellationToken?());
-
-                // A recalculation reloads only the parents it is given: 9 gets its new value, 7 keeps 6.5 though its
-                // values changed too.
-                repository.AddOrUpdateValues(new[]
-                {
-                    new AggregationValueModel { ItemId = 4, ParentId = 9, Value = 3.0, AggregationId = aggregation.Id },
-                    new AggregationValueModel { ItemId = 1, ParentId = 7, Value = 100.0, AggregationId = aggregation.Id },
-                });
-                uow.Save();
-                Call(New("AggregationValueLoader", context), "CalculateForItems", new[] { 9 }, new CancellationToken?());
             }
+            void RunAll(ActionType type) => Assert.All(aggregations, a => Assert.Equal(ActionStatus.Completed,
+                JobRun.Run(type, tenant, a.SourceListUrl, a.Id, (uow, action) => uow.AggregationActionsRepository.Insert(new AggregationAction { Action = action, AggregationId = a.Id }))));
+
+            RunAll(ActionType.InitAggregation);
+            Assert.Equal(new[] { "1:2000.5|1200|2|2", "2:5250|5000|2|2", "3:0||0|0" }, Read(url, "Total", "MaxCost", "Count", "Named"));
 
             using (var sp = new ClientContext(url))
             {
-                var items = sp.Web.Lists.GetByTitle("Totals").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
-                sp.Load(items);
+                var costs = sp.Web.Lists.GetById(new Guid(Costs));
+                var changed = costs.GetItemById(3);
+                changed["Amount"] = 4000;
+                changed.Update();
+                var moved = costs.GetItemById(4);
+                moved["Project"] = new FieldLookupValue { LookupId = 1 };
+                moved.Update();
+                var added = costs.AddItem(new ListItemCreationInformation());
+                added["Title"] = "e";
+                added["Amount"] = 300;
+                added["Project"] = new FieldLookupValue { LookupId = 3 };
+                added.Update();
                 sp.ExecuteQuery();
-                Assert.Equal(new[] { "7:6.5", "8:10", "9:3" }, items.Select(i => i.Id + ":" + Convert.ToString(i["Total"], System.Globalization.CultureInfo.InvariantCulture)));
             }
+            RunAll(ActionType.RecalculateAggregation);
+            Assert.Equal(new[] { "1:2250.5|1200|3|3", "2:4000|4000|1|1", "3:300|300|1|1" }, Read(url, "Total", "MaxCost", "Count", "Named"));
         }
 
         [Fact]

@@ -6,13 +6,14 @@ using Xunit;
 using zenririx.Common.ServiceData.Calculations;
 using zenririx.CSOM.DataProviders;
 using zenririx.SPNotifications.ActionsWebJob.Actions;
-using zenririx.SPNotifications.ActionsWebJob.Actions.Expressions;
 using zenririx.SPNotifications.ActionsWebJob.Actions.Metadata;
 using zenririx.SPNotifications.DataAccess;
 using zenririx.SPNotifications.DataAccess.Entities;
 using zenririx.SPNotifications.DataAccess.Entities.CalculatedExpression;
 using zenririx.SPNotifications.DataAccess.Entities.MetadataInheritance;
+using zenririx.SPApps.Common.ServerExpressions;
 using zenririx.Tests.CSOM;
+using zenririx.Tests.Notifications;
 using Action = zenririx.SPNotifications.DataAccess.Entities.Action;
 
 namespace zenririx.Tests.ActionsJob
@@ -21,9 +22,11 @@ namespace zenririx.Tests.ActionsJob
     /// Part 004's recalculation actions (RecalculateBaseAction.DoInternalWork, what BaseAction.Execute runs), on the
     /// SharePoint and SQL Server stand-ins, in the state an init leaves: change logs at the lists' current tokens,
     /// their column references at the same time, the target items' lookups stored. An item then changes in
-    /// SharePoint; the action reads the change log and writes the recomputed value to the target items.
+    /// SharePoint; the action reads the change log and writes the recomputed value to the target items. The
+    /// calculated expressions' test runs their init and recalculation as the ActionsWebJob runs them (JobRun).
     /// </summary>
-    public class RecalcTests
+    [Collection("WebHookServers")] // the expressions' init subscribes its list's webhook
+    public class RecalcTests : IClassFixture<WebHookServers>
     {
         private const string Lists = @"{ 'Webs': [ { 'Title': 'Recalc', 'Lists': [
             { 'Title': 'Parents', 'Url': 'Lists/Parents', 'Id': '5a1e0c2d-1111-4b8a-9d36-2f1a4c5e7d01', 'Fields': [ { 'InternalName': 'Code' } ],
@@ -133,29 +136,53 @@ namespace zenririx.Tests.ActionsJob
             RunMetadata(false, new RecalculateMetadataTargetAction(), "10:A", "11:A", "12:A");
         }
 
-        /// <summary>Label = "Order " + Code on Children; only the item whose Code changed is recalculated.</summary>
+        /// <summary>
+        /// Total = Price * Quantity and Label = "Order " + Title + " x" + Quantity on Orders, each action run as the
+        /// ActionsWebJob runs it: the init writes every order; after an order changed and one was added in SharePoint,
+        /// the recalculation that the list's webhook queues writes those two.
+        /// </summary>
         [Fact]
-        public void RecalculateCalculatedExpressionWritesTheChangedItemsNewResult()
+        public void CalculatedExpressionsInitialiseAndFollowChangedAndAddedItems()
         {
-            var url = TestSite.Create(Lists);
-            using (var ctx = new ClientContext(url))
+            const string orders = "5a1e0c2d-3333-4b8a-9d36-2f1a4c5e7d01";
+            var url = TestSite.Create(@"{ 'Webs': [ { 'Title': 'Orders', 'Lists': [ { 'Title': 'Orders', 'Url': 'Lists/Orders', 'Id': '" + orders + @"',
+                'Fields': [ { 'InternalName': 'Price', 'Type': 'Number' }, { 'InternalName': 'Quantity', 'Type': 'Number' },
+                            { 'InternalName': 'Total', 'Type': 'Number' }, { 'InternalName': 'Label' } ],
+                'Items': [ { 'Id': 1, 'Values': { 'Title': 'A1', 'Price': 2.5, 'Quantity': 4 } }, { 'Id': 2, 'Values': { 'Title': 'B2', 'Price': 10, 'Quantity': 3 } } ] } ] } ] }");
+            var tenant = Guid.NewGuid();
+            var expressions = new[] { ("={{[[Price]]}} * {{[[Quantity]]}}", "Total", "Number"), ("Order {{[[Title]]}} x{{[[Quantity]]}}", "Label", "Text") }
+                .Select(e => new CalculatedExpression { TenantId = tenant, WebUrl = url, Info = "{}", Expression = new ExpressionModel(e.Item1).ConvertToJson(),
+                    TargetListId = new Guid(orders), TargetListUrl = "Lists/Orders", TargetColumnName = e.Item2, TargetColumnType = e.Item3 }).ToList();
             using (var uow = new UnitOfWork())
             {
-                var tenant = Guid.NewGuid();
-                var reference = Track(uow, ctx, tenant, Children, "Code", "Text");
-                var action = uow.ActionsRepository.Add(tenant, ActionType.RecalculateCalculatedExpression, new[] { "ce-" + tenant }, "ce-" + tenant);
-                uow.CalculatedExpressionActionRepository.Insert(new CalculatedExpressionAction { Action = action, Expression = new CalculatedExpression
-                {
-                    TenantId = tenant, WebUrl = url, Info = "{}", Expression = "Order {{Code}}", TargetListId = Children, TargetListUrl = "/Lists/Children",
-                    TargetColumnName = "Label", TargetColumnType = "Text", ChangeLogColumnRefs = new List<ChangeLogColumnReference> { reference }
-                } });
+                expressions.ForEach(uow.CalculatedExpressionRepository.Insert);
                 uow.Save();
-                Set(ctx, Children, 11, "Code", "Z");
-
-                Run(new RecalculateCalculatedExpressionAction(), uow, action);
+            }
+            string[] RunAll(ActionType type)
+            {
+                Assert.All(expressions, e => Assert.Equal(ActionStatus.Completed, JobRun.Run(type, tenant, e.TargetListUrl, e.Id,
+                    (uow, action) => uow.CalculatedExpressionActionRepository.Insert(new CalculatedExpressionAction { Action = action, CalculatedExpressionId = e.Id }))));
+                using (var ctx = new ClientContext(url))
+                {
+                    var items = ctx.Web.Lists.GetById(new Guid(orders)).GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                    ctx.Load(items);
+                    ctx.ExecuteQuery();
+                    return items.Select(i => i.Id + ":" + Convert.ToString(i["Total"], System.Globalization.CultureInfo.InvariantCulture) + "|" + i["Label"]).ToArray();
+                }
             }
 
-            Assert.Equal(new[] { "10:", "11:Order Z", "12:" }, Read(url, "Label"));
+            Assert.Equal(new[] { "1:10|Order A1 x4", "2:30|Order B2 x3" }, RunAll(ActionType.InitCalculatedExpression));
+            using (var ctx = new ClientContext(url))
+            {
+                Set(ctx, new Guid(orders), 2, "Quantity", 5);
+                var added = ctx.Web.Lists.GetById(new Guid(orders)).AddItem(new ListItemCreationInformation());
+                added["Title"] = "C3";
+                added["Price"] = 1.5;
+                added["Quantity"] = 2;
+                added.Update();
+                ctx.ExecuteQuery();
+            }
+            Assert.Equal(new[] { "1:10|Order A1 x4", "2:50|Order B2 x5", "3:3|Order C3 x2" }, RunAll(ActionType.RecalculateCalculatedExpression));
         }
     }
 }
