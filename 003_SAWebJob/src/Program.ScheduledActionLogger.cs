@@ -24,7 +24,7 @@ internal sealed class ScheduledActionLogger : GenericTriggerringActionsLogger<Sc
             // This uses current-culture formatting, unlike the invariant culture the runner uses
             // for the same field.
             info.Properties["StartDateTime"] = this.Entity.StartDateTime.ToString();
-            info.Properties["Filter"] = this.Entity.Filter.ToString();
+            info.Properties["Filter"] = this.Entity.Filter;
         }
 
         return info;

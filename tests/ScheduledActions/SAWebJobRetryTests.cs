@@ -28,7 +28,7 @@ namespace zenririx.Tests.ScheduledActions
                 while (queue.Receive(TimeSpan.FromMilliseconds(300)) != null) { }
             var bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../programs/SAWebJob/bin/Debug/net48");
             var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "sawebjob-" + Guid.NewGuid().ToString("N"))).FullName;
-            foreach (var file in Directory.GetFiles(bin))
+            foreach (var file in Directory.GetFiles(bin).Where(f => !f.EndsWith(".log")))
                 File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
 
             // A run command whose action id is no id fails in the handler; it has failed 8 times already.

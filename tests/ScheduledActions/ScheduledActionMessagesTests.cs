@@ -58,13 +58,13 @@ namespace zenririx.Tests.ScheduledActions
         }
 
         // A scheduled action as the API stores it: its filter XML-encoded, its flow one step.
-        private static ScheduledAction Saved(string site, string cron, string flow = "{}")
+        private static ScheduledAction Saved(string site, string cron, string flow = "{}", bool filtered = true)
         {
             var path = new Uri(site).AbsolutePath;
             var action = new ScheduledAction
             {
                 Id = Guid.NewGuid(), Title = "Close open tasks", CronExpression = cron, CronHumanText = cron, StartDateTime = DateTime.UtcNow.AddHours(-1),
-                Filter = "&lt;View&gt;&lt;Query&gt;&lt;Where&gt;&lt;Eq&gt;&lt;FieldRef Name='Status'/&gt;&lt;Value Type='Choice'&gt;Open&lt;/Value&gt;&lt;/Eq&gt;&lt;/Where&gt;&lt;/Query&gt;&lt;/View&gt;",
+                Filter = !filtered ? null : "&lt;View&gt;&lt;Query&gt;&lt;Where&gt;&lt;Eq&gt;&lt;FieldRef Name='Status'/&gt;&lt;Value Type='Choice'&gt;Open&lt;/Value&gt;&lt;/Eq&gt;&lt;/Where&gt;&lt;/Query&gt;&lt;/View&gt;",
                 SolutionId = Guid.NewGuid(), TenantId = Guid.NewGuid(), WebUrl = site, TargetListUrl = path + "/Lists/Tasks",
                 CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow,
                 ExecutingConfigurations = new List<ScheduledActionExecutingConfigurations>
@@ -127,12 +127,14 @@ namespace zenririx.Tests.ScheduledActions
                 new[] { stored.NeedToDelete, stored.IsDeleted, stored.Disabled });
         }
 
-        [Fact]
-        public async Task WhenTheScheduleFiresTheFlowRunsOnTheItemsTheFilterSelectsAndTheRunIsInTheHistory()
+        [Theory]
+        [InlineData(true, "Closed A|Closed C")]
+        [InlineData(false, "Closed A|Closed B|Closed C")] // no filter: every item
+        public async Task WhenTheScheduleFiresTheFlowRunsOnTheItemsTheFilterSelectsAndTheRunIsInTheHistory(bool filtered, string logged)
         {
             var site = TestSite.Create(Site);
             var action = Saved(site, "0 3 * * ?", "{'ActionType':'ADD_LIST_ITEM','type':'Action','Title':'Log','ListUrl':'{list}','ListUrlType':'CURRENTSITE'," +
-                "'ContentTypeId':'0x01','FieldsData':{'Title':'Closed {{Title}}'}}");
+                "'ContentTypeId':'0x01','FieldsData':{'Title':'Closed {{Title}}'}}", filtered);
             await Send(new ScheduledActionsMessageProvider(action).GetAddMessage());
 
             // the schedule fires now
@@ -151,7 +153,7 @@ namespace zenririx.Tests.ScheduledActions
                 var items = ctx.Web.Lists.GetByTitle("Log").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
                 ctx.Load(items);
                 ctx.ExecuteQuery();
-                Assert.Equal(new[] { "Closed A", "Closed C" }, items.ToList().Select(i => (string)i["Title"]).OrderBy(t => t));
+                Assert.Equal(logged.Split('|'), items.ToList().Select(i => (string)i["Title"]).OrderBy(t => t));
             }
         }
     }
