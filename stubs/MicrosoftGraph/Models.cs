@@ -5,27 +5,15 @@ using System.Collections.Generic;
 
 namespace Microsoft.Graph
 {
-    public class Entity
-    {
-        public string Id { get; set; }
-    }
-
-    public class OutlookItem : Entity
-    {
-        public IEnumerable<string> Categories { get; set; }
-    }
-
-    public class Message : OutlookItem
+    public class Message
     {
         public string Subject { get; set; }
         public ItemBody Body { get; set; }
         public Recipient From { get; set; }
-        public Recipient Sender { get; set; }
         public IEnumerable<Recipient> ToRecipients { get; set; }
         public IEnumerable<Recipient> CcRecipients { get; set; }
         public IEnumerable<Recipient> BccRecipients { get; set; }
         public IEnumerable<Recipient> ReplyTo { get; set; }
-        public bool? HasAttachments { get; set; }
     }
 
     public enum BodyType
@@ -51,16 +39,13 @@ namespace Microsoft.Graph
         public string Address { get; set; }
     }
 
-    public class Attachment : Entity
+    public class Attachment
     {
         public string Name { get; set; }
-        public string ContentType { get; set; }
-        public int? Size { get; set; }
     }
 
     public class FileAttachment : Attachment
     {
         public byte[] ContentBytes { get; set; }
-        public string ContentId { get; set; }
     }
 }

@@ -21,7 +21,6 @@ namespace SqlServerOnPostgres
 {
     public sealed class PgShimProviderFactory : DbProviderFactory
     {
-        public const string InvariantName = "SqlServerOnPostgres";
         public static readonly PgShimProviderFactory Instance = new PgShimProviderFactory();
         private PgShimProviderFactory() { }
         public override DbConnection CreateConnection() => new PgShimConnection();
@@ -35,7 +34,6 @@ namespace SqlServerOnPostgres
         public NpgsqlConnection Inner { get; }
 
         public PgShimConnection() : this(new NpgsqlConnection()) { }
-        public PgShimConnection(string connectionString) : this(new NpgsqlConnection(connectionString)) { }
         public PgShimConnection(NpgsqlConnection inner)
         {
             Inner = inner;

@@ -139,8 +139,7 @@ namespace zenririx.Tests.API
 
             new RemoteEventReciever().ProcessOneWayEvent(new SPRemoteEventProperties
             {
-                EventType = SPRemoteEventType.ItemAdded,
-                ItemEventProperties = new SPRemoteItemEventProperties { ListId = listId, ListItemId = 1, WebUrl = webUrl }
+                ItemEventProperties = new SPRemoteItemEventProperties { ListId = listId, WebUrl = webUrl }
             });
 
             var message = ApiServer.Drain(Queue).OfType<NotificationsQueueMessage>()

@@ -80,9 +80,9 @@ namespace zenririx.Tests.Actions
             {
                 var item = ctx.Web.Lists.GetByTitle("Tasks").GetItemById(2);
                 ctx.Load(item, i => i.HasUniqueRoleAssignments);
-                ctx.Load(item.RoleAssignments);
+                var anna = item.RoleAssignments.GetByPrincipal(ctx.Web.SiteUsers.GetById(7));
+                ctx.Load(anna);
                 ctx.ExecuteQuery();
-                var anna = item.RoleAssignments.ToList().Single(a => a.PrincipalId == 7);
                 Assert.True(item.HasUniqueRoleAssignments);
                 Assert.Equal(new[] { "Read" }, anna.RoleDefinitionBindings.ToList().Select(d => d.Name));
             }

@@ -168,7 +168,7 @@ namespace zenririx.Tests.Actions
             Assert.Contains("ghost@contoso.com", run.ToString());
             using (var ctx = new ClientContext(site))
             {
-                var users = ctx.Web.SiteGroups.GetByName("Crew").Users;
+                var users = ctx.Web.SiteGroups.GetById(8).Users;
                 ctx.Load(users);
                 ctx.ExecuteQuery();
                 Assert.Empty(users);

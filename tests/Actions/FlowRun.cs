@@ -112,7 +112,7 @@ namespace zenririx.Tests.Actions
         {
             using (var ctx = new ClientContext(SiteUrl))
             {
-                var items = ctx.Web.Lists.GetByTitle("Tasks").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = ctx.Web.Lists.GetByTitle("Tasks").GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 ctx.Load(items);
                 ctx.ExecuteQuery();
                 return items.ToList().ToDictionary(i => i.Id, i => (string)i["Title"]);

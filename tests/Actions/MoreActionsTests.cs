@@ -24,7 +24,7 @@ namespace zenririx.Tests.Actions
             Assert.True(run.Succeeded, run.ToString());
             using (var ctx = new ClientContext(site))
             {
-                var users = ctx.Web.SiteGroups.GetByName("Crew").Users;
+                var users = ctx.Web.SiteGroups.GetById(8).Users;
                 ctx.Load(users);
                 ctx.ExecuteQuery();
                 Assert.Equal(new[] { "anna@contoso.com", "bob@contoso.com" }, users.ToList().Select(u => u.Email));

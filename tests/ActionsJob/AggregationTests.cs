@@ -86,7 +86,7 @@ namespace zenririx.Tests.ActionsJob
 
             using (var sp = new ClientContext(url))
             {
-                var items = sp.Web.Lists.GetByTitle("Totals").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = sp.Web.Lists.GetByTitle("Totals").GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 sp.Load(items);
                 sp.ExecuteQuery();
                 Assert.Equal(new[] { "7:6.5", "8:10", "9:3" }, items.Select(i => i.Id + ":" + Convert.ToString(i["Total"], System.Globalization.CultureInfo.InvariantCulture)));

@@ -97,7 +97,7 @@ namespace zenririx.Tests.ActionsJob
             }
             using (var sp = new ClientContext(url))
             {
-                var items = sp.Web.Lists.GetByTitle("Projects").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = sp.Web.Lists.GetByTitle("Projects").GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 sp.Load(items);
                 sp.ExecuteQuery();
                 Assert.Equal(new[] { "1:6.5", "2:10" }, items.Select(i => i.Id + ":" + Convert.ToString(i["Total"], System.Globalization.CultureInfo.InvariantCulture)));

@@ -74,7 +74,7 @@ namespace zenririx.Tests.ActionsJob
         {
             using (var ctx = new ClientContext(url))
             {
-                var items = ctx.Web.Lists.GetById(Children).GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = ctx.Web.Lists.GetById(Children).GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 ctx.Load(items);
                 ctx.ExecuteQuery();
                 return items.Select(i => i.Id + ":" + i[field]).ToArray();

@@ -79,7 +79,7 @@ namespace zenririx.Tests.ActionsJob
             using (var ctx = new ClientContext(site))
             {
                 change?.Invoke(ctx, ctx.Web.Lists.GetByTitle(list));
-                var items = ctx.Web.Lists.GetByTitle(list).GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = ctx.Web.Lists.GetByTitle(list).GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 ctx.Load(items);
                 ctx.ExecuteQuery();
                 return items.Select(i => (string)i["Title"]).ToList();

@@ -122,7 +122,7 @@ namespace zenririx.Tests.HttpTrigger
         {
             using (var ctx = new ClientContext(site))
             {
-                var items = ctx.Web.Lists.GetByTitle("Orders").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = ctx.Web.Lists.GetByTitle("Orders").GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 ctx.Load(items);
                 ctx.ExecuteQuery();
                 return items;

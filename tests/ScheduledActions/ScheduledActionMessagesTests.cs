@@ -148,7 +148,7 @@ namespace zenririx.Tests.ScheduledActions
             Assert.Equal(new object[] { LogType.Completed, false, ActionStatus.Completed }, new object[] { run?.LogType, run?.TriggeredManually, Stored(action.Id).Status });
             using (var ctx = new ClientContext(site))
             {
-                var items = ctx.Web.Lists.GetByTitle("Log").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = ctx.Web.Lists.GetByTitle("Log").GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 ctx.Load(items);
                 ctx.ExecuteQuery();
                 Assert.Equal(new[] { "Closed A", "Closed C" }, items.ToList().Select(i => (string)i["Title"]).OrderBy(t => t));

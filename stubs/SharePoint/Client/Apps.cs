@@ -25,14 +25,9 @@ namespace Microsoft.SharePoint.Client
         internal AppInstance(ClientContext ctx, AppData d) : base(ctx) { D = d; }
         internal override bool IsNull => D == null;
         internal override void Validate() { if (Loaded && D == null) throw new ServerException("The app instance does not exist on this web.", "System.ArgumentException"); }
-        public Guid Id => D.Id;
-        public Guid ProductId => D.ProductId;
-        public string Title => D.Title;
         public AppInstanceStatus Status => (AppInstanceStatus)D.Status;
         public bool InError => false;
-        public string AppWebFullUrl => D.WebUrl;
         public ClientObjectList<AppInstanceErrorDetails> GetErrorDetails() => new ClientObjectList<AppInstanceErrorDetails>(Ctx, () => Enumerable.Empty<AppInstanceErrorDetails>());
-        public ClientResult<Guid> Uninstall() { Ctx.Queue(() => { D.Status = (int)AppInstanceStatus.Uninstalling; D.InstalledVersion = null; }); return new ClientResult<Guid>(Guid.NewGuid()); }
     }
 
     public class AppInstanceErrorDetails : ClientObject
@@ -40,14 +35,11 @@ namespace Microsoft.SharePoint.Client
         internal AppInstanceErrorDetails(ClientContext ctx) : base(ctx) { }
         public string ExceptionMessage { get; internal set; }
         public string ErrorDetail { get; internal set; }
-        public Guid CorrelationId { get; internal set; }
     }
 
     public static class AppInstanceExtensions
     {
         public static AppInstance GetAppInstanceById(this Web web, Guid appInstanceId) => new AppInstance(web.Ctx, web.Ctx.SiteData.Apps.FirstOrDefault(a => a.Id == appInstanceId && a.InstalledVersion != null));
-        public static ClientObjectList<AppInstance> GetAppInstancesByProductId(this Web web, Guid productId)
-            => new ClientObjectList<AppInstance>(web.Ctx, () => web.Ctx.SiteData.Apps.Where(a => a.ProductId == productId && a.InstalledVersion != null).Select(a => new AppInstance(web.Ctx, a)));
 
         /// <summary>The url of the app catalog site (the site collection's own catalog when it has one).</summary>
         public static Uri GetAppCatalog(this Web web) => new Uri(web.Ctx.SiteData.Url.TrimEnd('/') + "/AppCatalog");
@@ -66,7 +58,6 @@ namespace OfficeDevPnP.Core.ALM
         public Version AppCatalogVersion { get; set; }
         public Version InstalledVersion { get; set; }
         public bool CanUpgrade { get; set; }
-        public bool IsClientSideSolution { get; set; } = true;
     }
 
     /// <summary>Adds, deploys, installs, upgrades and retracts app packages of the site's catalog.</summary>
@@ -159,15 +150,6 @@ namespace OfficeDevPnP.Core.ALM
             return true;
         }
 
-        public bool Uninstall(AppMetadata appMetadata, AppCatalogScope scope = AppCatalogScope.Tenant)
-        {
-            var app = Find(appMetadata);
-            app.InstalledVersion = null;
-            Save();
-            return true;
-        }
-
         public List<AppMetadata> GetAvailable(AppCatalogScope scope = AppCatalogScope.Tenant) => Site.Apps.Select(Meta).ToList();
-        public AppMetadata GetAvailable(Guid id, AppCatalogScope scope = AppCatalogScope.Tenant) => Site.Apps.Where(a => a.Id == id).Select(Meta).FirstOrDefault();
     }
 }

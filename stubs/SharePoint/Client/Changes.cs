@@ -20,7 +20,6 @@ namespace Microsoft.SharePoint.Client
 
     public class ChangeQuery
     {
-        public ChangeQuery() : this(false, false) { }
         public ChangeQuery(bool allChangeObjectTypes, bool allChangeTypes)
         {
             Item = List = Web = Folder = File = Site = Field = allChangeObjectTypes;
@@ -40,7 +39,6 @@ namespace Microsoft.SharePoint.Client
         public bool Move { get; set; }
         public bool Restore { get; set; }
         public bool SystemUpdate { get; set; }
-        public bool RecursiveAll { get; set; }
         public long FetchLimit { get; set; } = 1000;
         public ChangeToken ChangeTokenStart { get; set; }
         public ChangeToken ChangeTokenEnd { get; set; }
@@ -77,25 +75,16 @@ namespace Microsoft.SharePoint.Client
         internal Change(ClientContext ctx, ChangeData d, Guid scope) : base(ctx) { D = d; ChangeToken = ChangeToken.Of(d, scope); }
         public ChangeToken ChangeToken { get; }
         public ChangeType ChangeType => (ChangeType)Enum.Parse(typeof(ChangeType), D.ChangeType);
-        public DateTime Time => D.Time;
-        public Guid SiteId => Ctx.SiteData.Id;
-        public string RelativeTime => D.Time.ToString("o");
     }
 
     public class ChangeItem : Change
     {
         internal ChangeItem(ClientContext ctx, ChangeData d, Guid scope) : base(ctx, d, scope) { }
         public int ItemId => D.ItemId;
-        public Guid ListId => D.ListId;
-        public Guid WebId => D.WebId;
-        public Guid UniqueId => D.UniqueId;
-        public FileSystemObjectType FileSystemObjectType => FileSystemObjectType.File;
     }
 
     public class ChangeList : Change
     {
         internal ChangeList(ClientContext ctx, ChangeData d, Guid scope) : base(ctx, d, scope) { }
-        public Guid ListId => D.ListId;
-        public Guid WebId => D.WebId;
     }
 }

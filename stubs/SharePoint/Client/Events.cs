@@ -6,8 +6,8 @@ using Microsoft.SharePoint.Client.StandIn;
 
 namespace Microsoft.SharePoint.Client
 {
-    public enum EventReceiverType { InvalidReceiver = -1, ItemAdding = 1, ItemUpdating = 2, ItemDeleting = 3, ItemCheckingIn = 4, ItemCheckingOut = 5, ItemAdded = 10001, ItemUpdated = 10002, ItemDeleted = 10003, ItemCheckedIn = 10004, ItemCheckedOut = 10005, ItemFileMoved = 10008, ItemAttachmentAdded = 10009, ItemAttachmentDeleted = 10010, ListAdded = 10104, ListDeleted = 10105 }
-    public enum EventReceiverSynchronization { DefaultSynchronization, Synchronous, Asynchronous }
+    public enum EventReceiverType { ItemAdded = 10001, ItemUpdated = 10002, ItemDeleted = 10003, ItemCheckedIn = 10004, ItemCheckedOut = 10005, ItemFileMoved = 10008, ItemAttachmentAdded = 10009, ItemAttachmentDeleted = 10010 }
+    public enum EventReceiverSynchronization { Asynchronous = 2 }
 
     public class EventReceiverDefinitionCollection : ClientObjectCollection<EventReceiverDefinition>
     {
@@ -19,7 +19,6 @@ namespace Microsoft.SharePoint.Client
             Ctx.Queue(() => data.Add(d));
             return new EventReceiverDefinition(Ctx, data, d);
         }
-        public EventReceiverDefinition GetById(Guid eventReceiverId) => new EventReceiverDefinition(Ctx, data, data.FirstOrDefault(d => d.ReceiverId == eventReceiverId));
     }
 
     public class EventReceiverDefinitionCreationInformation
@@ -41,13 +40,6 @@ namespace Microsoft.SharePoint.Client
         internal override bool IsNull => d == null;
         public Guid ReceiverId => d.ReceiverId;
         public string ReceiverName => d.ReceiverName;
-        public string ReceiverUrl => d.ReceiverUrl;
-        public string ReceiverClass => d.ReceiverClass;
-        public string ReceiverAssembly => d.ReceiverAssembly;
-        public EventReceiverType EventType => (EventReceiverType)d.EventType;
-        public int SequenceNumber => d.SequenceNumber;
-        public EventReceiverSynchronization Synchronization => (EventReceiverSynchronization)d.Synchronization;
         public void DeleteObject() => Ctx.Queue(() => owner.Remove(d));
-        public void Update() => Ctx.Queue(() => { });
     }
 }

@@ -9,10 +9,8 @@ using Microsoft.SharePoint.Client.StandIn;
 namespace Microsoft.SharePoint.Client
 {
     public enum FieldType { Invalid, Integer, Text, Note, DateTime, Counter, Choice, Lookup, Boolean, Number, Currency, URL, Computed, Threading, Guid, MultiChoice, GridChoice, Calculated, File, Attachments, User, Recurrence, CrossProjectLink, ModStat, Error, ContentTypeId, PageSeparator, ThreadIndex, WorkflowStatus, AllDayEvent, WorkflowEventType, Geolocation, OutcomeChoice, Location, Thumbnail, MaxItems, UserMulti, LookupMulti }
-    public enum AddFieldOptions { DefaultValue = 0, AddToDefaultContentType = 1, AddToNoContentType = 2, AddToAllContentTypes = 4, AddFieldInternalNameHint = 8, AddFieldToDefaultView = 16, AddFieldCheckDisplayName = 32 }
+    public enum AddFieldOptions { DefaultValue = 0, AddFieldInternalNameHint = 8 }
     public enum DateTimeFieldFormatType { DateOnly, DateTime }
-    public enum UrlFieldFormatType { Hyperlink, Image }
-    public enum ChoiceFormatType { Dropdown, RadioButtons }
 
     public class FieldCollection : ClientObjectCollection<Field>
     {
@@ -22,8 +20,6 @@ namespace Microsoft.SharePoint.Client
         internal FieldCollection(ClientContext ctx, List<FieldData> data, List list, Web web) : base(ctx, () => data.ToList().Select(d => Field.Of(ctx, d, list, web))) { this.data = data; this.list = list; this.web = web; }
 
         public Field GetByInternalNameOrTitle(string strName) => new Field(Ctx, () => data.FirstOrDefault(f => string.Equals(f.InternalName, strName, StringComparison.OrdinalIgnoreCase)) ?? data.FirstOrDefault(f => string.Equals(f.Title, strName, StringComparison.OrdinalIgnoreCase)), list, web, strName);
-        public Field GetByTitle(string title) => new Field(Ctx, () => data.FirstOrDefault(f => string.Equals(f.Title, title, StringComparison.OrdinalIgnoreCase)), list, web, title);
-        public Field GetById(Guid id) => new Field(Ctx, () => data.FirstOrDefault(f => f.Id == id), list, web, id.ToString());
 
         public Field AddFieldAsXml(string schemaXml, bool addToDefaultView, AddFieldOptions options)
         {
@@ -56,8 +52,6 @@ namespace Microsoft.SharePoint.Client
             });
             return Field.Of(Ctx, f, list, web);
         }
-
-        public Field Add(Field field) { var f = field.Data; Ctx.Queue(() => { if (!data.Contains(f)) data.Add(f); }); return Field.Of(Ctx, f, list, web); }
     }
 
     public class Field : ClientObject
@@ -94,13 +88,8 @@ namespace Microsoft.SharePoint.Client
 
         public Guid Id => Data.Id;
         public string InternalName => Data.InternalName;
-        public string StaticName => Data.InternalName;
-        public string EntityPropertyName => Data.InternalName;
         public string Title { get => Data.Title; set => Data.Title = value; }
-        public string Description { get => Data.Description; set => Data.Description = value; }
-        public string Group { get => Data.Group; set => Data.Group = value; }
         public string TypeAsString { get => Data.Type; set => Data.Type = value; }
-        public string TypeDisplayName => Data.Type;
         public FieldType FieldTypeKind
         {
             get
@@ -112,50 +101,26 @@ namespace Microsoft.SharePoint.Client
         }
         public bool ReadOnlyField { get => Data.ReadOnlyField; set => Data.ReadOnlyField = value; }
         public bool Hidden { get => Data.Hidden; set => Data.Hidden = value; }
-        public bool Required { get => Data.Required; set => Data.Required = value; }
-        public bool Indexed { get => Data.Indexed; set => Data.Indexed = value; }
-        public bool EnforceUniqueValues { get => Data.EnforceUniqueValues; set => Data.EnforceUniqueValues = value; }
-        public bool FromBaseType => Data.FromBaseType;
-        public bool Sealed => false;
-        public bool CanBeDeleted => !Data.FromBaseType;
-        public string DefaultValue { get => Data.DefaultValue; set => Data.DefaultValue = value; }
-        public string JSLink { get => Data.JSLink; set => Data.JSLink = value; }
-        public string CustomFormatter { get => Data.CustomFormatter; set => Data.CustomFormatter = value; }
-        public Guid ClientSideComponentId { get => Guid.TryParse(Data.ClientSideComponentId, out var g) ? g : Guid.Empty; set => Data.ClientSideComponentId = value.ToString(); }
         public string ClientSideComponentProperties { get => Data.ClientSideComponentProperties; set => Data.ClientSideComponentProperties = value; }
-        public string Scope => ParentList?.RootFolder.ServerRelativeUrl ?? ParentWeb?.ServerRelativeUrl;
         public string SchemaXml
         {
             get => Data.SchemaXml ?? $"<Field ID=\"{{{Id}}}\" Name=\"{InternalName}\" StaticName=\"{InternalName}\" DisplayName=\"{Title}\" Type=\"{TypeAsString}\"" + (Data.LookupList != null ? $" List=\"{Data.LookupList}\" ShowField=\"{Data.LookupField}\"" : "") + " />";
             set => Data.SchemaXml = value;
         }
-
-        public void Update() => Ctx.Queue(() => SiteStore.Log(Ctx.SiteData, "Update", "Field", ParentWeb?.Id ?? Guid.Empty, ParentList?.Id ?? Guid.Empty));
-        public void UpdateAndPushChanges(bool pushChangesToLists) => Update();
-        public void DeleteObject() => Ctx.Queue(() =>
-        {
-            foreach (var l in new[] { ParentList?.Data.Fields, ParentWeb?.Data.Fields }) l?.Remove(Data);
-        });
-        public void SetShowInEditForm(bool value) { }
-        public void SetShowInNewForm(bool value) { }
-        public void SetShowInDisplayForm(bool value) { }
     }
 
-    public class FieldText : Field { internal FieldText(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public int MaxLength { get; set; } = 255; }
+    public class FieldText : Field { internal FieldText(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } }
     public class FieldMultiLineText : Field
     {
         internal FieldMultiLineText(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { }
-        public bool RichText { get => Data.RichText; set => Data.RichText = value; }
-        public bool AppendOnly { get; set; }
-        public int NumberOfLines { get; set; } = 6;
     }
-    public class FieldNumber : Field { internal FieldNumber(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public double MinimumValue { get; set; } = double.MinValue; public double MaximumValue { get; set; } = double.MaxValue; public bool ShowAsPercentage { get; set; } }
-    public class FieldCurrency : FieldNumber { internal FieldCurrency(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public int CurrencyLocaleId { get; set; } = 1033; }
+    public class FieldNumber : Field { internal FieldNumber(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } }
+    public class FieldCurrency : FieldNumber { internal FieldCurrency(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } }
     public class FieldDateTime : Field { internal FieldDateTime(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public DateTimeFieldFormatType DisplayFormat { get => (DateTimeFieldFormatType)Data.DisplayFormat; set => Data.DisplayFormat = (int)value; } }
-    public class FieldUrl : Field { internal FieldUrl(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public UrlFieldFormatType DisplayFormat { get => (UrlFieldFormatType)Data.DisplayFormat; set => Data.DisplayFormat = (int)value; } }
-    public class FieldMultiChoice : Field { internal FieldMultiChoice(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public string[] Choices { get => Data.Choices ?? new string[0]; set => Data.Choices = value; } public bool FillInChoice { get; set; } }
-    public class FieldChoice : FieldMultiChoice { internal FieldChoice(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public ChoiceFormatType EditFormat { get; set; } }
-    public class FieldCalculated : Field { internal FieldCalculated(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } public string Formula { get => Data.Formula; set => Data.Formula = value; } public FieldType OutputType { get; set; } = FieldType.Text; }
+    public class FieldUrl : Field { internal FieldUrl(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } }
+    public class FieldMultiChoice : Field { internal FieldMultiChoice(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } }
+    public class FieldChoice : FieldMultiChoice { internal FieldChoice(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } }
+    public class FieldCalculated : Field { internal FieldCalculated(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { } }
     public partial class FieldLookup : Field
     {
         internal FieldLookup(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { }
@@ -167,17 +132,12 @@ namespace Microsoft.SharePoint.Client
             get => Data.Type.EndsWith("Multi");
             set { var b = Data.Type.EndsWith("Multi") ? Data.Type.Substring(0, Data.Type.Length - 5) : Data.Type; Data.Type = value ? b + "Multi" : b; }
         }
-        public bool IsRelationship { get; set; }
         public string PrimaryFieldId { get; set; }
     }
     public class FieldUser : FieldLookup
     {
         internal FieldUser(ClientContext c, Func<FieldData> f, List l, Web w, string n) : base(c, f, l, w, n) { }
-        public int SelectionGroup { get; set; }
-        public FieldUserSelectionMode SelectionMode { get; set; }
-        public bool AllowDisplay { get; set; }
     }
-    public enum FieldUserSelectionMode { PeopleOnly, PeopleAndGroups }
 
     public static class FieldCasting
     {
@@ -188,7 +148,6 @@ namespace Microsoft.SharePoint.Client
     public class ContentTypeCollection : ClientObjectCollection<ContentType>
     {
         internal ContentTypeCollection(ClientContext ctx, List list) : base(ctx, () => (list == null ? new[] { "0x01", "0x0101", "0x0120" } : new[] { list.Data.IsLibrary ? "0x0101" : "0x01", "0x0120" }).Select(i => new ContentType(ctx, i))) { }
-        public ContentType GetById(string contentTypeId) => new ContentType(Ctx, contentTypeId);
     }
 
     public class ContentTypeId
@@ -202,16 +161,12 @@ namespace Microsoft.SharePoint.Client
     {
         internal ContentType(ClientContext ctx, string id) : base(ctx) { Id = new ContentTypeId(id); }
         public ContentTypeId Id { get; }
-        public ContentTypeId StringId => Id;
         public string Name => Id.StringValue.StartsWith("0x0120") ? "Folder" : Id.StringValue.StartsWith("0x0101") ? "Document" : "Item";
-        public string Group => "List Content Types";
-        public bool Hidden => false;
     }
 
     public class ViewCollection : ClientObjectCollection<View>
     {
         internal ViewCollection(ClientContext ctx, List list) : base(ctx, () => new[] { new View(ctx, list) }) { }
-        public View GetByTitle(string strTitle) => this.First();
     }
 
     public partial class View : ClientObject
@@ -220,20 +175,14 @@ namespace Microsoft.SharePoint.Client
         internal View(ClientContext ctx, List list) : base(ctx) { this.list = list; }
         public Guid Id => list.Id;
         public string Title => "All Items";
-        public bool DefaultView => true;
         public string ServerRelativeUrl => list.DefaultViewUrl;
         public string ViewQuery { get; set; } = "";
         public uint RowLimit { get; set; } = 30;
         public ViewFieldCollection ViewFields => new ViewFieldCollection(Ctx, list);
-        public void Update() { }
     }
 
     public class ViewFieldCollection : ClientObjectCollection<Field>
     {
-        readonly List list;
-        internal ViewFieldCollection(ClientContext ctx, List list) : base(ctx, () => list.Fields.Where(f => !f.Hidden)) { this.list = list; }
-        public void Add(string strField) { }
-        public void Remove(string strField) { }
-        public void RemoveAll() { }
+        internal ViewFieldCollection(ClientContext ctx, List list) : base(ctx, () => list.Fields.Where(f => !f.Hidden)) { }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client Folder, File, their collections, attachments and the binary
-// helpers (File.OpenBinaryDirect/SaveBinaryDirect). Folders and documents are items of the store's lists;
+// helper File.OpenBinaryDirect. Folders and documents are items of the store's lists;
 // document bytes are kept base64 in the item.
 using System;
 using System.Collections.Generic;
@@ -27,12 +27,6 @@ namespace Microsoft.SharePoint.Client
 
         internal static ListData ListOf(Web web, string url) => web.Data.Lists.Where(l => (url + "/").StartsWith(l.Url + "/", StringComparison.OrdinalIgnoreCase)).OrderByDescending(l => l.Url.Length).FirstOrDefault();
 
-        internal static string UrlOf(Web web, Guid uniqueId)
-        {
-            var item = web.Data.Lists.SelectMany(l => l.Items).FirstOrDefault(i => string.Equals((string)i.Values["UniqueId"], uniqueId.ToString(), StringComparison.OrdinalIgnoreCase));
-            return item == null ? "/" + uniqueId : (string)item.Values["FileRef"];
-        }
-
         ItemData Item => list?.Data.Items.FirstOrDefault(i => (int)i.Values["FSObjType"] == 1 && string.Equals((string)i.Values["FileRef"], ServerRelativeUrl, StringComparison.OrdinalIgnoreCase));
         bool IsListRoot => list != null && string.Equals(list.Data.Url, ServerRelativeUrl, StringComparison.OrdinalIgnoreCase);
         bool IsWebRoot => string.Equals(web.ServerRelativeUrl.TrimEnd('/'), ServerRelativeUrl, StringComparison.OrdinalIgnoreCase);
@@ -45,13 +39,7 @@ namespace Microsoft.SharePoint.Client
         }
 
         public string ServerRelativeUrl { get; }
-        public ResourcePath ServerRelativePath => ResourcePath.FromDecodedUrl(ServerRelativeUrl);
         public string Name => ServerRelativeUrl.Substring(ServerRelativeUrl.LastIndexOf('/') + 1);
-        public Guid UniqueId => Item != null ? Guid.Parse((string)Item.Values["UniqueId"]) : IsListRoot ? list.Id : web.Id;
-        public int ItemCount => Children().Count();
-        public DateTime TimeCreated => Item != null ? (DateTime)Item.Values["Created"] : DateTime.UtcNow;
-        public DateTime TimeLastModified => Item != null ? (DateTime)Item.Values["Modified"] : DateTime.UtcNow;
-        public string WelcomePage { get; set; } = "";
         public Folder ParentFolder => Find(Ctx, web, ServerRelativeUrl.Substring(0, Math.Max(0, ServerRelativeUrl.LastIndexOf('/'))));
         public ListItem ListItemAllFields => Item == null ? null : new ListItem(Ctx, list, Item);
         public PropertyValues Properties
@@ -75,13 +63,6 @@ namespace Microsoft.SharePoint.Client
         internal List List => list;
 
         public void Update() => Ctx.Queue(() => { });
-        public void DeleteObject()
-        {
-            var item = ListItemAllFields;
-            if (item != null) item.DeleteObject();
-        }
-        public ClientResult<Guid> Recycle() { DeleteObject(); return new ClientResult<Guid>(Guid.NewGuid()); }
-        public void MoveTo(string newUrl) => Ctx.Queue(() => Move(list.Data, Item, newUrl));
 
         internal static void Move(ListData list, ItemData item, string newUrl)
         {
@@ -127,10 +108,9 @@ namespace Microsoft.SharePoint.Client
         public Folder GetByUrl(string url) => Folder.Find(Ctx, parent.Web, url.StartsWith("/") ? url : parent.ServerRelativeUrl + "/" + url);
     }
 
-    public enum CheckOutType { Online, Offline, None }
-    public enum CheckinType { MinorCheckIn, MajorCheckIn, OverwriteCheckIn }
-    public enum MoveOperations { None = 0, Overwrite = 1, AllowBrokenThickets = 8, BypassApprovedDocs = 16 }
-    public enum FileLevel { Published = 1, Draft = 2, Checkout = 255 }
+    public enum CheckOutType { Online = 0, None = 2 }
+    public enum CheckinType { OverwriteCheckIn = 2 }
+    public enum MoveOperations { None = 0 }
 
     public partial class File : ClientObject
     {
@@ -156,31 +136,17 @@ namespace Microsoft.SharePoint.Client
         internal override void Validate() { if (Loaded && !Exists) throw new ServerException("File Not Found.", "System.IO.FileNotFoundException", -2147024894); }
 
         public string ServerRelativeUrl => Item != null ? (string)Item.Values["FileRef"] : requestedUrl;
-        public ResourcePath ServerRelativePath => ResourcePath.FromDecodedUrl(ServerRelativeUrl);
         public string Name => ServerRelativeUrl.Substring(ServerRelativeUrl.LastIndexOf('/') + 1);
-        public string Title => (string)Data.Values["Title"];
         public Guid UniqueId => Guid.Parse((string)Data.Values["UniqueId"]);
         public long Length => Data.Content == null ? 0 : Convert.FromBase64String(Data.Content).LongLength;
-        public DateTime TimeCreated => (DateTime)Data.Values["Created"];
-        public DateTime TimeLastModified => (DateTime)Data.Values["Modified"];
         public int UIVersion => (int)(decimal.Parse((string)Data.Values["_UIVersionString"], System.Globalization.CultureInfo.InvariantCulture) * 512);
-        public string UIVersionLabel => (string)Data.Values["_UIVersionString"];
-        public int MajorVersion => int.Parse(UIVersionLabel.Split('.')[0]);
-        public int MinorVersion => int.Parse(UIVersionLabel.Split('.')[1]);
-        public string ETag => "\"{" + UniqueId + "}," + (int)Data.Values["owshiddenversion"] + "\"";
         public CheckOutType CheckOutType => Data.CheckedOutTo == null ? CheckOutType.None : CheckOutType.Online;
-        public User CheckedOutByUser => Data.CheckedOutTo == null ? null : web.EnsureUser(Data.CheckedOutTo);
-        public User Author => web.GetUserById((int)Data.Values["Author"]["LookupId"]);
-        public User ModifiedBy => web.GetUserById((int)Data.Values["Editor"]["LookupId"]);
-        public FileLevel Level => Data.CheckedOutTo == null ? FileLevel.Published : FileLevel.Checkout;
-        public ListItem ListItemAllFields => new ListItem(Ctx, list, find, 0);
+        public ListItem ListItemAllFields => new ListItem(Ctx, list, find);
         public FileVersionCollection Versions => new FileVersionCollection(Ctx, ListItemAllFields);
-        public Web ParentWeb => web;
 
         internal byte[] Bytes => Data.Content == null ? new byte[0] : Convert.FromBase64String(Data.Content);
 
         public ClientResult<Stream> OpenBinaryStream() => new ClientResult<Stream>(new LazyStream(() => Bytes));
-        public ClientResult<Stream> OpenBinaryStreamWithOptions(SPOpenBinaryOptions options) => OpenBinaryStream();
 
         public void SaveBinary(FileSaveBinaryInformation parameters)
         {
@@ -193,9 +159,6 @@ namespace Microsoft.SharePoint.Client
         public void CheckOut() => Ctx.Queue(() => Data.CheckedOutTo = "SHAREPOINT\\system");
         public void CheckIn(string comment, CheckinType checkInType) => Ctx.Queue(() => Data.CheckedOutTo = null);
         public void UndoCheckOut() => Ctx.Queue(() => Data.CheckedOutTo = null);
-        public void Publish(string comment) { }
-        public void Approve(string comment) { }
-        public void Update() => ListItemAllFields.Update();
         public void DeleteObject() => ListItemAllFields.DeleteObject();
         public ClientResult<Guid> Recycle() { DeleteObject(); return new ClientResult<Guid>(Guid.NewGuid()); }
 
@@ -214,16 +177,6 @@ namespace Microsoft.SharePoint.Client
                 }
                 else Folder.Move(list.Data, item, newUrl);
                 SiteStore.Log(Ctx.SiteData, "Rename", "Item", web.Id, (target ?? list.Data).Id, item.Id, UniqueId);
-            });
-        }
-
-        public void CopyTo(string strNewUrl, bool bOverWrite)
-        {
-            Ctx.Queue(() =>
-            {
-                var bytes = Bytes;
-                var values = Data.Values;
-                Add(Ctx, web, strNewUrl, bytes, bOverWrite, values);
             });
         }
 
@@ -258,12 +211,6 @@ namespace Microsoft.SharePoint.Client
             return new FileInformation(new MemoryStream(f.Bytes));
         }
 
-        public static void SaveBinaryDirect(ClientContext context, string serverRelativeUrl, Stream stream, bool overwriteIfExists)
-        {
-            Add(context, context.Web, serverRelativeUrl, ReadAll(stream), overwriteIfExists);
-            SiteStore.Save(context.SiteData);
-        }
-
         internal static byte[] ReadAll(Stream s)
         {
             if (s == null) return new byte[0];
@@ -292,13 +239,10 @@ namespace Microsoft.SharePoint.Client
         }
     }
 
-    public class SPOpenBinaryOptions { }
-
     public class FileInformation : IDisposable
     {
         internal FileInformation(Stream stream) { Stream = stream; }
         public Stream Stream { get; }
-        public string ETag { get; internal set; }
         public void Dispose() => Stream.Dispose();
     }
 
@@ -306,8 +250,6 @@ namespace Microsoft.SharePoint.Client
     {
         public byte[] Content { get; set; }
         public Stream ContentStream { get; set; }
-        public string ETag { get; set; }
-        public bool CheckRequiredFields { get; set; }
     }
 
     public class FileCreationInformation
@@ -334,20 +276,7 @@ namespace Microsoft.SharePoint.Client
 
     public class AttachmentCollection : ClientObjectCollection<Attachment>
     {
-        readonly ListItem item;
-        internal AttachmentCollection(ClientContext ctx, ListItem item) : base(ctx, () => item.Data.Attachments.Select(a => new Attachment(ctx, item, a))) { this.item = item; }
-        public Attachment Add(AttachmentCreationInformation attachmentCreationInfo)
-        {
-            var name = attachmentCreationInfo.FileName;
-            Ctx.Queue(() => { if (!item.Data.Attachments.Contains(name)) item.Data.Attachments.Add(name); });
-            return new Attachment(Ctx, item, name);
-        }
-    }
-
-    public class AttachmentCreationInformation
-    {
-        public string FileName { get; set; }
-        public Stream ContentStream { get; set; }
+        internal AttachmentCollection(ClientContext ctx, ListItem item) : base(ctx, () => item.Data.Attachments.Select(a => new Attachment(ctx, item, a))) { }
     }
 
     public class Attachment : ClientObject
@@ -356,7 +285,6 @@ namespace Microsoft.SharePoint.Client
         internal Attachment(ClientContext ctx, ListItem item, string name) : base(ctx) { this.item = item; FileName = name; }
         public string FileName { get; }
         public string ServerRelativeUrl => item.ParentList.Data.Url + "/Attachments/" + item.Id + "/" + FileName;
-        public void DeleteObject() => Ctx.Queue(() => item.Data.Attachments.Remove(FileName));
     }
 
     public class ResourcePath

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.SharePoint.Client ListItem and the field value types (FieldLookupValue, FieldUserValue,
-// FieldUrlValue, FieldGeolocationValue, ListItemFormUpdateValue), with the conversion between the store's JSON
+// FieldUrlValue, ListItemFormUpdateValue), with the conversion between the store's JSON
 // and the client types.
 using System;
 using System.Collections.Generic;
@@ -14,13 +14,12 @@ namespace Microsoft.SharePoint.Client
     public partial class ListItem : SecurableObject
     {
         readonly Func<ItemData> find;
-        readonly int requestedId;
         ItemData created;
         readonly string folderUrl;
         readonly Dictionary<string, object> pending = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
-        internal ListItem(ClientContext ctx, List list, Func<ItemData> find, int id) : base(ctx) { ParentList = list; this.find = find; requestedId = id; }
-        internal ListItem(ClientContext ctx, List list, ItemData data) : this(ctx, list, () => data, data.Id) { }
+        internal ListItem(ClientContext ctx, List list, Func<ItemData> find) : base(ctx) { ParentList = list; this.find = find; }
+        internal ListItem(ClientContext ctx, List list, ItemData data) : this(ctx, list, () => data) { }
         internal ListItem(ClientContext ctx, List list, ItemData newData, string folderUrl) : base(ctx) { ParentList = list; created = newData; find = () => created; this.folderUrl = folderUrl; }
 
         internal ItemData Data => find() ?? throw new ServerException("Item does not exist. It may have been deleted by another user.", "System.ArgumentException", -2147024809);
@@ -32,7 +31,6 @@ namespace Microsoft.SharePoint.Client
 
         public List ParentList { get; }
         public int Id => Data.Id;
-        public string DisplayName => (string)this["Title"] ?? (string)this["FileLeafRef"];
         public FileSystemObjectType FileSystemObjectType => (int)Data.Values["FSObjType"] == 1 ? FileSystemObjectType.Folder : FileSystemObjectType.File;
         public Dictionary<string, object> FieldValues
         {
@@ -46,8 +44,6 @@ namespace Microsoft.SharePoint.Client
             }
         }
         public FieldStringValues FieldValuesAsText => new FieldStringValues(Ctx, FieldValues.ToDictionary(kv => kv.Key, kv => (object)Values.AsText(kv.Value), StringComparer.OrdinalIgnoreCase));
-        public FieldStringValues FieldValuesAsHtml => FieldValuesAsText;
-        public FieldStringValues FieldValuesForEdit => FieldValuesAsText;
 
         public object this[string fieldName]
         {
@@ -64,8 +60,6 @@ namespace Microsoft.SharePoint.Client
         public ListItemVersionCollection Versions => new ListItemVersionCollection(Ctx, this);
         public ContentType ContentType => new ContentType(Ctx, (string)Data.Values["ContentTypeId"]);
         public AttachmentCollection AttachmentFiles => new AttachmentCollection(Ctx, this);
-        public string ServerRedirectedEmbedUrl => Ctx.HostUrl + (string)Data.Values["FileRef"];
-        public BasePermissions EffectiveBasePermissions => BasePermissions.Full();
 
         public void ParseAndSetFieldValue(string fieldName, string value) => pending[fieldName] = value;
 
@@ -155,7 +149,6 @@ namespace Microsoft.SharePoint.Client
         public string FieldValue { get; set; }
         public bool HasException { get; set; }
         public string ErrorMessage { get; set; }
-        public int ErrorCode { get; set; }
     }
 
     public class FieldLookupValue : ClientValueObject
@@ -172,27 +165,17 @@ namespace Microsoft.SharePoint.Client
         }
         public int LookupId { get; set; }
         public string LookupValue { get; internal set; }
-        public string TypeId => "{f1d34cc0-9b50-4a78-be78-d5facfcccfb7}";
     }
 
     public class FieldUserValue : FieldLookupValue
     {
         public string Email { get; internal set; }
-        public static FieldUserValue FromUser(string userName) => new FieldUserValue { LookupId = -1, LookupValue = userName };
     }
 
     public class FieldUrlValue
     {
         public string Url { get; set; }
         public string Description { get; set; }
-    }
-
-    public class FieldGeolocationValue
-    {
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
-        public double Altitude { get; set; }
-        public double Measure { get; set; }
     }
 
     /// <summary>Conversion between the JSON of the store and the values the client library hands out.</summary>
@@ -214,8 +197,6 @@ namespace Microsoft.SharePoint.Client
                     return new FieldUrlValue { Url = (string)o["Url"], Description = (string)o["Description"] };
                 case JObject o when o["TermGuid"] != null:
                     return new TaxonomyFieldValue { Label = (string)o["Label"], TermGuid = (string)o["TermGuid"], WssId = (int?)o["WssId"] ?? -1 };
-                case JObject o when o["Latitude"] != null:
-                    return o.ToObject<FieldGeolocationValue>();
                 case JObject o:
                     return o.ToString(Newtonsoft.Json.Formatting.None);
                 case JArray a:
@@ -250,7 +231,6 @@ namespace Microsoft.SharePoint.Client
                 case FieldUrlValue u: return JObject.FromObject(new { u.Url, u.Description });
                 case TaxonomyFieldValue tv: return JObject.FromObject(new { tv.Label, tv.TermGuid, tv.WssId });
                 case TaxonomyFieldValueCollection tc: return new JArray(tc.Select(x => Write(site, list, field, x)));
-                case FieldGeolocationValue g: return JObject.FromObject(g);
                 case DateTime d: return new JValue(d.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(d, DateTimeKind.Utc) : d.ToUniversalTime());
                 case string s when s.Length == 0 && type != "Text" && type != "Note": return JValue.CreateNull();
                 case string s when s.StartsWith("[") && type.StartsWith("User"):

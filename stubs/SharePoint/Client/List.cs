@@ -9,9 +9,9 @@ using Newtonsoft.Json.Linq;
 
 namespace Microsoft.SharePoint.Client
 {
-    public enum BaseType { None = -1, GenericList = 0, DocumentLibrary = 1, Unused = 2, DiscussionBoard = 3, Survey = 4, Issue = 5 }
-    public enum ListTemplateType { NoListTemplate = 0, GenericList = 100, DocumentLibrary = 101, Survey = 102, Links = 103, Announcements = 104, Contacts = 105, Events = 106, Tasks = 107, DiscussionBoard = 108, PictureLibrary = 109, XMLForm = 115, WebPageLibrary = 119, UserInformation = 112, GanttTasks = 150, TasksWithTimelineAndHierarchy = 171, AppDataCatalog = 125 }
-    public enum FileSystemObjectType { Invalid = -1, File = 0, Folder = 1, Web = 2 }
+    public enum BaseType { GenericList = 0, DocumentLibrary = 1 }
+    public enum ListTemplateType { DocumentLibrary = 101 }
+    public enum FileSystemObjectType { File = 0, Folder = 1 }
 
     public class ListCollection : ClientObjectCollection<List>
     {
@@ -20,7 +20,6 @@ namespace Microsoft.SharePoint.Client
         internal ListCollection(ClientContext ctx, Web web) : base(ctx, () => web.Data.Lists.ToList().Select(l => new List(ctx, web, () => l, l.Title))) { this.web = web; }
         public List GetByTitle(string title) => new List(Ctx, web, () => web.Data.Lists.FirstOrDefault(l => string.Equals(l.Title, title, StringComparison.OrdinalIgnoreCase)), title);
         public List GetById(Guid id) => new List(Ctx, web, () => web.Data.Lists.FirstOrDefault(l => l.Id == id), id.ToString());
-        public List GetById(string id) => GetById(new Guid(id));
         public List Add(ListCreationInformation parameters)
         {
             var data = new ListData { Title = parameters.Title, Description = parameters.Description, BaseTemplate = parameters.TemplateType == 0 ? 100 : parameters.TemplateType };
@@ -67,10 +66,7 @@ namespace Microsoft.SharePoint.Client
         public string Description { get; set; }
         public string Url { get; set; }
         public int TemplateType { get; set; }
-        public QuickLaunchOptions QuickLaunchOption { get; set; }
     }
-
-    public enum QuickLaunchOptions { Off, On, DefaultValue }
 
     public partial class List : SecurableObject
     {
@@ -86,43 +82,25 @@ namespace Microsoft.SharePoint.Client
         public Web ParentWeb { get; }
         public Guid Id => Data.Id;
         public string Title { get => Data.Title; set => Data.Title = value; }
-        public string Description { get => Data.Description; set => Data.Description = value; }
-        public int BaseTemplate => Data.BaseTemplate;
         public BaseType BaseType => Data.IsLibrary ? BaseType.DocumentLibrary : BaseType.GenericList;
-        public bool Hidden { get => Data.Hidden; set => Data.Hidden = value; }
         public bool EnableVersioning { get => Data.EnableVersioning; set => Data.EnableVersioning = value; }
-        public bool EnableMinorVersions { get => Data.EnableMinorVersions; set => Data.EnableMinorVersions = value; }
-        public bool ForceCheckout { get => Data.ForceCheckout; set => Data.ForceCheckout = value; }
         public bool EnableFolderCreation { get; set; } = true;
-        public bool EnableAttachments { get; set; } = true;
-        public bool ContentTypesEnabled { get; set; }
-        public int MajorVersionLimit { get; set; } = 500;
         public int ItemCount => Data.Items.Count;
-        public DateTime Created => Data.Created;
         public DateTime LastItemModifiedDate => Data.LastItemModifiedDate;
-        public DateTime LastItemUserModifiedDate => Data.LastItemModifiedDate;
-        public string EntityTypeName => Data.Url.Substring(Data.Url.LastIndexOf('/') + 1);
-        public string ListItemEntityTypeFullName => "SP.Data." + EntityTypeName.Replace(" ", "_x0020_") + (Data.IsLibrary ? "Item" : "ListItem");
-        public string ParentWebUrl => ParentWeb.ServerRelativeUrl;
         public string DefaultViewUrl => Data.Url + (Data.IsLibrary ? "/Forms/AllItems.aspx" : "/AllItems.aspx");
         public string DefaultDisplayFormUrl => Data.Url + (Data.IsLibrary ? "/Forms/DispForm.aspx" : "/DispForm.aspx");
         public string DefaultEditFormUrl => Data.Url + (Data.IsLibrary ? "/Forms/EditForm.aspx" : "/EditForm.aspx");
         public string DefaultNewFormUrl => Data.Url + (Data.IsLibrary ? "/Forms/Upload.aspx" : "/NewForm.aspx");
-        public string SchemaXml => $"<List ID=\"{{{Id}}}\" Title=\"{Title}\" ServerTemplate=\"{BaseTemplate}\" />";
         public FieldCollection Fields => new FieldCollection(Ctx, Data.Fields, this, ParentWeb);
         public Folder RootFolder => new Folder(Ctx, ParentWeb, this, Data.Url);
         public ViewCollection Views => new ViewCollection(Ctx, this);
-        public View DefaultView => Views.First();
         public ContentTypeCollection ContentTypes => new ContentTypeCollection(Ctx, this);
         public UserCustomActionCollection UserCustomActions => new UserCustomActionCollection(Ctx, Data.CustomActions);
         public EventReceiverDefinitionCollection EventReceivers => new EventReceiverDefinitionCollection(Ctx, Data.EventReceivers);
-        public ListItemCollection Items => GetItems(CamlQuery.CreateAllItemsQuery());
-        public BasePermissions EffectiveBasePermissions => BasePermissions.Full();
 
         public ListItemCollection GetItems(CamlQuery query) => new ListItemCollection(Ctx, this, query);
-        public ListItem GetItemById(int id) => new ListItem(Ctx, this, () => Data.Items.FirstOrDefault(i => i.Id == id), id);
+        public ListItem GetItemById(int id) => new ListItem(Ctx, this, () => Data.Items.FirstOrDefault(i => i.Id == id));
         public ListItem GetItemById(string id) => GetItemById(int.Parse(id));
-        public ListItem GetItemByUniqueId(Guid uniqueId) => new ListItem(Ctx, this, () => Data.Items.FirstOrDefault(i => string.Equals((string)i.Values["UniqueId"], uniqueId.ToString(), StringComparison.OrdinalIgnoreCase)), 0);
 
         public ListItem AddItem(ListItemCreationInformation parameters)
         {
@@ -138,15 +116,7 @@ namespace Microsoft.SharePoint.Client
             return new ListItem(Ctx, this, data, folder?.TrimEnd('/'));
         }
 
-        public ListItemCollection GetItemsByIds(IEnumerable<int> ids) => new ListItemCollection(Ctx, this, ids);
-
         public ChangeCollection GetChanges(ChangeQuery query) => new ChangeCollection(Ctx, Changes.Read(Ctx.SiteData, query, ParentWeb.Id, Data.Id));
-
-        public void Update() => Ctx.Queue(() => SiteStore.Log(Ctx.SiteData, "Update", "List", ParentWeb.Id, Data.Id));
-        public void DeleteObject() => Ctx.Queue(() => { ParentWeb.Data.Lists.Remove(Data); SiteStore.Log(Ctx.SiteData, "DeleteObject", "List", ParentWeb.Id, Data.Id); });
-        public ClientResult<Guid> Recycle() { var r = new ClientResult<Guid>(Guid.NewGuid()); DeleteObject(); return r; }
-
-        internal IEnumerable<ItemData> AllItems => Data.Items;
     }
 
     public class ListItemCreationInformation
@@ -162,10 +132,6 @@ namespace Microsoft.SharePoint.Client
         public string FolderServerRelativeUrl { get; set; }
         public ListItemCollectionPosition ListItemCollectionPosition { get; set; }
         public bool DatesInUtc { get; set; } = true;
-        public bool AllowIncrementalResults { get; set; }
-        public static CamlQuery CreateAllItemsQuery() => new CamlQuery { ViewXml = "<View Scope=\"RecursiveAll\"><Query></Query></View>" };
-        public static CamlQuery CreateAllItemsQuery(int rowLimit, params string[] viewFields) => new CamlQuery { ViewXml = $"<View Scope=\"RecursiveAll\"><Query></Query><RowLimit>{rowLimit}</RowLimit></View>" };
-        public static CamlQuery CreateAllFoldersQuery() => new CamlQuery { ViewXml = "<View Scope=\"RecursiveAll\"><Query><Where><Eq><FieldRef Name=\"FSObjType\" /><Value Type=\"Integer\">1</Value></Eq></Where></Query></View>" };
     }
 
     public class ListItemCollectionPosition
@@ -184,9 +150,7 @@ namespace Microsoft.SharePoint.Client
             this.list = list;
             Query = query;
         }
-        internal ListItemCollection(ClientContext ctx, List list, IEnumerable<int> ids) : this(ctx, list, (CamlQuery)null) { Ids = ids.ToList(); }
         internal CamlQuery Query { get; }
-        internal List<int> Ids { get; }
 
         List<ListItem> Results
         {
@@ -194,13 +158,8 @@ namespace Microsoft.SharePoint.Client
             {
                 if (results == null)
                 {
-                    if (Ids != null)
-                        results = list.Data.Items.Where(i => Ids.Contains(i.Id)).Select(i => new ListItem(Ctx, list, i)).ToList();
-                    else
-                    {
-                        var page = Caml.Run(list, Query, out next);
-                        results = page.Select(i => new ListItem(Ctx, list, i)).ToList();
-                    }
+                    var page = Caml.Run(list, Query, out next);
+                    results = page.Select(i => new ListItem(Ctx, list, i)).ToList();
                 }
                 return results;
             }
@@ -208,14 +167,12 @@ namespace Microsoft.SharePoint.Client
 
         internal override IEnumerable<ListItem> Source => Results;
         public ListItemCollectionPosition ListItemCollectionPosition { get { var r = Results; return next; } }
-        public ListItem GetById(int id) => Results.FirstOrDefault(i => i.Id == id) ?? list.GetItemById(id);
         internal override void Validate() { results = null; var r = Results; }
     }
 
     public class ListItemVersionCollection : ClientObjectCollection<ListItemVersion>
     {
         internal ListItemVersionCollection(ClientContext ctx, ListItem item) : base(ctx, () => item.Data.Versions.AsEnumerable().Reverse().Select(v => new ListItemVersion(ctx, item, v))) { }
-        public ListItemVersion GetById(int versionId) => this.FirstOrDefault(v => v.VersionId == versionId);
     }
 
     public class ListItemVersion : ClientObject
@@ -227,29 +184,20 @@ namespace Microsoft.SharePoint.Client
         public string VersionLabel => v.VersionLabel;
         public DateTime Created => v.Created;
         public bool IsCurrentVersion => item.Data.Versions.LastOrDefault() == v;
-        public User CreatedBy => item.ParentList.ParentWeb.GetUserById(v.CreatedById);
         public Dictionary<string, object> FieldValues => v.Values.ToDictionary(kv => kv.Key, kv => Values.Read(item.ParentList.Data, kv.Key, kv.Value), StringComparer.OrdinalIgnoreCase);
-        public object this[string fieldName] => FieldValues.TryGetValue(fieldName, out var o) ? o : null;
-        public FileVersion FileVersion => new FileVersion(Ctx, item, v);
     }
 
     public class FileVersion : ClientObject
     {
-        readonly ListItem item;
         readonly VersionData v;
-        internal FileVersion(ClientContext ctx, ListItem item, VersionData v) : base(ctx) { this.item = item; this.v = v; }
+        internal FileVersion(ClientContext ctx, VersionData v) : base(ctx) { this.v = v; }
         public int ID => v.VersionId;
-        public string VersionLabel => v.VersionLabel;
-        public DateTime Created => v.Created;
-        public bool IsCurrentVersion => item.Data.Versions.LastOrDefault() == v;
-        public int Size => v.Content == null ? 0 : Convert.FromBase64String(v.Content).Length;
         public ClientResult<System.IO.Stream> OpenBinaryStream() => new ClientResult<System.IO.Stream>(new System.IO.MemoryStream(v.Content == null ? new byte[0] : Convert.FromBase64String(v.Content)));
     }
 
     public class FileVersionCollection : ClientObjectCollection<FileVersion>
     {
-        internal FileVersionCollection(ClientContext ctx, ListItem item) : base(ctx, () => item.Data.Versions.Take(Math.Max(0, item.Data.Versions.Count - 1)).Select(v => new FileVersion(ctx, item, v))) { }
+        internal FileVersionCollection(ClientContext ctx, ListItem item) : base(ctx, () => item.Data.Versions.Take(Math.Max(0, item.Data.Versions.Count - 1)).Select(v => new FileVersion(ctx, v))) { }
         public FileVersion GetById(int versionid) => this.FirstOrDefault(v => v.ID == versionid);
-        public void RestoreByLabel(string versionlabel) { }
     }
 }

@@ -14,14 +14,13 @@ namespace Microsoft.SharePoint.Client
     public enum MigrationNameConflictBehavior { Fail = 0, Replace = 1, KeepBoth = 2 }
 
     [Flags]
-    public enum RenderListDataOptions { None = 0, ContextInfo = 1, ListData = 2, ListSchema = 4, MenuView = 8, ListContentType = 16, FileSystemItemId = 32, ClientFormSchema = 64, QuickLaunch = 128, Spotlight = 256, Visualization = 512, ViewMetadata = 1024, DisableAutoHyperlink = 2048, EnableMediaTAUrls = 4096, ParentInfo = 8192 }
+    public enum RenderListDataOptions { None = 0, ContextInfo = 1, ListData = 2, ListSchema = 4, EnableMediaTAUrls = 4096 }
 
     public class RenderListDataParameters
     {
         public string ViewXml { get; set; }
         public RenderListDataOptions RenderOptions { get; set; }
         public string FolderServerRelativeUrl { get; set; }
-        public string Paging { get; set; }
     }
 
     public class RenderListDataOverrideParameters { }
@@ -29,9 +28,6 @@ namespace Microsoft.SharePoint.Client
     public class MoveCopyOptions
     {
         public bool KeepBoth { get; set; }
-        public bool ResetAuthorAndCreatedOnCopy { get; set; }
-        public bool RetainEditorAndModifiedOnMove { get; set; }
-        public bool ShouldBypassSharedLocks { get; set; }
     }
 
     public static class MoveCopyUtil
@@ -113,9 +109,6 @@ namespace Microsoft.SharePoint.Client
 
 namespace Microsoft.SharePoint.Client.EventReceivers
 {
-    public enum SPRemoteEventType { ItemAdding = 1, ItemUpdating = 2, ItemDeleting = 3, ItemAdded = 10001, ItemUpdated = 10002, ItemDeleted = 10003, ItemAttachmentAdded = 10009, ItemAttachmentDeleted = 10010, AppInstalled = 15001, AppUpgraded = 15002, AppUninstalling = 15003 }
-    public enum SPRemoteEventServiceStatus { Continue, CancelNoError, CancelWithError, CancelWithRedirectUrl }
-
     // The WCF contract a remote event receiver service implements (SharePoint calls it with SOAP).
     [System.ServiceModel.ServiceContract(Namespace = "http://schemas.microsoft.com/sharepoint/remoteapp/")]
     public interface IRemoteEventService
@@ -128,27 +121,16 @@ namespace Microsoft.SharePoint.Client.EventReceivers
 
     public class SPRemoteEventProperties
     {
-        public SPRemoteEventType EventType { get; set; }
-        public Guid CorrelationId { get; set; }
         public SPRemoteItemEventProperties ItemEventProperties { get; set; }
     }
 
     public class SPRemoteItemEventProperties
     {
         public Guid ListId { get; set; }
-        public int ListItemId { get; set; }
-        public string ListTitle { get; set; }
         public string WebUrl { get; set; }
-        public string UserLoginName { get; set; }
-        public Dictionary<string, object> AfterProperties { get; set; } = new Dictionary<string, object>();
-        public Dictionary<string, object> BeforeProperties { get; set; } = new Dictionary<string, object>();
     }
 
     public class SPRemoteEventResult
     {
-        public SPRemoteEventServiceStatus Status { get; set; }
-        public string ErrorMessage { get; set; }
-        public string RedirectUrl { get; set; }
-        public Dictionary<string, object> ChangedItemProperties { get; } = new Dictionary<string, object>();
     }
 }

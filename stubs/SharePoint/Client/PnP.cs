@@ -27,7 +27,6 @@ namespace Microsoft.SharePoint.Client
             clone.Executing = clientContext.Executing;
             return clone;
         }
-        public static ClientContext Clone(this ClientRuntimeContext clientContext, Uri siteUrl) => clientContext.Clone(siteUrl.AbsoluteUri);
 
         /// <summary>The bearer token the context's request handlers put on a request (null when they put none).</summary>
         public static string GetAccessToken(this ClientRuntimeContext clientContext)
@@ -80,7 +79,6 @@ namespace Microsoft.SharePoint.Client
             return Folder.Find(web.Ctx, web, url);
         }
 
-        public static bool IsFeatureActive(this Web web, Guid featureID) => web.Data.Features.Contains(featureID);
         public static void ActivateFeature(this Web web, Guid featureID, bool sandboxed = false, int pollingIntervalSeconds = 30) { web.Features.Add(featureID, true, FeatureDefinitionScope.None); web.Context.ExecuteQuery(); }
         public static void DeactivateFeature(this Web web, Guid featureID, int pollingIntervalSeconds = 30) { web.Features.Remove(featureID, true); web.Context.ExecuteQuery(); }
     }
@@ -113,13 +111,13 @@ namespace Microsoft.SharePoint.Client
     }
 
     /// <summary>
-    /// Groups the requests queued inside it: an error in its try part is caught at ExecuteQuery (HasException
-    /// is set) and the catch part runs instead of the error reaching the caller.
+    /// Groups the requests queued inside it: an error in them is caught at ExecuteQuery (HasException is set)
+    /// instead of reaching the caller.
     /// </summary>
     public class ExceptionHandlingScope
     {
         readonly ClientRuntimeContext context;
-        int scopeStart = -1, tryStart = -1, tryEnd = -1, catchStart = -1, catchEnd = -1, finallyStart = -1, finallyEnd = -1;
+        int scopeStart = -1;
 
         public ExceptionHandlingScope(ClientRuntimeContext context) { this.context = context; }
 
@@ -132,17 +130,11 @@ namespace Microsoft.SharePoint.Client
         public bool Processed { get; private set; }
 
         public IDisposable StartScope() { scopeStart = context.Pending.Count; return new Block(Close); }
-        public IDisposable StartTry() { tryStart = context.Pending.Count; return new Block(() => tryEnd = context.Pending.Count); }
-        public IDisposable StartCatch() { catchStart = context.Pending.Count; return new Block(() => catchEnd = context.Pending.Count); }
-        public IDisposable StartFinally() { finallyStart = context.Pending.Count; return new Block(() => finallyEnd = context.Pending.Count); }
 
         void Close()
         {
             var all = context.Pending.Skip(scopeStart).ToList();
-            List<Action> Range(int s, int e) => s < 0 ? new List<Action>() : context.Pending.Skip(s).Take(e - s).ToList();
-            var catchActs = Range(catchStart, catchEnd);
-            var finallyActs = Range(finallyStart, finallyEnd);
-            var tryActs = all.Except(catchActs).Except(finallyActs).ToList();
+            var tryActs = all.Distinct().ToList();
             context.Pending.RemoveRange(scopeStart, all.Count);
             context.Pending.Add(() =>
             {
@@ -157,9 +149,7 @@ namespace Microsoft.SharePoint.Client
                     ServerErrorTypeName = se?.ServerErrorTypeName ?? e.GetType().FullName;
                     ServerErrorValue = se?.ServerErrorValue;
                     ServerStackTrace = e.StackTrace;
-                    catchActs.ForEach(a => a());
                 }
-                finally { finallyActs.ForEach(a => a()); }
             });
         }
 
@@ -208,7 +198,6 @@ namespace OfficeDevPnP.Core.Utilities
     {
         public static string Combine(string path, params string[] relativePaths)
             => relativePaths.Aggregate(path ?? "", (acc, p) => acc.TrimEnd('/') + "/" + (p ?? "").TrimStart('/'));
-        public static bool IsIisVirtualDirectory(string url) => false;
     }
 }
 

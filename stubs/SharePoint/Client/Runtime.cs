@@ -25,12 +25,7 @@ namespace Microsoft.SharePoint.Client
         public string Url { get; }
         public ICredentials Credentials { get; set; }
         public int RequestTimeout { get; set; } = 180000;
-        public string ApplicationName { get; set; }
         public Version ServerLibraryVersion => new Version(16, 0, 0, 0);
-        public bool HasPendingRequest => Pending.Count > 0;
-        public ClientRuntimeContext Context => this;
-        public Dictionary<string, object> StaticObjects { get; } = new Dictionary<string, object>();
-        public object Tag { get; set; }
         internal EventHandler<WebRequestEventArgs> Executing;
         public event EventHandler<WebRequestEventArgs> ExecutingWebRequest { add => Executing += value; remove => Executing -= value; }
 
@@ -50,7 +45,6 @@ namespace Microsoft.SharePoint.Client
         }
 
         public IEnumerable<T> LoadQuery<T>(IQueryable<T> clientObjects) where T : ClientObject => new QueryResult<T>(clientObjects);
-        public IEnumerable<T> LoadQuery<T>(ClientObjectCollection<T> clientObjects) where T : ClientObject => new QueryResult<T>(clientObjects);
 
         public T CastTo<T>(ClientObject obj) where T : ClientObject => obj is Field f ? FieldCasting.Cast<T>(f) : (T)obj;
 
@@ -92,8 +86,6 @@ namespace Microsoft.SharePoint.Client
         {
         }
 
-        public ClientContext(Uri webFullUrl) : this(webFullUrl.AbsoluteUri) { }
-
         public Web Web
         {
             get
@@ -112,19 +104,7 @@ namespace Microsoft.SharePoint.Client
 
         public Site Site => site ?? (site = new Site(this));
 
-        public AuthenticationMode AuthenticationMode { get; set; }
-        public FormsAuthenticationLoginInfo FormsAuthenticationLoginInfo { get; set; }
-
         internal string HostUrl => new Uri(Url).GetLeftPart(UriPartial.Authority);
-    }
-
-    public enum AuthenticationMode { Default, FormsAuthentication, Anonymous }
-
-    public class FormsAuthenticationLoginInfo
-    {
-        public FormsAuthenticationLoginInfo(string loginName, string password) { LoginName = loginName; Password = password; }
-        public string LoginName { get; }
-        public string Password { get; }
     }
 
     public class WebRequestEventArgs : EventArgs
@@ -146,18 +126,12 @@ namespace Microsoft.SharePoint.Client
         protected ClientObject(ClientRuntimeContext context) { Context = context; }
         public ClientRuntimeContext Context { get; }
         internal ClientContext Ctx => (ClientContext)Context;
-        public object Tag { get; set; }
         public bool? ServerObjectIsNull => IsNull;
         internal virtual bool IsNull => false;
         /// <summary>A loaded object the store does not hold fails at ExecuteQuery, as on a server.</summary>
         internal virtual void Validate() { }
         public bool IsPropertyAvailable(string propertyName) => true;
-        public bool IsObjectPropertyInstantiated(string propertyName) => true;
-        public void RefreshLoad() { Loaded = true; }
-        public ObjectPath Path => new ObjectPath();
     }
-
-    public class ObjectPath { }
 
     public class ClientValueObject
     {
@@ -200,7 +174,6 @@ namespace Microsoft.SharePoint.Client
         public Type ElementType => typeof(T);
         public Expression Expression => Source.ToList().AsQueryable().Expression;
         public IQueryProvider Provider => Source.ToList().AsQueryable().Provider;
-        public T[] ToArray() => Source.ToArray();
     }
 
     public class ClientObjectList<T> : ClientObjectCollection<T> where T : ClientObject
@@ -211,7 +184,6 @@ namespace Microsoft.SharePoint.Client
     public static class ClientObjectQueryableExtension
     {
         public static IQueryable<T> Include<T>(this IQueryable<T> clientObjects, params Expression<Func<T, object>>[] retrievals) where T : ClientObject => clientObjects;
-        public static IQueryable<T> IncludeWithDefaultProperties<T>(this IQueryable<T> clientObjects, params Expression<Func<T, object>>[] retrievals) where T : ClientObject => clientObjects;
     }
 
     public class ServerException : Exception
@@ -227,16 +199,6 @@ namespace Microsoft.SharePoint.Client
         public string ServerStackTrace { get; set; }
         public string ServerErrorTraceCorrelationId { get; set; }
         public object ServerErrorDetails { get; set; }
-    }
-
-    public class ClientRequestException : Exception
-    {
-        public ClientRequestException(string message) : base(message) { }
-    }
-
-    public class PropertyOrFieldNotInitializedException : ClientRequestException
-    {
-        public PropertyOrFieldNotInitializedException(string message) : base(message) { }
     }
 
     public class ServerUnauthorizedAccessException : ServerException

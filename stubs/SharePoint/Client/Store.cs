@@ -23,7 +23,6 @@ namespace Microsoft.SharePoint.Client.StandIn
         public List<PrincipalData> Principals = new List<PrincipalData>();
         public List<RoleDefinitionData> RoleDefinitions = new List<RoleDefinitionData>();
         public List<ChangeData> Changes = new List<ChangeData>();
-        public Dictionary<string, string> TenantProperties = new Dictionary<string, string>();
         public List<AppData> Apps = new List<AppData>();
         public List<string> AppCatalogSites = new List<string>();
         public List<JObject> SentMails = new List<JObject>();
@@ -38,11 +37,9 @@ namespace Microsoft.SharePoint.Client.StandIn
         public Guid Id;
         public string ServerRelativeUrl;
         public string Title;
-        public string Description;
         public int Language = 1033;
         public int TimeZoneBias;
         public string TimeZoneDescription = "(UTC) Coordinated Universal Time";
-        public int TimeZoneId = 2;
         public int LocaleId = 1033;
         public int DateFormat = 1;
         public Dictionary<string, string> Properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -53,7 +50,6 @@ namespace Microsoft.SharePoint.Client.StandIn
         public Dictionary<string, Dictionary<string, string>> FolderProperties = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public bool HasUniqueRoleAssignments = true;
-        public Guid AssociatedOwnerGroup;
     }
 
     public class ListData
@@ -65,12 +61,9 @@ namespace Microsoft.SharePoint.Client.StandIn
         public int BaseTemplate = 100;
         public bool Hidden;
         public bool EnableVersioning;
-        public bool EnableMinorVersions;
-        public bool ForceCheckout;
         public int NextId = 1;
         public List<FieldData> Fields = new List<FieldData>();
         public List<ItemData> Items = new List<ItemData>();
-        public List<string> ContentTypes = new List<string>();
         public List<RoleAssignmentData> RoleAssignments = new List<RoleAssignmentData>();
         public bool HasUniqueRoleAssignments;
         public List<SubscriptionData> Subscriptions = new List<SubscriptionData>();
@@ -92,7 +85,6 @@ namespace Microsoft.SharePoint.Client.StandIn
         public bool Required;
         public bool FromBaseType;
         public string Group;
-        public string Description;
         public string DefaultValue;
         public string LookupList;
         public string LookupField = "Title";
@@ -100,15 +92,7 @@ namespace Microsoft.SharePoint.Client.StandIn
         public int DisplayFormat;
         public string Formula;
         public string SchemaXml;
-        public bool Indexed;
-        public bool EnforceUniqueValues;
-        public bool RichText;
-        public string JSLink;
-        public string CustomFormatter;
-        public string ClientSideComponentId;
         public string ClientSideComponentProperties;
-        public Guid TermSetId;
-        public Guid SspId;
     }
 
     public class ItemData
@@ -141,8 +125,6 @@ namespace Microsoft.SharePoint.Client.StandIn
         public string Email;
         public bool IsGroup;
         public bool IsSiteAdmin;
-        public string Description;
-        public int OwnerId;
         public List<int> Members = new List<int>();
         public Dictionary<string, string> Profile = new Dictionary<string, string>();   // user profile properties
     }
@@ -151,7 +133,6 @@ namespace Microsoft.SharePoint.Client.StandIn
     {
         public int Id;
         public string Name;
-        public string Description;
         public int RoleTypeKind;
         public int Order;
         public long PermissionsLow;
@@ -203,22 +184,12 @@ namespace Microsoft.SharePoint.Client.StandIn
         public Guid Id = Guid.NewGuid();
         public string Name;
         public string Title;
-        public string Description;
         public string Location;
-        public string ScriptBlock;
-        public string ScriptSrc;
-        public string Url;
         public string ClientSideComponentId;
         public string ClientSideComponentProperties;
         public string RegistrationId;
         public int RegistrationType;
         public int Sequence;
-        public string Group;
-        public string ImageUrl;
-        public string CommandUIExtension;
-        public string HostProperties;
-        public long RightsLow;
-        public long RightsHigh;
     }
 
     public class AppData

@@ -50,18 +50,13 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
     {
         public string Url { get; set; }
         public string Title { get; set; }
-        public string Owner { get; set; }
         public string Template { get; set; }
         public uint Lcid { get; set; }
-        public long StorageMaximumLevel { get; set; }
-        public int TimeZoneId { get; set; }
     }
 
     public class SpoOperation : ClientObject
     {
         internal SpoOperation(ClientContext ctx) : base(ctx) { }
-        public bool IsComplete => true;
-        public int PollingInterval => 0;
     }
 
     public class SiteProperties : ClientObject
@@ -72,21 +67,11 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
         SiteData Data => data ?? (data = Directory.GetFiles(SiteStore.Folder, "*.json").Select(SiteStore.Read).FirstOrDefault(s => string.Equals(s?.Url?.TrimEnd('/'), url, StringComparison.OrdinalIgnoreCase)));
         internal override bool IsNull => Data == null;
         internal override void Validate() { if (Loaded && Data == null) throw new ServerException("Cannot get site " + url, "Microsoft.Online.SharePoint.Common.SpoNoSiteException"); }
-        public string Url => Data.Url;
-        public string Title => Data.Webs.OrderBy(w => w.ServerRelativeUrl.Length).First().Title;
-        public string Status => "Active";
-        public string Template => Data.Webs[0].Properties.TryGetValue("WebTemplate", out var t) ? t : "STS#0";
         /// <summary>Custom script is allowed unless the site's DenyAddAndCustomizePages property says otherwise.</summary>
         public DenyAddAndCustomizePagesStatus DenyAddAndCustomizePages
         {
             get => Data.Webs[0].Properties.TryGetValue("DenyAddAndCustomizePages", out var v) && Enum.TryParse<DenyAddAndCustomizePagesStatus>(v, out var s) ? s : DenyAddAndCustomizePagesStatus.Disabled;
             set => Data.Webs[0].Properties["DenyAddAndCustomizePages"] = value.ToString();
-        }
-        public SpoOperation Update()
-        {
-            var d = Data;
-            Ctx.Queue(() => SiteStore.Save(d));
-            return new SpoOperation(Ctx);
         }
     }
 }

@@ -17,8 +17,6 @@ namespace Microsoft.SharePoint.Client.UserProfiles
                 || string.Equals(x.LoginName?.Split('|').Last(), login, StringComparison.OrdinalIgnoreCase) || string.Equals(x.Email, login, StringComparison.OrdinalIgnoreCase)));
             return new PersonProperties(Ctx, p);
         }
-
-        public PersonProperties GetMyProperties() => new PersonProperties(Ctx, Ctx.SiteData.Principals.First(x => x.Id == 1073741823));
     }
 
     public class PersonProperties : ClientObject
@@ -26,9 +24,6 @@ namespace Microsoft.SharePoint.Client.UserProfiles
         readonly StandIn.PrincipalData p;
         internal PersonProperties(ClientContext ctx, StandIn.PrincipalData p) : base(ctx) { this.p = p; }
         internal override bool IsNull => p == null;
-        public string AccountName => p?.LoginName;
-        public string DisplayName => p?.Title;
-        public string Email => p?.Email;
         public Dictionary<string, string> UserProfileProperties
         {
             get

@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.SharePoint.Client.Utilities: HttpUtility (SharePoint's url key/value and HTML
+// Stand-in for Microsoft.SharePoint.Client.Utilities: HttpUtility (SharePoint's url key/value
 // encoding), Utility.SendEmail and EmailProperties. Sent mail is kept in the site's store file.
 using System;
 using System.Collections.Generic;
@@ -10,11 +10,8 @@ namespace Microsoft.SharePoint.Client.Utilities
 {
     public static class HttpUtility
     {
-        public static string HtmlEncode(string stringToEncode) => System.Net.WebUtility.HtmlEncode(stringToEncode);
-        public static string HtmlDecode(string stringToDecode) => System.Net.WebUtility.HtmlDecode(stringToDecode);
         public static string UrlKeyValueEncode(string keyOrValueToEncode) => keyOrValueToEncode == null ? null : Uri.EscapeDataString(keyOrValueToEncode);
         public static string UrlKeyValueDecode(string keyOrValueToDecode) => keyOrValueToDecode == null ? null : Uri.UnescapeDataString(keyOrValueToDecode.Replace("+", " "));
-        public static string UrlPathEncode(string urlToEncode) => urlToEncode == null ? null : Uri.EscapeUriString(urlToEncode);
     }
 
     public class EmailProperties
@@ -25,7 +22,6 @@ namespace Microsoft.SharePoint.Client.Utilities
         public string From { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
-        public Dictionary<string, string> AdditionalHeaders { get; set; }
     }
 
     public static class Utility
