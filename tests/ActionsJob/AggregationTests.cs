@@ -39,7 +39,7 @@ namespace zenririx.Tests.ActionsJob
         {
             using (var sp = new ClientContext(url))
             {
-                var items = sp.Web.Lists.GetByTitle("Projects").GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = sp.Web.Lists.GetByTitle("Projects").GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 sp.Load(items);
                 sp.ExecuteQuery();
                 return items.Select(i => i.Id + ":" + string.Join("|", fields.Select(f => Convert.ToString(i[f], System.Globalization.CultureInfo.InvariantCulture)))).ToArray();

@@ -77,7 +77,7 @@ namespace zenririx.Tests.ActionsJob
         {
             using (var ctx = new ClientContext(url))
             {
-                var items = ctx.Web.Lists.GetById(Children).GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                var items = ctx.Web.Lists.GetById(Children).GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                 ctx.Load(items);
                 ctx.ExecuteQuery();
                 return items.Select(i => i.Id + ":" + i[field]).ToArray();
@@ -164,7 +164,7 @@ namespace zenririx.Tests.ActionsJob
                     (uow, action) => uow.CalculatedExpressionActionRepository.Insert(new CalculatedExpressionAction { Action = action, CalculatedExpressionId = e.Id }))));
                 using (var ctx = new ClientContext(url))
                 {
-                    var items = ctx.Web.Lists.GetById(new Guid(orders)).GetItems(Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery());
+                    var items = ctx.Web.Lists.GetById(new Guid(orders)).GetItems(new Microsoft.SharePoint.Client.CamlQuery { ViewXml = "<View Scope='RecursiveAll' />" });
                     ctx.Load(items);
                     ctx.ExecuteQuery();
                     return items.Select(i => i.Id + ":" + Convert.ToString(i["Total"], System.Globalization.CultureInfo.InvariantCulture) + "|" + i["Label"]).ToArray();
