@@ -37,16 +37,6 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
-        public void HttpRequestRefusesAnAddressThatIsNotHttps()
-        {
-            var call = Data("HTTPRequest.HTTPRequestActionData", new { ActionType = "HTTP_REQUESTS", type = "Action", Title = "Call",
-                Url = "http://127.0.0.1:9/api?task={{Title}}", RequestType = "POST", Data = "{{Status}}", Headers = new[] { new { Key = "X-Task", Value = "{{Title}}" } } });
-            var run = FlowRun.Run(FlowRun.NewSite(), 1, call);
-            Assert.False(run.Succeeded);
-            Assert.Contains("Http Uri scheme is not allowed", run.ToString());
-        }
-
-        [Fact]
         public void GetItemsOutputsTheItemsOfTheCamlQueryAndTheirTable()
         {
             var site = FlowRun.NewSite();

@@ -122,19 +122,24 @@ namespace zenririx.Tests.Actions
                 ctx.Web.GetFolderByServerRelativeUrl(docs).Files.Add(new FileCreationInformation { Url = "plan.txt", Content = Encoding.UTF8.GetBytes("the plan") });
                 ctx.ExecuteQuery();
             }
-            var probe = new Hook { Of = "Get" };
+            Hook probe = new Hook { Of = "Get" }, uploaded = new Hook { Of = "Up" }, tagged = new Hook { Of = "Tag" }, set = new Hook { Of = "Set" };
             var run = FlowRun.Run(site, 1,
                 Korto<UploadRecordActionData>("KORTO_RECORD_UPLOAD", "Up", "{'ListUrl':'" + docs + "','ListUrlType':'CURRENTSITE','ListItemId':'1'," +
                     "'ExternalRecordId':'{{Title}}','Actor':'flow','CreatedBy':'anna@contoso.com'}"),
                 Korto<CreateFieldTagDefinitionActionData>("KORTO_TAG_CREATEFIELDTAG", "Tag", "{'TagName':'Phase','TagValueType':'Text'}"),
                 Korto<AddFieldTagToRecordActionData>("KORTO_RECORDTAGS_ADDFIELDTAG", "Set", "{'RecordId':'{{[[@Actions.Up.RecordId]]}}','ExternalRecordId':'{{Title}}'," +
                     "'TagName':'Phase','TagValue':'{{Status}} & due'}"),
-                Korto<GetRecordActionData>("KORTO_RECORD_GET", "Get", "{'RecordId':'{{[[@Actions.Up.RecordId]]}}','ExternalRecordId':'{{Title}}'}"), probe);
+                Korto<GetRecordActionData>("KORTO_RECORD_GET", "Get", "{'RecordId':'{{[[@Actions.Up.RecordId]]}}','ExternalRecordId':'{{Title}}'}"), probe, uploaded, tagged, set);
             Assert.True(run.Succeeded, run.ToString());
             Assert.Equal("plan.txt 1 A flow", probe.Outputs["RecordName"] + " " + probe.Outputs["RecordVersion"] + " " + probe.Outputs["RecordExternalId"] + " " + probe.Outputs["RecordActor"]);
             Assert.Equal("Phase=Open & due", string.Join(",", ((List<TagValueOutput>)probe.Outputs["Tags"]).Select(t => t.TagName + "=" + t.StringValue)));
             var record = services.Store("korto")["contoso"]["Records"].Single();
             Assert.Equal(site + "/Shared Documents/plan.txt", (string)record["fileUrl"]);
+            Assert.Equal("anna@contoso.com", (string)record["createdBy"]);
+            Assert.Equal(record["id"] + " 1 " + docs + "/plan.txt", uploaded.Outputs["RecordId"] + " " + uploaded.Outputs["ListItemId"] + " " + uploaded.Outputs["FileServerRelativeUrl"]);
+            var tag = services.Store("korto")["contoso"]["Tags"].Single();
+            Assert.Equal(tag["id"] + " Phase 1", tagged.Outputs["TagId"] + " " + tagged.Outputs["TagName"] + " " + tagged.Outputs["TagValueType"]);
+            Assert.Equal(record["id"].ToString(), set.Outputs["RecordId"].ToString());
             Assert.Equal("the plan", System.IO.File.ReadAllText(Path.Combine(services.Folder, "korto", "contoso", record["id"] + "-plan.txt")));
 
             BaseActionData Delete() => Korto<DeleteRecordActionData>("KORTO_RECORD_DELETE", "Del", "{'RecordId':'" + record["id"] + "','ExternalRecordId':'A'}");
@@ -206,6 +211,16 @@ namespace zenririx.Tests.Actions
             Assert.Equal("transient 13", store["Buckets"]["plans-7"]["policyKey"] + " " + store["Buckets"]["plans-7"]["Objects"]["plan.pdf"]["size"]);
             Assert.Equal("%PDF-1.4 plan", System.IO.File.ReadAllText(Path.Combine(services.Folder, "autodesk", "plans-7", "plan.pdf")));
             Assert.Equal("success svf2", store["Jobs"][urn]["status"] + " " + store["Jobs"][urn]["derivatives"].Single()["outputType"]);
+        }
+
+        [Fact]
+        public void HttpRequestSendsNothingToAnAddressThatIsNotHttps()
+        {
+            var run = FlowRun.Run(FlowRun.NewSite(), 1, FlowRun.Data<BaseActionData>("{'ActionType':'HTTP_REQUESTS','type':'Action','Title':'Call'," +
+                "'Url':'" + ServicesServer.Url + "/powerautomate/api?task={{Title}}','RequestType':'POST','Data':'{{Status}}','Headers':[{'Key':'X-Task','Value':'{{Title}}'}]}"));
+            Assert.False(run.Succeeded);
+            Assert.Contains("Http Uri scheme is not allowed", run.ToString());
+            Assert.DoesNotContain(services.Store("powerautomate")["Runs"] ?? new JArray(), r => ((string)r["flow"]).StartsWith("/powerautomate/api"));
         }
 
         [Fact]
