@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -292,19 +293,50 @@ namespace Microsoft.SharePoint.Client.StandIn
                 var merged = disk == null || disk == site.LoadedText || site.Base == null;
                 var result = merged ? ours : StoreMerge.Merge(site.Base, StoreMerge.Renumber(site.Base, ours, JToken.Parse(disk)), JToken.Parse(disk));
                 var text = result.ToString(Formatting.Indented);
-                System.IO.File.WriteAllText(site.FilePath, text);
+                var temporary = site.FilePath + "." + Process.GetCurrentProcess().Id + ".tmp";
+                System.IO.File.WriteAllText(temporary, text);
+                if (System.IO.File.Exists(site.FilePath)) System.IO.File.Replace(temporary, site.FilePath, null);
+                else System.IO.File.Move(temporary, site.FilePath);
                 site.LoadedText = merged ? text : null;
                 site.Base = ours;
             }
         }
 
+        /// <summary>
+        /// A lock file made with CreateNew, so it holds between processes; it holds the owner's process id, and a lock
+        /// whose owner is gone is taken over.
+        /// </summary>
         static IDisposable Lock(string path)
         {
+            var lockPath = path + ".lock";
             for (int i = 0; ; i++)
             {
-                try { return new FileStream(path + ".lock", FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None, 1, FileOptions.DeleteOnClose); }
-                catch (IOException) when (i < 500) { Thread.Sleep(10); }
+                try
+                {
+                    var stream = new FileStream(lockPath, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.Read, 1, FileOptions.DeleteOnClose);
+                    var id = System.Text.Encoding.ASCII.GetBytes(Process.GetCurrentProcess().Id.ToString());
+                    stream.Write(id, 0, id.Length);
+                    stream.Flush();
+                    return stream;
+                }
+                catch (IOException) when (i < 3000)
+                {
+                    if (OwnerIsGone(lockPath)) { try { System.IO.File.Delete(lockPath); } catch (IOException) { } }
+                    else Thread.Sleep(10);
+                }
             }
+        }
+
+        static bool OwnerIsGone(string lockPath)
+        {
+            try
+            {
+                var text = System.IO.File.ReadAllText(lockPath);
+                if (text.Length == 0) return DateTime.UtcNow - System.IO.File.GetLastWriteTimeUtc(lockPath) > TimeSpan.FromSeconds(10);
+                try { return Process.GetProcessById(int.Parse(text)).HasExited; }
+                catch (ArgumentException) { return true; }
+            }
+            catch (IOException) { return false; }
         }
 
         /// <summary>Fills what a hand-written store file leaves out: the root web, built-in fields and item system values.</summary>
