@@ -132,7 +132,7 @@ internal sealed class LookupFieldResolver : IListItemResolver
             caml.ViewFields = new List<FieldRef>()
             {
                 new FieldRef() { Name = this.FieldName() },
-                new FieldRef() { Name = "FileLeafRef"}
+                new FieldRef() { Name = "FileRef"}
             };
             caml.Query.Where.Normalize();
 
@@ -179,7 +179,7 @@ internal sealed class LookupFieldResolver : IListItemResolver
     public string FormatVersionLabel(ListItem item, int? aggregationId)
     {
         string fieldValue = this.GetItemLinkColumnValue(item);
-        // For example, id 7 and FileLeafRef "Doc" give "7-Doc"; a null id gives "-1-Doc".
+        // For example, id 7 and FileRef "/s/L/F1/Doc" give "7-/s/L/F1/Doc"; a null id gives "-1-/s/L/F1/Doc".
         var relationshipRawValue = string.Format("{0}-{1}", aggregationId ?? -1, fieldValue);
         return relationshipRawValue;
     }
@@ -200,8 +200,8 @@ internal sealed class LookupFieldResolver : IListItemResolver
     }
 
     /// <summary>
-    /// Matches a folder by its full FileLeafRef, meaning the base path combined with the folder
-    /// name, as Text.
+    /// Matches a folder by its name (FileLeafRef), as Text. The query has no scope, so only the
+    /// items of the list's root folder are matched: the top-level folders.
     /// </summary>
     private EqualFilter GetFilterByAggregationId(string aggregationId)
     {
@@ -214,31 +214,33 @@ internal sealed class LookupFieldResolver : IListItemResolver
             Value = new ExpectedValue()
             {
                 Type = "Text",
-                Value = UrlUtility.CombineUrl(this.SiteUrl(), aggregationId)
+                Value = aggregationId
             }
         };
     }
 
     /// <summary>
-    /// Returns the path relative to the base path, e.g. base "/s/L" and value "/s/L/F1/x" give
-    /// "F1/x". It is empty unless the value starts with the base path, compared case-insensitively.
+    /// Returns the item's server-relative path (FileRef) after the list URL as the configuration
+    /// stores it, e.g. list "Lists/L" and value "/s/Lists/L/F1/x" give "F1/x". It is empty unless
+    /// the value holds the list URL, compared case-insensitively.
     /// </summary>
     private string GetItemLinkColumnPath(ListItem item)
     {
         string result = string.Empty;
         string path = GetItemLinkColumnValue(item);
-        int index = path.IndexOf(this.SiteUrl(), StringComparison.OrdinalIgnoreCase);
+        string listUrl = "/" + this.SiteUrl().Trim('/') + "/";
+        int index = path.IndexOf(listUrl, StringComparison.OrdinalIgnoreCase);
 
-        if (index == 0)
+        if (index != -1)
         {
-            result = path.Substring(this.SiteUrl().Length).TrimStart('/');
+            result = path.Substring(index + listUrl.Length);
         }
         return result;
     }
 
     private string GetItemLinkColumnValue(ListItem item)
     {
-        var result = item.FieldValues["FileLeafRef"] as string;
+        var result = item.FieldValues["FileRef"] as string;
         return result;
     }
 

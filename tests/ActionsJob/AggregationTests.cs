@@ -101,6 +101,52 @@ namespace zenririx.Tests.ActionsJob
             Assert.Equal(new[] { "1:2250.5|1200|3|3", "2:4000|4000|1|1", "3:300|300|1|1" }, Read(url, "Total", "MaxCost", "Count", "Named"));
         }
 
+        /// <summary>
+        /// The RelatedList mode: the top-level folders of Works carry the Project lookup, and each item under a folder
+        /// (also in a subfolder) counts for the folder's project; the item outside any folder counts for none. Init,
+        /// then the recalculation after a cost in the subfolder changed.
+        /// </summary>
+        [Fact]
+        public void RelatedListSumsTheItemsOfEachTopLevelFolderIntoItsProject()
+        {
+            var url = TestSite.Create(@"{ 'Webs': [ { 'Title': 'Rel', 'Lists': [
+                { 'Title': 'Projects', 'Url': 'Lists/Projects', 'Id': '" + Projects + @"', 'Fields': [ { 'InternalName': 'Total', 'Type': 'Number' } ],
+                  'Items': [ { 'Id': 1, 'Values': { 'Title': 'P1' } }, { 'Id': 2, 'Values': { 'Title': 'P2' } }, { 'Id': 3, 'Values': { 'Title': 'P3' } } ] },
+                { 'Title': 'Works', 'Url': 'Lists/Works', 'Id': '" + Costs + @"', 'Fields': [ { 'InternalName': 'Amount', 'Type': 'Number' },
+                    { 'InternalName': 'Project', 'Type': 'Lookup', 'LookupList': '" + Projects + @"' } ],
+                  'Items': [ { 'Id': 1, 'Values': { 'Title': 'F1', 'FSObjType': 1, 'Project': { 'LookupId': 1, 'LookupValue': 'P1' } } },
+                             { 'Id': 2, 'Values': { 'Title': 'F2', 'FSObjType': 1, 'Project': { 'LookupId': 2, 'LookupValue': 'P2' } } },
+                             { 'Id': 3, 'Values': { 'Title': 'Sub', 'FSObjType': 1, 'FileDirRef': 'F1' } },
+                             { 'Id': 4, 'Values': { 'Title': 'a', 'Amount': 100, 'FileDirRef': 'F1' } },
+                             { 'Id': 5, 'Values': { 'Title': 'b', 'Amount': 250, 'FileDirRef': 'F1/Sub' } },
+                             { 'Id': 6, 'Values': { 'Title': 'c', 'Amount': 400, 'FileDirRef': 'F2' } },
+                             { 'Id': 7, 'Values': { 'Title': 'loose', 'Amount': 999 } } ] } ] } ] }");
+            var tenant = Guid.NewGuid();
+            var aggregation = new Aggregation { TenantId = tenant, WebUrl = url, SourceListUrl = "Lists/Works", SourceListId = new Guid(Costs), TargetListUrl = "Lists/Projects",
+                TargetListId = new Guid(Projects), FunctionId = 1, SourceColumnName = "Amount", SourceColumnType = "Number", TargetColumnName = "Total",
+                SourceLookupColumnName = "Project", Relationship = RelationshipMode.RelatedList };
+            using (var uow = new UnitOfWork())
+            {
+                uow.AggregationRepository.Insert(aggregation);
+                uow.Save();
+            }
+            ActionStatus Run(ActionType type) => JobRun.Run(type, tenant, aggregation.SourceListUrl, aggregation.Id,
+                (uow, action) => uow.AggregationActionsRepository.Insert(new AggregationAction { Action = action, AggregationId = aggregation.Id }));
+
+            Assert.Equal(ActionStatus.Completed, Run(ActionType.InitAggregation));
+            Assert.Equal(new[] { "1:350", "2:400", "3:0" }, Read(url, "Total"));
+
+            using (var sp = new ClientContext(url))
+            {
+                var changed = sp.Web.Lists.GetById(new Guid(Costs)).GetItemById(5);
+                changed["Amount"] = 350;
+                changed.Update();
+                sp.ExecuteQuery();
+            }
+            Assert.Equal(ActionStatus.Completed, Run(ActionType.RecalculateAggregation));
+            Assert.Equal(new[] { "1:450", "2:400", "3:0" }, Read(url, "Total"));
+        }
+
         [Fact]
         public void DateTimeMaxAndMinTakeTheLatestAndEarliestDatePerParent()
         {
