@@ -16,7 +16,7 @@ internal sealed class CalculatedExpressionFactory
         {
             // ToDictionary throws if two change-log column refs share a name.
             var placeHoldersProvider = new NotificationsPlaceHoldersContextsProvider(
-                new FieldsPlaceHoldersFactory(calculatedExpression.ChangeLogColumnRefs.ToDictionary(chCR => chCR.ChangeLogColumn.FieldName, chCR => new FieldInfo(chCR.ChangeLogColumn.FieldName, chCR.ChangeLogColumn.FieldType))),
+                new FieldsPlaceHoldersFactory(calculatedExpression.ChangeLogColumnRefs.ToDictionary(chCR => chCR.ChangeLogColumn.FieldName, chCR => FieldsInfoProvider.CreateFromChangeLogColumn(chCR.ChangeLogColumn.FieldName, chCR.ChangeLogColumn.FieldType))),
                 ExpressionAcceleratorType.None);
 
             string expressionFromJson = ExpressionModel.ConvertCodeFromJson(calculatedExpression.Expression);

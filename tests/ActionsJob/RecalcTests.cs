@@ -184,5 +184,63 @@ namespace zenririx.Tests.ActionsJob
             }
             Assert.Equal(new[] { "1:10|Order A1 x4", "2:50|Order B2 x5", "3:3|Order C3 x2" }, RunAll(ActionType.RecalculateCalculatedExpression));
         }
+
+        private const string Tasks = @"{ 'Webs': [ { 'Title': 'Tasks', 'Lists': [
+            { 'Title': 'Cities', 'Url': 'Lists/Cities', 'Id': '5a1e0c2d-4444-4b8a-9d36-2f1a4c5e7d01', 'Items': [ { 'Id': 1, 'Values': { 'Title': 'Oslo' } } ] },
+            { 'Title': 'Tasks', 'Url': 'Lists/Tasks', 'Id': '5a1e0c2d-5555-4b8a-9d36-2f1a4c5e7d01', 'Fields': [ { 'InternalName': 'Label' },
+                { 'InternalName': 'City', 'Type': 'Lookup', 'LookupList': '5a1e0c2d-4444-4b8a-9d36-2f1a4c5e7d01' } ],
+              'Items': [ { 'Id': 1, 'Values': { 'Title': 'T1', 'City': { 'LookupId': 1, 'LookupValue': 'Oslo' } } } ] } ] } ] }";
+
+        /// <summary>An expression into Tasks' Label, stored, and one of its actions run as the ActionsWebJob runs it.</summary>
+        private static ActionStatus RunExpression(CalculatedExpression expression, ActionType type)
+        {
+            if (expression.Id == 0)
+            {
+                using (var uow = new UnitOfWork())
+                {
+                    uow.CalculatedExpressionRepository.Insert(expression);
+                    uow.Save();
+                }
+            }
+            return JobRun.Run(type, expression.TenantId, expression.TargetListUrl, expression.Id,
+                (uow, action) => uow.CalculatedExpressionActionRepository.Insert(new CalculatedExpressionAction { Action = action, CalculatedExpressionId = expression.Id }));
+        }
+
+        private static CalculatedExpression TaskExpression(string url, string expression) => new CalculatedExpression { TenantId = Guid.NewGuid(), WebUrl = url, Info = "{}",
+            Expression = new ExpressionModel(expression).ConvertToJson(), TargetListId = new Guid("5a1e0c2d-5555-4b8a-9d36-2f1a4c5e7d01"), TargetListUrl = "Lists/Tasks",
+            TargetColumnName = "Label", TargetColumnType = "Text" };
+
+        /// <summary>
+        /// A Lookup column among the sources is described as a lookup (its placeholder needs it). Its value reads as
+        /// LookupFieldAccessor's hidden format string, which stays hidden.
+        /// </summary>
+        [Fact]
+        public void CalculatedExpressionOverALookupColumnInitialises()
+        {
+            var url = TestSite.Create(Tasks);
+            Assert.Equal(ActionStatus.Completed, RunExpression(TaskExpression(url, "{{[[Title]]}} in {{[[City]]}}"), ActionType.InitCalculatedExpression));
+            using (var ctx = new ClientContext(url))
+            {
+                var item = ctx.Web.Lists.GetByTitle("Tasks").GetItemById(1);
+                ctx.Load(item);
+                ctx.ExecuteQuery();
+                Assert.Equal("T1 in lh(512884355)", item["Label"]);
+            }
+        }
+
+        /// <summary>The delete of an initialised expression: its row and the webhook definitions its init stored go.</summary>
+        [Fact]
+        public void DeleteRemovesTheCalculatedExpressionAndItsWebhookDefinitions()
+        {
+            var expression = TaskExpression(TestSite.Create(Tasks), "Task {{[[Title]]}}");
+            int Count(Func<NotificationsContext, IQueryable<object>> rows) { using (var db = new NotificationsContext()) return rows(db).Count(); }
+            IQueryable<object> Definitions(NotificationsContext db) => db.WebHookActionDefinitions.Where(d => d.SourceId == expression.Id && d.ActionType == ActionType.Expression);
+
+            Assert.Equal(ActionStatus.Completed, RunExpression(expression, ActionType.InitCalculatedExpression));
+            Assert.Equal(1, Count(Definitions));
+            Assert.Equal(ActionStatus.Completed, RunExpression(expression, ActionType.DeleteCalculatedExpression));
+            Assert.Equal(0, Count(Definitions));
+            Assert.Equal(0, Count(db => db.CalculatedExpressions.Where(e => e.Id == expression.Id)));
+        }
     }
 }

@@ -18,7 +18,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Expressions
         UnitOfWork _unitOfWork;
         CalculatedExpression _calculatedExpreesion;
 
-        DataAccess.Entities.ActionType[] _actionTypes;
+        // The kind InitCalculatedExpressionAction stores the expression's webhook definitions under.
+        DataAccess.Entities.ActionType[] _actionTypes = { DataAccess.Entities.ActionType.Expression };
 
         DataAccess.Entities.Action GetTheAction()
         {
