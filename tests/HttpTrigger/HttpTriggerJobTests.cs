@@ -1,6 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Microsoft.SharePoint.Client;
 using Xunit;
 using zenririx.Common.ServiceData.Calculations;
@@ -10,8 +15,10 @@ using zenririx.SPNotifications.DataAccess;
 using zenririx.SPNotifications.DataAccess.Entities;
 using zenririx.SPNotifications.DataAccess.Entities.History;
 using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredActions;
+using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredActions.DataJson;
 using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredActions.HttpTrigger;
 using zenririx.SPNotifications.HttpTriggerWebJob;
+using zenririx.Tests.API;
 using zenririx.Tests.CSOM;
 
 namespace zenririx.Tests.HttpTrigger
@@ -29,17 +36,19 @@ namespace zenririx.Tests.HttpTrigger
 
         static readonly Guid OrdersId = new Guid("3d1f0a52-6a3e-4c1b-9a57-0f2b8e6c4d10");
 
-        /// <summary>A site with an Orders list and a triggered action on it: the HTTP trigger step, then an order added from the body.</summary>
-        static (string site, TriggeredAction action) NewTriggeredAction(bool disabled)
+        /// <summary>A site with an Orders list and a triggered action on it (web-trigger key "order-key"): the HTTP trigger
+        /// step, then an order added from the body, then the given steps (a url '~/...' is of the site).</summary>
+        static (string site, TriggeredAction action) NewTriggeredAction(bool disabled, params string[] steps)
         {
             var site = TestSite.Create("{ 'Webs': [ { 'Title': 'Shop', 'Lists': [ { 'Title': 'Orders', 'Url': 'Lists/Orders', 'Id': '" + OrdersId +
-                "', 'Fields': [ { 'InternalName': 'Amount', 'Type': 'Number' } ] } ] } ] }");
+                "', 'Fields': [ { 'InternalName': 'Amount', 'Type': 'Number' } ] }, { 'Title': 'Documents', 'BaseTemplate': 101, 'Url': 'Shared Documents' } ] } ] }");
             var flow = new[] { "{'ActionType':'HTTP_TRIGGER','type':'Action','Title':'Request','InternalName':'Request'}",
                 "{'ActionType':'ADD_LIST_ITEM','type':'Action','Title':'Add','ListUrl':'" + new Uri(site).AbsolutePath + "/Lists/Orders','ListUrlType':'CURRENTSITE'," +
-                "'Folder':'','ContentTypeId':'0x01','FieldsData':{'Title':'={{[[@Actions.Request.RequestBodyJSON]]}}.customer','Amount':'={{[[@Actions.Request.RequestBodyJSON]]}}.amount'}}" };
+                "'Folder':'','ContentTypeId':'0x01','FieldsData':{'Title':'={{[[@Actions.Request.RequestBodyJSON]]}}.customer','Amount':'={{[[@Actions.Request.RequestBodyJSON]]}}.amount'}}" }.Concat(steps.Select(step => step.Replace("'~/", "'" + new Uri(site).AbsolutePath + "/")));
             var action = new TriggeredAction
             {
                 Title = "Order from the shop", WebUrl = site, TargetListUrl = "Lists/Orders", TargetListId = OrdersId,
+                DataJSON = new TriggeredActionJsonDataModel { APIKey = "order-key" }.Serialize(),
                 TenantId = Guid.NewGuid(), SolutionId = Guid.NewGuid(), ReferenceId = Guid.NewGuid(), Disabled = disabled,
                 Info = new InfoModel { InitializationCompleted = true }.ToJson(), CreatedDate = DateTime.UtcNow, ModifiedDate = DateTime.UtcNow,
                 ExecutingConfigurations = flow.Select((json, i) => new TriggeredActionExecutingConfigurations
@@ -102,6 +111,43 @@ namespace zenririx.Tests.HttpTrigger
             Assert.Equal("Contoso", item["Title"]);
             Assert.Equal(12.0, Convert.ToDouble(item["Amount"]));
             Assert.Equal(LogType.Completed, History(action).LogType);
+        }
+
+        [Fact]
+        public async Task ARequestPostedToTheWebTriggerUrlRunsTheFlowOnItsBodyHeaderAndFileAndAWrongKeyOrReferenceIsRefused()
+        {
+            // The flow also stores the request's file in Documents, named by its header X-Shop.
+            var (site, action) = NewTriggeredAction(false, "{'ActionType':'STORE_FILE','type':'Action','Title':'Store','ListUrl':'~/Shared Documents'," +
+                "'ListUrlType':'CURRENTSITE','SourceType':'FILEPATH','Source':'{{[[@Actions.Request.RequestFiles]]}}','TargetFolder':''," +
+                "'FileName':'={{[[@Actions.Request.RequestHeaders]]}}[\\'X-Shop\\']'}");
+            MultipartFormDataContent Form() => new MultipartFormDataContent
+            {
+                ApiServer.Json("{\"customer\":\"Contoso\",\"amount\":12}"),
+                { new ByteArrayContent(Encoding.UTF8.GetBytes("two boxes")), "file", "order.txt" }
+            };
+            using (var api = new ApiServer())
+            {
+                var wrongKey = await api.Anonymous.PostAsync($"api/httptrigger/{action.ReferenceId}?apiKey=other-key", Form());
+                Assert.Equal(HttpStatusCode.Unauthorized, wrongKey.StatusCode);
+                var unknown = await api.Anonymous.PostAsync($"api/httptrigger/{Guid.NewGuid()}?apiKey=order-key", Form());
+                Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
+                using (var db = new NotificationsContext())
+                    Assert.Empty(db.HttpTriggerActions.Where(r => r.TriggeredActionId == action.Id));
+
+                var message = new HttpRequestMessage(HttpMethod.Post, $"api/httptrigger/{action.ReferenceId}?apiKey=order-key") { Content = Form() };
+                message.Headers.Add("X-Shop", "Oslo");
+                var stored = JObject.Parse(await (await api.Anonymous.SendAsync(message)).Content.ReadAsStringAsync());
+
+                Assert.Equal(ActionStatus.Completed, RunJobUntilDone((int)stored["Result"], new StringWriter()).Status);
+            }
+            var item = Assert.Single(Orders(site));
+            Assert.Equal("Contoso", item["Title"]);
+            using (var ctx = new ClientContext(site))
+            {
+                var file = ctx.Web.GetFileByServerRelativeUrl(new Uri(site).AbsolutePath + "/Shared Documents/Oslo.txt").OpenBinaryStream();
+                ctx.ExecuteQuery();
+                Assert.Equal("two boxes", new StreamReader(file.Value).ReadToEnd());
+            }
         }
 
         [Fact]
