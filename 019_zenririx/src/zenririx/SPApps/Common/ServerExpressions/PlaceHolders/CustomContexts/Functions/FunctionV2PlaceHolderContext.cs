@@ -39,9 +39,9 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.F
         public object[] EvaluateArguments(ExpressionDataSource dataSource)
         {
             string paramsStr = this.GetParamsString();
-            // Wrapping the arguments in brackets makes "'a', 'b'" evaluate as one array, so each
-            // comma-separated argument becomes one element.
-            string arrStr = "[" + paramsStr + "]";
+            // Wrapping the arguments in brackets as a power expression makes "'a', 'b'" evaluate as
+            // one array, so each comma-separated argument becomes one element.
+            string arrStr = "=[" + paramsStr + "]";
 
             var evaluatedObj = this.EvaluateInternal(arrStr, dataSource);
 
@@ -80,12 +80,12 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.F
 
             // Each pass may queue loads for nested placeholders; the query runs until no more data
             // is requested.
-            while (tmpEx.PreparePlaceHoldersData(this.ClientContext, dataSource))
+            while (tmpEx.PrepareDataForEvaluation(this.ClientContext, dataSource))
             {
                 this.ClientContext.ExecuteQueryRetry();
             }
 
-            return tmpEx.Evaluate(dataSource);
+            return tmpEx.EvaluateExpression(dataSource).EvaluationResult;
         }
     }
 }

@@ -50,7 +50,7 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
                 // arguments are resolved.
                 ArgumentsExpression = new Expression(new ExpressionModel(script), placeHoldersProvider);
 
-                if (ArgumentsExpression.PreparePlaceHoldersData(context, dataSource))
+                if (ArgumentsExpression.PrepareDataForEvaluation(context, dataSource))
                 {
                     contextsLoaded = true;
                 }
@@ -64,7 +64,7 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
         /// </summary>
         protected internal override void Evaluate(ExpressionDataSource dataSource)
         {
-            object tmpResultValue = ArgumentsExpression.Evaluate(dataSource);
+            object tmpResultValue = ArgumentsExpression.EvaluateExpression(dataSource).EvaluationResult;
 
             Value = tmpResultValue;
         }

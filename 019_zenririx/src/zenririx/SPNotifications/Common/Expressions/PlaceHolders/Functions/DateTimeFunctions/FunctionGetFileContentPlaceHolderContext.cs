@@ -134,7 +134,7 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
 
                     if (_Evaluate)
                     {
-                        if (_FileContentToEvaluateExpression.PreparePlaceHoldersData(context, dataSource))
+                        if (_FileContentToEvaluateExpression.PrepareDataForEvaluation(context, dataSource))
                         {
                             contextsLoaded = true;
                         }
@@ -142,7 +142,7 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
                         // Evaluation happens only once no more data needs loading.
                         if (!contextsLoaded)
                         {
-                            _FileContentToEvaluateExpression.Evaluate(dataSource);
+                            _FileContentToEvaluateExpression.EvaluateExpression(dataSource);
                         }
                     }
                 }
@@ -157,7 +157,7 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
 
             if (_Evaluate)
             {
-                tmpResultValue = _FileContentToEvaluateExpression.Evaluate(dataSource);
+                tmpResultValue = _FileContentToEvaluateExpression.EvaluateExpression(dataSource).EvaluationResult;
                 Value = tmpResultValue;
             }
             else

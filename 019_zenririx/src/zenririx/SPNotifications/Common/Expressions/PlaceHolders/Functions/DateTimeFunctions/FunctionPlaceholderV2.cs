@@ -55,22 +55,22 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
                 int argIndexEnd = Key.LastIndexOf(')');
                 string arguments = Key.Substring(argIndexStart, argIndexEnd - argIndexStart).Trim();
 
-                // Wrapping the arguments in brackets makes them parse as one list literal, e.g.
-                // "'a', 1" becomes "['a', 1]".
-                ArgumentsExpression = new Expression(new ExpressionModel(@"[" + arguments + @"]"),
+                // Wrapping the arguments in brackets as a power expression makes them parse as one
+                // list literal, e.g. "'a', 1" becomes "=['a', 1]".
+                ArgumentsExpression = new Expression(new ExpressionModel(@"=[" + arguments + @"]"),
                     placeHoldersProvider
                 );
             }
 
             // Arguments remain null while their own placeholders still need loading. Subclasses
             // must check the returned flag before reading them.
-            if (ArgumentsExpression.PreparePlaceHoldersData(context, dataSource))
+            if (ArgumentsExpression.PrepareDataForEvaluation(context, dataSource))
             {
                 contextsLoaded = true;
             }
             else
             {
-                tmpResultValue = ArgumentsExpression.Evaluate(dataSource);
+                tmpResultValue = ArgumentsExpression.EvaluateExpression(dataSource).EvaluationResult;
 
                 if (null == tmpResultValue || !(tmpResultValue is IList))
                     throw new ArgumentException("Arguments expression does not evaluate to a list for place holder " + Key);
