@@ -75,8 +75,8 @@ abstract class PlaceholderExpressionBase : ExpressionBase
 	}
 
 	/// <summary>
-	/// Only strings, or string items of a list, are rewritten. Other results are returned
-	/// unchanged.
+	/// Only strings, or string items of a list or an object, are rewritten. Other results are
+	/// returned unchanged.
 	/// </summary>
 	protected object ReplaceInValue(object obj, IEnumerable<PlaceHolderContext> placeHolders)
 	{
@@ -93,6 +93,14 @@ abstract class PlaceholderExpressionBase : ExpressionBase
 				{
 					list[i] = this.ReplaceInText((string)list[i], placeHolders);
 				}
+			}
+		}
+		else if (obj is IDictionary<string, object>)
+		{
+			IDictionary<string, object> dictionary = (IDictionary<string, object>)obj;
+			foreach (string key in dictionary.Keys.Where(k => dictionary[k] is string).ToList())
+			{
+				dictionary[key] = this.ReplaceInText((string)dictionary[key], placeHolders);
 			}
 		}
 

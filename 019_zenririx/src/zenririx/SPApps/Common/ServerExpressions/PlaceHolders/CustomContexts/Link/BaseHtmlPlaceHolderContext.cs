@@ -22,14 +22,15 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.L
 
         public override bool PrepareData(ClientContext context, ExpressionDataSource dataSource, PlaceHoldersContextsProvider placeHoldersProvider)
         {
-            // The argument expression is built once and reused on later prepare passes.
+            // The argument expression is built once and reused on later prepare passes; as a power
+            // expression in parentheses the JSON evaluates to an object.
             if (null == this.ArgsExpresison)
             {
                 var tmpJson = this.BuildArgumentsExpression();
-                this.ArgsExpresison = new Expression(new ExpressionModel(tmpJson), placeHoldersProvider);
+                this.ArgsExpresison = new Expression(new ExpressionModel("=(" + tmpJson + ")"), placeHoldersProvider);
             }
 
-            return this.ArgsExpresison.PreparePlaceHoldersData(context, dataSource);
+            return this.ArgsExpresison.PrepareDataForEvaluation(context, dataSource);
         }
 
         protected internal override void Evaluate(ExpressionDataSource dataSource)
@@ -37,7 +38,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.L
             string linkStr = String.Empty;
             // A null result leaves the value as an empty string; a non-dictionary result reaches
             // BuildHTML as null.
-            object obj = this.ArgsExpresison.Evaluate(dataSource);
+            object obj = this.ArgsExpresison.EvaluateExpression(dataSource).EvaluationResult;
             if (null != obj)
             {
                 IDictionary<string, object> objDict = obj as IDictionary<string, object>;
