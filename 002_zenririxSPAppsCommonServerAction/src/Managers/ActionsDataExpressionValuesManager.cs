@@ -122,8 +122,9 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
 
             var sharedData = new Dictionary<string, object>();
             // Expressions find the execution context under the type name
-            // "ActionsExecutionContextData".
+            // "ActionsExecutionContextData", a Loop under "contextData".
             sharedData.Add($"{nameof(ActionsExecutionContextData)}", this.ContextData);
+            sharedData.Add(ExpressionsExecutionConstants.CONTEXT_DATA_KEY, this.ContextData);
             var dataExpressionModel = new ExpressionDataSource
             {
                 ItemId = this.model.Item.Id,
@@ -134,7 +135,7 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
                 FieldValues = resultsDict,
                 OriginalFieldValues = originalValuesDictionary,
                 AdditionalFieldInfo = additionallInfo,
-                ItemRelatedData = new Dictionary<string, object>(),
+                ItemRelatedData = new Dictionary<string, object>() { { "ListId", this.ListId.ToString() } },
                 SharedData = sharedData,
                 VersionsUsed = this.model.FieldValuesProvider is ListItemVersionValuesProvider,
                 SupportExternalResourceLoading = true
@@ -169,8 +170,8 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
                 FieldValues = new Dictionary<string, string>(),
                 OriginalFieldValues = new Dictionary<string, string>(),
                 AdditionalFieldInfo = new Dictionary<string, string>(),
-                ItemRelatedData = new Dictionary<string, object>(),
-                SharedData = new Dictionary<string, object>() { { $"{nameof(ActionsExecutionContextData)}", this.ContextData } },
+                ItemRelatedData = new Dictionary<string, object>() { { "ListId", string.Empty } },
+                SharedData = new Dictionary<string, object>() { { $"{nameof(ActionsExecutionContextData)}", this.ContextData }, { ExpressionsExecutionConstants.CONTEXT_DATA_KEY, this.ContextData } },
                 VersionsUsed = this.model.FieldValuesProvider is ListItemVersionValuesProvider,
                 SupportExternalResourceLoading = true
             };

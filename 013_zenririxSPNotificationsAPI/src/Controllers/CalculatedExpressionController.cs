@@ -216,7 +216,8 @@ namespace zenririx.SPNotifications.API.Controllers
                 }
 
                 exData.SharedData = new Dictionary<string, object>(); ;
-                exData.ItemRelatedData = new Dictionary<string, object>();
+                // The item's list, as a Loop over related items reads it (LoopListManager).
+                exData.ItemRelatedData = new Dictionary<string, object>() { { "ListId", createOpertaion ? string.Empty : request.ListId.ToString() } };
                 exData.AdditionalFieldInfo = new Dictionary<string, string>();
                 exData.FieldValues = new Dictionary<string, string>();
                 exData.OriginalFieldValues = new Dictionary<string, string>();

@@ -110,9 +110,10 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.W
                 WebUrl = dataSource.WebUrl,
                 SolutionId = dataSource.SolutionId
             };
-            // The shared action context is optional here. The as-cast yields null when the stored
-            // value has another type.
-            var actionExecutionContextData = dataSource.SharedData[ExpressionsExecutionConstants.CONTEXT_DATA_KEY] as ActionsExecutionContextData;
+            // The shared action context is optional here (the API's test evaluation has none). The
+            // as-cast yields null when it is missing or the stored value has another type.
+            dataSource.SharedData.TryGetValue(ExpressionsExecutionConstants.CONTEXT_DATA_KEY, out object contextData);
+            var actionExecutionContextData = contextData as ActionsExecutionContextData;
             LoopExpressionValuesManager loopExpressionValuesManager = new LoopExpressionValuesManager(expressionsData, loopEvaluatePlaceholderModel, actionExecutionContextData);
             loopExpressionValuesManager.BuildDataSourceValuesForListItem(this.ClientContext);
             var evaluated = loopExpressionValuesManager.EvaluateForListItems(this.ClientContext).ToArray();
