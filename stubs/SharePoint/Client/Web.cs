@@ -26,6 +26,7 @@ namespace Microsoft.SharePoint.Client
 
         public Guid Id => Data.Id;
         public string Title { get => Data.Title; set => Data.Title = value; }
+        public uint Language => (uint)Data.Language;
         public string ServerRelativeUrl => Data.ServerRelativeUrl;
         public string Url => Ctx.HostUrl + Data.ServerRelativeUrl;
         public string WebTemplate => "STS";

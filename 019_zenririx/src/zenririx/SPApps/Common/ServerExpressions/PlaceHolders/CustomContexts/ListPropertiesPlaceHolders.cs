@@ -52,9 +52,9 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts
         {
             List list = GetCurrentListData(dataSource);
 
-            // For "[[@List.Title]]" the split on dots gives "Title]]", so only the
-            // ServerRelativeUrl, Url and InternalName cases match their switch labels.
-            string propName = Key.Split('.').Last();
+            // The part after the last dot, without the closing brackets, e.g. "Title" for
+            // "[[@List.Title]]".
+            string propName = Key.TrimEnd(']').Split('.').Last();
 
 
             switch (propName)

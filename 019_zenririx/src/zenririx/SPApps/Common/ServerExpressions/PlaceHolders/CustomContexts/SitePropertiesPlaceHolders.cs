@@ -58,8 +58,9 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts
         protected internal override void Evaluate(ExpressionDataSource dataSource)
         {
             var site = dataSource.SharedData[CachePropertyId] as Site;
-            // Reads the property named after the last dot of the key through reflection.
-            var propInfo = site.GetType().GetProperty(Key.Split('.').Last());
+            // Reads the property named after the last dot of the key (without the closing brackets)
+            // through reflection.
+            var propInfo = site.GetType().GetProperty(Key.TrimEnd(']').Split('.').Last());
             Value = propInfo.GetValue(site);
         }
     }

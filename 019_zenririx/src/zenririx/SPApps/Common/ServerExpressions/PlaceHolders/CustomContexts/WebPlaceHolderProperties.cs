@@ -62,9 +62,9 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts
         protected internal override void Evaluate(ExpressionDataSource dataSource)
         {
             var web = dataSource.SharedData[CachePropertyId] as Web;
-            // Reads the property named after the last dot of the key through reflection, from the
-            // web loaded in PrepareData.
-            var propInfo = web.GetType().GetProperty(Key.Split('.').Last());
+            // Reads the property named after the last dot of the key (without the closing brackets)
+            // through reflection, from the web loaded in PrepareData.
+            var propInfo = web.GetType().GetProperty(Key.TrimEnd(']').Split('.').Last());
             Value = propInfo.GetValue(web);
         }
     }

@@ -29,7 +29,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.W
         {
             if (!dataSource.SharedData.ContainsKey(GetSharedDataKey()))
             {
-                var placeHolderName = Key.Split('.').Last();
+                var placeHolderName = Key.TrimEnd(']').Split('.').Last();
                 Group group = null;
 
                 switch (placeHolderName)

@@ -33,7 +33,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.W
         public override bool PrepareData(ClientContext context, ExpressionDataSource dataSource, PlaceHoldersContextsProvider placeHoldersProvider)
         {
             bool retVal = base.PrepareData(context, dataSource, placeHoldersProvider);
-            string[] items = Key.Split('.');
+            string[] items = Key.TrimEnd(']').Split('.');
             // nestedIndex is how many "Parent" segments this instance has already consumed. The
             // key must hold at least one segment after them.
             if (items.Length > nestedIndex)
@@ -48,7 +48,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.W
                 switch (curKey)
                 {
                     case "Parent":
-                        placeHolder = new LoopParentPlaceHolderContext(nestedIndex + 1);
+                        placeHolder = new LoopParentPlaceHolderContext(nestedIndex + 1) { Key = Key };
                         break;
                     case "CurrentIndex":
                         placeHolder = new LoopCurrentIndexPlaceHolderContext();
