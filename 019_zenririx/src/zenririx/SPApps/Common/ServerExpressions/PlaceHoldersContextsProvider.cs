@@ -135,7 +135,7 @@ namespace zenririx.SPApps.Common.ServerExpressions
         }
 
         /// <summary>
-        /// Only types whose attribute names a ParentContext deriving from PlaceHolderContext are
+        /// Only types with no attribute naming a ParentContext deriving from PlaceHolderContext are
         /// used as roots. Each root builds its own subtree from the type-to-attributes map.
         /// </summary>
         public IEnumerable<zenririx.Common.ServiceData.Calculations.CalculatedExpression.PlaceholderDefinition> GetAllAvailablePlaceHoldersDefinitions(PlaceHolderContextData contextData)
@@ -149,7 +149,7 @@ namespace zenririx.SPApps.Common.ServerExpressions
 
             //build root placeholders
             Type[] rootPlaceHoldersTypes = placeHoldersTypes.Where<Type>(
-                e => GetAvailablePlaceHolderContextTypeDefinitionAttributes(e)
+                e => !GetAvailablePlaceHolderContextTypeDefinitionAttributes(e)
                     .Any<PlaceHolderContextDefinitionAttribute>(r => typeof(PlaceHolderContext)
                         .IsAssignableFrom(r.ParentContext))).ToArray<Type>();
 
