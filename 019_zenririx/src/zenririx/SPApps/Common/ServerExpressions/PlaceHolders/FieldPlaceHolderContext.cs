@@ -197,10 +197,10 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders
             foreach (var propertyInfo in props)
             {
                 foreach (var attribute in propertyInfo.GetCustomAttributes<PlaceHolderContextDefinitionAttribute>())
-                // The property matches only when the full key equals the normalized key plus "_"
-                // plus the attribute key, e.g. "Title" + "_" + "IsChanged" == "Title_IsChanged"; a
-                // key without a suffix never matches.
-                if (attribute != null && (attribute.AcceleratorsToUseIn & acceleratorType) == acceleratorType && normalizedKey + "_" + attribute.Key == Key)
+                // The property matches only when the key (without the field markers "[[ ]]") equals
+                // the normalized key plus "_" plus the attribute key, e.g. "Title" + "_" +
+                // "IsChanged" == "Title_IsChanged"; a key without a suffix never matches.
+                if (attribute != null && (attribute.AcceleratorsToUseIn & acceleratorType) == acceleratorType && normalizedKey + "_" + attribute.Key == Key.TrimStart('[').TrimEnd(']'))
                 {
                     return propertyInfo;
                 }
