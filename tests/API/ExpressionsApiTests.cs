@@ -62,12 +62,97 @@ namespace zenririx.Tests.API
 
                 var all = await Literals("api/expressions/placeholders");
                 Assert.Contains("[[@Item.Id]]", all);
+                var roots = JArray.Parse(await (await api.Client.PostAsync("api/expressions/placeholders", ApiServer.Json(body))).Content.ReadAsStringAsync());
+                var contextObjects = Assert.Single(roots, root => (string)root["DisplayName"] == "Context Objects");
+                Assert.Equal(new[] { "Functions", "Item", "List", "Site", "Solution", "Web" }, contextObjects["PlaceHolders"].Select(p => (string)p["DisplayName"]).OrderBy(n => n));
+                Assert.Equal(roots.Count, roots.Select(root => (string)root["DisplayName"]).Distinct().Count());
                 Assert.Contains(all, literal => literal.StartsWith("[[@Functions.GenerateHMAC("));
 
                 var fields = await Literals("api/expressions/fieldsplaceholders");
                 Assert.Contains("[[Title]]", fields);
                 Assert.Contains("[[Customer]]", fields);
                 Assert.Contains("LOOKUP(TABLES[\"Customer_Value\"]);", fields);
+            }
+        }
+
+        private const string G3OrdersId = "7c2e0b61-1d4f-4a8e-9b3a-5e6f7a8b9c01";
+
+        private const string G3Shop = @"{ 'Webs': [ { 'Title': 'G3 Shop', 'TimeZoneBias': -120, 'Lists': [
+    { 'Title': 'Orders', 'Id': '" + G3OrdersId + @"', 'Url': 'Lists/Orders', 'Fields': [
+        { 'InternalName': 'Price', 'Type': 'Number' }, { 'InternalName': 'Quantity', 'Type': 'Number' }, { 'InternalName': 'Due', 'Type': 'DateTime' },
+        { 'InternalName': 'Status', 'Type': 'Text' } ],
+      'Items': [
+        { 'Id': 1, 'Values': { 'Title': 'Order one', 'Price': 12.5, 'Quantity': 4, 'Due': '2026-12-24T00:00:00Z', 'Status': 'Open' } },
+        { 'Id': 2, 'Values': { 'Title': 'Order two', 'Price': 3, 'Quantity': 1, 'Due': '2027-01-31T22:30:00Z', 'Status': 'Closed' } } ] },
+    { 'Title': 'OrderLines', 'Url': 'Lists/OrderLines', 'Fields': [ { 'InternalName': 'Order', 'Type': 'Lookup', 'LookupList': '" + G3OrdersId + @"' } ],
+      'Items': [
+        { 'Id': 1, 'Values': { 'Title': 'Bolt', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } },
+        { 'Id': 2, 'Values': { 'Title': 'Nut', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } },
+        { 'Id': 3, 'Values': { 'Title': 'Pin', 'Order': { 'LookupId': 2, 'LookupValue': 'Order two' } } },
+        { 'Id': 4, 'Values': { 'Title': 'Washer', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } } ] },
+    { 'Title': 'Documents', 'BaseTemplate': 101, 'Url': 'Shared Documents',
+      'Items': [ { 'Id': 1, 'Values': { 'FileLeafRef': 'note.txt' }, 'Content': 'VG90YWwge3tbW1ByaWNlXV19fQ==' } ] } ] } ] }";
+
+        /// <summary>Evaluates the code through the route on an item of G3 Shop's Orders; the answer's text.</summary>
+        private static async Task<string> EvaluateG3(ApiServer api, Guid tenant, string webUrl, int itemId, string code) =>
+            await (await api.Client.PostAsync("api/expressions/evaluate", ApiServer.Json(new
+            {
+                TenantId = tenant, WebUrl = webUrl, ListId = G3OrdersId, ListItemId = itemId, Expression = code
+            }))).Content.ReadAsStringAsync();
+
+        [Fact]
+        public async Task EachFunctionGivesItsValueWithAFieldOrAConstantAsArgument()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            var tenant = Guid.NewGuid();
+            const string lines = @"'<View><Query><Where><Eq><FieldRef Name=""Order"" LookupId=""TRUE""/><Value Type=""Lookup"">{{[[@Item.Id]]}}</Value></Eq></Where></Query></View>'";
+            var code = "{{[[@Functions.UTCToLocalTime({{[[Due]]}})]]}}|{{[[@Functions.LocalTimeToUTC({{[[Due]]}})]]}}|" +
+                "{{[[@Functions.EvaluateExpression('={{[[Price]]}} * {{[[Quantity]]}}')]]}}|" +
+                "{{[[@Functions.GetFileContent('" + new Uri(webUrl).AbsolutePath + "/Shared Documents/note.txt', true)]]}}|" +
+                "{{[[@Functions.GetApiKey('g3sign')]]}}|{{[[@Functions.GenerateHMAC({{[[Title]]}}, 'g3sign', 'SHA256')]]}}|" +
+                "{{[[@Functions.GetValuesForQuery('Lists/OrderLines', " + lines + ", 'Title')]]}}|" +
+                "{{[[@Functions.GetFirstValueForQuery('Lists/OrderLines', " + lines + ", 'Title')]]}}|{{[[@Functions.Mention('anna@contoso.com')]]}}";
+            string Hmac(string text) => string.Concat(new System.Security.Cryptography.HMACSHA256(System.Text.Encoding.UTF8.GetBytes("g3-shop-secret"))
+                .ComputeHash(System.Text.Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+            using (var api = new ApiServer())
+            {
+                Assert.Equal("\"True\"", await EvaluateG3(api, tenant, webUrl, 1, "{{[[@Functions.SetApiKey('g3sign', 'g3-shop-secret')]]}}"));
+                Assert.Equal("\"12/24/2026 02:00:00|12/23/2026 22:00:00|50|Total 12.5|●●●●●●●●●●ecret|" + Hmac("Order one") + "|Bolt;Nut;Washer|Bolt|anna@contoso.com\"",
+                    await EvaluateG3(api, tenant, webUrl, 1, code));
+                Assert.Equal("\"02/01/2027 00:30:00|01/31/2027 20:30:00|3|Total 3|●●●●●●●●●●ecret|" + Hmac("Order two") + "|Pin|Pin|anna@contoso.com\"",
+                    await EvaluateG3(api, tenant, webUrl, 2, code));
+                Assert.Equal("3.0", await EvaluateG3(api, tenant, webUrl, 1, "={{[[@Functions.QueryList('Lists/OrderLines', " + lines + ")]]}}.length"));
+
+                Assert.Contains("Hmac type SHA999 is not supported", await EvaluateG3(api, tenant, webUrl, 1, "{{[[@Functions.GenerateHMAC({{[[Title]]}}, 'g3sign', 'SHA999')]]}}"));
+                Assert.Contains("Placeholder @ctx.[[@Functions.NoSuch('x')]] is in inncorrect context", await EvaluateG3(api, tenant, webUrl, 1, "{{[[@Functions.NoSuch('x')]]}}"));
+            }
+        }
+
+        [Fact]
+        public async Task LoopRepeatsOverTheRelatedItemsAndLinkGivesItsAnchor()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            const string loop = "={{[[@Loop('OrderLines', <Loop>('{{[[Title]]}} {{[[@Loop.CurrentIndex]]}}/{{[[@Loop.Count]]}} of {{[[@Loop.Parent.Title]]}}')</Loop>, '', '', '', '')]]}}" +
+                ".map(function (line) { return line.EvaluationResult; }).join('|')";
+            const string link = "{{[[link (http://example.com/orders/{{[[@Item.Id]]}}, {{[[Title]]}}, _blank)]]}}";
+            using (var api = new ApiServer())
+            {
+                Assert.Equal("\"Bolt 0/3 of Order one|Nut 1/3 of Order one|Washer 2/3 of Order one\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, loop));
+                Assert.Equal("\"Pin 0/1 of Order two\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 2, loop));
+                Assert.Equal("\"<a href=\\\"http://example.com/orders/2\\\" target=\\\"_blank\\\">Order two</a>\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 2, link));
+                Assert.Contains("may only be used inside a Loop", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, "{{[[@Loop.CurrentIndex]]}}"));
+            }
+        }
+
+        [Fact]
+        public async Task ListSiteWebAndGroupPlaceholdersGiveTheSitesValues()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            using (var api = new ApiServer())
+            {
+                Assert.Equal("\"Orders|" + new Uri(webUrl).AbsolutePath + "/Lists/Orders|" + webUrl + "|G3 Shop|1033|G3 Shop Owners|G3 Shop Visitors\"",
+                    await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, "{{[[@List.Title]]}}|{{[[@List.ServerRelativeUrl]]}}|{{[[@Site.Url]]}}|{{[[@Web.Title]]}}|" +
+                    "{{[[@Web.Language]]}}|{{[[@Site.DefaultGroups.Owners]]}}|{{[[@Site.DefaultGroups.Visitors]]}}"));
             }
         }
     }

@@ -75,6 +75,13 @@ namespace zenririx.Tests.Expressions
         }
 
         [Fact]
+        public void ABracketedFieldPropertyGivesThePropertyAsThePlainFormDoes()
+        {
+            Assert.Equal(false, Evaluate("={{[[Status_IsEmpty]]}}"));
+            Assert.Equal(false, Evaluate("={{Status_IsEmpty}}"));
+        }
+
+        [Fact]
         public void APlaceholderThatNamesNoFieldOfTheListFails()
         {
             var error = Assert.Throws<NotSupportedException>(() => Evaluate("={{Missing}} + 1"));

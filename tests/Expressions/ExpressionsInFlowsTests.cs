@@ -50,6 +50,16 @@ namespace zenririx.Tests.Expressions
         }
 
         [Fact]
+        public void AFunctionInAStepGetsTheFieldItsArgumentNames()
+        {
+            var site = TestSite.Create(TestSite.Tasks.Replace("'Title': 'Projects',", "'Title': 'Projects', 'TimeZoneBias': -120,"));
+            var run = FlowRun.Run(site, 1, FlowRun.Data<UpdateListItemActionData>("{'ActionType':'UPDATE_LIST_ITEM','type':'Action','Title':'Set','ListUrl':'" +
+                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ContentTypeId':'0x01','ListItemId':'2','UpdateBehavior':2,'FieldsData':{'Title':'{{[[@Functions.UTCToLocalTime({{[[Due]]}})]]}}'}}"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal("05/01/2024 02:00:00", run.Items()[2]);
+        }
+
+        [Fact]
         public void ALaterStepReadsAnEarlierStepsOutputAndTheRunsVariables()
         {
             var site = FlowRun.NewSite();
