@@ -74,6 +74,16 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
+        public void GenerateDocumentFillsLookupColumns()
+        {
+            var site = FlowRun.NewSite();
+            var tpl = Upload(site, "Tpl.docx", Template(new[] { "Task {{Title}} in {{City}}" }, new[] { "City {{City_Key}}: {{City_Value}}" }));
+            var run = FlowRun.Run(site, 1, Action(site, tpl[1], tpl[0], "'DataSourceType':'SINGLE_ITEM','ItemID':'1','Query':'','View':''"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { "Task A in Oslo", "City 1: Oslo" }, Paragraphs(site, tpl[0] + "/Reports/Report A.docx"));
+        }
+
+        [Fact]
         public void GenerateDocumentTurnsRichTextIntoFormattedParagraphs()
         {
             var site = TestSite.Create(TestSite.Tasks.Replace("{ 'InternalName': 'Due', 'Type': 'DateTime' }",

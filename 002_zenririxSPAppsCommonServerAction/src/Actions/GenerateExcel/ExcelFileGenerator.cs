@@ -61,6 +61,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
             templateStream.CopyTo(memoryStream);
 
             using var workbook = new XLWorkbook(memoryStream);
+            var inCellPictures = new List<ExcelInCellPicture>();
 
             foreach (var worksheet in workbook.Worksheets)
             {
@@ -86,6 +87,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
                 // awaited before this call; otherwise the hints from the previous worksheet would
                 // be used.
                 excelTemplater.ReplacePlaceholdersWithData(evaluationResultMapping, _valueTypeHints);
+                inCellPictures.AddRange(excelTemplater.InCellPictures);
             }
 
             // Refresh all the worksheets in the workbook that have formulas in them
@@ -102,6 +104,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
             // no bytes.
             workbook.CalculateMode = XLCalculateMode.Auto;
             workbook.Save();
+            ExcelInCellPictureWriter.Write(memoryStream, inCellPictures);
             memoryStream.Position = 0;
             return memoryStream;
         }

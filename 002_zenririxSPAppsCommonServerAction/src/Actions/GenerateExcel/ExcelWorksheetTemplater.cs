@@ -57,6 +57,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
         /// </summary>
         public List<ScopeData> TagsInWorksheet => GetTagParser().GetParserData();
 
+        /// <summary>The pictures the image and HTML tags put in cells, written into the saved workbook.</summary>
+        public IList<ExcelInCellPicture> InCellPictures => GetProcessorsManager().InCellPictures;
+
         public IXLWorksheet AssignTagsToPlaceholders()
         {
             foreach (IXLCell cell in GetWorksheet().CellsUsed())
@@ -99,7 +102,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
                 // A new writer is made per call with the given hints and passed down the processor
                 // chain.
                 var cellWriter = new ExcelCellWriter(valueTypes);
-                GetProcessorsManager().ProcessRoot(workingRange, evaluatedData, cellWriter);
+                GetProcessorsManager().ProcessRoot(workingRange, GetProcessorsManager().Prepare(evaluatedData), cellWriter);
+                GetProcessorsManager().PostProcess(GetExecutionContext(), GetWorksheet());
             }
         }
     }

@@ -409,7 +409,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.DocumentGenerator.DocXFil
         {
             // ToDictionary throws if two fields share an InternalName, so the prepared field list
             // must hold unique internal names.
-            var placeHoldersFactory = new FieldsPlaceHoldersFactory(fields.ToDictionary(x => x.InternalName, x => new FieldInfo(x)));
+            var placeHoldersFactory = new FieldsPlaceHoldersFactory(fields.ToDictionary(x => x.InternalName, FieldsInfoProvider.CreateFromSPField));
             return new PlaceHoldersContextsProvider(placeHoldersFactory, zenririx.Common.ServiceData.Calculations.CalculatedExpression.ExpressionAcceleratorType.DocumentGeneration);
         }
     }

@@ -32,7 +32,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.W
 
             List list = this.ListDataProvider_().LoadByIdOrTitle(identifier, l => l.Id, l => l.Fields);
             var fields = this.FieldsManager_().PrepareFields(list.Fields.ToList());
-            var placeHoldersFactory = new FieldsPlaceHoldersFactory(fields.ToDictionary(f => f.InternalName, f => new FieldInfo(f)));
+            var placeHoldersFactory = new FieldsPlaceHoldersFactory(fields.ToDictionary(f => f.InternalName, FieldsInfoProvider.CreateFromSPField));
             return new LoopData
             {
                 LoopList = list,
