@@ -83,6 +83,26 @@ namespace zenririx.Tests.Actions
             Assert.Equal(new[] { "Task A in Oslo", "City 1: Oslo" }, Paragraphs(site, tpl[0] + "/Reports/Report A.docx"));
         }
 
+        /// <summary>The test site with a list Lines whose lookup Task points to Tasks: A has Steel and Cement, B has Drill.</summary>
+        internal static string SiteWithLines() => TestSite.Create(TestSite.Tasks.Replace("'Title': 'Tasks',", "'Title': 'Tasks', 'Id': '6c0b5a0e-5f0e-4b8a-9d36-2f1a4c5e7d02',")
+            .Replace("{ 'Title': 'Documents',", @"{ 'Title': 'Lines', 'Fields': [ { 'InternalName': 'Qty', 'Type': 'Number' },
+        { 'InternalName': 'Task', 'Type': 'Lookup', 'LookupList': '6c0b5a0e-5f0e-4b8a-9d36-2f1a4c5e7d02' },
+        { 'InternalName': 'City', 'Type': 'Lookup', 'LookupList': '6c0b5a0e-5f0e-4b8a-9d36-2f1a4c5e7d01' } ],
+      'Items': [ { 'Id': 1, 'Values': { 'Title': 'Steel', 'Qty': 10, 'Task': { 'LookupId': 1, 'LookupValue': 'A' }, 'City': { 'LookupId': 2, 'LookupValue': 'Bergen' } } },
+                 { 'Id': 2, 'Values': { 'Title': 'Drill', 'Qty': 1, 'Task': { 'LookupId': 2, 'LookupValue': 'B' } } },
+                 { 'Id': 3, 'Values': { 'Title': 'Cement', 'Qty': 4, 'Task': { 'LookupId': 1, 'LookupValue': 'A' }, 'City': { 'LookupId': 1, 'LookupValue': 'Oslo' } } } ] },
+    { 'Title': 'Documents',"));
+
+        [Fact]
+        public void GenerateDocumentRepeatsALoopOverTheItemsRelatedItems()
+        {
+            var site = SiteWithLines();
+            var tpl = Upload(site, "Tpl.docx", Template(new[] { "Lines of {{Title}}: ", "{{loop Lines}}", "{{Title}}|{{Qty}}|{{City}}; ", "{{end loop}}" }));
+            var run = FlowRun.Run(site, 1, Action(site, tpl[1], tpl[0], "'DataSourceType':'SINGLE_ITEM','ItemID':'1','Query':'','View':''"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal(new[] { "Lines of A: Steel|10|Bergen; Cement|4|Oslo; " }, Paragraphs(site, tpl[0] + "/Reports/Report A.docx"));
+        }
+
         [Fact]
         public void GenerateDocumentTurnsRichTextIntoFormattedParagraphs()
         {

@@ -50,7 +50,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
 
                 // The order of rel entries in this part sets each image's LocalImageIdentifier, so
                 // it must match distinctPictures order.
-                ExtendedPart richValueRelPart = workbookPart.AddExtendedPart("http://schemas.microsoft.com/office/2017/06/relationships/richValueRel", "application/vnd.ms-excel.rdrichvaluerel+xml", "xml"); // RDRICHVALUEREL
+                ExtendedPart richValueRelPart = workbookPart.AddExtendedPart("http://schemas.microsoft.com/office/2022/10/relationships/richValueRel", "application/vnd.ms-excel.richvaluerel+xml", "xml"); // RDRICHVALUEREL
                 {
                     List<string> richImageRelIds = new List<string>();
                     foreach (ExcelInCellPicture picture in distinctPictures)
@@ -71,9 +71,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
                     // The chain is: cell vm n → valueMetadata bk n-1 → futureMetadata bk → rich
                     // value → rel entry → image. All four parts must use the same count and order.
                     WriteXmlToPart(richValueRelPart, GetRichValueRelXml(richImageRelIds));
-                    WriteXmlToPart(workbookPart.AddExtendedPart("http://schemas.microsoft.com/office/2017/06/relationships/rdRichValueStructure", "application/vnd.ms-excel.richvaluestructure+xml", "xml"), GetRichValueStructureXml());
-                    WriteXmlToPart(workbookPart.AddExtendedPart("http://schemas.microsoft.com/office/2017/06/relationships/rdRichValue", "application/vnd.ms-excel.richvalue+xml", "xml"), GetRichValueXml(distinctPictures.Count));
-                    WriteXmlToPart(workbookPart.AddExtendedPart("http://schemas.microsoft.com/office/2017/06/relationships/sheetMetadata", "application/vnd.ms-excel.sheetMetadata+xml", "xml"), GetSheetMetaDataXml(distinctPictures.Count));
+                    WriteXmlToPart(workbookPart.AddExtendedPart("http://schemas.microsoft.com/office/2017/06/relationships/rdRichValueStructure", "application/vnd.ms-excel.rdrichvaluestructure+xml", "xml"), GetRichValueStructureXml());
+                    WriteXmlToPart(workbookPart.AddExtendedPart("http://schemas.microsoft.com/office/2017/06/relationships/rdRichValue", "application/vnd.ms-excel.rdrichvalue+xml", "xml"), GetRichValueXml(distinctPictures.Count));
+                    WriteXmlToPart(workbookPart.AddExtendedPart("http://schemas.openxmlformats.org/officeDocument/2006/relationships/sheetMetadata", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheetMetadata+xml", "xml"), GetSheetMetaDataXml(distinctPictures.Count));
 
                     // Loops over every picture, not just the distinct ones, so duplicates share
                     // one metadata index.

@@ -18,7 +18,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
 
         /// <summary>
         /// Expects the parameters inside the outermost brackets. For content "a.b, MyClass" the
-        /// stored expression is "$a.b,htmlService$MyClass)".
+        /// stored expression is "a.b".
         /// </summary>
         public override string Process(string tag, string tagName, List<ScopeData> currentScope)
         {
@@ -42,9 +42,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
             }
 
 
-            // The stored value carries no delimiters of its own; it is the raw expression text
-            // kept under the tag's unique name.
-            string expression = "$" + path + @",htmlService$" + class_name + ")";
+            // The stored value carries no delimiters of its own; it is the fragment's text (its
+            // placeholders take their values) kept under the tag's unique name.
+            string expression = path;
 
             currentScope.Add(new ScopeData() { Key = tagName, Value = expression });
             return this.GetPlaceholder(string.Empty, tagName);

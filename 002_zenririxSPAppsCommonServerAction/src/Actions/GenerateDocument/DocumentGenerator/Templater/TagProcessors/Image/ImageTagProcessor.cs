@@ -5,7 +5,7 @@ using zenririx.SPApps.Common.ServerUtilities;
 namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator.Templater.TagProcessors.Image
 {
     /// <summary>
-    /// Turns an image tag into "@(name=value,...)" built from positional or named parameters.
+    /// Turns an image tag into the object "=({\"name\": value, ...})" built from positional or named parameters.
     /// </summary>
     public class ImageTagProcessor : BaseTagsProcessor
     {
@@ -84,10 +84,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
 
                             // Each value gets the marker in front and is wrapped in delimiters, so
                             // it is evaluated as an expression and not used as literal text.
-                            expression = expression + paramName + "=" + Delimiters.StartDelimiter + TagPlaceholders.IfTagPlaceholderValue + paramValue + Delimiters.EndDelimiter;
+                            expression = expression + "\"" + paramName + "\": " + Delimiters.StartDelimiter + TagPlaceholders.IfTagPlaceholderValue + paramValue + Delimiters.EndDelimiter;
                         }
                     }
-                    expression = "@(" + expression + ")";
+                    expression = "=({" + expression + "})";
                 }
             }
             else

@@ -17,8 +17,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
 
         public override string Process(string tag, string tagName, List<ScopeData> currentScope)
         {
-            // The first five characters are dropped before the brackets are searched for.
-            string tagContent = tag.Substring(5).Trim();
+            // The tag name "link" is dropped before the brackets are searched for.
+            string tagContent = tag.Substring(4).Trim();
             string expression = string.Empty;
 
             int leftIndex = tagContent.IndexOf('(');
@@ -80,10 +80,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
 
                             // Each value gets the marker in front and is wrapped in delimiters, so
                             // it is evaluated as an expression.
-                            expression = expression + paramName + "=" + Delimiters.StartDelimiter + TagPlaceholders.IfTagPlaceholderValue + paramValue + Delimiters.EndDelimiter;
+                            expression = expression + "\"" + paramName + "\": " + Delimiters.StartDelimiter + TagPlaceholders.IfTagPlaceholderValue + paramValue + Delimiters.EndDelimiter;
                         }
                     }
-                    expression = "@(" + expression + ")";
+                    expression = "=({" + expression + "})";
                 }
             }
             else

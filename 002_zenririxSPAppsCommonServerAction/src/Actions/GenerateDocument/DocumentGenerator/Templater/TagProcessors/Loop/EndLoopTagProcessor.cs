@@ -47,18 +47,17 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                 {
                     if (scopeData.Key != TagPlaceholders.NestingTagName && scopeData.Key != ForTemplatePlaceholders.TagConfiguration)
                     {
-                        // By default a body value becomes "@json(key, value)".
-                        string objectAsExpression = $@"@json({scopeData.Key}, {scopeData.Value})";
+                        // By default a body value becomes the member "key": value of the item's object.
+                        string objectAsExpression = $@"""{scopeData.Key}"": {scopeData.Value}";
                         string @object = StringEnum.GetStringValue(SupportedTags.Loop);
                         string linkObject = StringEnum.GetStringValue(SupportedTags.Link);
                         string imageObject = StringEnum.GetStringValue(SupportedTags.Image);
                         string htmlObject = StringEnum.GetStringValue(SupportedTags.Html);
                         // Nested loops, links, images and HTML fragments hold full expressions, so
-                        // they are emitted as "key=@json(...)" with their value wrapped in
-                        // delimiters.
+                        // they are emitted as "key": with their value wrapped in delimiters.
                         if (scopeData.Key.StartsWith(@object, System.StringComparison.OrdinalIgnoreCase) || scopeData.Key.StartsWith(linkObject, System.StringComparison.OrdinalIgnoreCase) || scopeData.Key.StartsWith(imageObject, System.StringComparison.OrdinalIgnoreCase) || scopeData.Key.StartsWith(htmlObject, System.StringComparison.OrdinalIgnoreCase))
                         {
-                            objectAsExpression = string.Format(@"{0}=@json({1}{2}{3})", new object[]
+                            objectAsExpression = string.Format(@"""{0}"": {1}{2}{3}", new object[]
                             {
                                 scopeData.Key,
                                 Delimiters.StartDelimiter,
@@ -77,17 +76,15 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                 configurationDictionary.TryGetValue(ViewConfigurationName, out object view);
                 configurationDictionary.TryGetValue(RowLimitConfigurationName, out object rowLimit);
                 configurationDictionary.TryGetValue(FilterLookupFieldConfigurationName, out object filterLookupField);
-                // The result has the shape "{= @foreach [list]REPEAT_START in
-                // {body}REPEAT_END.List(query, view, limit, lookup) {body}}", with the delimiters
-                // taken from Delimiters.
-                string value = string.Format(@"{0}= @foreach [{1}]{2} in {3}{4}{5}{6}.List({7}, {8}, {9}, {10}) {3}{4}{5}{11}", new object[]
+                // The result has the shape "={[[@Loop('list', REPEAT_START('=({body})')REPEAT_END,
+                // 'query', 'view', 'limit', 'lookup')]]}": the Loop placeholder evaluates the body,
+                // an object of the tags' values, once per item; the delimiters come from Delimiters.
+                string value = string.Format(@"={0}[[@Loop('{1}', {2}('=({{{3}}})'){4}, '{5}', '{6}', '{7}', '{8}')]]{9}", new object[]
                 {
                     Delimiters.StartDelimiter,
                     list.ToString().Trim(),
                     LoopPlaceholderContext.SB_REPEAT_START,
-                    Delimiters.StartDelimiter,
-                    string.Join(",", expressions.ToArray()),
-                    Delimiters.EndDelimiter,
+                    string.Join(", ", expressions.ToArray()),
                     LoopPlaceholderContext.SB_REPEAT_END,
                     camlQuery,
                     view,
