@@ -1,5 +1,8 @@
 using System.IO;
+using System.Linq;
 using ClosedXML.Excel;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.SharePoint.Client;
 using Xunit;
 using zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel;
@@ -55,6 +58,52 @@ namespace zenririx.Tests.Actions
                     Assert.Equal("Status: Open!", sheet.Cell("A2").GetString());
                     Assert.Equal("[]", sheet.Cell("A3").GetString());
                     Assert.Equal("high", sheet.Cell("A5").GetString());
+                }
+            }
+        }
+
+        [Fact]
+        public void GenerateExcelPutsAnImageInItsCellAndHtmlAsFormattedText()
+        {
+            var site = FlowRun.NewSite();
+            var docs = new System.Uri(site).AbsolutePath + "/Shared Documents";
+            // a red 4x3 PNG
+            var png = System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAADCAIAAAA7ljmRAAAAEElEQVR4nGP4z8AARww4OQD1MQv1NXv7ggAAAABJRU5ErkJggg==");
+            using (var ctx = new ClientContext(site))
+            {
+                ctx.Web.GetFolderByServerRelativeUrl(docs).Files.Add(new FileCreationInformation { Url = "logo.png", Content = png });
+                ctx.ExecuteQuery();
+            }
+            using (var template = new XLWorkbook())
+            using (var bytes = new MemoryStream())
+            {
+                var sheet = template.AddWorksheet("Task");
+                sheet.Cell("A1").Value = "{{image('" + docs + "/logo.png', 40)}}";
+                sheet.Cell("A2").Value = "{{html(<b>{{Title}}</b> is {{Status}})}}";
+                template.SaveAs(bytes);
+                var run = Generate(site, "template.xlsx", bytes.ToArray());
+                Assert.True(run.Succeeded, run.ToString());
+            }
+            using (var ctx = new ClientContext(site))
+            {
+                var stream = ctx.Web.GetFileByServerRelativeUrl(docs + "/Reports/Report A.xlsx").OpenBinaryStream();
+                ctx.ExecuteQuery();
+                var result = new MemoryStream();
+                stream.Value.CopyTo(result);
+                using (var doc = SpreadsheetDocument.Open(new MemoryStream(result.ToArray()), false))
+                {
+                    // the cell points at the rich value whose relationship holds the picture
+                    Assert.Equal(1u, doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Cell>().Single(c => c.CellReference == "A1").ValueMetaIndex.Value);
+                    var image = doc.WorkbookPart.Parts.SelectMany(p => p.OpenXmlPart.Parts).Single(p => p.OpenXmlPart.ContentType == "image/png").OpenXmlPart.GetStream();
+                    var imageBytes = new MemoryStream();
+                    image.CopyTo(imageBytes);
+                    Assert.Equal(png, imageBytes.ToArray());
+                }
+                using (var workbook = new XLWorkbook(new MemoryStream(result.ToArray())))
+                {
+                    var html = workbook.Worksheet("Task").Cell("A2");
+                    Assert.Equal("A is Open", html.GetString());
+                    Assert.Equal(new[] { "A" }, html.GetRichText().Where(t => t.Bold).Select(t => t.Text).ToArray());
                 }
             }
         }

@@ -149,7 +149,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
         {
             foreach (var placeholder in this.imageDictionaryData)
             {
-                var pattern = @"\{\{" + placeholder.Key + @"(\W|>)*?\}\}";
+                // The key is the placeholder's full text, delimiters included.
+                var pattern = placeholder.Key;
 
                 // Each pass replaces one run's text with a drawing, so the search repeats until no
                 // run matches. Every occurrence gets its own download and its own image part.

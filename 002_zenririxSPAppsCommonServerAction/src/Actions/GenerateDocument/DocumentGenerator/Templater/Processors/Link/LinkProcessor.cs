@@ -73,7 +73,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                     // The id replaces the link data so the ordinary value pass writes it into the
                     // document as a placeholder, which PostProcess later swaps for the real
                     // hyperlink.
-                    modifiedValues.EvaluatedResults[i].TagValue = uniqueId;
+                    modifiedValues.EvaluatedResults[i].TagValue = string.Concat(Delimiters.StartDelimiter, uniqueId, Delimiters.EndDelimiter);
                 }
                 else if (item.TagValue is List<object>)
                 {
