@@ -109,6 +109,7 @@ namespace zenririx.Tests.API
             var code = "{{[[@Functions.UTCToLocalTime({{[[Due]]}})]]}}|{{[[@Functions.LocalTimeToUTC({{[[Due]]}})]]}}|" +
                 "{{[[@Functions.EvaluateExpression('={{[[Price]]}} * {{[[Quantity]]}}')]]}}|" +
                 "{{[[@Functions.GetFileContent('" + new Uri(webUrl).AbsolutePath + "/Shared Documents/note.txt', true)]]}}|" +
+                "{{[[@Functions.GetFileContent('" + new Uri(webUrl).AbsolutePath + "/Shared Documents/note.txt', false)]]}}|" +
                 "{{[[@Functions.GetApiKey('g3sign')]]}}|{{[[@Functions.GenerateHMAC({{[[Title]]}}, 'g3sign', 'SHA256')]]}}|" +
                 "{{[[@Functions.GetValuesForQuery('Lists/OrderLines', " + lines + ", 'Title')]]}}|" +
                 "{{[[@Functions.GetFirstValueForQuery('Lists/OrderLines', " + lines + ", 'Title')]]}}|{{[[@Functions.Mention('anna@contoso.com')]]}}";
@@ -117,9 +118,9 @@ namespace zenririx.Tests.API
             using (var api = new ApiServer())
             {
                 Assert.Equal("\"True\"", await EvaluateG3(api, tenant, webUrl, 1, "{{[[@Functions.SetApiKey('g3sign', 'g3-shop-secret')]]}}"));
-                Assert.Equal("\"12/24/2026 02:00:00|12/23/2026 22:00:00|50|Total 12.5|●●●●●●●●●●ecret|" + Hmac("Order one") + "|Bolt;Nut;Washer|Bolt|anna@contoso.com\"",
+                Assert.Equal("\"12/24/2026 02:00:00|12/23/2026 22:00:00|50|Total 12.5|Total {{[[Price]]}}|●●●●●●●●●●ecret|" + Hmac("Order one") + "|Bolt;Nut;Washer|Bolt|anna@contoso.com\"",
                     await EvaluateG3(api, tenant, webUrl, 1, code));
-                Assert.Equal("\"02/01/2027 00:30:00|01/31/2027 20:30:00|3|Total 3|●●●●●●●●●●ecret|" + Hmac("Order two") + "|Pin|Pin|anna@contoso.com\"",
+                Assert.Equal("\"02/01/2027 00:30:00|01/31/2027 20:30:00|3|Total 3|Total {{[[Price]]}}|●●●●●●●●●●ecret|" + Hmac("Order two") + "|Pin|Pin|anna@contoso.com\"",
                     await EvaluateG3(api, tenant, webUrl, 2, code));
                 Assert.Equal("3.0", await EvaluateG3(api, tenant, webUrl, 1, "={{[[@Functions.QueryList('Lists/OrderLines', " + lines + ")]]}}.length"));
 

@@ -205,7 +205,7 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
         /// <returns>A Boolean corresponding to expressionArg</returns>
         protected bool GetBooleanFromExpression(string expressionArg)
         {
-            return new[] {"true", "1", "false"}.Contains(expressionArg.ToLower());
+            return new[] {"true", "1"}.Contains(expressionArg.ToLower());
         }
     }
 }
