@@ -101,8 +101,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Autodesk.Services.Api
                             uploadKey = resp.UploadKey;
                             urls = resp.Urls;
                         }
-                        // Every attempt, including a retry, takes the next URL off the list, so a
-                        // retry never reuses the URL that just failed.
+                        // Every attempt takes the next URL off the list. After a failure the list is
+                        // discarded, so a retry gets a fresh URL for the same part number.
                         var uploadUrl = urls[0];
                         urls.RemoveAt(0);
                         try
@@ -114,6 +114,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Autodesk.Services.Api
                         {
                             //if an error occurs, the chunk is tried up to 3 times, each time with a new url.
                             Console.WriteLine(e.Message);
+                            urls.Clear();
                             // After the third failed attempt the exception propagates, and
                             // CompleteFileUpload is never called.
                             if (chunkRetry == 3)
