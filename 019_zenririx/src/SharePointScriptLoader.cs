@@ -62,7 +62,7 @@ sealed class SharePointScriptLoader : IExternalScriptLoader
 		// an exception is thrown.
 		string relativeFileUrl = UrlUtility.MakeSiteRelativeUrl(filename, webAbsoluteUrl);
 
-		if (!relativeFileUrl.StartsWith(webRelative, StringComparison.OrdinalIgnoreCase))
+		if (!relativeFileUrl.StartsWith(webRelative.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
 		{
 			throw new Exception($"The filename {filename} could not be mapped to the current context. Url infromation: \"{webAbsoluteUrl}\"; webRelative is \"{webRelative}\"");
 		}

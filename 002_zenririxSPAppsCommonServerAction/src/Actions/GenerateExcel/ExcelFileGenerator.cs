@@ -127,7 +127,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
                 // Only templates that sit under the current web are accepted. The comparison
                 // ignores case, so a path that matches the web URL apart from letter case still
                 // passes.
-                if (!fileRelativeUrl.StartsWith(webRelativeUrl, StringComparison.OrdinalIgnoreCase))
+                if (!fileRelativeUrl.StartsWith(webRelativeUrl.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
                 {
                     throw new Exception("Add different website support");
                 }

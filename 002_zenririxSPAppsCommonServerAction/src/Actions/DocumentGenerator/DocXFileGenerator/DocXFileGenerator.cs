@@ -228,7 +228,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.DocumentGenerator.DocXFil
 
                 // The template must sit under the current web's relative URL. The comparison
                 // ignores case, as SharePoint URLs do.
-                if (!location.StartsWith(relativeWebUrl, StringComparison.OrdinalIgnoreCase))
+                if (!location.StartsWith(relativeWebUrl.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
                 {
                     throw new Exception(Constants.Errors.SHOULD_BE_IN_SAME_WEB);
                 }
