@@ -158,6 +158,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectM
             }
             catch (TaskCanceledException)
             {
+                throw;
             }
         }
 
