@@ -194,6 +194,16 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
+        public void OxAddSubcontractorSetsTheCrewOfAKnownSubcontractor()
+        {
+            services.Store("ox", ox => ox["C1"] = JObject.Parse("{'P1':{'id':'P1','name':'Tower','services':['Print'],'subcontractors':[{'name':'Bau AG','crew':'North'}]}}"));
+            var run = FlowRun.Run(FlowRun.NewSite(), 1, FlowRun.Data<AddOxProjectSubcontractorActionData>("{'ActionType':'OX_PROJECT_SUBCONTRACTOR_ADD','type':'Action','Title':'Sub'," +
+                "'ApiKey':'k','CustomerId':'C1','ProjectId':'P1','Name':'bau ag','Email':'','Phone':'','Crew':'South','Address':'','Area':'','Salutation':'','Contract':'','ContactPerson':''}"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal("South", (string)services.Store("ox")["C1"]["P1"]["subcontractors"].Single()["crew"]);
+        }
+
+        [Fact]
         public void UploadFileToAutodeskKeepsTheFileInTheBucketAndTranslatesIt()
         {
             var pdf = Convert.ToBase64String(Encoding.ASCII.GetBytes("%PDF-1.4 plan"));

@@ -129,8 +129,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectS
                         subcontractor.Address = IsPropertySet(EvaluatedData.Address) ? EvaluatedData.Address : subcontractor.Address;
                         subcontractor.Salutation = IsPropertySet(EvaluatedData.Salutation) ? EvaluatedData.Salutation : subcontractor.Salutation;
                         subcontractor.Contract = IsPropertySet(EvaluatedData.Contract) ? EvaluatedData.Contract : subcontractor.Contract;
-                        // Crew is not merged here, so the crew of an existing subcontractor stays
-                        // as stored even when a value is supplied.
+                        subcontractor.Crew = IsPropertySet(EvaluatedData.Crew) ? EvaluatedData.Crew : subcontractor.Crew;
                         subcontractor.ContactPerson = IsPropertySet(EvaluatedData.ContactPerson) ? EvaluatedData.ContactPerson : subcontractor.ContactPerson;
 
                         subcontractorFound = true;
@@ -186,6 +185,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.External.Ox.AddOxProjectS
                 }
                 catch (TaskCanceledException)
                 {
+                    throw;
                 }
             }
             else
