@@ -83,6 +83,20 @@ namespace zenririx.Tests.Actions
             Assert.Equal(new[] { "Task A in Oslo", "City 1: Oslo" }, Paragraphs(site, tpl[0] + "/Reports/Report A.docx"));
         }
 
+        [Fact]
+        public void GenerateDocumentKeepsTheTextBeforeATabInItsPlace()
+        {
+            var site = FlowRun.NewSite();
+            var template = new MemoryStream();
+            using (var doc = WordprocessingDocument.Create(template, WordprocessingDocumentType.Document))
+                doc.AddMainDocumentPart().Document = new Document(new Body(new Paragraph(new Run(new Text("Task:"), new TabChar(), new Text("{{Title}}")))));
+            var tpl = Upload(site, "Tpl.docx", template.ToArray());
+            var run = FlowRun.Run(site, 1, Action(site, tpl[1], tpl[0], "'DataSourceType':'SINGLE_ITEM','ItemID':'1','Query':'','View':''"));
+            Assert.True(run.Succeeded, run.ToString());
+            Assert.Equal("Task:\tA", string.Concat(Body(site, tpl[0] + "/Reports/Report A.docx").Descendants<Run>().SelectMany(r => r.ChildElements)
+                .Select(e => e is TabChar ? "\t" : e.InnerText)));
+        }
+
         /// <summary>The test site with a list Lines whose lookup Task points to Tasks: A has Steel and Cement, B has Drill.</summary>
         internal static string SiteWithLines() => TestSite.Create(TestSite.Tasks.Replace("'Title': 'Tasks',", "'Title': 'Tasks', 'Id': '6c0b5a0e-5f0e-4b8a-9d36-2f1a4c5e7d02',")
             .Replace("{ 'Title': 'Documents',", @"{ 'Title': 'Lines', 'Fields': [ { 'InternalName': 'Qty', 'Type': 'Number' },

@@ -67,6 +67,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                     // tag split across runs is left untouched.
                     List<string> placeholders = DocXUtility.GetPlaceholders(value);
                     string newvalue = value;
+                    List<KeyValuePair<string, string>> replacements = new List<KeyValuePair<string, string>>();
                     foreach (string placeholder in placeholders)
                     {
                         string oldTag = Delimiters.StartDelimiter + placeholder + Delimiters.EndDelimiter;
@@ -75,15 +76,31 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                         // Replace changes every occurrence of the tag in the run, so a repeated
                         // placeholder is evaluated once per distinct entry in the list.
                         newvalue = newvalue.Replace(oldTag, processResult);
+                        replacements.Add(new KeyValuePair<string, string>(oldTag, processResult));
                     }
 
                     if (placeholders.Count > 0)
                     {
-                        // Only Text children are replaced. Other run children stay in place, and
-                        // the new text is appended after them.
-                        containerRun.RemoveAllChildren<Text>();
-                        // Preserve keeps leading and trailing spaces from the substituted values.
-                        containerRun.AppendChild(new DocumentFormat.OpenXml.Wordprocessing.Text(newvalue) { Space = SpaceProcessingModeValues.Preserve });
+                        // Each Text child is updated in place when every tag sits within a single
+                        // Text, so other run children keep their position between the text pieces.
+                        List<Text> texts = containerRun.Elements<Text>().ToList();
+                        List<string> pieces = texts.Select(t => replacements.Aggregate(t.Text, (s, r) => s.Replace(r.Key, r.Value))).ToList();
+                        if (string.Concat(pieces) == newvalue)
+                        {
+                            for (int i = 0; i < texts.Count; i++)
+                            {
+                                texts[i].Text = pieces[i];
+                                texts[i].Space = SpaceProcessingModeValues.Preserve;
+                            }
+                        }
+                        else
+                        {
+                            // Otherwise only Text children are replaced. Other run children stay in
+                            // place, and the new text is appended after them.
+                            containerRun.RemoveAllChildren<Text>();
+                            // Preserve keeps leading and trailing spaces from the substituted values.
+                            containerRun.AppendChild(new DocumentFormat.OpenXml.Wordprocessing.Text(newvalue) { Space = SpaceProcessingModeValues.Preserve });
+                        }
                     }
                 }
 

@@ -45,8 +45,21 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
         {
             Run container = data.Container;
             string stringValue = GetValueToSet(value);
+            string tag = Delimiters.StartDelimiter + tagName + Delimiters.EndDelimiter;
             // Only the exact delimited tag text is replaced; any other text in the run is kept.
-            var result = container.InnerText.Replace(Delimiters.StartDelimiter + tagName + Delimiters.EndDelimiter, stringValue);
+            var result = container.InnerText.Replace(tag, stringValue);
+            // When the tag sits within one Text, that Text is replaced where it stands, so tabs and
+            // breaks between the run's texts keep their position.
+            List<Text> texts = container.Elements<Text>().ToList();
+            if (string.Concat(texts.Select(t => t.Text.Replace(tag, stringValue))) == result)
+            {
+                foreach (Text text in texts.Where(t => t.Text.Contains(tag)))
+                {
+                    GetTextToSet(text.Text.Replace(tag, stringValue)).ForEach(e => text.InsertBeforeSelf(e));
+                    text.Remove();
+                }
+                return;
+            }
             ReplaceText(container, result);
         }
 
