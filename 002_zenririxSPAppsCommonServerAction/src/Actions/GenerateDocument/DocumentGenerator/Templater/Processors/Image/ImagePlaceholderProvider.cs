@@ -150,8 +150,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
             }
 
             var path = executionContext.WebUrl.GetRelativeUrl();
-            // A plain prefix match on the site's relative path.
-            if (!imageLocation.StartsWith(path, StringComparison.OrdinalIgnoreCase))
+            var sitePrefix = path.TrimEnd('/') + "/";
+            // A prefix match on the site's relative path that ends at a segment boundary;
+            // parent-directory segments are not accepted.
+            if (!imageLocation.StartsWith(sitePrefix, StringComparison.OrdinalIgnoreCase)
+                || Uri.UnescapeDataString(imageLocation).Split('/', '\\').Any(s => s == ".."))
             {
                 throw new Exception($"Image must be in the same site collection as this action.");
             }
