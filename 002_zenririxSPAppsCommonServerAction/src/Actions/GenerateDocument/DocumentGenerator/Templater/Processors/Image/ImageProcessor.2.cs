@@ -402,13 +402,15 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
             {
                 relativeUrl = UrlUtility.GetRelativeUrl(imageFilePath);
             }
+            relativeUrl = NormalizeServerRelativePath(relativeUrl);
             if (!IsSupportedImageFormat(relativeUrl))
             {
                 throw new Exception(@"Unsupported image format.");
             }
 
             string webUrl = UrlUtility.GetRelativeUrl(executionContext.WebUrl);
-            if (!relativeUrl.StartsWith(webUrl, StringComparison.OrdinalIgnoreCase))
+            string webPrefix = webUrl.TrimEnd('/') + "/";
+            if (!relativeUrl.StartsWith(webPrefix, StringComparison.OrdinalIgnoreCase))
             {
                 throw new Exception(@"External images are not supported.");
             }
@@ -445,6 +447,26 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                 default:
                     return ImagePartType.Png;
             }
+        }
+
+        private static string NormalizeServerRelativePath(string path)
+        {
+            var segments = new List<string>();
+            foreach (string segment in path.Split('/'))
+            {
+                if (segment == "..")
+                {
+                    if (segments.Count > 1)
+                    {
+                        segments.RemoveAt(segments.Count - 1);
+                    }
+                }
+                else if (segment != ".")
+                {
+                    segments.Add(segment);
+                }
+            }
+            return string.Join("/", segments);
         }
 
         private bool IsSupportedImageFormat(string url)
