@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using zenririx.SPApps.Common.ServerUtilities;
 
 namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.DocumentGenerator.Templater.TagProcessors.Html
@@ -54,11 +55,12 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
         {
             // The match ignores case, so "text", "TEXT" and "Text" are all found at their first
             // occurrence.
-            int indexOfText = str.IndexOf("Text", StringComparison.OrdinalIgnoreCase);
+            Match textMatch = Regex.Match(str, @"(?<![\w.])text(?![\w.])", RegexOptions.IgnoreCase);
+            int indexOfText = textMatch.Success ? textMatch.Index : -1;
             if (indexOfText >= 0)
             {
                 // Удаляем слово "text" из строки
-                str = str.Remove(indexOfText, 7);
+                str = str.Remove(indexOfText, textMatch.Length);
             }
             string[] splitStr = str.Split(',');
             string path = splitStr[0].Trim();
