@@ -43,7 +43,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                 // in delimiters, and is not split into parameters.
                 if (fragment.StartsWith(TagPlaceholders.NotTagPlaceholderValue))
                 {
-                    expression = "@" + Delimiters.StartDelimiter + fragment + Delimiters.EndDelimiter + ")";
+                    expression = "@(" + Delimiters.StartDelimiter + fragment + Delimiters.EndDelimiter + ")";
                 }
                 else
                 {
