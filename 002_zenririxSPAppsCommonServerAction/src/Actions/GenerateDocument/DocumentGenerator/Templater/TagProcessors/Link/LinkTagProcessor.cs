@@ -42,7 +42,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                 // in delimiters.
                 if (fragment.StartsWith(TagPlaceholders.NotTagPlaceholderValue))
                 {
-                    expression = "@" + Delimiters.StartDelimiter + fragment + Delimiters.EndDelimiter + ")";
+                    expression = "@(" + Delimiters.StartDelimiter + fragment + Delimiters.EndDelimiter + ")";
                 }
                 else
                 {
@@ -52,7 +52,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                     {
                         // A positional argument takes its name from its position: the first is
                         // href and the second is class.
-                        string paramName = availableParameters[argIndex];
+                        string paramName = argIndex < availableParameters.Count ? availableParameters[argIndex] : string.Empty;
                         string paramValue = (string)args[argIndex].Trim();
                         int indexEq = paramValue.IndexOf(TagPlaceholders.IfTagPlaceholderValue);
 
