@@ -131,6 +131,20 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
+        public void GenerateDocumentBreaksTheLinesOfAPlainMultiLineText()
+        {
+            var site = TestSite.Create(TestSite.Tasks.Replace("{ 'InternalName': 'Due', 'Type': 'DateTime' }",
+                "{ 'InternalName': 'Due', 'Type': 'DateTime' }, { 'InternalName': 'Notes', 'Type': 'Note', 'SchemaXml': '<Field Type=\"Note\" Name=\"Notes\" RichText=\"FALSE\" />' }")
+                .Replace("'Title': 'A',", "'Title': 'A', 'Notes': 'Line one\\nLine two',"));
+            var tpl = Upload(site, "Tpl.docx", Template(new[] { "{{Notes}}" }));
+            var run = FlowRun.Run(site, 1, Action(site, tpl[1], tpl[0], "'DataSourceType':'SINGLE_ITEM','ItemID':'1','Query':'','View':''"));
+            Assert.True(run.Succeeded, run.ToString());
+            var body = Body(site, tpl[0] + "/Reports/Report A.docx");
+            Assert.Equal(new[] { "Line one", "Line two" }, body.Descendants<Text>().Select(t => t.Text).Where(t => t.Length > 0).ToArray());
+            Assert.Single(body.Descendants<Break>());
+        }
+
+        [Fact]
         public void GenerateDocumentRefusesATemplateThatIsNoWordFile()
         {
             var site = FlowRun.NewSite();

@@ -38,7 +38,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
             {
                 // Plain text is the default when the schema names no rich text setting.
                 MultilineTextFieldType multilineTextType = MultilineTextFieldType.PlainText;
-                // A rich text setting of true maps to enhanced rich text and false maps to rich
+                // A rich text setting of true maps to enhanced rich text and false maps to plain
                 // text.
                 if (fieldSchemaXml.Contains(@"ichtext=""true"""))
                 {
@@ -46,7 +46,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                 }
                 else if (fieldSchemaXml.Contains(@"ichtext=""false"""))
                 {
-                    multilineTextType = MultilineTextFieldType.RichText;
+                    multilineTextType = MultilineTextFieldType.PlainText;
                 }
 
                 MultilineTextColumnData fieldinfo = new MultilineTextColumnData();
