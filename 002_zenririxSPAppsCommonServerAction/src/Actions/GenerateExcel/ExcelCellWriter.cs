@@ -308,8 +308,27 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
             // Invariant culture with NumberStyles.Any, so "1,234.5" parses and comma decimals do
             // not; NaN and infinity are rejected.
             return text != null
+                && HasValidThousandsGroups(text)
                 && double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out result)
                 && !double.IsNaN(result) && !double.IsInfinity(result);
+        }
+
+        private static bool HasValidThousandsGroups(string text)
+        {
+            // Every ',' must be followed by exactly three digits (thousands group).
+            for (int i = text.IndexOf(','); i >= 0; i = text.IndexOf(',', i + 1))
+            {
+                int digits = 0;
+                while (i + 1 + digits < text.Length && char.IsDigit(text[i + 1 + digits]))
+                {
+                    digits++;
+                }
+                if (digits != 3)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private static bool TryConvertToDateTime(object value, out DateTime result)
