@@ -178,14 +178,15 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
 
             View view = default;
 
-            // An identifier that ends with the GUID closing bracket is matched against the end of
-            // a view's server-relative URL; any other identifier is matched against the view
+            // An identifier that ends with the GUID closing bracket is parsed as a GUID and matched
+            // against the view ID; any other identifier is matched against the view
             // title, ignoring case.
             if (!string.IsNullOrEmpty(viewIdentifier) && viewIdentifier.EndsWith(Consts.GUID_Bracket_END,
                 StringComparison.OrdinalIgnoreCase))
             {
-                view = list.Views.FirstOrDefault(v => v.ServerRelativeUrl.EndsWith(viewIdentifier,
-                    StringComparison.OrdinalIgnoreCase));
+                view = Guid.TryParse(viewIdentifier, out var viewId)
+                    ? list.Views.FirstOrDefault(v => v.Id == viewId)
+                    : null;
             }
             else
             {
