@@ -398,14 +398,14 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
 
             value = value.Trim();
             // Only the first three channels are read, so an alpha value is ignored. Numbers above
-            // 255 still match the regex and are passed on as they are.
+            // 255 still match the regex and are clamped to 255.
             var rgbMatch = Regex.Match(value, @"^rgba?\(\s*(\d{1,3})\s*,\s*(\d{1,3})\s*,\s*(\d{1,3})", RegexOptions.IgnoreCase);
             if (rgbMatch.Success)
             {
                 return XLColor.FromArgb(
-                    int.Parse(rgbMatch.Groups[1].Value, CultureInfo.InvariantCulture),
-                    int.Parse(rgbMatch.Groups[2].Value, CultureInfo.InvariantCulture),
-                    int.Parse(rgbMatch.Groups[3].Value, CultureInfo.InvariantCulture));
+                    Math.Min(255, int.Parse(rgbMatch.Groups[1].Value, CultureInfo.InvariantCulture)),
+                    Math.Min(255, int.Parse(rgbMatch.Groups[2].Value, CultureInfo.InvariantCulture)),
+                    Math.Min(255, int.Parse(rgbMatch.Groups[3].Value, CultureInfo.InvariantCulture)));
             }
 
             try

@@ -447,9 +447,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
             var match = Regex.Match(value, e.qx(-1712619092), RegexOptions.IgnoreCase);
             if (match.Success)
             {
-                int red = int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
-                int green = int.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture);
-                int blue = int.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture);
+                int red = Math.Min(255, int.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture));
+                int green = Math.Min(255, int.Parse(match.Groups[2].Value, CultureInfo.InvariantCulture));
+                int blue = Math.Min(255, int.Parse(match.Groups[3].Value, CultureInfo.InvariantCulture));
                 return XLColor.FromArgb(red, green, blue);
             }
 
