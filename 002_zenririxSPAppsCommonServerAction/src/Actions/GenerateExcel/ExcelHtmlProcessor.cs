@@ -163,7 +163,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
         /// </summary>
         public override void PostProcess(ExecutionContext executionContext, IXLWorksheet worksheet)
         {
-            foreach (var item in _htmlDataValues)
+            foreach (var item in _htmlDataValues.OrderByDescending(entry => entry.Key.Length))
             {
                 var cell = worksheet.Search(item.Key).FirstOrDefault();
                 while (cell != null)
