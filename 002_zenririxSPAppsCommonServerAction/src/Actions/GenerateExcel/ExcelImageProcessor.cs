@@ -94,7 +94,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
         /// </summary>
         public override void PostProcess(ExecutionContext executionContext, IXLWorksheet worksheet)
         {
-            foreach (var item in _imageDataValues)
+            foreach (var item in _imageDataValues.OrderByDescending(p => p.Key.Length))
             {
                 var cell = worksheet.Search(item.Key).FirstOrDefault();
                 while (cell != null)
