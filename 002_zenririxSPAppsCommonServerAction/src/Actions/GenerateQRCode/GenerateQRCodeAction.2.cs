@@ -134,7 +134,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateQRCode
                     FileName = file.Name,
                     Url = UrlUtility.CombineUrl(tenantUrl, file.ServerRelativeUrl),
                     ServerRelativeUrl = file.ServerRelativeUrl,
-                    SPGetListItem = UrlUtility.CombineUrl("/_layouts/15/listform.aspx?PageType=4&ListId=", UrlUtility.CombineUrl(saveResult.FolderLibraryRelativeUrl, file.Name)).Substring(1),
+                    SPGetListItem = $"_layouts/15/listform.aspx?PageType=4&ListId={list.Id}&ID={file.ListItemAllFields.Id}",
                     Base64QRCode = strBase64,
                 };
 
