@@ -173,7 +173,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GetItems
             // The "?" + item id part is removed before encoding, so the view parameter does not
             // repeat the id. For example, with id 5, "a?5" becomes "a".
             var viewParameterValue = HttpUtility.UrlEncode(viewParameterStr.Replace("?" + listItemId, string.Empty));
-            var itemId = HttpUtility.UrlEncode(viewParameterStr);
+            var itemId = HttpUtility.UrlEncode(listItemId);
 
             // When opening in dev tools, only the encoded item parameter is appended and the view
             // parameter is left off.
