@@ -139,6 +139,15 @@ namespace zenririx.Tests.Actions
                 new[] { "Owners", "Members", "Visitors" }.Select(g => (string)outputs[g].GetType().GetProperty("Name").GetValue(outputs[g])));
         }
 
+        [Fact]
+        public void GetSiteAssociatedGroupsTakesTheSiteByItsAbsoluteUrl()
+        {
+            var other = TestSite.Create(TestSite.Tasks.Replace("'Title': 'Projects'", "'Title': 'Archive'"));
+            var outputs = Outputs(FlowRun.NewSite(), Data("GetSiteAssociatedGroups.GetSiteAssociatedGroupsActionData", new { ActionType = "SITE_ASSOCIATED_GROUPS_GET",
+                type = "Action", Title = "Associated", InternalName = "Associated", SiteUrl = other, SiteUrlType = "ONANYSITE" }));
+            Assert.Equal("Archive Owners", (string)outputs["Owners"].GetType().GetProperty("Name").GetValue(outputs["Owners"]));
+        }
+
         /// <summary>A step that takes the outputs an earlier step published under its internal name.</summary>
         sealed class Probe : BaseActionData
         {

@@ -64,9 +64,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GetSiteAssociatedGroups
                 {
                     throw new Exception("The site url cannot be null or empty");
                 }
-                // A value that does not begin with the current web URL is taken as relative to the
+                // A value that does not begin with the current host URL is taken as relative to the
                 // host. For example, "sites/team" becomes the host URL joined with "sites/team".
-                if (!siteUrl.StartsWith(ExecutionContext.WebUrl))
+                if (!siteUrl.StartsWith(UrlUtility.GetHostUrl(ExecutionContext.WebUrl)))
                 {
                     siteUrl = UrlUtility.CombineUrl(UrlUtility.GetHostUrl(ExecutionContext.WebUrl), siteUrl);
                 }
