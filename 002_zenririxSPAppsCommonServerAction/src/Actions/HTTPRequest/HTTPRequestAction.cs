@@ -121,9 +121,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.HTTPRequest
             HttpResponseMessage responseMessage;
             requestMessage.Properties["\u0022"] = HTTPRequestConstants.DefaultTimeout;
             string headerValue;
-            // Entries with blank keys or no evaluated value are skipped, so an unset header adds
-            // nothing.
-            foreach (var keyValuePair in values.Where(e => !string.IsNullOrWhiteSpace(e.Key) && e.Value != null && e.Value.EvaluationResult != null).ToDictionary(e => e.Key, e => e.Value))
+            // Only the step's header entries ("Headers.<index>.<name>") are sent as headers, so
+            // the URL and the body are not; entries with no evaluated value are skipped, so an
+            // unset header adds nothing.
+            foreach (var keyValuePair in values.Where(e => e.Key.StartsWith(HTTPRequestConstants.Headers + ".") && e.Value != null && e.Value.EvaluationResult != null).ToDictionary(e => e.Key, e => e.Value))
             {
                 headerValue = values[keyValuePair.Key].EvaluationResult?.ToString();
                 // Keys may carry a prefix; only the text after the last separator is used as the
