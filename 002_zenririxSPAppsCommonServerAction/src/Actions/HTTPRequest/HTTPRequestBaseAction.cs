@@ -226,12 +226,10 @@ public abstract class HTTPRequestBaseAction : BaseAction
             {
                 if (ApplyContentTypeHeader)
                 {
-                    key = HTTPRequestConstants.ContentTypeHeaderKey;
+                    httpRequestMessage.Headers.TryAddWithoutValidation(HTTPRequestConstants.ContentTypeHeaderKey, value.Value.EvaluationResult?.ToString());
                 }
-                else
-                {
-                    continue;
-                }
+
+                continue;
             }
 
             httpRequestMessage.Headers.Add(key, value.Value.EvaluationResult?.ToString());
