@@ -60,6 +60,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.InsertToPdf
                 await ExecutionContext.AppPrincialContext.ExecuteQueryRetryAsync();
 
                 var filepdfStream = await GetInsertDataAsync(expressionsResult);
+                var checkedOutHere = false;
 
                 try
                 {
@@ -70,6 +71,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.InsertToPdf
                         if (file.CheckOutType == CheckOutType.None)
                         {
                             file.CheckOut();
+                            checkedOutHere = true;
                         }
 
                         using (var ms = new MemoryStream())
@@ -95,9 +97,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.InsertToPdf
                     }
                     catch (Exception ex)
                     {
-                        // On any failure the check-out is undone, so the item is not left locked.
+                        // On any failure a check-out taken by this action is undone, so the item is not left locked.
                         // The bitmap is still disposed in the finally block.
-                        if (file.CheckOutType != CheckOutType.None)
+                        if (checkedOutHere)
                         {
                             file.UndoCheckOut();
                             await ExecutionContext.AppPrincialContext.ExecuteQueryRetryAsync();
