@@ -55,10 +55,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Record.DeleteRecord
                 queryParam[nameof(data.ExternalRecordId)] = data.ExternalRecordId;
             }
 
-            // Values are joined without escaping, so an id holding "&" or "=" changes the query.
+            // Values are escaped before joining, so an id holding "&" or "=" stays one value.
             // Example: RecordId "12" and ExternalRecordId "A7" give
             // "RecordId=12&ExternalRecordId=A7".
-            uriBuilder.Query = string.Join("&", queryParam.Select(kvp => $"{kvp.Key}={kvp.Value}"));
+            uriBuilder.Query = string.Join("&", queryParam.Select(kvp => $"{kvp.Key}={Uri.EscapeDataString(kvp.Value)}"));
 
             return uriBuilder.Uri;
         }

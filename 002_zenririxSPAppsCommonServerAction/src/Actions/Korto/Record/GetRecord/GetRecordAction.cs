@@ -61,9 +61,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Record.GetRecord
                 queryParam[nameof(data.ExternalRecordId)] = data.ExternalRecordId;
             }
 
-            // Values are joined without escaping. Example: RecordId "12" alone gives
-            // "RecordId=12".
-            uriBuilder.Query = string.Join("&", queryParam.Select(kvp => $"{kvp.Key}={kvp.Value}"));
+            // Values are escaped before joining, so an id holding "&" or "=" stays one value.
+            // Example: RecordId "12" alone gives "RecordId=12".
+            uriBuilder.Query = string.Join("&", queryParam.Select(kvp => $"{kvp.Key}={Uri.EscapeDataString(kvp.Value)}"));
 
             return uriBuilder.Uri;
         }
