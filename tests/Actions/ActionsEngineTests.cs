@@ -13,6 +13,7 @@ using zenririx.SPApps.Common.ServerActions.Actions.DeleteListItem;
 using zenririx.SPApps.Common.ServerActions.Actions.SendMail;
 using zenririx.SPApps.Common.ServerActions.Actions.TerminateFlow;
 using zenririx.SPApps.Common.ServerActions.Actions.UpdateListItem;
+using zenririx.Tests.CSOM;
 
 namespace zenririx.Tests.Actions
 {
@@ -65,6 +66,25 @@ namespace zenririx.Tests.Actions
                 foreach (var item in items) ctx.Load(item, i => i.HasUniqueRoleAssignments);
                 ctx.ExecuteQuery();
                 Assert.Equal(new[] { false, true }, items.Select(i => i.HasUniqueRoleAssignments));
+            }
+        }
+
+        [Fact]
+        public void BreakItemPermissionsCopiesTheSitesPermissionsWhenAskedTo()
+        {
+            var site = TestSite.Create(TestSite.Tasks.Replace("'Webs': [ { 'Title': 'Projects',",
+                "'Webs': [ { 'Title': 'Projects', 'RoleAssignments': [ { 'PrincipalId': 7, 'RoleDefinitionIds': [ 1073741826 ] } ],"));
+            var breakPermissions = FlowRun.Data<BreakItemPermissionsActionData>("{'ActionType':'BREAK_ITEM_PERMISSIONS','type':'Action','Title':'Own','ListUrl':'" +
+                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ListItemId':'2','ClearSubscopes':'false','CopyRoleAssignments':'true'}");
+            var run = FlowRun.Run(site, 1, breakPermissions);
+            Assert.True(run.Succeeded, run.ToString());
+            using (var ctx = new Microsoft.SharePoint.Client.ClientContext(site))
+            {
+                var item = ctx.Web.Lists.GetByTitle("Tasks").GetItemById(2);
+                ctx.Load(item, i => i.HasUniqueRoleAssignments);
+                ctx.ExecuteQuery();
+                Assert.True(item.HasUniqueRoleAssignments);
+                Assert.Single(item.RoleAssignments); // the site's one assignment, copied
             }
         }
 

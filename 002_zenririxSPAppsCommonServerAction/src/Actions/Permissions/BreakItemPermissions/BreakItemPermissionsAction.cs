@@ -97,9 +97,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Permissions.BreakItemPerm
                         }
 
                         // The first argument is copyRoleAssignments and the second clearSubscopes
-                        // in CSOM, so the order here follows that signature, not these variable
-                        // names.
-                        _item.BreakRoleInheritance(clearsubscopes, CopyRoleAssignments);
+                        // in CSOM, so the order here follows that signature.
+                        _item.BreakRoleInheritance(CopyRoleAssignments, clearsubscopes);
                         await _item.Context.ExecuteQueryRetryAsync();
 
                         var outputs = new BreakItemPermissionsActionOutputs
