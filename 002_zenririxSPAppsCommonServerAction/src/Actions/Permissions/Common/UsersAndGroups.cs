@@ -87,17 +87,27 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Permissions.Common
             bool success = false;
 
             // A null result counts as not found; the entry is never added as a null element.
-            var user = await usersProvider.EnsureUserAsync(entry);
-            if (user != null)
+            try
             {
-                Users.Add(user);
-                success = true;
+                var user = await usersProvider.EnsureUserAsync(entry);
+                if (user != null)
+                {
+                    Users.Add(user);
+                    success = true;
+                }
+                else if (throwError)
+                {
+                    // Thrown only when the caller asks for it; otherwise a missing user just returns
+                    // false and the list is unchanged.
+                    throw new Exception("No user with specified email address could be found: " + entry);
+                }
             }
-            else if (throwError)
+            catch (Exception)
             {
-                // Thrown only when the caller asks for it; otherwise a missing user just returns
-                // false and the list is unchanged.
-                throw new Exception("No user with specified email address could be found: " + entry);
+                if (throwError)
+                {
+                    throw;
+                }
             }
 
             return success;
