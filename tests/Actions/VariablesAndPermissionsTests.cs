@@ -85,6 +85,19 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
+        public void ResetItemPermissionsTakesAListOfIdsEndingInADelimiter()
+        {
+            var site = FlowRun.NewSite();
+            string list = "'ListUrl':'" + FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE'";
+            var own = FlowRun.Data<BreakItemPermissionsActionData>("{'ActionType':'BREAK_ITEM_PERMISSIONS','type':'Action','Title':'Own'," + list +
+                ",'ListItemId':'2','ClearSubscopes':'true','CopyRoleAssignments':'false'}");
+            var reset = FlowRun.Data<ResetItemPermissionsActionData>("{'ActionType':'RESET_ITEM_PERMISSIONS','type':'Action','Title':'Reset'," + list +
+                ",'ListItemId':'2;'}");
+            var run = FlowRun.Run(site, 1, own, reset);
+            Assert.True(run.Succeeded, run.ToString());
+        }
+
+        [Fact]
         public void SetPermissionLevelStopsAtTheConnectorCheck()
         {
             var site = FlowRun.NewSite();

@@ -76,6 +76,12 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Permissions.BreakItemPerm
             // step fails after the valid ones have already been processed.
             foreach (var id in itemIds)
             {
+                // Empty pieces left by a trailing or doubled delimiter are not items.
+                if (id is string && string.IsNullOrWhiteSpace((string)id))
+                {
+                    continue;
+                }
+
                 n++;
 
                 if (int.TryParse(id?.ToString(), out var _itemId))

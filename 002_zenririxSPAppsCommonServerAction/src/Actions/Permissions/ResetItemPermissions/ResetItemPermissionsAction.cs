@@ -103,14 +103,19 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Permissions.ResetItemPerm
             // leaves earlier items already reset.
             foreach (var rawItemId in itemIdsEnumerable)
             {
+                // Empty pieces left by a trailing or doubled delimiter are not items.
+                if (rawItemId is string && string.IsNullOrWhiteSpace((string)rawItemId))
+                {
+                    continue;
+                }
+
                 // Counted before parsing, so a skipped entry leaves this ahead of totalItemCount.
                 currentItemCount++;
                 int itemId;
                 if (!int.TryParse(rawItemId == null ? null : rawItemId.ToString(), out itemId))
                 {
-                    // Entries that are null or not integers, such as an empty piece from
-                    // splitting, are skipped here, which makes the count check below throw after
-                    // all valid items are already processed.
+                    // Entries that are null or not integers are skipped here, which makes the
+                    // count check below throw after all valid items are already processed.
                     continue;
                 }
 
