@@ -57,9 +57,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ResizeImage
             string fileName = Path.GetFileName(sp_li[SPListStringConstants.SPFileLeafRefField].ToString());
             string fileNameWithoutExt = Path.GetFileNameWithoutExtension(fileName);
             string fileExt = Path.GetExtension(fileName);
-            // string.Equals is ordinal and case-sensitive, so ".JPG" or ".Png" is rejected along
-            // with any extension not in the list.
-            if (!segmentationTypes.Any(s => s.Equals(fileExt)))
+            // The comparison ignores case, so ".JPG" or ".Png" is accepted; any extension not in
+            // the list is rejected.
+            if (!segmentationTypes.Any(s => s.Equals(fileExt, StringComparison.OrdinalIgnoreCase)))
             {
                 throw new Exception($"{CommonResourceStrings.ResizeImageExtensionException}{fileName}{CommonResourceStrings.ResizeImageExtension}");
             }
@@ -144,7 +144,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ResizeImage
                         try
                         {
                             ListItem uploadedItem = uploadFile.ListItemAllFields;
-                            uploadedItem[SPListStringConstants.SPFileRefField] = fileName;
+                            uploadedItem[SPListStringConstants.SPFileLeafRefField] = fileName;
                             uploadedItem.Update();
                             await ExecutionContext.AppPrincialContext.ExecuteQueryRetryAsync();
                         }

@@ -88,8 +88,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ResizeImage
 
             string fileExtension = Path.GetExtension(fileName);
 
-            // The comparison is exact and case-sensitive against the listed extensions.
-            if (!this._imageFileTypes.Any(t => t == fileExtension))
+            // The comparison ignores case, so ".JPG" or ".Png" is accepted; any extension not in
+            // the list is rejected.
+            if (!this._imageFileTypes.Any(t => string.Equals(t, fileExtension, StringComparison.OrdinalIgnoreCase)))
                 throw new Exception(_StringConstants.ACTION_TYPE_FILE_NOT_IMAGE.Replace(_StringConstants.LIST_URL_PLACEHOLDER, fileName));
 
             // Calculate new width and height
