@@ -276,7 +276,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ResizeImage
 
         private async Task<HttpResponseMessage> ResizeImageHttp(string itemUrl, string width, string height)
         {
-            var requestUri = new Uri(UrlUtility.CombineUrl(UrlsHelper.GetTenantUrl(this.ExecutionContext.WebUrl), $"{_StringConstants.WEBAPI_RELATIVE_PATH}{_StringConstants.RESIZE_IMAGE_ENDPOINT}?itemUrl={itemUrl}&width={width}&height={height}"));
+            var requestUri = new Uri(UrlUtility.CombineUrl(UrlsHelper.GetTenantUrl(this.ExecutionContext.WebUrl), $"{_StringConstants.WEBAPI_RELATIVE_PATH}{_StringConstants.RESIZE_IMAGE_ENDPOINT}?itemUrl={Uri.EscapeDataString(itemUrl)}&width={width}&height={height}"));
             return await this.SendRequestAsync(requestUri);
         }
 
