@@ -47,6 +47,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMail
             request.ContentType = "application/json;odata=verbose";
             request.Method = "POST";
 
+            // Accept and the authorization header are set before the request stream is written. The
+            // request is only sent when GetResponse is called.
+            request.Accept = "application/json;odata=verbose";
+            request.Headers.Add(HttpRequestHeader.Authorization, new AuthenticationHeaderValue("Bearer", _accessToken).ToString());
+
             // This replaces mail.Body on the caller's object, so sending the same Mail twice
             // escapes the body twice.
             if (mail.SendAsText)
@@ -83,11 +88,6 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMail
 
                 requestWriter.Write(body);
             }
-
-            // Accept and the digest header are set after the request stream is written. The
-            // request is only sent when GetResponse is called.
-            request.Accept = "application/json;odata=verbose";
-            request.Headers.Add("X-RequestDigest", new AuthenticationHeaderValue("Bearer", _accessToken).ToString());
 
             try
             {
