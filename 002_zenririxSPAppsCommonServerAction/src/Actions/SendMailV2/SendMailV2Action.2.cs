@@ -168,7 +168,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMailV2
                 CC = mail.CcRecipients?.Select(r => r.EmailAddress.Address).Where(a => !string.IsNullOrEmpty(a)),
                 To = mail.ToRecipients?.Select(r => r.EmailAddress.Address).Where(a => !string.IsNullOrEmpty(a)),
                 From = mail.ReplyTo?.Select(r => r.EmailAddress.Address).Where(a => !string.IsNullOrEmpty(a)).FirstOrDefault(),
-                Subject = mail.Subject.ToString(),
+                Subject = mail.Subject ?? string.Empty,
                 Body = body,
             };
 

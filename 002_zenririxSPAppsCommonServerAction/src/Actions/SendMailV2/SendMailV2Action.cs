@@ -205,7 +205,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SendMailV2
                     CC = graphMessage.CcRecipients?.Select(recipient => recipient.EmailAddress.Address).Where(address => !string.IsNullOrEmpty(address)),
                     To = graphMessage.ToRecipients?.Select(recipient => recipient.EmailAddress.Address).Where(address => !string.IsNullOrEmpty(address)),
                     From = graphMessage.ReplyTo?.Select(recipient => recipient.EmailAddress.Address).Where(address => !string.IsNullOrEmpty(address)).FirstOrDefault(),
-                    Subject = graphMessage.Subject.ToString(),
+                    Subject = graphMessage.Subject ?? string.Empty,
                     Body = body,
                 };
 
