@@ -90,7 +90,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.SetPermissionLevel
             // translation table; otherwise a numeric value is taken as a role definition id, and
             // anything else is looked up by name as entered.
             if (_commonRoleTranslitations.TryGetValue(_evaluatedData.PermissionLevel.ToLower(), out key))
-                roleDefinition1 = await rdp.GetRoleDefinitionByIdAsync(int.Parse(key));
+                roleDefinition1 = await rdp.GetRoleDefinitionByNameAsync(key);
             else if (int.TryParse(_evaluatedData.PermissionLevel, out result))
                 roleDefinition1 = await rdp.GetRoleDefinitionByIdAsync(result);
             else
