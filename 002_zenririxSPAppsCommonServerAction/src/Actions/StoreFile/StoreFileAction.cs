@@ -179,7 +179,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.StoreFile
             // Disposed on failure for the same reason as in the Base64 path.
             try
             {
-                string extension = StoreFileActionConstant.defaultExtension;
+                string extension = StoreFileActionConstant.defaultTxtExtension;
                 string fileName = GetFileNameFromFolderAndName(dataResult.data_filename, extension);
                 return new FileContentResult()
                 {

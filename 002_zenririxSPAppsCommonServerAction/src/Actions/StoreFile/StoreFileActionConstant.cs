@@ -4,8 +4,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.StoreFile
     /// Written from its caller (StoreFileAction.cs): the data-URL pattern, the Base64 check and the MIME
     /// types a Base64 source may declare, with the extension each gives a file name that has none.
     /// Values not shown by the first commit: the MIME types are the registered ones their names say;
-    /// defaultExtension (used for text content and for JPEG) is ".txt", the extension the other design of the
-    /// action (StoreFileAction.2.cs) gives text content.
+    /// defaultExtension (used for JPEG) is ".txt"; text content takes defaultTxtExtension, the extension the other
+    /// design of the action (StoreFileAction.2.cs) gives it.
     /// </summary>
     internal static class StoreFileActionConstant
     {
