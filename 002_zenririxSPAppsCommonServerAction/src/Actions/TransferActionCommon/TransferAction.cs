@@ -266,18 +266,18 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.TransferActionCommon
         private async Task<string> FindSuffixNameAsync(List targetList, string filePullPath,
             ECopyMoveSourceObjectType objectType)
         {
-            var containsFilename = filePullPath;
+            var containsFilename = filePullPath.Substring(filePullPath.LastIndexOf('/') + 1);
             // Only dots after the last slash are searched, so a dot in a parent folder name never
             // cuts the path. For "/sites/a/Lib/x.y/report.v2.docx" the cut is at the first dot of
-            // the leaf, giving "/sites/a/Lib/x.y/report".
-            var tmpIndex = filePullPath.IndexOf('.', filePullPath.LastIndexOf('/'));
+            // the leaf, giving "report".
+            var tmpIndex = containsFilename.IndexOf('.');
             if (tmpIndex != -1)
             {
                 // 最後のドットが拡張子の入る階層より後ろの場合、
                 // つまりディレクトリにドットが含まれる可能性があるので判定する。
                 // ディレクトリにドットが含まれていた場合は lastIndexOf 以降は含まれていない
                 // のでファイルDBを取得する検索はうまくいく。
-                containsFilename = filePullPath.Substring(0, tmpIndex);
+                containsFilename = containsFilename.Substring(0, tmpIndex);
             }
 
             // CAML
@@ -323,7 +323,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.TransferActionCommon
             }
 
             // リストID
-            tmpStr = items[0]["ID"].ToString();
+            tmpStr = items[0]["FileRef"].ToString();
             return tmpStr;
         }
 
