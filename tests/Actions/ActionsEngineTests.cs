@@ -53,6 +53,23 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
+        public void UpdateListItemWritesADateIntoADateFieldTheItemLeftEmpty()
+        {
+            var site = FlowRun.NewSite();
+            var update = FlowRun.Data<UpdateListItemActionData>("{'ActionType':'UPDATE_LIST_ITEM','type':'Action','Title':'Date','ListUrl':'" +
+                FlowRun.TasksUrl(site) + "','ListUrlType':'CURRENTSITE','ContentTypeId':'0x01','ListItemId':'2','UpdateBehavior':2,'FieldsData':{'Due':'{{Due}}'}}");
+            var run = FlowRun.Run(site, 1, update);
+            Assert.True(run.Succeeded, run.ToString());
+            using (var ctx = new Microsoft.SharePoint.Client.ClientContext(site))
+            {
+                var item = ctx.Web.Lists.GetByTitle("Tasks").GetItemById(2);
+                ctx.Load(item);
+                ctx.ExecuteQuery();
+                Assert.NotNull(item["Due"]);
+            }
+        }
+
+        [Fact]
         public void BreakItemPermissionsGivesTheItemsTheirOwnPermissions()
         {
             var site = FlowRun.NewSite();

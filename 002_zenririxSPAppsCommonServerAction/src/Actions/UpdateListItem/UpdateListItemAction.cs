@@ -195,10 +195,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.UpdateListItem
                 if (field.Value.EvaluatedWithExpression)
                 {
                     // Time-zone carrying is skipped for folder content types.
-                    if (field.Field.TypeAsString == Constants.DATETIME_TYPE && !IsFolderContentType(ActionData.ContentTypeId))
+                    if (field.Field.TypeAsString == Constants.DATETIME_TYPE && !IsFolderContentType(ActionData.ContentTypeId)
+                        && !string.IsNullOrWhiteSpace(val) && listItem.FieldValues[fieldName] != null)
                     {
                         // The value is trimmed before the suffix comparison, so a trailing space
-                        // does not hide a matching zone. A null evaluation result would fail here.
+                        // does not hide a matching zone. Empty values are written as is.
                         val = val.Trim();
                         string initialValue = listItem.FieldValues[fieldName].ToString();
                         // Finds the zone suffix of the stored value by its last colon. When the
@@ -208,14 +209,12 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.UpdateListItem
                         {
                             string initailTimezone = initialValue.Substring(initailTimezoneColonPossiton);
                             int newTimezoneColonPossiton = val.LastIndexOf(Constants.TIMEZONE_COLON);
-                            // Appends the original zone when the evaluated value has none or a
-                            // different one, compared case-insensitively. A value that already
-                            // ends with a different zone then carries both suffixes, so the date
-                            // keeps the item's original zone only when the expression yields a
-                            // zone-free value.
+                            // Appends the original zone when the evaluated value has none, or
+                            // replaces a different one, compared case-insensitively, so the date
+                            // keeps the item's original zone.
                             if ((-1 == newTimezoneColonPossiton) || (val.Substring(newTimezoneColonPossiton).ToLower() != initailTimezone.ToLower()))
                             {
-                                val += initailTimezone;
+                                val = (-1 == newTimezoneColonPossiton ? val : val.Substring(0, newTimezoneColonPossiton)) + initailTimezone;
                             }
                         }
                     }
