@@ -100,10 +100,6 @@ namespace zenririx.SPApps.Common.ServerActions
                                                                                                                      evaluatePlaceholderModel,
                                                                                                                      contextData);
 
-            // Data source values are built before any action runs, so the first action can already
-            // evaluate expressions against this item.
-            await dataExpressionValuesManager.BuildDataSourceValuesForListItemAsync(_executionContext.ClientContext);
-
             ExecuteActionsRunnerData executeActionsRunnerData = new ExecuteActionsRunnerData()
             {
                 ExecutionContext = _executionContext,
@@ -119,6 +115,10 @@ namespace zenririx.SPApps.Common.ServerActions
             ExecuteActionsRunner actionsRunner = new ExecuteActionsRunner(executeActionsRunnerData);
             try
             {
+                // Data source values are built before any action runs, so the first action can
+                // already evaluate expressions against this item; a failure here counts the item
+                // as failed.
+                await dataExpressionValuesManager.BuildDataSourceValuesForListItemAsync(_executionContext.ClientContext);
                 await actionsRunner.RunAsync(actionsToExecute);
                 // Reached only when RunAsync completed without throwing.
                 _cancelledItemActionCStarted = true;
@@ -185,9 +185,9 @@ namespace zenririx.SPApps.Common.ServerActions
                         var itemsEnumerator = items.GetEnumerator();
                         while (itemsEnumerator.MoveNext())
                         {
-                            // Any exception from the per-item call, including a rethrown
-                            // cancellation, is swallowed here. That item then counts neither as ok
-                            // nor as failed, and OnItemProcessed is not raised for it.
+                            // Any exception from the per-item call other than a cancellation is
+                            // swallowed here. That item then counts neither as ok nor as failed,
+                            // and OnItemProcessed is not raised for it.
                             try
                             {
                                 ListItem item = itemsEnumerator.Current;
@@ -198,6 +198,10 @@ namespace zenririx.SPApps.Common.ServerActions
                                 // Raised after the item was handled, whether it succeeded or
                                 // failed.
                                 batchListItemsLoader.OnItemProcessed?.Invoke(item);
+                            }
+                            catch (OperationCanceledException)
+                            {
+                                throw;
                             }
                             catch (Exception)
                             {
