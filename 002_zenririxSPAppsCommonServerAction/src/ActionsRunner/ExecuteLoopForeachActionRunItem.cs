@@ -37,7 +37,7 @@ namespace zenririx.SPApps.Common.ServerActions.ActionsRunner
                     // is iterated character by character.
                     if (iteratingArrayValue == null)
                     {
-                        var exceptionMessage = string.Format(e.qx(-1712621193), iteratingArrayValueResult.GetType().ToString());
+                        var exceptionMessage = string.Format(e.qx(-1712621193), iteratingArrayValueResult?.GetType().ToString());
                         this.LogScope.MarkFailed(exceptionMessage);
                         // Reading Id can throw, so -1 is logged instead and the telemetry is still
                         // sent.
