@@ -126,12 +126,12 @@ namespace zenririx.SPApps.Common.ServerActions.Common
                 request.Content = new ByteArrayContent(jsonPayload);
 
                 IEnumerable<string> contentType = null;
-                // The Content-Type is copied from the odata-version header just added, so it
-                // always takes the value of that header rather than a JSON media type.
+                // The Content-Type is set to a JSON media type once the odata-version header
+                // has been added.
                 if (request.Headers.TryGetValues("odata-version", out contentType))
                 {
                     string contentTypeValue = String.Join(";", contentType);
-                    request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(contentTypeValue);
+                    request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json") { CharSet = "UTF-8" };
                 }
 
                 // The client is disposed after the response arrives; the response itself belongs
