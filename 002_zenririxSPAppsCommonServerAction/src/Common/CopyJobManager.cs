@@ -135,7 +135,7 @@ namespace zenririx.SPApps.Common.ServerActions.Common
                             // These checks run in order. A success result wins over a recorded
                             // error message, and an error message wins over the bare
                             // source-failure flag.
-                            if (successNativeData != null && seenWorkItemFailure)
+                            if (successNativeData != null && !seenWorkItemFailure)
                                 return new CopyJobFinishedObjectInfo(successNativeData);
 
                             if (errorNativeMessage != null)
