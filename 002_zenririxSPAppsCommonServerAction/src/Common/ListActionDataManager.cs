@@ -203,7 +203,7 @@ namespace zenririx.SPApps.Common.ServerActions.Common
                     {
                         string value = listItemId as string;
                         string[] values = this.splitListItemIdsRegex.Split(value);
-                        if (values.Length == 1)
+                        if (values.Length == 1 || value.IndexOf(";#", StringComparison.Ordinal) == values[0].Length)
                         {
                             listItemId = values[0];
                         }
