@@ -334,21 +334,24 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
             //We need to execute retriever methods of field converters
             var queryNeeded = false;
 
-            // Only the first entry of each inner dictionary is prepared. Exceptions are swallowed
+            // Every entry of each inner dictionary is prepared. Exceptions are swallowed
             // so that one failing converter does not stop the others.
             dataSourceData.ToList().ForEach(pair =>
             {
-                try
+                foreach (var converter in pair.Value.Values)
                 {
-                    var prepareResult = pair.Value.First().Value.PrepareData(context);
-                    if (prepareResult)
+                    try
                     {
-                        queryNeeded = true;
+                        var prepareResult = converter.PrepareData(context);
+                        if (prepareResult)
+                        {
+                            queryNeeded = true;
+                        }
                     }
-                }
-                catch (Exception)
-                {
-                    // ignore
+                    catch (Exception)
+                    {
+                        // ignore
+                    }
                 }
             });
 
