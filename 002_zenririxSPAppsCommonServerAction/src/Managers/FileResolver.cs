@@ -105,9 +105,11 @@ namespace zenririx.SPApps.Common.ServerActions.Managers
             {
                 // Check if we are requested for file under allowed web context
                 var webUrl = UrlUtility.GetRelativeUrl(_context.WebUrl);
-                // The comparison ignores case and only checks the prefix, so a url is accepted
-                // when it begins with the current web's relative url.
-                if (!serverRelativeUrl.StartsWith(webUrl, StringComparison.OrdinalIgnoreCase))
+                // The comparison ignores case, so a url is accepted when it lies under the current
+                // web's relative url and has no parent-directory segments.
+                var webPrefix = webUrl.TrimEnd('/') + "/";
+                var hasParentSegment = Uri.UnescapeDataString(serverRelativeUrl).Split('/', '\\').Any(s => s.Trim() == "..");
+                if (hasParentSegment || !serverRelativeUrl.StartsWith(webPrefix, StringComparison.OrdinalIgnoreCase))
                 {
                     throw new Exception("Cannot retrieve file " + serverRelativeUrl + ". Reading files is allowed only within the site current action runs");
                 }
