@@ -128,6 +128,23 @@ namespace zenririx.Tests.ScheduledActions
         }
 
         [Theory]
+        [InlineData("15 10 L * ?", "0 15 10 L * ?")] // the last day of each month
+        [InlineData("15 10 ? * 0", "0 15 10 ? * 1")] // Sundays
+        [InlineData("15 10 ? * 1-5", "0 15 10 ? * 2-6")] // Monday to Friday
+        public async Task AnAddMessageSchedulesTheStoredDaysAsQuartzCountsThem(string cron, string scheduled)
+        {
+            var action = Saved("http://127.0.0.1:8089/sites/none", cron);
+
+            await Send(new ScheduledActionsMessageProvider(action).GetAddMessage());
+            var job = Assert.Single(await JobsOf(action.Id));
+            var trigger = Assert.IsAssignableFrom<ICronTrigger>(Assert.Single(await _scheduler.GetTriggersOfJob(job)));
+            Assert.Equal(scheduled, trigger.CronExpressionString);
+
+            await Send(new ScheduledActionsMessageProvider(action).GetDeleteMessage(DeleteMethodType.Disable));
+            Assert.Empty(await JobsOf(action.Id));
+        }
+
+        [Theory]
         [InlineData(true, "Closed A|Closed C")]
         [InlineData(false, "Closed A|Closed B|Closed C")] // no filter: every item
         public async Task WhenTheScheduleFiresTheFlowRunsOnTheItemsTheFilterSelectsAndTheRunIsInTheHistory(bool filtered, string logged)

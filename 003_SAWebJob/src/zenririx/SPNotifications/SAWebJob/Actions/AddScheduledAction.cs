@@ -143,10 +143,10 @@ namespace zenririx.SPNotifications.SAWebJob.Actions
                 cronArray[5] = "6";
                 modified = string.Join(" ", cronArray);
             }
-            // On day of month we need to replace the 'L'.
+            // On day of month the 'L' is kept, as Quartz supports it there.
             else if (cronArray[3] == Constants.CRONEXPRESSION_LAST_DAY)
             {
-                cronArray[3] = "6";
+                cronArray[3] = "L";
                 modified = string.Join(" ", cronArray);
             }
             int parsedIndex;
@@ -166,11 +166,11 @@ namespace zenririx.SPNotifications.SAWebJob.Actions
                 int index = 0;
 
                 // Each number is taken to fill one character, with the separator after it, so
-                // every number is replaced in place by its first digit. For "1,2-5" the positions
-                // 0, 2 and 4 get 1, 2 and 5.
+                // every zero-based number is replaced in place by its one-based Quartz day (7, like
+                // 0, is Sunday). For "1,2-5" the positions 0, 2 and 4 get 2, 3 and 6.
                 for (int i = 0; i < numArray.Length; i++)
                 {
-                    builder[index] = numArray[i].ToString()[0];
+                    builder[index] = (numArray[i] % 7 + 1).ToString()[0];
                     index += 2;
                 }
 
