@@ -254,7 +254,7 @@ namespace zenririx.SPNotifications.SAWebJob.Actions
                 days = daysOfWeek.Split(',', '-')
                     .Select(part => int.Parse(part))
                     .ToArray()
-                    .Select(day => day < 1000 ? day : 0)
+                    .Select(day => (day < 1000 ? day : 0) % 7 + 1)
                     .ToArray();
 
                 builder = new StringBuilder(daysOfWeek);
