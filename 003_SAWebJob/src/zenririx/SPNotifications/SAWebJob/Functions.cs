@@ -33,6 +33,7 @@ namespace zenririx.SPNotifications.SAWebJob
             catch (System.Exception ex)
             {
                 TrackException(null, ex);
+                throw;
             }
         }
 
