@@ -142,14 +142,14 @@ internal sealed class CalculatedExpressionValuesManager : ExpressionValuesManage
 
             if(changeLogColumnId != null)
             {
+                cl = unitOfWork.ChangeLogRepository.GetByID(changeLogColumnId.Value).Columns;
+
                 var repos = new ListValuesRepositoryFactory(unitOfWork).GetAllRepositiries();
                 repos.ForEach(repo => {
 
-                    lstValues.AddRange(repo.GetByChangeLogColumnIdAndItemIds(changeLogColumnId.Value, ids));
+                    cl.ForEach(column => lstValues.AddRange(repo.GetByChangeLogColumnIdAndItemIds(column.Id, ids)));
 
                 });
-
-                cl = unitOfWork.ChangeLogRepository.GetByID(changeLogColumnId.Value).Columns;
             }
 
             var dict = new Dictionary<string, object>();
