@@ -44,17 +44,17 @@ internal sealed class ChangeLogLookupLoader : ListValueProviderBase<List<LookupL
     public override List<LookupListValue> GetListValues(ListItemCollection items)
     {
         List<LookupListValue> values = new List<LookupListValue>();
+        string configuredToken = GetConfiguration().ChangeToken;
         // Each distinct change log is handled once, even if several columns share it.
         foreach (ChangeLog changeLog in GetConfiguration().ChangeLogColumns.Select(column => column.ChangeLog).Distinct())
         {
-            // The configured token is taken from the first change log only when it is empty, and
-            // then reused for later change logs.
-            GetConfiguration().ChangeToken = string.IsNullOrEmpty(GetConfiguration().ChangeToken)
+            // When no token was configured, each change log's own last token is used.
+            string changeToken = string.IsNullOrEmpty(configuredToken)
                 ? changeLog.LastChangeToken
-                : GetConfiguration().ChangeToken;
+                : configuredToken;
             // The fourth ';' part is parsed as ticks. A token with fewer than four parts, or a
             // non-numeric fourth part, throws here.
-            long lastChangeLogToken = long.Parse(GetConfiguration().ChangeToken.Split(';')[3]);
+            long lastChangeLogToken = long.Parse(changeToken.Split(';')[3]);
             // One value is produced per item per change log, so items repeat when there are
             // several change logs.
             foreach (ListItem item in items)

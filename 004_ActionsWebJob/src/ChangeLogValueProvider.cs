@@ -23,16 +23,16 @@ internal sealed class ChangeLogValueProvider : ListValueProviderBase<List<ListVa
     public override List<ListValue> GetListValues(ListItemCollection items)
     {
         var values = new List<ListValue>();
+        var configuredToken = GetConfiguration().ChangeToken;
 
         // Set new value
         foreach (var changeLog in GetConfiguration().ChangeLogColumns.Select(c => c.ChangeLog).Distinct())
         {
-            // The first change log's token is stored on the shared configuration, and every later
-            // change log reuses it rather than its own.
-            GetConfiguration().ChangeToken = string.IsNullOrEmpty(GetConfiguration().ChangeToken) ? changeLog.LastChangeToken : GetConfiguration().ChangeToken;
+            // When no token was configured, each change log's own last token is used.
+            var changeToken = string.IsNullOrEmpty(configuredToken) ? changeLog.LastChangeToken : configuredToken;
             // Takes the fourth semicolon-separated part of the token as a number; a token with
             // fewer parts throws, and a non-numeric part makes Parse throw.
-            var lastChangeLogToken = long.Parse(GetConfiguration().ChangeToken.Split(';')[3]);
+            var lastChangeLogToken = long.Parse(changeToken.Split(';')[3]);
 
             foreach (ListItem item in items)
             {

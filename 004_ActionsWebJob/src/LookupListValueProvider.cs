@@ -52,20 +52,21 @@ internal sealed class LookupListValueProvider : ValueProvider<List<LookupListVal
     {
 
         List<LookupListValue> changes = new List<LookupListValue>();
+        string configuredToken = this.Config.ChangeToken;
 
         // Check for changes after the last retrieved date/token (not including it)
         foreach (ChangeLog changeLog in this.Config.ChangeLogColumns.Select(it => it.ChangeLog).Distinct())
         {
-            // Filled only when empty, from the first change log. Later change logs reuse that same
-            // token.
-            if (string.IsNullOrEmpty(this.Config.ChangeToken))
+            // When no token was configured, each change log's own last token is used.
+            string changeToken = configuredToken;
+            if (string.IsNullOrEmpty(changeToken))
             {
-                this.Config.ChangeToken = changeLog.LastChangeToken;
+                changeToken = changeLog.LastChangeToken;
             }
 
             // The fourth ';' part must parse as a number. A shorter or non-numeric token throws
             // here and ends the whole read.
-            long newLastScannedToken = long.Parse(this.Config.ChangeToken.Split(';')[3]);
+            long newLastScannedToken = long.Parse(changeToken.Split(';')[3]);
 
             foreach (ListItem item in items)
             {
