@@ -50,10 +50,10 @@ internal sealed class ListVersionHandler : IActionListItemsVersionHandler
                         // Writes only if some triggered action has ActiveVersion 1.
                         if (triggeredActions.Any(triggeredAction => triggeredAction.ActiveVersion == 1))
                         {
-                            // The change log is the first whose own ActiveVersion is 1, which need
-                            // not belong to the matching action. If none is found, the guard
+                            // The change log is the one of the first triggered action whose
+                            // ActiveVersion is 1. If it has none, the guard
                             // throws and the exception is caught below.
-                            var firstChangeLogByActiveVersion = triggeredActions.Select(triggeredAction => triggeredAction.ChangeLog).FirstOrDefault(changeLog => changeLog.ActiveVersion == 1);
+                            var firstChangeLogByActiveVersion = triggeredActions.First(triggeredAction => triggeredAction.ActiveVersion == 1).ChangeLog;
                             ArgumentGuardExtensions.ArgumentNotNull(firstChangeLogByActiveVersion, "change log");
 
                             var listItemVersionValue = new ListItemVersionValue
