@@ -36,9 +36,9 @@ internal sealed class MetadataInheritanceProcessor : InitActionItemsProcessor
         var linkedItems = changedItems.OfType<LookupListValue>().ToArray();
         var factory = new ListValuesRepositoryFactory(this.UnitOfWork);
         IListValuesRepository repository = factory.GetRepository(this._inheritanceRules.SourceColumnType);
-        // Only lookup values with a positive item id are queried, and duplicates are removed so
+        // Only lookup values with a positive parent id are queried, and duplicates are removed so
         // each id is requested once.
-        var allItemsIds = linkedItems.Where(i => i.ItemId > 0).Select(i => i.ItemId).Distinct().ToArray();
+        var allItemsIds = linkedItems.Where(i => i.ParentId > 0).Select(i => i.ParentId.Value).Distinct().ToArray();
         var sourceValues = repository.GetValues(allItemsIds, changeLog.Id, this._inheritanceRules.SourceColumnName);
 
         // The source converters are keyed by list item. Each one is built from the raw value of

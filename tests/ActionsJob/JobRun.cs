@@ -16,12 +16,13 @@ namespace zenririx.Tests.ActionsJob
     /// </summary>
     internal static class JobRun
     {
-        public static ActionStatus Run(ActionType type, Guid tenantId, string listUrl, int configurationId, Action<UnitOfWork, Action> link)
+        public static ActionStatus Run(ActionType type, Guid tenantId, string listUrl, int configurationId, Action<UnitOfWork, Action> link,
+            params string[] otherListUrls)
         {
             int id;
             using (var uow = new UnitOfWork())
             {
-                var action = uow.ActionsRepository.Add(tenantId, type, new[] { ActionIdentityProvider.GenerateLockId(tenantId, listUrl) },
+                var action = uow.ActionsRepository.Add(tenantId, type, new[] { listUrl }.Concat(otherListUrls).Select(url => ActionIdentityProvider.GenerateLockId(tenantId, url)).ToArray(),
                     ActionIdentityProvider.GenerateHashForConfiguration(configurationId, type));
                 link(uow, action);
                 uow.Save();

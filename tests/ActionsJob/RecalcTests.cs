@@ -136,6 +136,34 @@ namespace zenririx.Tests.ActionsJob
             RunMetadata(false, new RecalculateMetadataTargetAction(), "10:A", "11:A", "12:A");
         }
 
+        /// <summary>The init of a rule, run as the ActionsWebJob runs it: each child takes the Code of the Parents item its
+        /// lookup points at (Parents' item 1 changed to B before).</summary>
+        [Fact]
+        public void InitMetadataWritesEachLinkedParentsValueToItsTargetItems()
+        {
+            var url = TestSite.Create(Lists);
+            using (var ctx = new ClientContext(url))
+            {
+                Set(ctx, Parents, 1, "Code", "B");
+            }
+            var rule = new MetadataInheritance
+            {
+                TenantId = Guid.NewGuid(), WebUrl = url, Info = "{}", Relationship = RelationshipMode.One, SourceListId = Parents, SourceListUrl = "/Lists/Parents",
+                SourceColumnName = "Code", SourceColumnType = "Text", TargetListId = Children, TargetListUrl = "/Lists/Children",
+                TargetColumnName = "Code", TargetLookupColumnName = "Parent"
+            };
+            using (var uow = new UnitOfWork())
+            {
+                uow.MetadataInheritanceRepository.Insert(rule);
+                uow.Save();
+            }
+
+            Assert.Equal(ActionStatus.Completed, JobRun.Run(ActionType.InitMetadata, rule.TenantId, rule.TargetListUrl, rule.Id,
+                (uow, action) => uow.MetadataActionsRepository.Insert(new MetadataInheritanceAction { Action = action, MetadataInheritanceId = rule.Id }),
+                rule.SourceListUrl));
+            Assert.Equal(new[] { "10:B", "11:B", "12:K" }, Read(url, "Code"));
+        }
+
         /// <summary>
         /// Total = Price * Quantity and Label = "Order " + Title + " x" + Quantity on Orders, each action run as the
         /// ActionsWebJob runs it: the init writes every order; after an order changed and one was added in SharePoint,
