@@ -36,6 +36,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
             }
 
             bool allowExecution = true;
+            handleError = false;
 
             Task.Run(() =>
             {
@@ -74,6 +75,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
                 }
                 finally
                 {
+                    Transaction.Current = null;
+                    transaction?.Dispose();
                     autoEvent.Set();
                 }
             });
@@ -119,9 +122,9 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
             }
             finally
             {
-                // Sets the event again so the AutoResetEvent is left signalled for the next reuse
+                // Resets the event so the AutoResetEvent is not left signalled for the next reuse
                 // of this instance.
-                autoEvent.Set();
+                autoEvent.Reset();
             }
         }
         

@@ -42,6 +42,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
             }
 
             bool isRunnable = true;
+            _actionWasFailed = false;
+            _runEnded.Reset();
             // The claim holds its thread for the whole run: a thread of its own, so the pool's queue cannot starve it.
             Task.Factory.StartNew(() => ActionCasted(info, ref isRunnable), TaskCreationOptions.LongRunning);
 
@@ -89,9 +91,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions
             }
             finally
             {
-                // Always signals, whatever the outcome, so a waiter is released.
+                // Always signals, whatever the outcome, so the claim is released.
                 _runEnded.Set();
-                _performed.Set();
             }
         }
 
