@@ -127,7 +127,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.CAML
                 var clonedView = (View)View.Clone();
                 // Throws if the Where clause has no In filter on the ID field, so SetFilters must
                 // have been applied before this runs.
-                clonedView.Query.Where.FindFilterElements<InFilter>().First(x => x.FieldRef.Name == "ID").Values = values;
+                clonedView.Query.Where.FindFilterElements<InFilter>().First(x => x.FieldRef?.Name == "ID" && x.Metadata == filter.Metadata).Values = values;
 
                 yield return clonedView;
             }

@@ -121,9 +121,10 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Common.Values.CAML
                 var values = filter.Values.Skip(i).Take(100).ToList();
 
                 var newView = (View)View.Clone();
-                // Swaps the IDs of the first In filter in the clone for this group's IDs; the
+                // Swaps the IDs of the ID In filter in the clone for this group's IDs; the
                 // shared view is left untouched.
-                newView.Query.Where.FindFilterElements<InFilter>().First(t => true).Values = values;
+                newView.Query.Where.FindFilterElements<InFilter>()
+                    .First(t => t.FieldRef?.Name == filter.FieldRef.Name && t.Metadata == filter.Metadata).Values = values;
 
                 yield return newView;
             }
