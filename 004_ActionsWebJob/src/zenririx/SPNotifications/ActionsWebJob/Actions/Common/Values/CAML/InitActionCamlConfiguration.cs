@@ -143,8 +143,8 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Common.Values.CAML
         {
             int? id = null;
             var context = _list.Context;
-            var orderBy = ascending ? "Ascending" : "Descending";
-            var query = _list.GetItems(new CamlQuery { ViewXml = $"<View><Query><OrderBy><FieldRef Name='ID' Ascending='TRUE' /></OrderBy></Query><OrderBy><FieldRef Name='ID' Ascending='{orderBy}' /></OrderBy></Query><RowLimit>1</RowLimit></View>" });
+            var orderBy = ascending ? "TRUE" : "FALSE";
+            var query = _list.GetItems(new CamlQuery { ViewXml = $"<View><Query><OrderBy><FieldRef Name='ID' Ascending='{orderBy}' /></OrderBy></Query><RowLimit>1</RowLimit></View>" });
             context.Load(query);
             // Retries the server call on throttling.
             context.ExecuteQueryRetry();
