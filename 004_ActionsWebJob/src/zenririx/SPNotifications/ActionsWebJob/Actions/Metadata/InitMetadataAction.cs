@@ -120,9 +120,9 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.Metadata
             var firstReference = columnReferences.First();
             var firstRefListId = firstReference.ChangeLogColumn.ChangeLog.ListId;
 
-            // When the source and target lists are the same list, this branch always wins and the
-            // target slot is never filled here.
-            if (firstRefListId == entity.SourceListId)
+            // When the source and target lists are the same list, the action type decides which
+            // slot is filled.
+            if (firstRefListId == entity.SourceListId && configuration.ActionType != ActionType.MetadataRecalculateTarget)
             {
                 entity.SourceChangeLogColumnRef = firstReference;
                 UnitOfWork.Save();
