@@ -158,6 +158,27 @@ namespace zenririx.Tests.ActionsJob
             Assert.Equal(new[] { "Oslo", "Bergen", "added X", "added Y" }, Titles(site, "Cities"));
         }
 
+        /// <summary>ItemUpdated on an item in folder Sub: the run reads the items of subfolders too.</summary>
+        [Fact]
+        public void AnUpdateFlowRunsForAnItemInAFolder()
+        {
+            var site = FlowRun.NewSite();
+            var ta = NewTriggeredAction(site, TriggerType.ItemUpdated, "{'ActionType':'ADD_LIST_ITEM','type':'Action','Title':'Log','ListUrl':'" +
+                new Uri(site).AbsolutePath + "/Lists/Cities','ListUrlType':'CURRENTSITE','ContentTypeId':'0x01','FieldsData':{'Title':'changed {{Title}}'}}");
+            Run(new InitTriggeredAction(), ActionType.InitTriggeredAction, ta);
+
+            Titles(site, "Tasks", (ctx, tasks) =>
+            {
+                var item = tasks.GetItemById(4);
+                item["Status"] = "Closed";
+                item.Update();
+                ctx.ExecuteQuery();
+            });
+            Run(new RunTriggeredAction(), ActionType.RunTriggeredAction, ta);
+
+            Assert.Equal(new[] { "Oslo", "Bergen", "changed C" }, Titles(site, "Cities"));
+        }
+
         /// <summary>An aggregation's and a triggered action's inits on one list (same lock, same client state, change logs of
         /// their own) share one subscription; the triggered action's delete leaves it to the aggregation, whose delete
         /// removes it.</summary>

@@ -24,9 +24,9 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.CAML
             : base(camlConfigurationModel)
         {
             ModifiedItems = new Dictionary<int, TriggerType>();
-            // RecursiveAll also returns folders and items inside subfolders; FilesOnly leaves
-            // folders out.
-            View.Scope = shouldProcessFolders ? "RecursiveAll" : "FilesOnly";
+            // RecursiveAll also returns folders and items inside subfolders; Recursive returns
+            // items inside subfolders but leaves folders out.
+            View.Scope = shouldProcessFolders ? "RecursiveAll" : "Recursive";
         }
 
         private Dictionary<int, TriggerType> ModifiedItems
