@@ -83,7 +83,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.Execut
 
                     // Calculating list items
                     entityRetriever.ProcessItems += (ItemCollection, valuesToProcess) => valuesToProcess
-                        .OrderBy(x => x.VersionId)
+                        .OrderByDescending(x => x.VersionId)
                         .GroupBy(x => x.ItemId)
                         .ToList()
                         .ForEach(perItemChangesGroup =>
