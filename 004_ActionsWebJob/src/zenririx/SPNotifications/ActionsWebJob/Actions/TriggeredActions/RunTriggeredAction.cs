@@ -133,7 +133,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                         // falls through to a failed history entry.
                         if (initInfoModel == null || initInfoModel.InitializationCompleted)
                         {
-                            if (!initInfoModel.Disabling && !taItem.Disabled)
+                            if ((initInfoModel == null || !initInfoModel.Disabling) && !taItem.Disabled)
                             {
                                 intializationNotCompletedTriggeredActionData.Add(taItem);
                                 continue;
