@@ -5,14 +5,11 @@ using System.Collections.Generic;
 namespace zenririx.PartnerPortal.Shared.Entities.SolutionConfiguration
 {
     /// <summary>
-    /// A case file list whose SubItems are walked too; SubItems has no lazy getter, so null here
-    /// breaks the walk.
+    /// A case file list whose SubItems are walked too; SubItems has no lazy getter, so a null here
+    /// is skipped by the walk.
     /// </summary>
     public class CaseFileConfiguration : ListConfiguration
     {
-        /// <summary>
-        /// Must be non-null when SolutionConfiguration walks elements, or ForEach throws.
-        /// </summary>
         public List<SubItemConfinguration> SubItems { get; set; }
     }
 }

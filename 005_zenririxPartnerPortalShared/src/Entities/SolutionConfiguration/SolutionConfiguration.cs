@@ -218,8 +218,8 @@ namespace zenririx.PartnerPortal.Shared.Entities.SolutionConfiguration
             {
                 fn.Invoke(dossier);
 
-                // Throws if a case file has null SubItems.
-                dossier.SubItems.ForEach(sublist =>
+                // A case file with null SubItems has no sub items to visit.
+                dossier.SubItems?.ForEach(sublist =>
                 {
                     fn.Invoke(sublist);
                 });
@@ -311,7 +311,7 @@ namespace zenririx.PartnerPortal.Shared.Entities.SolutionConfiguration
             {
                 allListUrls.Add(dossier);
 
-                dossier.SubItems.ForEach(sublist =>
+                dossier.SubItems?.ForEach(sublist =>
                 {
                     allListUrls.Add(sublist);
                 });
