@@ -187,7 +187,7 @@ namespace zenririx.PartnerPortal.Shared.HttpRequest
 
             using (HttpClientHandler handler = new HttpClientHandler())
             {
-
+                web.EnsureProperty(w => w.Url);
                 if (string.IsNullOrEmpty(accessToken))
                 {
                     var ctx = web.Context;
