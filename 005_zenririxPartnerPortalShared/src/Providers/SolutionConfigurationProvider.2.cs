@@ -97,7 +97,7 @@ namespace zenririx.PartnerPortal.Shared.Providers
                 context.Load(solutionStudioFolder, l => l.Folders);
                 context.ExecuteQueryRetry();
             }
-            catch { }
+            catch { solutionStudioFolder = null; }
 
             if (null != solutionStudioFolder)
             {
@@ -217,7 +217,7 @@ namespace zenririx.PartnerPortal.Shared.Providers
 
             string solutionStudioUrl = CombineUrl(GetWebServerRelativeUrl(context), SolutionConfigurationProvider.SBSolutionLibraryName);
             var repositoryFolder = context.Web.GetFolderByServerRelativeUrl(solutionStudioUrl);
-            context.Load(repositoryFolder, l => l.Folders);
+            context.Load(repositoryFolder, l => l.Folders.Include(f => f.Name, f => f.ServerRelativeUrl, f => f.Properties));
             context.ExecuteQueryRetry();
 
             foreach (var solutionFolder in repositoryFolder.Folders)
