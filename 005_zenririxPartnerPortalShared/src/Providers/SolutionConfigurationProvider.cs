@@ -161,7 +161,7 @@ namespace zenririx.PartnerPortal.Shared.Providers
             }
             catch
             {
-
+                studioFolder = null;
             }
 
             if (studioFolder != null)
