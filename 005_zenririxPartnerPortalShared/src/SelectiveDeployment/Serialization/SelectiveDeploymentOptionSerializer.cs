@@ -53,9 +53,9 @@ namespace zenririx.PartnerPortal.Shared.SelectiveDeployment.Serialization
                     option.ForceOverwrite = splittedData[splittedData.Length - 2] == "1";
                     
                     //  Deserialize exclusion data
-                    var excludedInfos = splittedData[splittedData.Length - 1].Split(new string[] { EXCLUDEDDATASEPARATOR }, System.StringSplitOptions.None);
+                    var excludedInfos = splittedData[splittedData.Length - 1].Split(new string[] { EXCLUDEDDATASEPARATOR }, 2, System.StringSplitOptions.None);
                     option.Excluded = excludedInfos[0] == "1";
-                    // When ExcludedBy contains "-", only the part before the first "-" is kept.
+                    // When ExcludedBy contains "-", everything after the first "-" is kept.
                     option.ExcludedBy = excludedInfos[1];
                 }
                 else if (splittedData[splittedData.Length - 1].StartsWith($"{NAMEEXCLUDEDATASEPARATOR}1"))
