@@ -95,11 +95,12 @@ namespace zenririx.PartnerPortal.Shared.ServerUtilities.AppPackage.ZipDataProvid
 
         public void WriteToStream(string filePath, Stream stream)
         {
-            // This writes without truncating, so old content longer than the incoming stream
-            // remains at the end of the entry.
+            // The entry is truncated first, so old content longer than the incoming stream
+            // does not remain at the end of the entry.
             using (var entryStream = GetFile(filePath).Open())
             using (var fs = entryStream)
             {
+                fs.SetLength(0);
                 stream.CopyTo(fs);
             }
         }
