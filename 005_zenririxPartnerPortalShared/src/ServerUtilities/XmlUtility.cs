@@ -15,13 +15,13 @@ namespace zenririx.PartnerPortal.Shared.ServerUtilities
 
         public static string XmlDecode(string str)
         {
-            // The ampersand is restored first, so "&amp;lt;" decodes to "&lt;" rather than "<".
-            // This is not the exact inverse of XmlEncode for input that already holds entities.
-            return str.Replace("&amp;", "&")
-                .Replace("&lt;", "<")
+            // The ampersand is restored last, so "&amp;lt;" decodes to "&lt;" rather than "<".
+            // This is the exact inverse of XmlEncode, including for input that already holds entities.
+            return str.Replace("&lt;", "<")
                 .Replace("&gt;", ">")
                 .Replace("&quot;", "\"")
-                .Replace("&apos;", "'");
+                .Replace("&apos;", "'")
+                .Replace("&amp;", "&");
         }
 
         /*
@@ -38,11 +38,11 @@ namespace zenririx.PartnerPortal.Shared.ServerUtilities
         {
             // Same replacements as XmlDecode, kept under its own name for CAML filter values as
             // the note above describes.
-            return str.Replace("&amp;", "&")
-                .Replace("&lt;", "<")
+            return str.Replace("&lt;", "<")
                 .Replace("&gt;", ">")
                 .Replace("&quot;", "\"")
-                .Replace("&apos;", "'");
+                .Replace("&apos;", "'")
+                .Replace("&amp;", "&");
         }
     }
 }
