@@ -147,9 +147,8 @@ internal sealed class HttpTriggerProcessor
         var triggeredAction = unitOfWork.TriggeredActionsRepository.GetById(httpTriggerAction.TriggeredActionId);
         var runCompleted = false;
         var info = InfoModel.FromJson(triggeredAction.Info);
-        // Precedence groups this as (info != null && !InitializationCompleted) || Disabling ||
-        // Disabled, so a null info reaches info.Disabling and throws.
-        if (info != null && !info.InitializationCompleted || info.Disabling || triggeredAction.Disabled)
+        // The info checks apply only when info is present; Disabled is checked either way.
+        if (info != null && (!info.InitializationCompleted || info.Disabling) || triggeredAction.Disabled)
         {
             IActionHistoryLogger logger = new TriggeredActionHistoryLogger(triggeredAction);
             var message = string.Empty;
