@@ -33,7 +33,7 @@ namespace zenririx.SPNotifications.Common
                 catch (Exception ex)
                 {
                     TelemetryLogger.TrackException(
-                        ex,
+                        exceptionToTrack,
                         new Dictionary<string, string>()
                             {
                                 { "Request", context.Request.RequestUri.ToString() },
