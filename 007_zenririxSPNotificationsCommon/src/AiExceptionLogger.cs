@@ -30,6 +30,10 @@ namespace zenririx.SPNotifications.Common
                 }
                 catch (Exception e)
                 {
+                    TelemetryLogger.TrackException(ex, new Dictionary<string, string>()
+                    {
+                        {"Url",context.Request.RequestUri.ToString()}
+                    });
                     TelemetryLogger.TrackException(e, new Dictionary<string, string>()
                     {
                         {"Url",context.Request.RequestUri.ToString()}, {"Info","Trying to log the request body"}
