@@ -40,7 +40,7 @@ namespace zenririx.SPNotifications.Common.Managers
             JObject json = JObject.Parse(response);
             // With odata=verbose the payload is wrapped in "d" and the collection sits under
             // "results". If that path is absent, an empty list is returned instead of failing.
-            JToken nodes = json.SelectToken("d.EventReceivers.results");
+            JToken nodes = json.SelectToken("d.results");
             var result = new List<ReceiverInfo>();
             if (nodes == null)
             {
