@@ -113,5 +113,22 @@ namespace zenririx.Tests.Notifications
                 Assert.True(renewed.ExpirationDateTime > DateTime.UtcNow.AddMonths(2));
             }
         }
+
+        /// <summary>
+        /// 007's EventReceiversManager over CSOM (no app token configured): DeleteReceivers removes the list's
+        /// receivers of that client state, named as GetReceiverClientState reads them, and leaves another state's.
+        /// </summary>
+        [Fact]
+        public void DeleteReceiversRemovesOnlyThatClientStatesReceivers()
+        {
+            var listId = Guid.NewGuid();
+            var url = TestSite.Create(@"{ 'Webs': [ { 'Title': 'Shop', 'Lists': [ { 'Title': 'Orders', 'Id': '" + listId + @"', 'EventReceivers': [
+                { 'ReceiverName': 'SPBots#orders-state', 'EventType': 10001 }, { 'ReceiverName': 'SPBots#other-state', 'EventType': 10001 } ] } ] } ] }");
+            using (var ctx = new ClientContext(url))
+            {
+                new EventReceiversManager(ctx).DeleteReceivers(listId, "orders-state");
+                Assert.Equal("other-state", new EventReceiversManager(ctx).GetReceiverClientState(listId));
+            }
+        }
     }
 }

@@ -53,12 +53,12 @@ namespace zenririx.SPNotifications.Common.Managers
         }
 
         /// <summary>
-        /// For example, client state "abc" gives the receiver name "#1abc". Delete matching
+        /// For example, client state "abc" gives the receiver name "SPBots#abc". Delete matching
         /// compares names built the same way.
         /// </summary>
         private string EncodeClientState(string clientState)
         {
-            return "#1" + clientState;
+            return "SPBots#" + clientState;
         }
 
         /// <summary>
