@@ -35,9 +35,9 @@ namespace zenririx.SPNotifications.Common.Managers
             // Each call loads Web.Url through the client context, which can cost a round trip if
             // the property is not yet loaded.
             string tenantUrl = GetCurrentWebUrl();
-            // The POST goes to the list itself, while the body's Resource names the same list
-            // through the Web/Lists path.
-            string resource = $"{tenantUrl}/_api/lists(guid'{listId}')";
+            // The POST goes to the list's subscriptions collection, while the body's Resource names
+            // the same list through the Web/Lists path.
+            string resource = $"{tenantUrl}/_api/lists(guid'{listId}')/subscriptions";
 
             var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, resource);
             httpRequestMessage.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -123,8 +123,8 @@ namespace zenririx.SPNotifications.Common.Managers
             try
             {
                 var tenantUrl = GetCurrentWebUrl();
-                // Uses plain path segments rather than the guid'...' form used by the other calls.
-                string endPoint = $"{tenantUrl}/_api/web/lists/{listId}/Subscriptions/{subscriptionId}";
+                // Uses the same guid'...' key form as the other calls.
+                string endPoint = $"{tenantUrl}/_api/web/lists(guid'{listId}')/Subscriptions('{subscriptionId}')";
 
                 var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, endPoint);
                 httpRequestMessage.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -133,9 +133,14 @@ namespace zenririx.SPNotifications.Common.Managers
                 {
                     // Both the client timeout and the wait are 20 seconds.
                     spClient.Timeout = TimeSpan.FromSeconds(20);
-                    // The response status is not read, and Wait returns false on timeout without
-                    // throwing, so true is returned whenever no exception was raised.
-                    spClient.SendAsync(httpRequestMessage).Wait(TimeSpan.FromSeconds(20));
+                    // False is returned when the wait times out or the response status is not a
+                    // success; a subscription that is already gone (404) counts as deleted.
+                    var sendTask = spClient.SendAsync(httpRequestMessage);
+                    if (!sendTask.Wait(TimeSpan.FromSeconds(20))
+                        || (!sendTask.Result.IsSuccessStatusCode && sendTask.Result.StatusCode != System.Net.HttpStatusCode.NotFound))
+                    {
+                        return Task.Run(() => false);
+                    }
                     return Task.Run(() => true);
                 }
             }
