@@ -155,9 +155,21 @@ namespace zenririx.SPNotifications.Common.Managers
                 {
                     // The client timeout and the wait below are both 20 seconds.
                     httpClient.Timeout = TimeSpan.FromSeconds(20);
-                    // Wait with a timeout returns without throwing when time runs out, and the
-                    // response status is not read here.
-                    httpClient.SendAsync(request).Wait(TimeSpan.FromSeconds(20));
+                    // Wait with a timeout returns without throwing when time runs out, so a timed-out
+                    // wait or a non-success status yields false; a subscription that is already gone
+                    // (404) counts as deleted.
+                    var sendTask = httpClient.SendAsync(request);
+                    if (!sendTask.Wait(TimeSpan.FromSeconds(20)))
+                    {
+                        return Task.Run(() => false);
+                    }
+                    using (var response = sendTask.Result)
+                    {
+                        if (!response.IsSuccessStatusCode && response.StatusCode != System.Net.HttpStatusCode.NotFound)
+                        {
+                            return Task.Run(() => false);
+                        }
+                    }
                 }
                 return Task.Run(() => true);
             }
