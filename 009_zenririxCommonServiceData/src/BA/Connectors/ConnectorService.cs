@@ -32,7 +32,7 @@ namespace zenririx.Common.ServiceData.BA.Connectors
         {
             var endpoint = await BAEndpointResolver.ResolveAsync(tenantId, webUrl);
 
-        return await ServiceConnector.PostAsync<List<string>>($"{endpoint.BaseUrl}/api/Connector/GetSolutionRequiredConnectors?solutionId={HttpUtility.UrlEncode(solutionId.ToString())}&tenantId={HttpUtility.UrlEncode(webUrl)}", null, null, null, endpoint.ApiKey);
+        return await ServiceConnector.PostAsync<List<string>>($"{endpoint.BaseUrl}/api/Connector/GetSolutionRequiredConnectors?solutionId={HttpUtility.UrlEncode(solutionId.ToString())}&tenantId={HttpUtility.UrlEncode(tenantId.ToString())}", null, null, null, endpoint.ApiKey);
     }
     public static async Task<ServiceResponse<List<GetConnectorDataModel>>> GetTenantConnectorsData(Guid tenantId)
         {
