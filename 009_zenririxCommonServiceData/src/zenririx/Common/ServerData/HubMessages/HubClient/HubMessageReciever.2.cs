@@ -28,6 +28,7 @@ namespace zenririx.Common.ServerData.HubMessages.HubClient
 
             // The handler must be registered before the connection starts, or messages arriving
             // during start-up would have no listener.
+            this.subscription?.Dispose();
             this.subscription = this.Hub.On<string>(this.receiveHubName, this.Recieve);
 
             base.Connect();
