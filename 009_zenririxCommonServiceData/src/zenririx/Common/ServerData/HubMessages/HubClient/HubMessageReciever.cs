@@ -23,6 +23,7 @@ namespace zenririx.Common.ServerData.HubMessages.HubClient
 
             // The handler is registered before the connection starts, so the client is subscribed
             // to this hub from the first message.
+            _subscription?.Dispose();
             _subscription = Hub.On(_methodName, (Action<string>)Recieve);
 
             base.Connect();
