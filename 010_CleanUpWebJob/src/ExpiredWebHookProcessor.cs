@@ -127,8 +127,8 @@ internal sealed partial class ExpiredWebHookProcessor : CleanupJobBase
     }
 
     /// <summary>
-    /// Applies the new expiration to the written definition and to each sibling that still has a
-    /// configuration and a change log; any other sibling is cleared and reported.
+    /// Applies the new expiration to the written definition and to each sibling that still has an
+    /// active configuration and a change log; any other sibling is cleared and reported.
     /// </summary>
     private void RenewSubscription(UnitOfWork s, List<WebHookActionDefinition> webhookActionDefinitions, WebHookActionDefinition webHookActionDefinition, DateTime expirationDate)
     {
@@ -138,7 +138,7 @@ internal sealed partial class ExpiredWebHookProcessor : CleanupJobBase
         {
             var entity = GetConfiguration(s, d.SourceId, d.ActionType);
 
-            if (entity != null)
+            if (entity != null && !entity.Disabled && !entity.IsDeleted && !entity.NeedToDelete)
             {
                 var changeLog = GetActionChangeLog(s, entity, d.ActionType);
                 d.ExpirationDate = changeLog != null ? expirationDate : (DateTime?)null;

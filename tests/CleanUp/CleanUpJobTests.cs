@@ -139,6 +139,42 @@ namespace zenririx.Tests.CleanUp
             }
         }
 
+        /// <summary>
+        /// Two aggregations of one list share a webhook (one state key): the run renews it with the active one's
+        /// definition and clears the disabled one's, which is not renewed with its sibling.
+        /// </summary>
+        [Fact]
+        public void RenewingASharedWebhookLeavesTheDisabledSiblingCleared()
+        {
+            var url = TestSite.Create(Site);
+            var path = new Uri(url).AbsolutePath;
+            var tenant = Guid.NewGuid();
+            using (var ctx = new ClientContext(url))
+            using (var db = new NotificationsContext())
+            {
+                Guid parts = ListId(ctx, "Parts"), totals = ListId(ctx, "Totals");
+                Aggregation New(bool disabled) => new Aggregation { TenantId = tenant, WebUrl = url, SourceListUrl = path + "/Lists/Parts", SourceListId = parts,
+                    TargetListUrl = path + "/Lists/Totals", TargetListId = totals, TargetColumnName = "Total", SourceColumnName = "Amount", FunctionId = 1,
+                    Disabled = disabled, ChangeLog = new ChangeLog { TenantId = tenant, ListId = parts, ListUrl = "Lists/Parts" } };
+                Aggregation active = New(false), disabled = New(true);
+                db.Aggregations.Add(active);
+                db.Aggregations.Add(disabled);
+                db.SaveChanges();
+                var state = Guid.NewGuid().ToString();
+                Assert.True(new WebHooksSubscriber(active, parts).Subscribe(active.ChangeLog, state));
+                disabled.ChangeLog.WebHookId = active.ChangeLog.WebHookId;
+                var definitions = new[] { active, disabled }.Select(a => db.WebHookActionDefinitions.Add(new WebHookActionDefinition { ActionType = ActionType.RecalculateAggregation,
+                    StateKey = state, SourceId = a.Id, ExpirationDate = DateTime.Today.AddDays(3) })).ToList();
+                db.SaveChanges();
+
+                Functions.Run(new StringWriter());
+
+                definitions.ForEach(d => db.Entry(d).Reload());
+                Assert.True(definitions[0].ExpirationDate > DateTime.UtcNow.AddMonths(2));
+                Assert.Null(definitions[1].ExpirationDate);
+            }
+        }
+
         /// <summary>While another run holds the database app lock, Run leaves everything as it is.</summary>
         [Fact]
         public void ConcurrentRunFindsTheAppLockTakenAndDoesNothing()
