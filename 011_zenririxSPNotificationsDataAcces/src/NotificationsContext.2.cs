@@ -1,6 +1,7 @@
 namespace zenririx.SPNotifications.DataAccess
 {
     using System.Data.Entity;
+    using System.Data.SqlClient;
     using System.IO;
     using System.Reflection;
     using EntityFramework.DynamicFilters;
@@ -43,6 +44,14 @@ namespace zenririx.SPNotifications.DataAccess
             // Set before the context first opens a connection, because the placeholder is read
             // when the connection is opened.
             System.AppDomain.CurrentDomain.SetData("DataDirectory", strAppPath);
+            if (enableColumnEncryption)
+            {
+                var builder = new SqlConnectionStringBuilder(Database.Connection.ConnectionString)
+                {
+                    ColumnEncryptionSetting = SqlConnectionColumnEncryptionSetting.Enabled
+                };
+                Database.Connection.ConnectionString = builder.ConnectionString;
+            }
             // The initializer runs on first use of the context and applies pending migrations from
             // Configuration. Only this constructor path registers it; contexts built with a
             // connection string alone do not.
