@@ -79,7 +79,7 @@ namespace zenririx.SPNotifications.DataAccess.Repositories
                     .Take(jobsPerTenant)
                     .Select(groupItem => new { groupItem, priority = gr.priority }))
             .OrderBy(items => items.priority)
-            .ThenBy(items => items.groupItem.Status == Entities.ActionStatus.InProgress)
+            .ThenByDescending(items => items.groupItem.Status == Entities.ActionStatus.InProgress)
             .ThenBy(items => items.groupItem.Id)
             .Select(items => items.groupItem)
             .Take(count)
