@@ -178,6 +178,30 @@ namespace zenririx.Tests.ActionsJob
             }
         }
 
+        /// <summary>An item whose text column is empty has no value; it is stored with the rest of its batch.</summary>
+        [Fact]
+        public void TextValuesAreStoredWhenOneOfThemIsEmpty()
+        {
+            using (var uow = new UnitOfWork())
+            {
+                var aggregation = new Aggregation { TenantId = Guid.NewGuid(), WebUrl = "http://127.0.0.1:8089/sites/agg", SourceListUrl = "/Lists/S",
+                    SourceListId = Guid.NewGuid(), TargetListUrl = "/Lists/T", TargetListId = Guid.NewGuid(), SourceColumnType = "Text",
+                    Function = new AggregationFunction { DisplayName = "Count", SystemName = "COUNT", Order = 2 } };
+                uow.AggregationRepository.Insert(aggregation);
+                uow.Save();
+
+                var repository = new ValuesRepositoryFactory(uow).GetRepository("Text");
+                repository.AddOrUpdateValues(new[]
+                {
+                    new AggregationValueModel { ItemId = 1, ParentId = 7, Value = "Open", AggregationId = aggregation.Id },
+                    new AggregationValueModel { ItemId = 2, ParentId = 7, Value = null, AggregationId = aggregation.Id },
+                });
+                uow.Save();
+
+                Assert.Equal(2, repository.GetQueryByAggregationId(aggregation.Id).Count());
+            }
+        }
+
         /// <summary>
         /// A delete (BaseDeleteAggregationAction.DoInternalWork, what Execute runs): the aggregation's webhook
         /// definitions (stored under ActionType.Aggregation by the init) and its row go; another one's definition stays.

@@ -14,7 +14,7 @@ namespace zenririx.SPNotifications.DataAccess.Repositories.Aggregations.Values
             {
                 ItemId = model.ItemId,
                 ParentItemId = model.ParentId,
-                Value = model.Value.ToString(),
+                Value = model.Value?.ToString(),
                 AggregationId = model.AggregationId,
                 IsFolder = model.IsFolder
             };
