@@ -46,6 +46,13 @@ namespace zenririx.SPNotifications.DataAccess.Repositories
                 id = t
                     .OrderBy(items=>items.priority).Select(items => items.Id).Take(1).FirstOrDefault();
                 context.EnableFilter(IsDeleted);
+                // The chosen action is claimed for this instance only if it is still NotStarted.
+                if (id != 0 && context.Database.ExecuteSqlCommand("UPDATE HttpTriggerActions SET Status = @inprogress, JobInstanceId = @instanceId where Id=@id and Status=@notstarted",
+                        new SqlParameter("@inprogress", ActionStatus.InProgress),
+                        new SqlParameter("@instanceId", (object)jobInstanceId ?? DBNull.Value),
+                        new SqlParameter("@id", id),
+                        new SqlParameter("@notstarted", ActionStatus.NotStarted)) == 0)
+                    id = 0;
             }
 
             return id;
