@@ -88,8 +88,13 @@ namespace zenririx.SPNotifications.DataAccess.Repositories
                      new SqlParameter("@rowsCount", rowsCount),
                      new SqlParameter("@calcTyle", type),
                      new SqlParameter("@calcId", id));
-                // The loop subtracts the rows actually removed, not the number requested. If a
-                // statement removes nothing while count is still positive, the loop never ends.
+                // The loop subtracts the rows actually removed, not the number requested. A
+                // statement that removes nothing ends the loop.
+                if (removedRows == 0)
+                {
+                    break;
+                }
+
                 count -= removedRows;
             } while (count > 0);
         }

@@ -88,6 +88,11 @@ namespace zenririx.SPNotifications.DataAccess.Repositories
                     + top + ") Id FROM UserErrors WHERE CalculationType=@calcTyle AND CalculationId=@calcId order by Created)"
                     , new SqlParameter("@calcTyle", type), new SqlParameter("@calcId", id));
 
+                if (deleted == 0)
+                {
+                    break;
+                }
+
                 count -= deleted;
             } while (count > 0);
         }
