@@ -63,9 +63,8 @@ namespace zenririx.SPApps.Common.ServerUtilities.Cryptography
             //=== Get the byte array
             byte[] input = (new UTF8Encoding()).GetBytes(text);
 
-            using (var rsa = new RSACryptoServiceProvider())
+            using (var rsa = GetRSAFromString(_keysConfiguration.Private))
             {
-                rsa.FromXmlString(_keysConfiguration.Private);
                 using (var sha1 = new SHA1CryptoServiceProvider())
                 {
                     //=== Here's the actual signature
