@@ -84,8 +84,8 @@ namespace zenririx.SPApps.Common.ServerUtilities.Mail
         }
 
         /// <summary>
-        /// Null or empty input throws ArgumentException from MailAddress, which this catch does not
-        /// handle.
+        /// Null or empty input throws ArgumentException from MailAddress, which is treated as
+        /// invalid.
         /// </summary>
         public static bool IsEmailValid(string email)
         {
@@ -95,6 +95,10 @@ namespace zenririx.SPApps.Common.ServerUtilities.Mail
                 return true;
             }
             catch (FormatException)
+            {
+                return false;
+            }
+            catch (ArgumentException)
             {
                 return false;
             }

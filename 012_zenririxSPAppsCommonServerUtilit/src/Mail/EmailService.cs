@@ -73,8 +73,7 @@ public class EmailService : IIdentityMessageService
     }
 
     /// <summary>
-    /// Only FormatException maps to false. Any other exception from MailAddress propagates to the
-    /// caller.
+    /// FormatException, and the ArgumentException that null or empty input throws, map to false.
     /// </summary>
     public static bool IsEmailValid(string email)
     {
@@ -86,6 +85,10 @@ public class EmailService : IIdentityMessageService
         catch (FormatException)
         {
             // If MailAddress constructor throws a FormatException, address is invalid
+            return false;
+        }
+        catch (ArgumentException)
+        {
             return false;
         }
     }
