@@ -120,6 +120,23 @@ namespace zenririx.Tests.API
         }
 
         [Fact]
+        public async Task DeleteIsRefusedForAnotherSolution()
+        {
+            var body = JObject.FromObject(Lists("http://127.0.0.1/sites/del-" + Guid.NewGuid().ToString("N"), "Projects", "Tasks"));
+            var (model, _) = await CreateAndReadBack("api/metadata/configuration", CalculationType.MetadataInheritance, body, "MetadataId");
+            var id = (int)model["Id"];
+            using (var api = new ApiServer())
+            {
+                var delete = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Delete, "api/calculations/configuration")
+                {
+                    Content = ApiServer.Json(new { Id = id, CalculationType = CalculationType.MetadataInheritance, SolutionId = Guid.NewGuid() })
+                };
+                Assert.Equal(HttpStatusCode.InternalServerError, (await api.Client.SendAsync(delete)).StatusCode);
+                Assert.Empty(Queued("MetadataId", id));
+            }
+        }
+
+        [Fact]
         public async Task VerifyLoopsFindsAnAggregationWritingWhatAStoredOneReads()
         {
             var webUrl = "http://127.0.0.1/sites/loop-" + Guid.NewGuid().ToString("N");

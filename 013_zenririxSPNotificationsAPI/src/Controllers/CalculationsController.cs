@@ -120,6 +120,13 @@ namespace zenririx.SPNotifications.API.Controllers
         {
             using (var unitOfWork = new UnitOfWork())
             {
+                var configurationManager = CalculationConfigurationManager(configuration.CalculationType, configuration.Id, unitOfWork);
+                var configurationModel = configurationManager?.GetModel();
+                if (configurationModel == null || configurationModel.SolutionId != configuration.SolutionId)
+                {
+                    throw new Exception("Wrong request");
+                }
+
                 DeleteConfiguration(configuration, unitOfWork, DeleteMethodType.Delete);
                 return Ok();
             }
