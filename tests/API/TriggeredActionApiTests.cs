@@ -95,6 +95,22 @@ namespace zenririx.Tests.API
         }
 
         [Fact]
+        public async Task ExportOfASiteHasTheTriggeredActionOfItsSolution()
+        {
+            var solutionId = Guid.NewGuid();
+            var site = "http://127.0.0.1:8089/sites/export-" + solutionId.ToString("N");
+            var body = Newtonsoft.Json.Linq.JObject.FromObject(TriggeredAction(solutionId, "Exported"));
+            body["WebUrl"] = site + "/sites/worklight"; // the solution's site, as SiteUrlNormalizer names it
+            using (var api = new ApiServer())
+            {
+                await api.PostAsync("api/triggered-action/add", body.ToString());
+                var export = await api.GetAsync($"api/transfer?solutionId={solutionId}&webUrl={Uri.EscapeDataString(site)}");
+
+                Assert.Equal("Exported", (string)Assert.Single(export["Accelerators"])["Title"]);
+            }
+        }
+
+        [Fact]
         public async Task RequestWithoutTheApiKeyIsRefusedAndWebHooksNeedNone()
         {
             using (var api = new ApiServer())

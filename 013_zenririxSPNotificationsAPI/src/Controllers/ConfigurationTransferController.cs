@@ -21,7 +21,7 @@ namespace zenririx.SPNotifications.API.Controllers
             solutionId.ArgumentNotNull(nameof(solutionId));
             webUrl.ArgumentNotNull(nameof(webUrl));
 
-            var container = TransferContainerModel.Create(solutionId, webUrl, Guid.Empty, Guid.Empty,
+            var container = TransferContainerModel.Create(solutionId, SiteUrlNormalizer.NormalizeSiteUrl(webUrl, solutionId), Guid.Empty, Guid.Empty,
                 DeploymentContextType.Default);
 
             var producersFactory = new TransferProvidersFactory();
