@@ -110,6 +110,18 @@ namespace zenririx.Tests.API
         }
 
         [Fact]
+        public async Task AnotherSolutionCannotRunOrSaveTheAction()
+        {
+            var id = await Add(Guid.NewGuid());
+            var foreign = Body(Guid.NewGuid());
+            foreign["Id"] = id;
+
+            Assert.Equal("Cannot find the scheduled action.", Error(await api.PostAsync("api/scheduled-action/run", foreign)));
+            Assert.Equal("Scheduled Action does not exist.", Error(await api.PostAsync("api/scheduled-action/save", foreign)));
+            Assert.Equal(new[] { (id, ScheduledActionsActionType.AddScheduledAction) }, Queued(id));
+        }
+
+        [Fact]
         public async Task ASaveReplacesTheActionByANewOneAndQueuesTheOldOnesRemovalAheadOfTheNewOnesSetup()
         {
             var solutionId = Guid.NewGuid();

@@ -197,7 +197,12 @@ namespace zenririx.SPNotifications.API.Controllers
                     {
                         var configurationManager =
                             new ScheduledActionsConfigurationManager(scheduledActionDTO.Id, unitOfWork, QueueManager);
-                        if (configurationManager.ActionIsRunning())
+                        var scheduledAction = unitOfWork.ScheduledActionsRepository.GetById(scheduledActionDTO.Id);
+                        if (scheduledAction == null || scheduledAction.SolutionId != scheduledActionDTO.SolutionId)
+                        {
+                            response.Error = new ServiceError { ErrorMessage = "Cannot find the scheduled action." };
+                        }
+                        else if (configurationManager.ActionIsRunning())
                         {
                             response.Error = new ServiceError {ErrorMessage = "Action is already running"};
                         }
@@ -295,9 +300,10 @@ namespace zenririx.SPNotifications.API.Controllers
                 try
                 {
                     var scheduledAction = unitOfWork.ScheduledActionsRepository.GetByID(scheduledActionDTO.Id);
-                    if (scheduledAction == null)
+                    if (scheduledAction == null || scheduledAction.SolutionId != scheduledActionDTO.SolutionId)
                     {
                         response.Error = new ServiceError { ErrorMessage = "Scheduled Action does not exist." };
+                        return Ok(response);
                     }
 
                     var isValid = ValidateScheduledAction(scheduledActionDTO, out var error);
