@@ -73,6 +73,10 @@ namespace zenririx.Tests.API
                 int id = (int)created["Result"]["Id"];
                 var otherSolution = await api.PostAsync("api/triggered-action/delete", new { Id = id, SolutionId = Guid.NewGuid() });
                 Assert.Equal("Cannot find the triggered action.", (string)otherSolution["Error"]["ErrorMessage"]);
+                var foreign = Newtonsoft.Json.Linq.JObject.FromObject(TriggeredAction(Guid.NewGuid(), "Taken"));
+                foreign["Id"] = id;
+                var otherSave = await api.PostAsync("api/triggered-action/save", foreign.ToString());
+                Assert.Equal("Cannot find the triggered action.", (string)otherSave["Error"]["ErrorMessage"]);
                 await api.PostAsync("api/triggered-action/delete", new { Id = id, SolutionId = solutionId });
             }
         }

@@ -193,14 +193,17 @@ namespace zenririx.SPNotifications.API.Controllers
             {
                 try
                 {
+                    string error;
                     var triggeredAction = unitOfWork.TriggeredActionsRepository.GetByID(triggeredActionDTO.Id);
                     if (triggeredAction == null)
                     {
                         result.Error = new ServiceError { ErrorMessage = "Triggered Action does not exist." };
                     }
-
-                    string error;
-                    if (ValidateTriggeredAction(triggeredActionDTO, out error))
+                    else if (triggeredAction.SolutionId != triggeredActionDTO.SolutionId)
+                    {
+                        result.Error = new ServiceError { ErrorMessage = "Cannot find the triggered action." };
+                    }
+                    else if (ValidateTriggeredAction(triggeredActionDTO, out error))
                     {
                         var baManager = new TriggeredActionsConfigurationManager(triggeredActionDTO.Id, unitOfWork, QueueManager);
                         baManager.Update(triggeredActionDTO);
