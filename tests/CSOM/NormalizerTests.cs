@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.SharePoint.Client;
 using Xunit;
+using zenririx.CSOM.ColumnDataRetrievers;
 using zenririx.CSOM.Normalizers;
 
 namespace zenririx.Tests.CSOM
@@ -30,6 +31,23 @@ namespace zenririx.Tests.CSOM
                 Assert.Equal("5", ToRaw(ctx, item, "Number", "Score"));
                 Assert.Equal("05/01/2024 00:00:00", ToRaw(ctx, item, "DateTime", "Due"));
                 Assert.Contains("\"Email\":\"anna@contoso.com\"", ToRaw(ctx, item, "User", "Owner"));
+            }
+        }
+
+        [Fact]
+        public void ANumberColumnWithPercentageOffIsNotAPercentage()
+        {
+            using (var ctx = new ClientContext(TestSite.Create(TestSite.Tasks)))
+            {
+                var list = ctx.Web.Lists.GetByTitle("Tasks");
+                list.Fields.AddFieldAsXml("<Field Type='Number' DisplayName='Ratio' Name='Ratio' Percentage='FALSE' />", true, AddFieldOptions.DefaultValue);
+                ctx.Load(list, l => l.Id);
+                ctx.ExecuteQuery();
+
+                var retriever = new NumberColumnDataRetriever(new RetrieveDataInfo { ListId = list.Id, FieldName = "Ratio" });
+                retriever.PrepareData(ctx);
+                ctx.ExecuteQuery();
+                Assert.Contains("\"IsPercentage\":false", retriever.GetColumnInfo());
             }
         }
 

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using zenririx.CSOM.ColumnDataRetrievers.JSONModels;
 
 using System;
+using System.Xml.Linq;
 
 namespace zenririx.CSOM.ColumnDataRetrievers
 {
@@ -36,9 +37,9 @@ namespace zenririx.CSOM.ColumnDataRetrievers
             }
             else
             {
-                // Any occurrence of "percentage", in any case, anywhere in the schema XML counts
-                // as percentage format.
-                bool isPercentage = this.Field.SchemaXml.ToLower().Contains("percentage");
+                // A "Percentage" attribute on the field element with the value "TRUE", in any case,
+                // counts as percentage format.
+                bool isPercentage = String.Equals((string)XElement.Parse(this.Field.SchemaXml).Attribute("Percentage"), "TRUE", StringComparison.OrdinalIgnoreCase);
 
                 js = JsonConvert.SerializeObject(new NumberColumnData()
                 {
