@@ -26,11 +26,11 @@ namespace zenririx.CSOM.DataProviders
                 List list = Web.Lists.Add(creationInformation);
 
 
-                // Field names and types are put straight into the field XML, so a quote inside
-                // either one breaks the markup.
+                // Field names are escaped for the field XML; field types are put straight into it,
+                // so a quote inside a type breaks the markup.
                 foreach (var fieldCreationData in creationData.FieldCreationData)
                 {
-                    list.Fields.AddFieldAsXml($"<Field DisplayName='{fieldCreationData.Name}' Type='{fieldCreationData.Type}' />", true, AddFieldOptions.DefaultValue);
+                    list.Fields.AddFieldAsXml($"<Field DisplayName='{System.Security.SecurityElement.Escape(fieldCreationData.Name)}' Type='{fieldCreationData.Type}' />", true, AddFieldOptions.DefaultValue);
                 }
             }
 
