@@ -36,6 +36,21 @@ namespace zenririx.Tests.CSOM
         }
 
         [Fact]
+        public void RowLimitStaysInANormalizedView()
+        {
+            var caml = "<View Scope='RecursiveAll'><Query><Where><Or><Eq><FieldRef Name='Status' /><Value Type='Text'>Closed</Value></Eq>"
+                + "<Geq><FieldRef Name='Score' /><Value Type='Number'>5</Value></Geq></Or></Where>"
+                + "<OrderBy><FieldRef Name='Score' Ascending='FALSE' /></OrderBy></Query></View>";
+
+            using (var ctx = new ClientContext(TestSite.Create(TestSite.Tasks)))
+            {
+                var items = new ListItemsDataProvider(ctx).GetListItems(new ListDataProvider(ctx).GetByTitle("Tasks"), caml, 2, null, null, true);
+                ctx.ExecuteQuery();
+                Assert.Equal(new[] { 2, 5 }, items.Select(i => i.Id).ToArray());
+            }
+        }
+
+        [Fact]
         public void InAndLookupIdSelectItemsAcrossFolders()
         {
             var caml = "<View Scope='Recursive'><Query><Where><Or><In><FieldRef Name='ID' /><Values><Value Type='Counter'>4</Value><Value Type='Counter'>9</Value></Values></In>"

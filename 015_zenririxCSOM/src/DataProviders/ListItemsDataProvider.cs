@@ -48,11 +48,11 @@ namespace zenririx.CSOM.DataProviders
             viewXml = viewXml.IndexOf("<Query>") != -1 ? viewXml
                 : "<Query><Where>" + NormalizeWhereClause(viewXml) + "</Where></Query>";
 
-            // RowLimit is placed just before </Query>, so it is added only when the text already
+            // RowLimit is placed just after </Query>, so it is added only when the text already
             // contains that closing tag.
             if (maxRowNumber != null)
             {
-                viewXml = viewXml.Replace("</Query>", "<RowLimit>" + maxRowNumber.Value.ToString() + "</RowLimit></Query>");
+                viewXml = viewXml.Replace("</Query>", "</Query><RowLimit>" + maxRowNumber.Value.ToString() + "</RowLimit>");
             }
 
             if ((viewFields != null) && (viewFields.Length > 0))
