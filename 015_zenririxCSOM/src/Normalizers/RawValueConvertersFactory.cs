@@ -45,6 +45,7 @@ namespace zenririx.CSOM.Normalizers
         public RawValueConvertersFactory(ConverterTypes converterType, ClientContext context = null)
         {
             m_ConverterType = converterType;
+            m_ContextRequired = converterType == ConverterTypes.Set;
             if (context != null)
             {
                 this.m_Context = context;
