@@ -15,7 +15,7 @@ namespace zenririx.CSOM.Normalizers.Set
         public DateTimeSetValueConverter(string value, System.Globalization.CultureInfo culture) : base(null, culture)
         {
             DateTime result;
-            if (DateTime.TryParse(value, out result))
+            if (DateTime.TryParse(value, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out result))
             {
                 Value = result;
             }

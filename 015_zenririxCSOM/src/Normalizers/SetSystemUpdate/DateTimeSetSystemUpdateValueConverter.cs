@@ -11,9 +11,9 @@ namespace zenririx.CSOM.Normalizers.SetSystemUpdate
         public DateTimeSetSystemUpdateValueConverter(string value, CultureInfo culture) : base(null, culture) 
         {
             DateTime tmp;
-            // TryParse uses the current thread culture, not the culture passed in. When parsing
+            // The raw text is parsed in the invariant format it is stored in. When parsing
             // fails, Value stays null.
-            if (DateTime.TryParse(value, out tmp))
+            if (DateTime.TryParse(value, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out tmp))
             {
                 this.Value = tmp;
             }
