@@ -28,7 +28,7 @@ namespace zenririx.CSOM.Normalizers.SetSystemUpdate
                     if (tmp != -1)
                     {
                         var url = ((string)value).Substring(0, tmp);
-                        var description = (value as string).Substring(tmp + 2);
+                        var description = (value as string).Length > tmp + 1 ? (value as string).Substring(tmp + 2) : string.Empty;
 
                         val = new FieldUrlValue() { Url = url, Description = description };
                     }
@@ -49,8 +49,8 @@ namespace zenririx.CSOM.Normalizers.SetSystemUpdate
                 return null;
 
             // A null description writes only the URL. Otherwise the URL and description are joined
-            // by a comma with no space.
-            return this.Value.Description == null ? this.Value.Url ?? string.Empty : this.Value.Url + "," + this.Value.Description;
+            // by a comma and a space.
+            return this.Value.Description == null ? this.Value.Url ?? string.Empty : this.Value.Url + ", " + this.Value.Description;
         }
     }
 }
