@@ -103,7 +103,7 @@ namespace zenririx.CSOM.Normalizers.SetSystemUpdate
                 {
                     // The text is XML-escaped because it is placed inside the CAML markup.
                     var escapedValue = System.Security.SecurityElement.Escape(this.ValueString);
-                    spqlQuery = $"<Or><Eq><FieldRef Name='Name'/><Value Type='Int'>{escapedValue}</Value></Eq><Eq><FieldRef Name='EMail'/><Value Type='Int'>{escapedValue}</Value></Eq></Or>";
+                    spqlQuery = $"<Or><Eq><FieldRef Name='Name'/><Value Type='Text'>{escapedValue}</Value></Eq><Eq><FieldRef Name='EMail'/><Value Type='Text'>{escapedValue}</Value></Eq></Or>";
                 }
 
                 var qry = new Microsoft.SharePoint.Client.CamlQuery()
