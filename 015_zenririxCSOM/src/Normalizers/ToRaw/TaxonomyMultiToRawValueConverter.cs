@@ -53,9 +53,17 @@ namespace zenririx.CSOM.Normalizers.ToRaw
                 return null;
             }
 
-            // Each entry's string form is joined with ";" and the trailing separator is trimmed.
-            result = rawValues.Aggregate(result, (current, rawValue) => current + $"{rawValue};");
+            // Each term entry is written as Label|TermID (other entries by their string form), joined with ";" and the trailing separator is trimmed.
+            result = rawValues.Aggregate(result, (current, rawValue) => current + $"{toRawTerm(rawValue)};");
             return result.TrimEnd(';');
+        }
+
+        private static string toRawTerm(object rawValue)
+        {
+            var term = rawValue as Dictionary<string, object>;
+            if (term == null || !term.ContainsKey("Label") || !term.ContainsKey("TermID"))
+                return $"{rawValue}";
+            return $"{term["Label"]}|{term["TermID"]}";
         }
     }
 }
