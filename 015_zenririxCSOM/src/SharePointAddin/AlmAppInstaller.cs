@@ -131,7 +131,7 @@ namespace zenririx.CSOM.SharePointAddin
         /// <param name="uniqueAppTitlePart">partial title that is 100% unique to this app. this part will be removed during installation.</param>
         public void Update(AddinInstallationData data, string uniqueAppTitlePart = "")
         {
-            // An app whose title equals the given text exactly is retracted first, so the new
+            // An app whose title contains the given text is retracted first, so the new
             // package can be deployed and upgraded in its place.
             this.retractOtherVersionsInstallations(uniqueAppTitlePart, data);
 
@@ -177,7 +177,7 @@ namespace zenririx.CSOM.SharePointAddin
                 AppMetadata possibleOtherVersionOfApp = null;
                 try
                 {
-                    possibleOtherVersionOfApp = appManager.GetAvailable(data.AppCatalogToUse).FirstOrDefault(a => a.Title.Equals(uniqueAppTitlePart));
+                    possibleOtherVersionOfApp = appManager.GetAvailable(data.AppCatalogToUse).FirstOrDefault(a => a.Title != null && a.Title.Contains(uniqueAppTitlePart));
                 }
                 catch (System.Exception e)
                 {
