@@ -98,7 +98,7 @@ namespace zenririx.CSOM.SharePointAddin
 
         public bool IsSuccessfullyInstalled()
         {
-            return this.Status == AppInstanceStatus.Upgrading;
+            return this.Status == AppInstanceStatus.Installed;
         }
 
         public bool IsInstallationFinished()
