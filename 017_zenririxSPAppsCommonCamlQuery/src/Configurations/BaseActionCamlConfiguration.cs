@@ -92,8 +92,7 @@ namespace zenririx.SPApps.Common.CamlQuery.Configurations
         }
 
         /// <summary>
-        /// Passing null clears ViewFields. A later GetXml then reads View.ViewFields.Select, which
-        /// dereferences the null list.
+        /// Passing null clears ViewFields. A later GetXml then leaves the view fields unset.
         /// </summary>
         public void SetViewFields(string[] fieldNames)
         {
@@ -105,6 +104,7 @@ namespace zenririx.SPApps.Common.CamlQuery.Configurations
             {
                 // The list is cleared in place and refilled with the names plus any missing editor
                 // columns.
+                View.ViewFields = View.ViewFields ?? new List<FieldRef>();
                 View.ViewFields.Clear();
                 EnsureEditorViewFields(ref fieldNames);
                 View.ViewFields.AddRange(fieldNames.Select(s => new FieldRef()
@@ -125,6 +125,11 @@ namespace zenririx.SPApps.Common.CamlQuery.Configurations
         /// </summary>
         private void EnsureEditorViewFields()
         {
+            if (View.ViewFields == null)
+            {
+                return;
+            }
+
             bool needUpdate = false;
             var fieldNames = View.ViewFields.Select(s => s.Name).ToList();
 
