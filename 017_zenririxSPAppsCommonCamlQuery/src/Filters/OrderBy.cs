@@ -43,7 +43,7 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
                 FieldReferences = fieldRefs.ToArray();
             }
 
-            if (anotherOrderBy.FieldReferences.Length != 0)
+            else if (anotherOrderBy.FieldReferences.Length != 0)
             {
                 FieldReferences = anotherOrderBy.FieldReferences;
             }
