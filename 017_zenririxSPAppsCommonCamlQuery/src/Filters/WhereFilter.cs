@@ -77,11 +77,11 @@ namespace zenririx.SPApps.Common.CamlQuery.Filters
 
         public void Normalize()
         {
-            // "AndAlso" matches in any case, but "and" only in lower case; either one drops the
-            // filter element.
+            // "AndAlso" matches in any case, but "and" only in lower case; either one is written
+            // back as "AndAlso" and the filter element is kept.
             if (string.Equals(Condition, "AndAlso", StringComparison.OrdinalIgnoreCase) || Condition == "and")
             {
-                FilterElement = null;
+                Condition = "AndAlso";
             }
 
             if (FilterElement != null)
