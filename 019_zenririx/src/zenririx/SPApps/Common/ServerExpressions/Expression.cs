@@ -91,6 +91,7 @@ namespace zenririx.SPApps.Common.ServerExpressions
             ProcessIfExpressionIsPlaceholdersExpression((placeholder, expression) =>
             {
                 isPlaceholdersRequest = true;
+                expression.PreparePlaceHoldersData(context, dataSource);
             }, (placholder) =>
             {
 
