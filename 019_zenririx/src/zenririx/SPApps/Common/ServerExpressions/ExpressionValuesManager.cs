@@ -53,12 +53,17 @@ namespace zenririx.SPApps.Common.ServerExpressions
 
         /// <summary>
         /// Any failure in one data source queues a query execution and a full re-run over every
-        /// data source; the recursion has no depth limit, so an error that keeps recurring never
-        /// ends the loop.
+        /// data source; the re-run repeats only while fewer data sources fail than in the
+        /// previous pass.
         /// </summary>
         public void PreparePlaceholdersData(Microsoft.SharePoint.Client.ClientContext context)
         {
-            var errorOccured = false;
+            PreparePlaceholdersData(context, int.MaxValue);
+        }
+
+        private void PreparePlaceholdersData(Microsoft.SharePoint.Client.ClientContext context, int previousErrorCount)
+        {
+            var errorCount = 0;
             dataSource.ForEach((dataSource) => {
                 try
                 {
@@ -69,15 +74,15 @@ namespace zenririx.SPApps.Common.ServerExpressions
                     // Logger is null here, so the exception is not recorded by the base
                     // implementation; only subclasses overriding LogItemException can capture it.
                     LogItemException(null, null, ex);
-                    errorOccured = true;
+                    errorCount++;
                 }
             });
-            if(errorOccured)
+            if(errorCount > 0 && errorCount < previousErrorCount)
             {
                 // Executes pending CSOM requests, retrying up to 10 times, so the next pass sees
                 // the loaded values.
                 context.ExecuteQueryRetry(10);
-                PreparePlaceholdersData(context);
+                PreparePlaceholdersData(context, errorCount);
             }
         }
 
