@@ -39,9 +39,9 @@ namespace zenririx.SPApps.Common.ServerExpressions
                     || fieldType == DataConnectorFieldPropertiesProvider.AnySPListDataConnectorFieldTypeAsString
                     )
                 {
-                    // HasFlag is called on GridView, so this holds only when AcceleratorsToUseIn
-                    // has no flags beyond GridView.
-                    if(ExpressionAcceleratorType.GridView.HasFlag(contextData.AcceleratorsToUseIn))
+                    // Holds whenever AcceleratorsToUseIn includes GridView, alone or with other
+                    // flags.
+                    if(contextData.AcceleratorsToUseIn.HasFlag(ExpressionAcceleratorType.GridView))
                     {
                         // Assumes lookup and connector types were described as LookupFieldInfo; a
                         // plain FieldInfo of those types would fail here.
