@@ -75,9 +75,9 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
         {
             get
             {
-                if (dataSource == null)
+                if (dataSource == null || GetAttachments(dataSource) == null)
                 {
-                    // Without a data source the attachments cannot be read, so the field value is
+                    // Without a data source or loaded attachments the files cannot be read, so the field value is
                     // used as a has-attachments flag: true or "True" means not empty.
                     if (FieldValue is bool)
                     {
@@ -90,7 +90,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
                     return base.IsEmpty;
                 }
                 var attachments = GetAttachments(dataSource);
-                // Attachments that were never loaded are treated the same as having none.
+                // Loaded attachments decide emptiness by their count.
                 return attachments == null || attachments.Count == 0;
             }
         }
