@@ -191,7 +191,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
             this.LoadFieldProperties(state.TargetField);
 
             // Each query has a row limit of 1, so only the first row of each collection is used.
-            var lookupItems = loopupListItems.Select(l => l.FirstOrDefault()).ToList();
+            var lookupItems = loopupListItems.Select(l => l.FirstOrDefault()).Where(l => l != null).ToList();
             state.FieldInternalName = this.GetRetrieverFieldInfo(state.TargetField, lookupList);
             var lookupFields = this.GetLookupFields(ClientContext, lookupItems, state.TargetField, state.FieldInternalName);
 
@@ -486,7 +486,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
                 {
                     // Every converter queues its loads, and a single query runs afterwards if any
                     // of them asked for it.
-                    retrieving = retrieving || valueConverter.RetrieveDataFromSharePoint(clientContext);
+                    retrieving = valueConverter.RetrieveDataFromSharePoint(clientContext) || retrieving;
                 });
 
             if (retrieving)
