@@ -73,6 +73,10 @@ namespace zenririx.Tests.API
                 int id = (int)created["Result"]["Id"];
                 var otherSolution = await api.PostAsync("api/triggered-action/delete", new { Id = id, SolutionId = Guid.NewGuid() });
                 Assert.Equal("Cannot find the triggered action.", (string)otherSolution["Error"]["ErrorMessage"]);
+                var foreign = Newtonsoft.Json.Linq.JObject.FromObject(TriggeredAction(Guid.NewGuid(), "Taken"));
+                foreign["Id"] = id;
+                var otherSave = await api.PostAsync("api/triggered-action/save", foreign.ToString());
+                Assert.Equal("Cannot find the triggered action.", (string)otherSave["Error"]["ErrorMessage"]);
                 await api.PostAsync("api/triggered-action/delete", new { Id = id, SolutionId = solutionId });
             }
         }
@@ -91,6 +95,22 @@ namespace zenririx.Tests.API
 
                 Assert.Equal("true", await Has(solutionId));
                 Assert.Equal("false", await Has(Guid.NewGuid()));
+            }
+        }
+
+        [Fact]
+        public async Task ExportOfASiteHasTheTriggeredActionOfItsSolution()
+        {
+            var solutionId = Guid.NewGuid();
+            var site = "http://127.0.0.1:8089/sites/export-" + solutionId.ToString("N");
+            var body = Newtonsoft.Json.Linq.JObject.FromObject(TriggeredAction(solutionId, "Exported"));
+            body["WebUrl"] = site + "/sites/worklight"; // the solution's site, as SiteUrlNormalizer names it
+            using (var api = new ApiServer())
+            {
+                await api.PostAsync("api/triggered-action/add", body.ToString());
+                var export = await api.GetAsync($"api/transfer?solutionId={solutionId}&webUrl={Uri.EscapeDataString(site)}");
+
+                Assert.Equal("Exported", (string)Assert.Single(export["Accelerators"])["Title"]);
             }
         }
 

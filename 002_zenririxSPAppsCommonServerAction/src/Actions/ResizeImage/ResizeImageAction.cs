@@ -88,8 +88,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ResizeImage
 
             string fileExtension = Path.GetExtension(fileName);
 
-            // The comparison is exact and case-sensitive against the listed extensions.
-            if (!this._imageFileTypes.Any(t => t == fileExtension))
+            // The comparison ignores case, so ".JPG" or ".Png" is accepted; any extension not in
+            // the list is rejected.
+            if (!this._imageFileTypes.Any(t => string.Equals(t, fileExtension, StringComparison.OrdinalIgnoreCase)))
                 throw new Exception(_StringConstants.ACTION_TYPE_FILE_NOT_IMAGE.Replace(_StringConstants.LIST_URL_PLACEHOLDER, fileName));
 
             // Calculate new width and height
@@ -275,7 +276,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ResizeImage
 
         private async Task<HttpResponseMessage> ResizeImageHttp(string itemUrl, string width, string height)
         {
-            var requestUri = new Uri(UrlUtility.CombineUrl(UrlsHelper.GetTenantUrl(this.ExecutionContext.WebUrl), $"{_StringConstants.WEBAPI_RELATIVE_PATH}{_StringConstants.RESIZE_IMAGE_ENDPOINT}?itemUrl={itemUrl}&width={width}&height={height}"));
+            var requestUri = new Uri(UrlUtility.CombineUrl(UrlsHelper.GetTenantUrl(this.ExecutionContext.WebUrl), $"{_StringConstants.WEBAPI_RELATIVE_PATH}{_StringConstants.RESIZE_IMAGE_ENDPOINT}?itemUrl={Uri.EscapeDataString(itemUrl)}&width={width}&height={height}"));
             return await this.SendRequestAsync(requestUri);
         }
 

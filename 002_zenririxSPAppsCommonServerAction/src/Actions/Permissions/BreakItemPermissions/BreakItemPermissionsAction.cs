@@ -76,6 +76,12 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Permissions.BreakItemPerm
             // step fails after the valid ones have already been processed.
             foreach (var id in itemIds)
             {
+                // Empty pieces left by a trailing or doubled delimiter are not items.
+                if (id is string && string.IsNullOrWhiteSpace((string)id))
+                {
+                    continue;
+                }
+
                 n++;
 
                 if (int.TryParse(id?.ToString(), out var _itemId))
@@ -97,9 +103,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Permissions.BreakItemPerm
                         }
 
                         // The first argument is copyRoleAssignments and the second clearSubscopes
-                        // in CSOM, so the order here follows that signature, not these variable
-                        // names.
-                        _item.BreakRoleInheritance(clearsubscopes, CopyRoleAssignments);
+                        // in CSOM, so the order here follows that signature.
+                        _item.BreakRoleInheritance(CopyRoleAssignments, clearsubscopes);
                         await _item.Context.ExecuteQueryRetryAsync();
 
                         var outputs = new BreakItemPermissionsActionOutputs

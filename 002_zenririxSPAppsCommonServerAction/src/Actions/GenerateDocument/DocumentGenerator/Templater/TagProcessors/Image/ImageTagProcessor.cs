@@ -43,7 +43,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                 // in delimiters, and is not split into parameters.
                 if (fragment.StartsWith(TagPlaceholders.NotTagPlaceholderValue))
                 {
-                    expression = "@" + Delimiters.StartDelimiter + fragment + Delimiters.EndDelimiter + ")";
+                    expression = "@(" + Delimiters.StartDelimiter + fragment + Delimiters.EndDelimiter + ")";
                 }
                 else
                 {
@@ -53,7 +53,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                     {
                         // A positional argument takes its name from its position: src, width,
                         // height, then the min and max sizes.
-                        string paramName = availableParameters[argIndex];
+                        string paramName = argIndex < availableParameters.Count ? availableParameters[argIndex] : string.Empty;
                         string paramValue = (string)args[argIndex].Trim();
                         int indexEq = paramValue.IndexOf(TagPlaceholders.IfTagPlaceholderValue);
 
