@@ -1,5 +1,5 @@
 // Stand-in for SharePoint renaming a document (or folder) of a library when its item's FileLeafRef is set and the
-// item is updated (grown by the "pdf" developer for 002's ResizeImageAction): the file takes the new name in its
+// item is updated (for 002's ResizeImageAction): the file takes the new name in its
 // folder (FileRef, and the paths of what a folder holds, follow); a name another item of the folder has fails
 // the query as on a server, and the item keeps its name. A File object, once found, stays bound to its item while
 // the item is in the list (as a server's object identity), so a file renamed or moved is still the same file.

@@ -39,7 +39,7 @@ namespace Microsoft.SharePoint.Client
                 var d = Data.Values.ToDictionary(kv => kv.Key, kv => Values.Read(ParentList.Data, kv.Key, kv.Value), StringComparer.OrdinalIgnoreCase);
                 foreach (var f in ParentList.Data.Fields) if (!d.ContainsKey(f.InternalName)) d[f.InternalName] = null;
                 foreach (var kv in pending) d[kv.Key] = kv.Value;
-                GrowTrigVersionFields.Add(d);
+                VersionFields.Add(d);
                 return d;
             }
         }

@@ -1,6 +1,6 @@
 // Stands in for OfficeDevPnP.Core's ClientContextExtensions.Clone(clientContext, siteUrl, accessTokens), as 002's
 // AddUsersToSiteAction calls it (through the class, not as an extension: the extension form is in
-// Grow.http.PnP.cs): a context on another site with the same credentials; the stand-in accepts any sign-in, so
+// PnP.CloneExtension.cs): a context on another site with the same credentials; the stand-in accepts any sign-in, so
 // the access tokens are not used.
 using System.Collections.Generic;
 

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Client
 {
-    public static class GrowHttpClientContextExtensions
+    public static class ClientContextCloneExtensions
     {
         public static ClientContext Clone(this ClientRuntimeContext clientContext, string siteUrl, Dictionary<string, string> accessTokens)
         {

@@ -2,7 +2,7 @@
 // (namespace Microsoft.SharePoint.Client), called by 002's "add SP group members" action.
 namespace Microsoft.SharePoint.Client
 {
-    public static class GrowActions2WebExtensions
+    public static class WebGroupExtensions
     {
         /// <summary>Ensures the user on the web and adds it to the site group with that id, at once.</summary>
         public static void AddUserToGroup(this Web web, int groupId, string userLoginName)

@@ -5,7 +5,7 @@ using System.Linq.Expressions;
 
 namespace Microsoft.SharePoint.Client
 {
-    public static class GrowExprClientObjectExtensions
+    public static class ClientObjectPropertyExtensions
     {
         /// <summary>
         /// Whether the property the expression names is loaded (e.g. s => s.ServerRelativeUrl).

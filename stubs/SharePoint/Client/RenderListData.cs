@@ -1,5 +1,5 @@
 // Stand-in for what RenderListDataAsStream adds when asked for media transform URLs (RenderListDataOptions.
-// EnableMediaTAUrls), grown by the "pdf" developer for 002's OfficeToPdfConverter: the first file row of the
+// EnableMediaTAUrls), for 002's OfficeToPdfConverter: the first file row of the
 // view gives "d.PageSnippet.document" = { Name (FileLeafRef), documentConvertUrl, document: { FileExtension
 // (without the dot), requiredFile: { fileUrl } } }. documentConvertUrl is the converter's URL from the appSetting
 // "SharePointStandIn.MediaTransformUrl" followed by "?inputFormat=<extension>&file=" and the template

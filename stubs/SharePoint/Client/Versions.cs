@@ -8,7 +8,7 @@ using System.Globalization;
 
 namespace Microsoft.SharePoint.Client
 {
-    internal static class GrowTrigVersionFields
+    internal static class VersionFields
     {
         internal static void Add(Dictionary<string, object> values)
         {

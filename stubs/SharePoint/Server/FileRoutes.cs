@@ -1,4 +1,4 @@
-// Stand-in for the SharePoint REST paths of 002's folder and file actions (grown by the "files" developer):
+// Stand-in for the SharePoint REST paths of 002's folder and file actions:
 // - POST …/_api/v2.1/drive/root:<folder path>:/tags/invite (the folder colour action): the tag
 //   "shared-color-<n>" of the body ({"value": {"name": …}} or {"value": [{"name": …}]}) sets the folder's colour,
 //   kept as <n> in the folder item's "_ColorTag" value. The path is server-relative, or relative to the web.

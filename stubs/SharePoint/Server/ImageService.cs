@@ -1,5 +1,5 @@
-// Stand-in for the tenant's image service that 002's ResizeImageAction calls on the tenant's host (grown by the
-// "pdf" developer): GET /api/images/resize?itemUrl=<server-relative file URL>&width=<px|none>&height=<px|none>
+// Stand-in for the tenant's image service that 002's ResizeImageAction calls on the tenant's host:
+// GET /api/images/resize?itemUrl=<server-relative file URL>&width=<px|none>&height=<px|none>
 // reads the image file from the store, scales it with System.Drawing (a size given as "none" or left out keeps
 // the aspect ratio from the other one; both left out keep the size) and answers the image bytes in the file's
 // format (PNG, JPEG, GIF or BMP) with its content type. Errors answer {"Error":{"ErrorMessage":…},"Result":null}

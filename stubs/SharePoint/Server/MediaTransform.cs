@@ -1,5 +1,5 @@
 // Stand-in for SharePoint's Office-to-PDF conversion (the media transform service whose URL RenderListDataAsStream
-// hands out with EnableMediaTAUrls; Client/Grow.pdf.Render.cs names it from the appSetting
+// hands out with EnableMediaTAUrls; Client/RenderListData.cs names it from the appSetting
 // "SharePointStandIn.MediaTransformUrl", pointed at this server's /transform/pdf), as 002's OfficeToPdfConverter calls
 // it: GET /transform/pdf?inputFormat=<extension>&file=<the file's absolute URL>. It reads the file from the store and
 // answers a PDF (PDFsharp) holding the document's text: the paragraphs of a .docx/.docm/.dotx, the slides' paragraphs
