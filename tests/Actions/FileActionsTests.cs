@@ -54,7 +54,7 @@ namespace zenririx.Tests.Actions
         }
     }
 
-    /// <summary>Part 002's file, folder, archive, group and sharing actions (issue 6, third round).</summary>
+    /// <summary>Part 002's file, folder, archive, group and sharing actions.</summary>
     public class FileActionsTests : IClassFixture<FilesServer>
     {
         static FileActionsTests()

@@ -10,7 +10,7 @@ using zenririx.Tests.CSOM;
 
 namespace zenririx.Tests.Actions
 {
-    /// <summary>Action types of part 002 brought in by the second round of issue 6.</summary>
+    /// <summary>Part 002's group-member, property-bag, append-to-column and unarchive actions.</summary>
     public class MoreActionsTests
     {
         [Fact]
