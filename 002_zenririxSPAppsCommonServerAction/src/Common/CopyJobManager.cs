@@ -132,9 +132,9 @@ namespace zenririx.SPApps.Common.ServerActions.Common
                             if (logHashes.Count == 0)
                                 throw new Exception("Waiting for V2 job to start...");
 
-                            // These checks run in order. A success result wins over a recorded
-                            // error message, and an error message wins over the bare
-                            // source-failure flag.
+                            // These checks run in order. A success result with no failed work item
+                            // wins over a recorded error message, and an error message wins over the
+                            // bare source-failure flag.
                             if (successNativeData != null && !seenWorkItemFailure)
                                 return new CopyJobFinishedObjectInfo(successNativeData);
 

@@ -76,7 +76,7 @@ namespace zenririx.SPNotifications.DataAccess.Repositories
 
         /// <summary>
         /// Deletes the count oldest rows by Created, at most BatchDeleteItemsSize rows per
-        /// statement. The loop stops once count reaches zero or below. Because the loop is
+        /// statement. The loop stops once count reaches zero or below, or a statement deletes nothing. Because the loop is
         /// do-while, one statement always runs, even when count starts at zero.
         /// </summary>
         private void DeleteAllNeeded(int count, int type, int id)

@@ -322,7 +322,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.TransferActionCommon
                 throw new Exception($"ファイル URL { containsFilename} に一致する項目が見つかりませんでした。");
             }
 
-            // リストID
+            // ファイルパス
             tmpStr = items[0]["FileRef"].ToString();
             return tmpStr;
         }

@@ -127,7 +127,7 @@ namespace zenririx.SPNotifications.SAWebJob.Actions
         /// <summary>
         /// Replaces the specific CronExpressions of Sharepoint to other more generic ones.
         /// 
-        /// - L -> 6
+        /// - L as day of week -> 6 (L as day of month is kept)
         /// </summary>
         private string ModifyCronExpression(string cronExpression)
         {

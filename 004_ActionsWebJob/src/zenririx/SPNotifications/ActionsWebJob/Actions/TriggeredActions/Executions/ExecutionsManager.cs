@@ -116,7 +116,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions.Execut
                                     UnitOfWork.ListItemVersionValuesRepository.AddOrUpdate(currentValue);
                                     itemVersionChanges.ItemVersionDBValueToUpdate = currentValue;
 
-                                    // TryAdd keeps the first change found for an item, so a later
+                                    // TryAdd keeps the first change found for an item, so an older
                                     // version in the same group does not overwrite it.
                                     changesVersionsMap.TryAdd(currentValue.ItemId, itemVersionChanges);
                                 }
