@@ -8,7 +8,7 @@ namespace zenririx.SPNotifications.SAWebJob
     /// </summary>
     internal static class Constants
     {
-        // "Group." as the other copy of the deleter (JobGroupDeleter in Actions/v.cs) writes it.
+        // "Group." as the other copy of the deleter (JobGroupDeleter in Actions/AddScheduledAction.2.cs) writes it.
         internal const string QUARTZ_JOB_GROUP_NAME_PREFIX = "Group.";
         internal const string QUARTZ_JOB_NAME_PREFIX = "Job.";
         internal const string QUARTZ_TRIGGER_NAME_PREFIX = "Trigger.";
