@@ -8,7 +8,7 @@ internal sealed class ScheduledActionFactory
     /// Maps each queued command type to the scheduler operation that handles it, all sharing the
     /// given scheduler. Any other value throws, so a new enum member needs its own case here.
     /// </summary>
-    public BaseSсheduledAction CreateAction(ScheduledActionsActionType actionType, Quartz.IScheduler scheduler)
+    public BaseScheduledAction CreateAction(ScheduledActionsActionType actionType, Quartz.IScheduler scheduler)
     {
         switch (actionType)
         {

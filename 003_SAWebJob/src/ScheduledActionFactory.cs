@@ -13,7 +13,7 @@ internal sealed class ScheduledActionFactory
     /// <summary>
     /// Each handler gets the scheduler it is given, so all operations act on the same job store.
     /// </summary>
-    public BaseSсheduledAction CreateAction(ScheduledActionsActionType queueMessageActionType, IScheduler quartzScheduler)
+    public BaseScheduledAction CreateAction(ScheduledActionsActionType queueMessageActionType, IScheduler quartzScheduler)
     {
         switch (queueMessageActionType)
         { 

@@ -146,7 +146,7 @@ internal sealed class CancellableItemExecutor : GenericActionsExecutor
 
 namespace zenririx.SPNotifications.SAWebJob.Actions
 {
-    public class AddScheduledAction : BaseSсheduledAction
+    public class AddScheduledAction : BaseScheduledAction
     {
         public AddScheduledAction(IScheduler scheduler) : base(scheduler)
         {

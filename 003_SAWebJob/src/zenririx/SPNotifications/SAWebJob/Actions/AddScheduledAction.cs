@@ -23,7 +23,7 @@ namespace zenririx.SPNotifications.SAWebJob.Actions
     /// Schedules a scheduled action as a cron-triggered Quartz job, replacing any job already
     /// scheduled for it.
     /// </summary>
-    public class AddScheduledAction : BaseSсheduledAction
+    public class AddScheduledAction : BaseScheduledAction
     {
         public AddScheduledAction(IScheduler scheduler)
             : base(scheduler)

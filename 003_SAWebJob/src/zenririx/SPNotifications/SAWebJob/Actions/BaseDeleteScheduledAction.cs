@@ -16,7 +16,7 @@ namespace zenririx.SPNotifications.SAWebJob.Actions
     /// Removes the Quartz jobs for a scheduled action; a subclass decides how to delete its stored
     /// configuration.
     /// </summary>
-    public abstract class BaseDeleteScheduledAction : BaseSсheduledAction
+    public abstract class BaseDeleteScheduledAction : BaseScheduledAction
     {
         public BaseDeleteScheduledAction(IScheduler scheduler)
             : base(scheduler)

@@ -13,11 +13,11 @@ namespace zenririx.SPNotifications.SAWebJob.Actions
     /// Base for scheduled-action operations: loads the action by id inside its own unit of work,
     /// runs the subclass work, and records telemetry or a failure.
     /// </summary>
-    public abstract class BaseSсheduledAction
+    public abstract class BaseScheduledAction
     {
         private readonly IScheduler scheduler;
 
-        protected BaseSсheduledAction(IScheduler scheduler)
+        protected BaseScheduledAction(IScheduler scheduler)
         {
             this.scheduler = scheduler;
         }

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace zenririx.SPNotifications.SAWebJob.Actions
 {
-    public class RunScheduledAction : BaseSсheduledAction
+    public class RunScheduledAction : BaseScheduledAction
     {
         public RunScheduledAction(Quartz.IScheduler scheduler) : base(scheduler)
         {

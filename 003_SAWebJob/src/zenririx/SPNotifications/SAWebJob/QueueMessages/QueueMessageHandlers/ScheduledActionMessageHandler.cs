@@ -25,7 +25,7 @@ namespace zenririx.SPNotifications.SAWebJob.QueueMessages.QueueMessageHandlers
             try
             {
 				var scheduler = await SchedulerProvider.GetSchedulerAsync(true);
-                BaseSсheduledAction action = new ScheduledActionFactory().CreateAction(ActionType, scheduler);
+                BaseScheduledAction action = new ScheduledActionFactory().CreateAction(ActionType, scheduler);
 
                 var actionId = new Guid(data[MessageAttribues.ActionId].ToString());
 
