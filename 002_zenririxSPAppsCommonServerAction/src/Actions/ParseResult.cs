@@ -4,11 +4,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions
 
     public class ParseResult
     {
-        private List<string> cwq;
-        private bool cwr;
-        private string cws;
-        private List<string> cwt;
-        private List<string> cwu;
+        private List<string> values;
+        private bool isValid;
+        private string errorMessage;
+        private List<string> emails;
+        private List<string> memberIdsOrEmails;
 
         /// <summary>
         /// Starts valid with empty lists and message, so callers add entries and only flip IsValid
@@ -26,33 +26,33 @@ namespace zenririx.SPApps.Common.ServerActions.Actions
         public List<string> Values
         {
             get => 
-                this.cwq;
+                this.values;
             set => 
-                this.cwq = value;
+                this.values = value;
         }
 
         public bool IsValid
         {
             get => 
-                this.cwr;
+                this.isValid;
             set => 
-                this.cwr = value;
+                this.isValid = value;
         }
 
         public string ErrorMessage
         {
             get => 
-                this.cws;
+                this.errorMessage;
             set => 
-                this.cws = value;
+                this.errorMessage = value;
         }
 
         public List<string> Emails
         {
             get => 
-                this.cwt;
+                this.emails;
             set => 
-                this.cwt = value;
+                this.emails = value;
         }
 
         /// <summary>
@@ -61,9 +61,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions
         public List<string> MemberIdsOrEmails
         {
             get => 
-                this.cwu;
+                this.memberIdsOrEmails;
             set => 
-                this.cwu = value;
+                this.memberIdsOrEmails = value;
         }
     }
 }

@@ -21,10 +21,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
         /// These back the protected properties below. The data manager and the data provider are
         /// created once and never replaced.
         /// </summary>
-        private ListActionData cvm;
-        private readonly ListActionDataManager cvn;
-        private readonly ListDataProvider cvo;
-        private Expression<Func<Client.List, object>>[] cvp;
+        private ListActionData actionData;
+        private readonly ListActionDataManager listActionDataManager;
+        private readonly ListDataProvider listDataProvider;
+        private Expression<Func<Client.List, object>>[] loadListProps;
 
         /// <summary>
         /// Constructor.
@@ -36,10 +36,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
             // ActionData from their own constructors.
             this.ActionData = actionData;
             // The manager and the provider both use the app principal context, not a user context.
-            this.cvn = new ListActionDataManager(this.ExecutionContext.AppPrincialContext);
+            this.listActionDataManager = new ListActionDataManager(this.ExecutionContext.AppPrincialContext);
 
             //setup data provider
-            this.cvo = new ListDataProvider(this.ExecutionContext.AppPrincialContext);
+            this.listDataProvider = new ListDataProvider(this.ExecutionContext.AppPrincialContext);
 
             //setup props for loading
             this.LoadListProps = new Expression<Func<Client.List, object>>[]
@@ -56,8 +56,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
         /// </summary>
         protected ListActionData ActionData
         {
-            get { return this.cvm; }
-            set { this.cvm = value; }
+            get { return this.actionData; }
+            set { this.actionData = value; }
         }
 
         /// <summary>
@@ -65,14 +65,14 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
         /// </summary>
         protected ListActionDataManager ListActionDataManager
         {
-            get { return this.cvn; }
+            get { return this.listActionDataManager; }
         }
         /// <summary>
         /// Provider used to read SharePoint list data through the app principal context.
         /// </summary>
         protected ListDataProvider ListDataProvider
         {
-            get { return this.cvo; }
+            get { return this.listDataProvider; }
         }
 
         /// <summary>
@@ -80,8 +80,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
         /// </summary>
         protected Expression<Func<Client.List, object>>[] LoadListProps
         {
-            get { return this.cvp; }
-            set { this.cvp = value; }
+            get { return this.loadListProps; }
+            set { this.loadListProps = value; }
         }
 
         /// <summary>

@@ -12,9 +12,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
         /// <summary>
         /// These hold the backing values for ListUrl, ListUrlType and ListName.
         /// </summary>
-        private string cvx;
-        private string cvy;
-        private string cvz;
+        private string listUrl;
+        private string listUrlType;
+        private string listName;
         #region constructors
 
         /// <summary>
@@ -35,11 +35,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
         {
             get
             {
-                return this.cvx;
+                return this.listUrl;
             }
             set
             {
-                this.cvx = value;
+                this.listUrl = value;
             }
         }
 
@@ -51,11 +51,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
         {
             get
             {
-                return this.cvy;
+                return this.listUrlType;
             }
             set
             {
-                this.cvy = value;
+                this.listUrlType = value;
             }
         }
 
@@ -67,11 +67,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListCommon
         {
             get
             {
-                return this.cvz;
+                return this.listName;
             }
             set
             {
-                this.cvz = value;
+                this.listName = value;
             }
         }
 

@@ -15,9 +15,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListItemCommon
 
     public class ListItemAction : ListAction
     {
-        private ListActionData cwa;
+        private ListActionData actionData;
         protected List<string> fieldActionProps;
-        private FieldsManager cwb;
+        private FieldsManager fieldsManager;
 
         public ListItemAction(ListActionData actionData, ExecuteActionsRunnerData runnerData) : base(actionData, runnerData)
         {
@@ -153,17 +153,17 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListItemCommon
         protected zenririx.SPApps.Common.ServerActions.Actions.ListCommon.ListActionData ActionData
         {
             get => 
-                this.cwa;
+                this.actionData;
             set => 
-                this.cwa = value;
+                this.actionData = value;
         }
 
         protected FieldsManager FieldsManager
         {
             get => 
-                this.cwb;
+                this.fieldsManager;
             set => 
-                this.cwb = value;
+                this.fieldsManager = value;
         }
     }
 }

@@ -9,8 +9,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListItemCommon
 
     public class ListItemActionData : ListActionData
     {
-        private string cwl;
-        private object cwm;
+        private string contentTypeId;
+        private object fieldsData;
 
         public ListItemActionData()
         {
@@ -33,9 +33,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListItemCommon
         public string ContentTypeId
         {
             get => 
-                this.cwl;
+                this.contentTypeId;
             set => 
-                this.cwl = value;
+                this.contentTypeId = value;
         }
 
         /// <summary>
@@ -46,9 +46,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.ListItemCommon
         public object FieldsData
         {
             get => 
-                this.cwm;
+                this.fieldsData;
             set => 
-                this.cwm = value;
+                this.fieldsData = value;
         }
     }
 }

@@ -8,8 +8,8 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.LoopForeach
 
     public class LoopForeachActionData : BaseActionData
     {
-        private string cwn;
-        private List<BaseActionData> cwo;
+        private string iteratingArray;
+        private List<BaseActionData> actions;
 
         public LoopForeachActionData()
         {
@@ -30,9 +30,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.LoopForeach
         public string IteratingArray
         {
             get => 
-                this.cwn;
+                this.iteratingArray;
             set => 
-                this.cwn = value;
+                this.iteratingArray = value;
         }
 
         /// <summary>
@@ -42,9 +42,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.LoopForeach
         public List<BaseActionData> Actions
         {
             get => 
-                this.cwo;
+                this.actions;
             set => 
-                this.cwo = value;
+                this.actions = value;
         }
     }
 }

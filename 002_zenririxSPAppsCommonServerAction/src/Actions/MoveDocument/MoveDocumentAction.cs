@@ -10,7 +10,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.MoveDocument
     /// </summary>
     public class MoveDocumentAction : TransferFileAction
     {
-        private zenririx.SPApps.Common.ServerActions.Actions.MoveDocument.MoveDocumentActionData cwp;
+        private zenririx.SPApps.Common.ServerActions.Actions.MoveDocument.MoveDocumentActionData actionData;
 
         public MoveDocumentAction(zenririx.SPApps.Common.ServerActions.Actions.MoveDocument.MoveDocumentActionData actionData, ExecuteActionsRunnerData runnerData) : base(actionData, runnerData)
         {
@@ -29,9 +29,9 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.MoveDocument
         protected zenririx.SPApps.Common.ServerActions.Actions.MoveDocument.MoveDocumentActionData ActionData
         {
             get => 
-                this.cwp;
+                this.actionData;
             set => 
-                this.cwp = value;
+                this.actionData = value;
         }
     }
 }

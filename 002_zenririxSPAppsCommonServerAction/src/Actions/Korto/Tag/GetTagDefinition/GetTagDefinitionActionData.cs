@@ -17,10 +17,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.GetTagDefinitio
         /// These hold the backing values for the four settings below, in the order they are
         /// declared.
         /// </summary>
-        private string cvi;
-        private string cvj;
-        private string cvk;
-        private string cvl;
+        private string kortoTenantUrl;
+        private string apiKey;
+        private string tagName;
+        private string tagId;
         #region constructors
 
         /// <summary>
@@ -43,11 +43,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.GetTagDefinitio
         {
             get
             {
-                return this.cvi;
+                return this.kortoTenantUrl;
             }
             set
             {
-                this.cvi = value;
+                this.kortoTenantUrl = value;
             }
         }
 
@@ -59,11 +59,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.GetTagDefinitio
         {
             get
             {
-                return this.cvj;
+                return this.apiKey;
             }
             set
             {
-                this.cvj = value;
+                this.apiKey = value;
             }
         }
 
@@ -75,11 +75,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.GetTagDefinitio
         {
             get
             {
-                return this.cvk;
+                return this.tagName;
             }
             set
             {
-                this.cvk = value;
+                this.tagName = value;
             }
         }
 
@@ -91,11 +91,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Korto.Tag.GetTagDefinitio
         {
             get
             {
-                return this.cvl;
+                return this.tagId;
             }
             set
             {
-                this.cvl = value;
+                this.tagId = value;
             }
         }
         #endregion
