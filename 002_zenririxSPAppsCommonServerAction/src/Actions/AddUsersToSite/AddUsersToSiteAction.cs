@@ -18,7 +18,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.AddUsersToSite
     public class AddUsersToSiteAction : BaseAction
     {
         private AddUsersToSiteActionData actionData;
-        private AddUsersToSiteAction.Parameters p;
+        private AddUsersToSiteAction.Parameters parameters;
 
         public AddUsersToSiteAction(AddUsersToSiteActionData actionData, zenririx.SPApps.Common.ServerActions.ActionsRunner.ExecuteActionsRunnerData runnerData)
             :base(actionData, runnerData)
@@ -42,21 +42,21 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.AddUsersToSite
         {
             Dictionary<string, ExpressionEvaluationResult> evaluationResultModel = GetEvaluationResultModel(evaluationResults);
 
-            p = new Parameters {
+            parameters = new Parameters {
                 addUserSite = evaluationResultModel["AddUsersToSite"].EvaluationResult?.ToString().Trim('/')
             };
-            if (string.IsNullOrEmpty(p.addUserSite))
+            if (string.IsNullOrEmpty(parameters.addUserSite))
                 throw new Exception("\"Add Users to Site\" parameter is not specified");
             //lets check if we got a relative url, specifically for "Add Users To Site" is must be an absolute url
-            if (!p.addUserSite.StartsWith("http"))
+            if (!parameters.addUserSite.StartsWith("http"))
             {
                 // A value not starting with "http" is taken as relative and joined to the host of
                 // the current web, e.g. "sites/team" on the current tenant host.
                 string tenatUrl = zenririx.SPApps.Common.ServerAPI.Utilities.UrlUtility.GetHostUrl(ExecutionContext.WebUrl);
-                p.addUserSite = zenririx.SPApps.Common.ServerAPI.Utilities.UrlUtility.CombineUrl(tenatUrl, p.addUserSite);
+                parameters.addUserSite = zenririx.SPApps.Common.ServerAPI.Utilities.UrlUtility.CombineUrl(tenatUrl, parameters.addUserSite);
             }
 
-            this.ValidateSiteCollection(p.addUserSite);
+            this.ValidateSiteCollection(parameters.addUserSite);
 
             // Each parsed entry yields its Upn, falling back to LoginName when Upn is null.
             ParseResult parsedResults = ParseValues(evaluationResultModel["UserLoginNames"].EvaluationResult, rawData => rawData.Upn ?? rawData.LoginName);
@@ -64,7 +64,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.AddUsersToSite
             {
                 throw new Exception("Failed to parse User Logins" + parsedResults.ErrorMessage);
             }
-            p.userLoginNames = parsedResults.Values.ToArray();
+            parameters.userLoginNames = parsedResults.Values.ToArray();
 
             // Add users to site first
             try
@@ -83,10 +83,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.AddUsersToSite
         {
             // The cloned context targets the resolved site, so EnsureUser registers users there
             // rather than on the web the action runs against.
-            ClientContext ctx = ClientContextExtensions.Clone(ExecutionContext.AppPrincialContext, p.addUserSite, null);
-            List<SPUserData> validUsers = new List<SPUserData>(p.userLoginNames.Length);
+            ClientContext ctx = ClientContextExtensions.Clone(ExecutionContext.AppPrincialContext, parameters.addUserSite, null);
+            List<SPUserData> validUsers = new List<SPUserData>(parameters.userLoginNames.Length);
             List<string> invalidLogins = new List<string>();
-            foreach (string userLoginName in p.userLoginNames)
+            foreach (string userLoginName in parameters.userLoginNames)
             {
                 try
                 { 
