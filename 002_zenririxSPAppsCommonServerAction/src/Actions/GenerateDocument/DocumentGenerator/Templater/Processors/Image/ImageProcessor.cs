@@ -475,7 +475,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                                     new A.Blip(
                                         new A.BlipExtensionList(
                                             new A.BlipExtension(new DocumentFormat.OpenXml.Office2010.Drawing.UseLocalDpi() { Val = false })
-                                            { Uri = STR.Str_311 }))
+                                            { Uri = PictureUris.UseLocalDpiExtensionUri }))
                                     { Embed = imageRelationshipId, CompressionState = A.BlipCompressionValues.None },
                                     new A.Stretch(new A.FillRectangle())),
                                 new PIC.ShapeProperties(
@@ -487,7 +487,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                                 )
                                 { BlackWhiteMode = A.BlackWhiteModeValues.Auto }))
                         {
-                            Uri = STR.Str_310
+                            Uri = PictureUris.GraphicDataUri
                         }))
                 {
                     DistanceFromTop = (UInt32Value)0U,
