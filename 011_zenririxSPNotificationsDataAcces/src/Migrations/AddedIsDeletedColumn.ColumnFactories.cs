@@ -31,7 +31,7 @@ namespace zenririx.SPNotifications.DataAccess.Migrations
             }
 
             internal
-            al
+            MetadataInheritancesColumns
             <
                 ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel,
                 ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel,
@@ -40,7 +40,7 @@ namespace zenririx.SPNotifications.DataAccess.Migrations
             BuildFirstTableColumns(ColumnBuilder c)
             {
                 return
-                    new al
+                    new MetadataInheritancesColumns
                     <
                         ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel,
                         ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel,
@@ -73,7 +73,7 @@ namespace zenririx.SPNotifications.DataAccess.Migrations
             }
 
             internal
-            ak
+            ScheduledActionsColumns
             <
                 ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel,
                 ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel,
@@ -82,7 +82,7 @@ namespace zenririx.SPNotifications.DataAccess.Migrations
             BuildSecondTableColumns(ColumnBuilder c)
             {
                 return
-                    new ak
+                    new ScheduledActionsColumns
                     <
                         ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel,
                         ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel, ColumnModel,
