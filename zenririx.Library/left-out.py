@@ -9,12 +9,12 @@ here = os.path.dirname(os.path.abspath(__file__))
 root = os.path.dirname(here)
 proj = os.path.join(here, 'zenririx.Library.csproj')
 pat = re.compile(r'^(.+?)\((\d+),(\d+)\): error (CS\d+): (.*) \[')
-part = re.compile(re.escape(root) + r'/0\d\d_')
 
 def esc(x):
     return x.replace('--', '- -').replace('&', '&amp;').replace('<', '&lt;').replace('>', '&gt;')
 
 text = open(proj).read()
+part = re.compile(re.escape(root) + '/(%s)/' % '|'.join(map(re.escape, re.findall(r'<Compile Include="\.\./([^/]+)/\*\*/\*\.cs" />', text))))
 repeats = re.search(r'<ItemGroup Label="repeats">(.*?)</ItemGroup>', text, re.S).group(1)
 removed = {}
 
