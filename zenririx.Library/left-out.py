@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Recomputes the "left out" ItemGroup of zenririx.Library.csproj: starting from every file of the numbered parts
+# Recomputes the "left out" ItemGroup of zenririx.Library.csproj: starting from every file of the parts
 # (less the permanent "repeats" group), it builds the library and leaves out each file with a compiler error, with
 # that first error as its reason, until the library builds. Run from anywhere after a restore:
 #   python3 zenririx.Library/left-out.py && dotnet build zenririx.slnx
@@ -37,7 +37,7 @@ for step in range(60):
     if not errors:
         other = sorted(set(l for l in out.splitlines() if ' error ' in l))
         if other:
-            print('errors outside the numbered parts:\n' + '\n'.join(other[:30]))
+            print('errors outside the parts:\n' + '\n'.join(other[:30]))
         print('left out: %d files, after %d builds' % (len(removed), step + 1))
         sys.exit(1 if other else 0)
     removed.update(errors)
