@@ -39,7 +39,7 @@ internal sealed class HttpTriggerProcessor
         {
             // May return null; the start event is still tracked with the bare id before the null
             // check ends processing.
-            var action = (HttpTriggerAction) unitOfWork.HttpTriggerActionsRepository.GetByID(id);
+            var action = unitOfWork.HttpTriggerActionsRepository.GetByID(id);
             try
             {
                 var additionalProperties = GetTelemetryInfo(action, GetType().Name, id);

@@ -121,10 +121,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateArchive
         {
             var evaluationResultModel = GetEvaluationResultModel(evaluationResults);
 
-            var archiveFileName = NormalizeArchiveFileName(((object)evaluationResultModel["ArchiveFileName"].EvaluationResult)?.ToString());
+            var archiveFileName = NormalizeArchiveFileName(evaluationResultModel["ArchiveFileName"].EvaluationResult?.ToString());
             var nameConflictBehavior = (ESaveFileConflictResolveType)ActionData.NameConflictBehavior;
 
-            var targetListUrl = ListActionDataManager.DecodeListUrl(((object)evaluationResultModel["TargetListUrl"].EvaluationResult)?.ToString());
+            var targetListUrl = ListActionDataManager.DecodeListUrl(evaluationResultModel["TargetListUrl"].EvaluationResult?.ToString());
             if (string.IsNullOrEmpty(targetListUrl))
             {
                 throw new Exception("Failed to obtain target location address for archive file.");
@@ -132,7 +132,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateArchive
 
             ValidateDynamicListUrl(targetListUrl, ActionData.TargetListUrlType, "Permission for dynamic target list.");
 
-            var targetFolderServerRelativeUrl = ((object)evaluationResultModel["TargetFolder"].EvaluationResult)?.ToString();
+            var targetFolderServerRelativeUrl = evaluationResultModel["TargetFolder"].EvaluationResult?.ToString();
             if (string.IsNullOrWhiteSpace(targetFolderServerRelativeUrl))
             {
                 targetFolderServerRelativeUrl = "/";
@@ -218,7 +218,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateArchive
             var sources = new List<GenerateArchiveSourceData>();
             for (int i = 0; i < sourcesProps.Count; i++)
             {
-                var listUrl = ListActionDataManager.DecodeListUrl(((object)evaluationResultModel[string.Format("{0}[{1}].ListUrl", "Sources", i)].EvaluationResult)?.ToString());
+                var listUrl = ListActionDataManager.DecodeListUrl(evaluationResultModel[string.Format("{0}[{1}].ListUrl", "Sources", i)].EvaluationResult?.ToString());
                 if (string.IsNullOrEmpty(listUrl))
                 {
                     throw new Exception("At least one generation item is required.");

@@ -53,7 +53,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.RemoveSPGroupMembers
                 this.ValidateSiteCollection(parameters.SiteUrl);
 
                 // specify site context
-                spClientContext = (ClientContext)this.ExecutionContext.AppPrincialContext.Clone(parameters.SiteUrl);
+                spClientContext = this.ExecutionContext.AppPrincialContext.Clone(parameters.SiteUrl);
             }
 
             // Only the removal is wrapped, so site validation errors propagate unchanged.

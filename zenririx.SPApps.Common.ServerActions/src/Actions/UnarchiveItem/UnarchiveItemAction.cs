@@ -39,11 +39,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.UnarchiveItem
 
             _mainActionData = new MainActionData
             {
-                ItemId = (model[ITEM_ID_ARGS] as ExpressionEvaluationResult)?.EvaluationResult?.ToString(),
-                LibraryTitle = HttpUtility.UrlDecode((model[LIBRARY_TITLE_ARGS] as ExpressionEvaluationResult)?.EvaluationResult?.ToString()),
-                LibraryRelativeUrl = HttpUtility.UrlDecode((model[LIBRARY_RELATIVE_URL_ARGS] as ExpressionEvaluationResult)?.EvaluationResult?.ToString()),
-                OverrideSubPath = HttpUtility.UrlDecode((model[OverrideSubPath] as ExpressionEvaluationResult)?.EvaluationResult?.ToString()),
-                ShouldOverride = GetBooleanFromExpression((model[ShouldOverride] as ExpressionEvaluationResult)?.EvaluationResult?.ToString()),
+                ItemId = model[ITEM_ID_ARGS]?.EvaluationResult?.ToString(),
+                LibraryTitle = HttpUtility.UrlDecode(model[LIBRARY_TITLE_ARGS]?.EvaluationResult?.ToString()),
+                LibraryRelativeUrl = HttpUtility.UrlDecode(model[LIBRARY_RELATIVE_URL_ARGS]?.EvaluationResult?.ToString()),
+                OverrideSubPath = HttpUtility.UrlDecode(model[OverrideSubPath]?.EvaluationResult?.ToString()),
+                ShouldOverride = GetBooleanFromExpression(model[ShouldOverride]?.EvaluationResult?.ToString()),
             };
 
             if (!IsPropertySet(_mainActionData.ItemId))

@@ -184,7 +184,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.DocumentGenerator.DocXFil
                     {
                         if (valuee is DocXEvaluationResultMapping result)
                         {
-                            await PrepareMapping(result as DocXEvaluationResultMapping);
+                            await PrepareMapping(result);
                             continue;
                         }
                         listExpression.Add(await GetLocalizedValueAsync(valuee));

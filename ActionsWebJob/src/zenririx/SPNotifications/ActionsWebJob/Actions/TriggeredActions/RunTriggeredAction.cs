@@ -216,7 +216,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                             // failure handlers instead.
                             taRunInfoList.ForEach(taRunInfo =>
                             {
-                                ApplicationEventSource.Log.ActionExecutionSuccess(actionType: ((DataAccess.Entities.ActionType)action.ActionType).ToString(), dbActionId: _action.Id);
+                                ApplicationEventSource.Log.ActionExecutionSuccess(actionType: action.ActionType.ToString(), dbActionId: _action.Id);
 
                                 var taHistoryLoggerForSuccess = new SuccessTriggeredActionHistoryLogger(intializationNotCompletedTriggeredActionData.First(candidate => candidate.Id == taRunInfo.TriggeredActionId));
                                 taHistoryLoggerForSuccess.LogSucceeded();
@@ -245,7 +245,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                                         sourceWebUrl: taRunInfo.WebUrl,
                                         sourceListId: taRunInfo.ListId,
                                         actionId: action.Id.ToString(),
-                                        actionType: ((DataAccess.Entities.ActionType)action.ActionType).ToString(),
+                                        actionType: action.ActionType.ToString(),
                                         triggeredActionId: taRunInfo.TriggeredActionId,
                                         exception: lex.GetFormatException(),
                                         additionalMessage: "Trigger action removed. List item versioning exception (list not exist)."
@@ -269,7 +269,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                                         sourceWebUrl: taRunInfo.WebUrl,
                                         sourceListId: taRunInfo.ListId,
                                         actionId: action.Id.ToString(),
-                                        actionType: ((DataAccess.Entities.ActionType)action.ActionType).ToString(),
+                                        actionType: action.ActionType.ToString(),
                                         triggeredActionId: taRunInfo.TriggeredActionId,
                                         parentExceptionMessageId: exceptionId.ToString(),
                                         exceptionId: exceptionId,
@@ -302,7 +302,7 @@ namespace zenririx.SPNotifications.ActionsWebJob.Actions.TriggeredActions
                                     sourceWebUrl: taRunInfo.WebUrl,
                                     sourceListId: taRunInfo.ListId,
                                     actionId: action.Id.ToString(),
-                                    actionType: ((DataAccess.Entities.ActionType)action.ActionType).ToString(),
+                                    actionType: action.ActionType.ToString(),
                                     triggeredActionId: taRunInfo.TriggeredActionId,
                                     parentExceptionMessageId: exceptionId.ToString(),
                                     exceptionId: exceptionId,

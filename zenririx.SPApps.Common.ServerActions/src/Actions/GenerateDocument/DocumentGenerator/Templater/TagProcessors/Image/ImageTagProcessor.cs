@@ -54,7 +54,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                         // A positional argument takes its name from its position: src, width,
                         // height, then the min and max sizes.
                         string paramName = argIndex < availableParameters.Count ? availableParameters[argIndex] : string.Empty;
-                        string paramValue = (string)args[argIndex].Trim();
+                        string paramValue = args[argIndex].Trim();
                         int indexEq = paramValue.IndexOf(TagPlaceholders.IfTagPlaceholderValue);
 
                         // An argument that contains the marker is read as name, marker and value,

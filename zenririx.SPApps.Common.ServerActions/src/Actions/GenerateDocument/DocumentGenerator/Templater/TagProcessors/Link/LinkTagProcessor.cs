@@ -53,7 +53,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                         // A positional argument takes its name from its position: the first is
                         // href and the second is class.
                         string paramName = argIndex < availableParameters.Count ? availableParameters[argIndex] : string.Empty;
-                        string paramValue = (string)args[argIndex].Trim();
+                        string paramValue = args[argIndex].Trim();
                         int indexEq = paramValue.IndexOf(TagPlaceholders.IfTagPlaceholderValue);
 
                         if (-1 != indexEq)
