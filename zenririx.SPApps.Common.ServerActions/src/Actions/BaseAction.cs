@@ -318,8 +318,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions
 
         protected TEnum GetEnumFromExpression<TEnum>(string expression, TEnum defaultValue) where TEnum : struct
         {
-            TEnum result = StringEnum.Parse(expression, defaultValue);
-            return result;
+            return StringEnum.Parse(expression, defaultValue);
         }
 
         /// <summary>

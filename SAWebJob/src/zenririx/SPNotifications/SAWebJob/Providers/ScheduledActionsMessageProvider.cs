@@ -15,8 +15,7 @@ namespace zenririx.SPNotifications.SAWebJob.Providers
 
         protected override ScheduledActionMessageHandler GetHandler()
         {
-            var handler = new ScheduledActionMessageHandler();
-            return handler;
+            return new ScheduledActionMessageHandler();
         }
 
         protected override System.Collections.Generic.Dictionary<string, object> GetData()

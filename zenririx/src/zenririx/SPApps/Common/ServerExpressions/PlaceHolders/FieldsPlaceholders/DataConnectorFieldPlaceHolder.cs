@@ -37,8 +37,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
                 var fldValue = FieldValue as DataConnectorFieldLookupValue;
                 // Returns null rather than throwing when the field holds no lookup value or a
                 // value of another type.
-                var retVal = fldValue?.LookupId;
-                return retVal;
+                return fldValue?.LookupId;
             }
         }
 
@@ -51,8 +50,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
             get
             {
                 var fldValue = FieldValue as DataConnectorFieldLookupValue;
-                var retVal = fldValue?.LookupValue;
-                return retVal;
+                return fldValue?.LookupValue;
             }
         }
 
@@ -309,8 +307,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
             get
             {
                 var fldValue = FieldValue as FieldLocationValue;
-                var retVal = fldValue?.Coordinates?.Latitude;
-                return retVal;
+                return fldValue?.Coordinates?.Latitude;
             }
         }
 
@@ -323,8 +320,7 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.FieldsPlaceholde
             get
             {
                 var fldValue = FieldValue as FieldLocationValue;
-                var retVal = fldValue?.Coordinates?.Longitude;
-                return retVal;
+                return fldValue?.Coordinates?.Longitude;
             }
         }
 
