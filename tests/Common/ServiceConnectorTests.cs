@@ -17,32 +17,26 @@ namespace zenririx.Tests.Common
         /// <summary>Answers one request with the given status and body; keeps the request's api key header.</summary>
         private sealed class OneShotServer : IDisposable
         {
-            private readonly HttpListener _listener = new HttpListener();
+            private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
             public string Url { get; }
             public string ApiKeyHeader { get; private set; }
 
             public OneShotServer(int status, string body)
             {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = $"http://127.0.0.1:{port}/";
-                _listener.Prefixes.Add(Url);
                 _listener.Start();
-                Task.Run(() =>
+                Url = $"http://127.0.0.1:{((IPEndPoint)_listener.LocalEndpoint).Port}/";
+                new System.Threading.Thread(() =>
                 {
-                    var context = _listener.GetContext();
-                    ApiKeyHeader = context.Request.Headers["SB-ApiKey"];
-                    var bytes = Encoding.UTF8.GetBytes(body);
-                    context.Response.StatusCode = status;
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                });
+                    using (var client = _listener.AcceptTcpClient())
+                    {
+                        RawHttp.ReadRequest(client.GetStream(), out var headers);
+                        ApiKeyHeader = headers.TryGetValue("SB-ApiKey", out var key) ? key : null;
+                        RawHttp.WriteResponse(client.GetStream(), status, "application/json", body);
+                    }
+                }) { IsBackground = true }.Start();
             }
 
-            public void Dispose() => _listener.Close();
+            public void Dispose() => _listener.Stop();
         }
 
         [Fact]

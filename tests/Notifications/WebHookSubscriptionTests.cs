@@ -13,6 +13,8 @@ using zenririx.SPNotifications.Common.Managers;
 using zenririx.SPNotifications.Common.Subscriptions;
 using zenririx.SPNotifications.DataAccess.Entities;
 using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredActions;
+using System.Web;
+using zenririx.Tests.Common;
 using zenririx.Tests.CSOM;
 
 namespace zenririx.Tests.Notifications
@@ -25,8 +27,8 @@ namespace zenririx.Tests.Notifications
     public sealed class WebHookServers : IDisposable
     {
         private readonly Process server;
-        private readonly HttpListener handler = new HttpListener();
-        private readonly System.Threading.Tasks.Task serving;
+        private readonly TcpListener handler = new TcpListener(IPAddress.Loopback, 8391);
+        private readonly Thread serving;
         public readonly ConcurrentQueue<string> ValidationTokens = new ConcurrentQueue<string>();
 
         public WebHookServers()
@@ -37,27 +39,30 @@ namespace zenririx.Tests.Notifications
                 server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port 8089 --store \"{SiteStore.Folder}\"") { UseShellExecute = false });
                 for (int i = 0; i < 100 && !Listening(8089); i++) Thread.Sleep(100);
             }
-            handler.Prefixes.Add("http://127.0.0.1:8391/hook/");
             handler.Start();
-            serving = System.Threading.Tasks.Task.Run(Serve);
+            serving = new Thread(Serve) { IsBackground = true };
+            serving.Start();
         }
 
         private void Serve()
         {
-            while (handler.IsListening)
+            while (true)
             {
-                try
+                TcpClient client;
+                try { client = handler.AcceptTcpClient(); }
+                catch (Exception) { return; } // stopped
+                using (client)
                 {
-                    var ctx = handler.GetContext();
-                    var token = ctx.Request.QueryString["validationtoken"] ?? string.Empty;
-                    if (token.Length > 0) ValidationTokens.Enqueue(token);
-                    var body = System.Text.Encoding.UTF8.GetBytes(token);
-                    ctx.Response.ContentType = "text/plain";
-                    ctx.Response.OutputStream.Write(body, 0, body.Length);
-                    ctx.Response.Close();
+                    try
+                    {
+                        var target = RawHttp.ReadRequest(client.GetStream(), out _);
+                        int query = target.IndexOf('?');
+                        var token = query < 0 ? null : HttpUtility.ParseQueryString(target.Substring(query))["validationtoken"];
+                        if (!string.IsNullOrEmpty(token)) ValidationTokens.Enqueue(token);
+                        RawHttp.WriteResponse(client.GetStream(), 200, "text/plain", token ?? string.Empty);
+                    }
+                    catch (IOException) { }
                 }
-                catch (Exception) when (!handler.IsListening) { return; }
-                catch (HttpListenerException) { }
             }
         }
 
@@ -70,7 +75,7 @@ namespace zenririx.Tests.Notifications
         public void Dispose()
         {
             handler.Stop();
-            serving.Wait();
+            serving.Join();
             // waited for, so the next fixture finds the port free and starts its own server
             if (server != null && !server.HasExited) { server.Kill(); server.WaitForExit(); }
         }
