@@ -494,10 +494,10 @@ namespace zenririx.SPNotifications.API.Transfer
 		            IsolationLevel = IsolationLevel.ReadUncommitted
 		        };
 
+                var mainMessage = new SequentialQueueMessage();
+
                 using (var transaction = new TransactionScope(TransactionScopeOption.Required, transactionOptions))
                 {
-                    var mainMessage = new SequentialQueueMessage();
-
                     foreach (TEntity entity in entries)
                     {
                         var msg = RestoreEntrySync(entity, unitOfWork);
@@ -508,14 +508,14 @@ namespace zenririx.SPNotifications.API.Transfer
                         }
                     }
 
-                    if (0 < mainMessage.Messages.Count)
-                    {
-                        Manager.AddToQueue(mainMessage);
-                    }
-
                     // Without Complete, the scope rolls back the restored rows when it is
                     // disposed.
                     transaction.Complete();
+                }
+
+                if (0 < mainMessage.Messages.Count)
+                {
+                    Manager.AddToQueue(mainMessage);
                 }
             }
         }

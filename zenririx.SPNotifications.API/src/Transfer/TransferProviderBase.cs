@@ -472,11 +472,11 @@ namespace zenririx.SPNotifications.API.Transfer
             if (0 < entities.Count)
             {
                 var options = new TransactionOptions() { IsolationLevel = IsolationLevel.ReadUncommitted };
-                // Queuing happens inside the scope. If anything throws before Complete, the
-                // ambient transaction is not committed.
+                var mainMessage = new SequentialQueueMessage();
+                // If anything throws before Complete, the ambient transaction is not committed and
+                // nothing is queued.
                 using (var scope = new TransactionScope(TransactionScopeOption.Required, options))
                 {
-                    var mainMessage = new SequentialQueueMessage();
                     foreach (var entity in entities)
                     {
                         var createMessage = RestoreEntrySync(entity, unitOfWork);
@@ -484,12 +484,13 @@ namespace zenririx.SPNotifications.API.Transfer
                             mainMessage.Messages.Add(createMessage);
                     }
 
-                    // Send queue messages
-                    if (0 < mainMessage.Messages.Count)
-                    {
-                        Manager.AddToQueue(mainMessage);
-                    }
                     scope.Complete();
+                }
+
+                // Send queue messages once the restored rows are committed
+                if (0 < mainMessage.Messages.Count)
+                {
+                    Manager.AddToQueue(mainMessage);
                 }
             }
         }
