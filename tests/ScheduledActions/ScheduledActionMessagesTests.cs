@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.SharePoint.Client;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Quartz;
 using Quartz.Impl;
 using Quartz.Impl.Matchers;
@@ -125,6 +126,18 @@ namespace zenririx.Tests.ScheduledActions
             var stored = Stored(action.Id);
             Assert.Equal(new[] { kind == DeleteMethodType.Delete, kind != DeleteMethodType.Disable, kind == DeleteMethodType.Disable },
                 new[] { stored.NeedToDelete, stored.IsDeleted, stored.Disabled });
+        }
+
+        [Fact]
+        public async Task AnAddMessageWhoseDataNamesATypeOutsideTheProgramIsRefused()
+        {
+            var action = Saved("http://127.0.0.1:8089/sites/none", "15 10 * * ?");
+            var body = JObject.Parse(JsonConvert.SerializeObject(new ScheduledActionsMessageProvider(action).GetAddMessage(), QueueSerializerSettingsFactory.Create()));
+            ((JObject)body["MessageData"]).Add("Note", new JObject { ["$type"] = "System.Text.StringBuilder, mscorlib" });
+
+            await Functions.ProcessQueueMessage(body.ToString());
+
+            Assert.Empty(await JobsOf(action.Id));
         }
 
         [Theory]

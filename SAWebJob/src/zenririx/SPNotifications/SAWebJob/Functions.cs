@@ -7,6 +7,7 @@ using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
 using zenririx.SPNotifications.WebJob.Common;
 using zenririx.Common.Queue.QueueMessage;
 using zenririx.Common.Queue.Exceptions;
+using zenririx.Common.Queue.Factories;
 
 namespace zenririx.SPNotifications.SAWebJob
 {
@@ -44,7 +45,7 @@ namespace zenririx.SPNotifications.SAWebJob
             {
                 if (string.IsNullOrEmpty(message))
                     throw new WrongMessageException();
-                var jsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
+                var jsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All, SerializationBinder = new QueueMessageTypesBinder() };
                 queueMessage = JsonConvert.DeserializeObject<QueueMessage>(message, jsonSettings);
 
                 if (queueMessage == null)

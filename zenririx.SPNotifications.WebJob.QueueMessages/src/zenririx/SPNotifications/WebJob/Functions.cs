@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Transactions;
 using Newtonsoft.Json;
 using zenririx.Common.Queue.Exceptions;
+using zenririx.Common.Queue.Factories;
 using zenririx.Common.Queue.QueueMessage;
 using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
 using zenririx.SPNotifications.Common.Messages;
@@ -41,7 +42,7 @@ namespace zenririx.SPNotifications.WebJob
                     throw new WrongMessageException();
                 }
 
-                var jsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
+                var jsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All, SerializationBinder = new QueueMessageTypesBinder() };
                 queueMessage = JsonConvert.DeserializeObject<QueueMessage>(message, jsonSettings);
                 if (queueMessage == null)
                 {
