@@ -22,8 +22,6 @@ using zenririx.SPApps.Common.ServerUtilities.Logger.ApplicationInsight;
 
 namespace zenririx.SPNotifications.API.Controllers
 {
-    [AllowAnonymous]
-
     public class WebHooksController : ApiController
     {
         #region Public functions 
@@ -79,6 +77,7 @@ namespace zenririx.SPNotifications.API.Controllers
             return Request.CreateResponse(HttpStatusCode.OK, SuccessMessage);
         }
 
+        [AllowAnonymous]
         [HttpPost, Route("api/webhooks/subscribe")]
         public async Task<HttpResponseMessage> WebHookNotification([FromUri(Name = "validationtoken")] string validationToken = null)
         {
