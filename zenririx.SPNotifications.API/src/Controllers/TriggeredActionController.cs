@@ -434,7 +434,7 @@ namespace zenririx.SPNotifications.API.Controllers
             }
         }
 
-        [HttpGet]
+        [HttpDelete]
         [Route("api/triggered-action/errors/{id}")]
         public IHttpActionResult DeleteErrorById(int id)
         {
