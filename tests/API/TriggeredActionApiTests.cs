@@ -124,11 +124,34 @@ namespace zenririx.Tests.API
                 var wrongKey = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "api/triggered-action/get?solutionId=" + Guid.NewGuid() + "&webUrl=x");
                 wrongKey.Headers.Add("SB-ApiKey", "wrong");
                 Assert.Equal(HttpStatusCode.Unauthorized, (await api.Anonymous.SendAsync(wrongKey)).StatusCode);
+                // the availability check connects to the site the caller names, with the service's credentials
+                Assert.Equal(HttpStatusCode.Unauthorized, (await api.Anonymous.GetAsync("api/webhooks/checkavailability?siteUrl=http://127.0.0.1:8089/sites/none")).StatusCode);
 
                 // SharePoint checks a new webhook address by posting a validation token, which must come back as it is.
                 var validation = await api.Anonymous.PostAsync("api/webhooks/subscribe?validationtoken=token-42", ApiServer.Json(""));
                 Assert.Equal(HttpStatusCode.OK, validation.StatusCode);
                 Assert.Equal("token-42", await validation.Content.ReadAsStringAsync());
+            }
+        }
+
+        [Fact]
+        public async Task AnInitializationErrorIsDeletedByADeleteRequestAndNotByAGet()
+        {
+            var error = new UserError { TenantId = Guid.NewGuid().ToString(), CalculationId = 1, ErrorMessage = "Init failed" };
+            using (var context = new NotificationsContext())
+            {
+                context.UserErrors.Add(error);
+                context.SaveChanges();
+            }
+            bool Stored() { using (var context = new NotificationsContext()) return context.UserErrors.Any(e => e.Id == error.Id); }
+
+            using (var api = new ApiServer())
+            {
+                await api.Client.GetAsync("api/triggered-action/errors/" + error.Id);
+                Assert.True(Stored());
+                var deleted = await api.Client.DeleteAsync("api/triggered-action/errors/" + error.Id);
+                Assert.Equal(true, (bool)Newtonsoft.Json.Linq.JObject.Parse(await deleted.Content.ReadAsStringAsync())["Result"]);
+                Assert.False(Stored());
             }
         }
 
