@@ -60,7 +60,7 @@ namespace zenririx.SPNotifications.Common.Providers
             var siteUri = new Uri(siteUrl);
             string siteRealm = GetSiteRealm(siteUri);
             // Key example: "SPApp|contoso.sharepoint.com|<realm>". Sites on the same host and
-            // realm share one token. The key is also used as the token audience.
+            // realm share one token.
             string cacheKey = string.Format("{0}|{1}|{2}", "SPApp", siteUri.Authority, siteRealm);
 
             // Thread-safe access to cache
@@ -108,7 +108,8 @@ namespace zenririx.SPNotifications.Common.Providers
                 var now = DateTime.UtcNow;
                 // Creating the token inside the lock means concurrent callers for the same key
                 // build only one token.
-                string token = CreateJsonWebToken(certificate, clientId, issuerId, siteRealm, cacheKey, now);
+                string token = CreateJsonWebToken(certificate, clientId, issuerId, siteRealm,
+                    "00000003-0000-0ff1-ce00-000000000000/" + siteUri.Authority + "@" + siteRealm, now);
 
                 // Cache the token
                 _tokenCache[cacheKey] = new CachedToken
@@ -193,7 +194,7 @@ namespace zenririx.SPNotifications.Common.Providers
         }
 
         private static string CreateJsonWebToken(X509Certificate2 certificate, string clientId, string issuerId, 
-            string realm, string cacheKey, DateTime timeToken)
+            string realm, string audience, DateTime timeToken)
         {
             string issuer = issuerId + "@" + realm;
             string principal = clientId + "@" + realm;
@@ -208,8 +209,8 @@ namespace zenririx.SPNotifications.Common.Providers
             header.Remove("typ");
 
             // Create token payload
-            var payload = new JwtPayload(issuer, cacheKey, 
-                new List<Claim>() { new Claim("aud", principal) }, timeToken, timeToken.AddHours(12));
+            var payload = new JwtPayload(issuer, audience, 
+                new List<Claim>() { new Claim("nameid", principal) }, timeToken, timeToken.AddHours(12));
 
             // Sign the token
             JwtSecurityTokenHandler tokenHandler = new JwtSecurityTokenHandler();
