@@ -10,6 +10,7 @@ using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.StandIn;
 using Xunit;
 using zenririx.SPNotifications.Common.Managers;
+using zenririx.SPNotifications.Common.Providers;
 using zenririx.SPNotifications.Common.Subscriptions;
 using zenririx.SPNotifications.DataAccess.Entities;
 using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredActions;
@@ -133,6 +134,20 @@ namespace zenririx.Tests.Notifications
             {
                 new EventReceiversManager(ctx).DeleteReceivers(listId, "orders-state");
                 Assert.Equal("other-state", new EventReceiversManager(ctx).GetReceiverClientState(listId));
+            }
+        }
+
+        /// <summary>
+        /// 007's ClientContextProvider, as the jobs open a configuration's site: with SP.UseDefaultCredentials
+        /// true (tests/App.config) the context signs in with the process's network credentials.
+        /// </summary>
+        [Fact]
+        public void ContextSignsInAsTheProcessWhenDefaultCredentialsAreAsked()
+        {
+            var config = new TriggeredAction { WebUrl = "http://127.0.0.1:8089/sites/any", TenantId = Guid.NewGuid() };
+            using (var ctx = new ClientContextProvider(config, false).GetContext())
+            {
+                Assert.Same(CredentialCache.DefaultNetworkCredentials, ctx.Credentials);
             }
         }
     }

@@ -52,19 +52,19 @@ namespace zenririx.Common.SPAccessProvider.ContextProviders
         }
 
         /// <summary>
-        /// Inverted relative to its name: returns true when SP.UseDefaultCredentials is false,
-        /// missing or unparsable, and false only when it parses as true.
+        /// Returns SP.UseDefaultCredentials: true when it is true, missing or unparsable, and false
+        /// only when it parses as false.
         /// </summary>
         public static bool UseDefaultCredentials
         {
             get
             {
-                bool useDefaultCredentials = false;
+                bool useDefaultCredentials = true;
                 if (bool.TryParse(ConfigurationManager.AppSettings["SP.UseDefaultCredentials"], out var tempUseDefaultCredentials))
                 {
                     useDefaultCredentials = tempUseDefaultCredentials;
                 }
-                return !useDefaultCredentials;
+                return useDefaultCredentials;
             }
         }
 
@@ -72,7 +72,7 @@ namespace zenririx.Common.SPAccessProvider.ContextProviders
         {
             ICredentials result = null;
 
-            // True here means the config flag was not set to true, so the process identity's
+            // True here means the config flag was not set to false, so the process identity's
             // network credentials are used.
             if (UseDefaultCredentials)
                 result = CredentialCache.DefaultNetworkCredentials;

@@ -28,7 +28,7 @@ namespace zenririx.Common.SPAccessProvider.Http
             var httpHandler = new HttpClientHandler();
             httpHandler.PreAuthenticate = true;
 
-            // Uses the same inverted flag as the CSOM context, so REST and CSOM calls authenticate
+            // Uses the same flag as the CSOM context, so REST and CSOM calls authenticate
             // as the same identity.
             if (SP2019DeploymentContextProvider.UseDefaultCredentials)
                 httpHandler.UseDefaultCredentials = true;
