@@ -138,6 +138,30 @@ namespace zenririx.Tests.Notifications
         }
 
         /// <summary>
+        /// 007's EventReceiversManager over CSOM (no app token configured): AddReceivers registers one receiver
+        /// per event type, named for the client state, in place of that state's earlier ones.
+        /// </summary>
+        [Fact]
+        public void AddReceiversRegistersOneReceiverPerTypeOverCsom()
+        {
+            var listId = Guid.NewGuid();
+            var url = TestSite.Create(@"{ 'Webs': [ { 'Title': 'Shop', 'Lists': [ { 'Title': 'Orders', 'Id': '" + listId + @"', 'EventReceivers': [
+                { 'ReceiverName': 'SPBots#orders-state', 'EventType': 10001 } ] } ] } ] }");
+            using (var ctx = new ClientContext(url))
+            {
+                new EventReceiversManager(ctx).AddReceivers(listId, "http://127.0.0.1:8391/events", "orders-state",
+                    new[] { EventReceiverType.ItemAdded, EventReceiverType.ItemUpdated });
+            }
+            using (var ctx = new ClientContext(url))
+            {
+                var receivers = ctx.Web.Lists.GetById(listId).EventReceivers;
+                ctx.Load(receivers);
+                ctx.ExecuteQuery();
+                Assert.Equal(new[] { "SPBots#orders-state", "SPBots#orders-state" }, receivers.Select(r => r.ReceiverName));
+            }
+        }
+
+        /// <summary>
         /// 007's ClientContextProvider, as the jobs open a configuration's site: with SP.UseDefaultCredentials
         /// true (tests/App.config) the context signs in with the process's network credentials.
         /// </summary>

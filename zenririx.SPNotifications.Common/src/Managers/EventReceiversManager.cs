@@ -147,9 +147,24 @@ namespace zenririx.SPNotifications.Common.Managers
             string receiverName = this.EncodeClientState(clientState);
             try
             {
-                // Registration always goes over REST here, whatever UseRestApi returns. Sequence
-                // number 1000 is also logged below.
-                this.GetRestClient().AddReceiver(listId, etype, receiverName, serviceEndPoint, 1000);
+                // Registration goes over REST when UseRestApi says so, and over CSOM otherwise.
+                // Sequence number 1000 is also logged below.
+                if (this.UseRestApi())
+                {
+                    this.GetRestClient().AddReceiver(listId, etype, receiverName, serviceEndPoint, 1000);
+                }
+                else
+                {
+                    this.ListProvider.GetById(listId).EventReceivers.Add(new EventReceiverDefinitionCreationInformation
+                    {
+                        EventType = etype,
+                        ReceiverName = receiverName,
+                        ReceiverUrl = serviceEndPoint,
+                        SequenceNumber = 1000,
+                        Synchronization = EventReceiverSynchronization.Asynchronous
+                    });
+                    this.Context.ExecuteQuery();
+                }
             }
             catch (Exception exception)
             {
