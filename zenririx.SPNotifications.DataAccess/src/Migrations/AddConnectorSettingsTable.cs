@@ -17,7 +17,7 @@ namespace zenririx.SPNotifications.DataAccess.Migrations
                         ConnectorName = c.String(nullable: false, maxLength: 50),
                         SettingsId = c.Guid(nullable: false),
                         TenantUrl = c.String(nullable: false, maxLength: 256),
-                        TenantId = c.String(),
+                        TenantId = c.Guid(nullable: false),
                     })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.ConnectorName)
