@@ -36,7 +36,7 @@ namespace zenririx.SPNotifications.DataAccess.Migrations
         
         public override void Down()
         {
-            AddColumn("dbo.LookupListValues", "PrevValue", c => c.Int());
+            AddColumn("dbo.LookupListValues", "PrevValue", c => c.String());
             AddColumn("dbo.LookupListValues", "Value", c => c.String());
             DropColumn("dbo.LookupListValues", "OldRawValue");
             DropColumn("dbo.LookupListValues", "RawValue");
