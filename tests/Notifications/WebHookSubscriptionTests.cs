@@ -10,6 +10,7 @@ using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.StandIn;
 using Xunit;
 using zenririx.SPNotifications.Common.Managers;
+using zenririx.SPNotifications.Common.Providers;
 using zenririx.SPNotifications.Common.Subscriptions;
 using zenririx.SPNotifications.DataAccess.Entities;
 using zenririx.SPNotifications.DataAccess.Entities.TriggeringActions.TriggeredActions;
@@ -133,6 +134,44 @@ namespace zenririx.Tests.Notifications
             {
                 new EventReceiversManager(ctx).DeleteReceivers(listId, "orders-state");
                 Assert.Equal("other-state", new EventReceiversManager(ctx).GetReceiverClientState(listId));
+            }
+        }
+
+        /// <summary>
+        /// 007's EventReceiversManager over CSOM (no app token configured): AddReceivers registers one receiver
+        /// per event type, named for the client state, in place of that state's earlier ones.
+        /// </summary>
+        [Fact]
+        public void AddReceiversRegistersOneReceiverPerTypeOverCsom()
+        {
+            var listId = Guid.NewGuid();
+            var url = TestSite.Create(@"{ 'Webs': [ { 'Title': 'Shop', 'Lists': [ { 'Title': 'Orders', 'Id': '" + listId + @"', 'EventReceivers': [
+                { 'ReceiverName': 'SPBots#orders-state', 'EventType': 10001 } ] } ] } ] }");
+            using (var ctx = new ClientContext(url))
+            {
+                new EventReceiversManager(ctx).AddReceivers(listId, "http://127.0.0.1:8391/events", "orders-state",
+                    new[] { EventReceiverType.ItemAdded, EventReceiverType.ItemUpdated });
+            }
+            using (var ctx = new ClientContext(url))
+            {
+                var receivers = ctx.Web.Lists.GetById(listId).EventReceivers;
+                ctx.Load(receivers);
+                ctx.ExecuteQuery();
+                Assert.Equal(new[] { "SPBots#orders-state", "SPBots#orders-state" }, receivers.Select(r => r.ReceiverName));
+            }
+        }
+
+        /// <summary>
+        /// 007's ClientContextProvider, as the jobs open a configuration's site: with SP.UseDefaultCredentials
+        /// true (tests/App.config) the context signs in with the process's network credentials.
+        /// </summary>
+        [Fact]
+        public void ContextSignsInAsTheProcessWhenDefaultCredentialsAreAsked()
+        {
+            var config = new TriggeredAction { WebUrl = "http://127.0.0.1:8089/sites/any", TenantId = Guid.NewGuid() };
+            using (var ctx = new ClientContextProvider(config, false).GetContext())
+            {
+                Assert.Same(CredentialCache.DefaultNetworkCredentials, ctx.Credentials);
             }
         }
     }
