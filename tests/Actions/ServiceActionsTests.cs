@@ -209,7 +209,7 @@ namespace zenririx.Tests.Actions
             var pdf = Convert.ToBase64String(Encoding.ASCII.GetBytes("%PDF-1.4 plan"));
             var site = TestSite.Create(TestSite.Tasks.Replace("{ 'Title': 'Documents', 'BaseTemplate': 101, 'Url': 'Shared Documents' }",
                 "{ 'Title': 'Drawings', 'BaseTemplate': 101, 'Url': 'Drawings', 'Fields': [ { 'InternalName': 'File_x0020_Type', 'Type': 'Text' } ], 'Items': [ " +
-                "{ 'Id': 1, 'Values': { 'FileLeafRef': 'plan.pdf', 'File_x0020_Type': 'application/pdf' }, 'Content': '" + pdf + "' } ] }"));
+                "{ 'Id': 1, 'Values': { 'FileLeafRef': 'plan.pdf', 'File_x0020_Type': 'pdf' }, 'Content': '" + pdf + "' } ] }"));
             var probe = new Hook { Of = "Upload" };
             var run = FlowRun.Run(site, 1, FlowRun.Data<UploadFileToAutodeskActionData>("{'ActionType':'UPLOAD_FILE_TO_AUTODESK','type':'Action','Title':'Upload'," +
                 "'InternalName':'Upload','ListUrl':'" + new Uri(site).AbsolutePath + "/Drawings','ListUrlType':'CURRENTSITE','ListItemId':'1','ClientId':'id'," +

@@ -66,10 +66,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.Autodesk
 
             // Get file
             var file = await GetFileAsync();
-            var mimeType = file.ListItemAllFields["File_x0020_Type"] as string;
-            // The whitelist entries are all lower case, so the field value is lowered before
-            // lookup; a missing File_x0020_Type value makes ToLower throw before the whitelist
-            // check.
+            // File_x0020_Type holds the file's extension (such as "pdf"), which gives its MIME
+            // type; a file without an extension maps to application/octet-stream. The whitelist
+            // entries are all lower case, so the MIME type is lowered before lookup.
+            var mimeType = System.Web.MimeMapping.GetMimeMapping("." + file.ListItemAllFields["File_x0020_Type"]);
             if (!MIME_TYPES_WHITELIST.Contains(mimeType.ToLower()))
             {
                 throw new Exception("File Type not supported on Autodesk Platform");
