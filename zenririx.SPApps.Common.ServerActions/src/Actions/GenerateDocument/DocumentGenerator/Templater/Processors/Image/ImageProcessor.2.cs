@@ -286,6 +286,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                                         if (rotateFlipType != RotateFlipType.RotateNoneFlipNone)
                                         {
                                             image.RotateFlip(rotateFlipType);
+                                            // A quarter turn swaps width and height, so both sizes
+                                            // are worked out again from the turned image.
+                                            requestedSize = GetSizeFromImageData(imageData, image.Size);
+                                            bitmapSize = CalculateBitmapSize(requestedSize, image.Size);
                                         }
                                     }
                                     imageDataStream = ResizeImage(image, bitmapSize, extension, out partTypeInfo);

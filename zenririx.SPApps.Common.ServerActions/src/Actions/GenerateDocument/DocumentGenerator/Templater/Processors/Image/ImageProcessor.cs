@@ -207,6 +207,10 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateDocument.Document
                                         if (flipType != RotateFlipType.RotateNoneFlipNone)
                                         {
                                             image.RotateFlip(flipType);
+                                            // A quarter turn swaps width and height, so both sizes
+                                            // are worked out again from the turned image.
+                                            desiredSize = GetDesiredImageSize(imageData, image.Size);
+                                            scaledSize = ScaleImageSize(desiredSize, image.Size, 2d, 2400);
                                         }
                                     }
 
