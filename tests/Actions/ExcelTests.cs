@@ -109,6 +109,31 @@ namespace zenririx.Tests.Actions
         }
 
         [Fact]
+        public void GenerateExcelScalesHtmlFontSizesInEmAndPercent()
+        {
+            var site = FlowRun.NewSite();
+            using (var template = new XLWorkbook())
+            using (var bytes = new MemoryStream())
+            {
+                template.AddWorksheet("Task").Cell("A1").Value = "{{html(<span style='font-size:2em'>{{Title}}</span> is <span style='font-size:20px'><span style='font-size:50%'>{{Status}}</span></span>)}}";
+                template.SaveAs(bytes);
+                var run = Generate(site, "template.xlsx", bytes.ToArray());
+                Assert.True(run.Succeeded, run.ToString());
+            }
+            using (var ctx = new ClientContext(site))
+            {
+                var stream = ctx.Web.GetFileByServerRelativeUrl(new System.Uri(site).AbsolutePath + "/Shared Documents/Reports/Report A.xlsx").OpenBinaryStream();
+                ctx.ExecuteQuery();
+                using (var result = new XLWorkbook(stream.Value))
+                {
+                    // twice the default 11 pt, and half of 15 pt (20px)
+                    var runs = result.Worksheet("Task").Cell("A1").GetRichText();
+                    Assert.Equal(new[] { 22d, 7.5 }, new[] { runs.Single(t => t.Text == "A").FontSize, runs.Single(t => t.Text == "Open").FontSize });
+                }
+            }
+        }
+
+        [Fact]
         public void GenerateExcelRefusesATemplateThatIsNoXlsxWorkbook()
         {
             var run = Generate(FlowRun.NewSite(), "template.csv", System.Text.Encoding.UTF8.GetBytes("{{Title}}"));

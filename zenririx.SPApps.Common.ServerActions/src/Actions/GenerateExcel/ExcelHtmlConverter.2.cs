@@ -371,7 +371,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
                         }
                         break;
                     case "font-size":
-                        double? size = ParseFontSize(value);
+                        double? size = ParseFontSize(value, state.FontSize);
                         if (size != null)
                         {
                             state.SetFontSize(size);
@@ -422,10 +422,11 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
 
         /// <summary>
         /// Converts a CSS font-size value into Excel font size units (points).
-        /// px values are converted, all other values are taken as points.
+        /// px values are converted, em and % scale the inherited size, rem the default size,
+        /// and all other values are taken as points.
         /// Returns null when the value cannot be interpreted.
         /// </summary>
-        private static double? ParseFontSize(string size)
+        private static double? ParseFontSize(string size, double? inheritedSize)
         {
             var match = Regex.Match(size, @"^([0-9]*\.?[0-9]+)(px|pt|r?em|%)?", RegexOptions.IgnoreCase);
             if (!match.Success)
@@ -434,10 +435,23 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GenerateExcel
             }
 
             double value = double.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
-            string unit = match.Groups[2].Value;
-            // Only px is converted: 16px becomes 12 pt. Other units, such as em or %, are taken as
-            // points.
-            return unit.Equals("px", StringComparison.OrdinalIgnoreCase) ? value * 0.75 : value; // 96 px per inch, 72 points per inch
+            string unit = match.Groups[2].Value.ToLowerInvariant();
+            // Text with no size of its own has the workbook's default font size.
+            double defaultSize = XLWorkbook.DefaultStyle.Font.FontSize;
+            // 16px becomes 12 pt; 1.5em or 150% of an inherited 10 pt become 15 pt.
+            switch (unit)
+            {
+                case "px":
+                    return value * 0.75; // 96 px per inch, 72 points per inch
+                case "em":
+                    return value * (inheritedSize ?? defaultSize);
+                case "rem":
+                    return value * defaultSize;
+                case "%":
+                    return value / 100 * (inheritedSize ?? defaultSize);
+                default:
+                    return value;
+            }
         }
 
         /// <summary>
