@@ -84,11 +84,12 @@ namespace zenririx.Tests.API
       'Items': [
         { 'Id': 1, 'Values': { 'Title': 'Order one', 'Price': 12.5, 'Quantity': 4, 'Due': '2026-12-24T00:00:00Z', 'Status': 'Open' } },
         { 'Id': 2, 'Values': { 'Title': 'Order two', 'Price': 3, 'Quantity': 1, 'Due': '2027-01-31T22:30:00Z', 'Status': 'Closed' } } ] },
-    { 'Title': 'OrderLines', 'Url': 'Lists/OrderLines', 'Fields': [ { 'InternalName': 'Order', 'Type': 'Lookup', 'LookupList': '" + G3OrdersId + @"' } ],
+    { 'Title': 'OrderLines', 'Url': 'Lists/OrderLines', 'Fields': [ { 'InternalName': 'Order', 'Type': 'Lookup', 'LookupList': '" + G3OrdersId + @"' },
+        { 'InternalName': 'Rush', 'Type': 'Boolean' } ],
       'Items': [
         { 'Id': 1, 'Values': { 'Title': 'Bolt', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } },
-        { 'Id': 2, 'Values': { 'Title': 'Nut', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } },
-        { 'Id': 3, 'Values': { 'Title': 'Pin', 'Order': { 'LookupId': 2, 'LookupValue': 'Order two' } } },
+        { 'Id': 2, 'Values': { 'Title': 'Nut', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' }, 'Rush': true } },
+        { 'Id': 3, 'Values': { 'Title': 'Pin', 'Order': { 'LookupId': 2, 'LookupValue': 'Order two' }, 'Rush': false } },
         { 'Id': 4, 'Values': { 'Title': 'Washer', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } } ] },
     { 'Title': 'Documents', 'BaseTemplate': 101, 'Url': 'Shared Documents',
       'Items': [ { 'Id': 1, 'Values': { 'FileLeafRef': 'note.txt' }, 'Content': 'VG90YWwge3tbW1ByaWNlXV19fQ==' } ] } ] } ] }";
@@ -126,6 +127,18 @@ namespace zenririx.Tests.API
 
                 Assert.Contains("Hmac type SHA999 is not supported", await EvaluateG3(api, tenant, webUrl, 1, "{{[[@Functions.GenerateHMAC({{[[Title]]}}, 'g3sign', 'SHA999')]]}}"));
                 Assert.Contains("Placeholder @ctx.[[@Functions.NoSuch('x')]] is in inncorrect context", await EvaluateG3(api, tenant, webUrl, 1, "{{[[@Functions.NoSuch('x')]]}}"));
+            }
+        }
+
+        [Fact]
+        public async Task AQueryForYesOrNoGivesTheItemsWithThatValue()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            string Rush(string answer) => "{{[[@Functions.GetValuesForQuery('Lists/OrderLines', '<View><Query><Where><Eq><FieldRef Name=\"Rush\"/><Value Type=\"LOOKUP\">" + answer + "</Value></Eq></Where></Query></View>', 'Title')]]}}";
+            using (var api = new ApiServer())
+            {
+                Assert.Equal("\"Nut\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, Rush("Yes")));
+                Assert.Equal("\"Pin\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, Rush("no")));
             }
         }
 

@@ -119,8 +119,8 @@ namespace zenririx.SPApps.Common.CamlQuery.Common
         #region Public Instance Methods
 
         /// <summary>
-        /// Only LOOKUP values of "yes" or "no" are rewritten, with case ignored; "yes" maps to "0"
-        /// and "no" to "1".
+        /// Only LOOKUP values of "yes" or "no" are rewritten, with case ignored; "yes" maps to "1"
+        /// and "no" to "0", as SharePoint stores Yes/No values.
         /// </summary>
         public void Normalize()
         {
@@ -129,10 +129,10 @@ namespace zenririx.SPApps.Common.CamlQuery.Common
                 switch (Value.ToLower())
                 {
                     case "yes":
-                    Value = "0";
+                    Value = "1";
                     break;
                     case "no":
-                    Value = "1";
+                    Value = "0";
                     break;
                 }
             }
