@@ -143,6 +143,27 @@ namespace zenririx.Tests.API
         }
 
         [Fact]
+        public async Task AnEvaluatedFileMayTakeInAnotherEvaluatedFile()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            var docs = new Uri(webUrl).AbsolutePath + "/Shared Documents";
+            using (var ctx = new Microsoft.SharePoint.Client.ClientContext(webUrl))
+            {
+                ctx.Web.GetFolderByServerRelativeUrl(docs).Files.Add(new Microsoft.SharePoint.Client.FileCreationInformation
+                {
+                    Url = "page.txt", Content = System.Text.Encoding.UTF8.GetBytes("Page {{[[@Functions.GetFileContent('" + docs + "/note.txt', true)]]}}")
+                });
+                ctx.ExecuteQuery();
+            }
+            using (var api = new ApiServer())
+            {
+                var page = Task.Run(() => EvaluateG3(api, Guid.NewGuid(), webUrl, 1, "{{[[@Functions.GetFileContent('" + docs + "/page.txt', true)]]}}"));
+                Assert.Same(page, await Task.WhenAny(page, Task.Delay(TimeSpan.FromSeconds(30))));
+                Assert.Equal("\"Page Total 12.5\"", await page);
+            }
+        }
+
+        [Fact]
         public async Task LoopRepeatsOverTheRelatedItemsAndLinkGivesItsAnchor()
         {
             var webUrl = TestSite.Create(G3Shop);

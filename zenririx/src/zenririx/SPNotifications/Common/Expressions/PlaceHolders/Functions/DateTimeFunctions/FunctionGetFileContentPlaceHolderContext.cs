@@ -121,10 +121,11 @@ namespace zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.Dat
                     // Indexing is guarded because only one argument is required.
                     _Evaluate = 1 < arguments.Count && arguments[1] != null && this.GetBooleanFromExpression(arguments[1].ToString());
 
-                    if (_Evaluate)
+                    if (_Evaluate && _FileContentToEvaluateExpression == null)
                     {
                         // The file is downloaded here during preparation, because its text must be
-                        // parsed before its placeholders can be prepared.
+                        // parsed before its placeholders can be prepared. It is done once, so later
+                        // passes prepare the same expression until its data is loaded.
                         string fileContent = GetFileText(context, _File);
 
                         _FileContentToEvaluateExpression = new Expression(new ExpressionModel(fileContent),
