@@ -180,6 +180,19 @@ namespace zenririx.Tests.API
         }
 
         [Fact]
+        public async Task ALoopsCamlQueryNarrowsTheRelatedItems()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            const string loop = "={{[[@Loop('OrderLines', <Loop>('{{[[Title]]}}')</Loop>, " +
+                "'<View><Query><Where><Neq><FieldRef Name=\"Title\"/><Value Type=\"Text\">Nut</Value></Neq></Where></Query></View>', '', '', '')]]}}" +
+                ".map(function (line) { return line.EvaluationResult; }).join('|')";
+            using (var api = new ApiServer())
+            {
+                Assert.Equal("\"Bolt|Washer\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, loop));
+            }
+        }
+
+        [Fact]
         public async Task ListSiteWebAndGroupPlaceholdersGiveTheSitesValues()
         {
             var webUrl = TestSite.Create(G3Shop);

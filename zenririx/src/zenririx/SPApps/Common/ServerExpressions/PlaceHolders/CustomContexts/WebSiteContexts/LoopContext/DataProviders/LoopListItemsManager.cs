@@ -328,10 +328,12 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.W
                     camlQuery = "<View Scope='Recursive'>" + camlQuery + "</View>";
                 }
                 //2) handle multiple element
-                else if (camlQuery.StartsWith("<View", StringComparison.OrdinalIgnoreCase) && camlQuery.EndsWith("View>", StringComparison.OrdinalIgnoreCase))
+                else if (camlQuery.StartsWith("<View", StringComparison.OrdinalIgnoreCase) && camlQuery.EndsWith("View>", StringComparison.OrdinalIgnoreCase)
+                    && camlQuery.IndexOf("<Query", StringComparison.OrdinalIgnoreCase) < 0)
                 {
-                    // Several elements that start with "<View" and end with "View>" are wrapped in
-                    // Query before parsing.
+                    // Several elements that start with "<View" and end with "View>", with no Query
+                    // among them, are wrapped in Query before parsing; a whole view with its Query
+                    // parses as it is.
                     camlQuery = "<Query>" + camlQuery + "</Query>";
                 }
 
