@@ -369,7 +369,9 @@ namespace zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.W
                     throw new Exception("389: The view with id " + viewId + " does not exist in the list " + this.LoopParameters_().ListIdentifier);
                 }
 
-                query = "<View>" + expectedView.ViewQuery + "</View>";
+                // ViewQuery holds the Query element's content (Where, OrderBy), so it goes inside
+                // a Query element.
+                query = "<View><Query>" + expectedView.ViewQuery + "</Query></View>";
             }
 
             return query;
