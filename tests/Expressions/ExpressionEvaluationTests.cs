@@ -89,6 +89,15 @@ namespace zenririx.Tests.Expressions
         }
 
         [Fact]
+        public void AFunctionIsFoundByItsName()
+        {
+            Assert.IsType<zenririx.SPApps.Common.ServerExpressions.PlaceHolders.CustomContexts.Functions.FunctionMentionUserPlaceHolderContext>(
+                PlaceHoldersContextsProvider.GetFunctionContextByName("Mention('anna@contoso.com')"));
+            Assert.IsType<zenririx.SPNotifications.Common.Expressions.PlaceHolders.Functions.DateTimeFunctions.TimeConvert.FunctionLocalTimeToUTCContext>(
+                PlaceHoldersContextsProvider.GetFunctionContextByName("LocalTimeToUTC"));
+        }
+
+        [Fact]
         public void ScheduledActionFilterGetsItsNestedExpressionsEvaluatedAndFiltersTheList()
         {
             using (var ctx = new ClientContext(TestSite.Create(TestSite.Tasks)))

@@ -106,8 +106,8 @@ namespace zenririx.SPApps.Common.ServerExpressions
                 availableTypes.AddRange(GetAvailablePlaceHolderContextTypesFromAssembly(assemblyToSearch));
             }
 
-            Type contextType = availableTypes.FirstOrDefault(e => PlaceHoldersContextsProvider.NormalizeImplicitFunction(functionName) ==
-                    PlaceHoldersContextsProvider.NormalizeImplicitFunction(functionName));
+            Type contextType = availableTypes.FirstOrDefault(e => GetAvailablePlaceHolderContextTypeDefinitionAttributes(e).Any(a => PlaceHoldersContextsProvider.NormalizeImplicitFunction(functionName) ==
+                    PlaceHoldersContextsProvider.NormalizeImplicitFunction(a.DisplayName)));
 
             if (null != contextType)
             {
