@@ -84,11 +84,12 @@ namespace zenririx.Tests.API
       'Items': [
         { 'Id': 1, 'Values': { 'Title': 'Order one', 'Price': 12.5, 'Quantity': 4, 'Due': '2026-12-24T00:00:00Z', 'Status': 'Open' } },
         { 'Id': 2, 'Values': { 'Title': 'Order two', 'Price': 3, 'Quantity': 1, 'Due': '2027-01-31T22:30:00Z', 'Status': 'Closed' } } ] },
-    { 'Title': 'OrderLines', 'Url': 'Lists/OrderLines', 'Fields': [ { 'InternalName': 'Order', 'Type': 'Lookup', 'LookupList': '" + G3OrdersId + @"' } ],
+    { 'Title': 'OrderLines', 'Url': 'Lists/OrderLines', 'Fields': [ { 'InternalName': 'Order', 'Type': 'Lookup', 'LookupList': '" + G3OrdersId + @"' },
+        { 'InternalName': 'Rush', 'Type': 'Boolean' } ],
       'Items': [
         { 'Id': 1, 'Values': { 'Title': 'Bolt', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } },
-        { 'Id': 2, 'Values': { 'Title': 'Nut', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } },
-        { 'Id': 3, 'Values': { 'Title': 'Pin', 'Order': { 'LookupId': 2, 'LookupValue': 'Order two' } } },
+        { 'Id': 2, 'Values': { 'Title': 'Nut', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' }, 'Rush': true } },
+        { 'Id': 3, 'Values': { 'Title': 'Pin', 'Order': { 'LookupId': 2, 'LookupValue': 'Order two' }, 'Rush': false } },
         { 'Id': 4, 'Values': { 'Title': 'Washer', 'Order': { 'LookupId': 1, 'LookupValue': 'Order one' } } } ] },
     { 'Title': 'Documents', 'BaseTemplate': 101, 'Url': 'Shared Documents',
       'Items': [ { 'Id': 1, 'Values': { 'FileLeafRef': 'note.txt' }, 'Content': 'VG90YWwge3tbW1ByaWNlXV19fQ==' } ] } ] } ] }";
@@ -130,6 +131,39 @@ namespace zenririx.Tests.API
         }
 
         [Fact]
+        public async Task AQueryForYesOrNoGivesTheItemsWithThatValue()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            string Rush(string answer) => "{{[[@Functions.GetValuesForQuery('Lists/OrderLines', '<View><Query><Where><Eq><FieldRef Name=\"Rush\"/><Value Type=\"LOOKUP\">" + answer + "</Value></Eq></Where></Query></View>', 'Title')]]}}";
+            using (var api = new ApiServer())
+            {
+                Assert.Equal("\"Nut\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, Rush("Yes")));
+                Assert.Equal("\"Pin\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, Rush("no")));
+            }
+        }
+
+        [Fact]
+        public async Task AnEvaluatedFileMayTakeInAnotherEvaluatedFile()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            var docs = new Uri(webUrl).AbsolutePath + "/Shared Documents";
+            using (var ctx = new Microsoft.SharePoint.Client.ClientContext(webUrl))
+            {
+                ctx.Web.GetFolderByServerRelativeUrl(docs).Files.Add(new Microsoft.SharePoint.Client.FileCreationInformation
+                {
+                    Url = "page.txt", Content = System.Text.Encoding.UTF8.GetBytes("Page {{[[@Functions.GetFileContent('" + docs + "/note.txt', true)]]}}")
+                });
+                ctx.ExecuteQuery();
+            }
+            using (var api = new ApiServer())
+            {
+                var page = Task.Run(() => EvaluateG3(api, Guid.NewGuid(), webUrl, 1, "{{[[@Functions.GetFileContent('" + docs + "/page.txt', true)]]}}"));
+                Assert.Same(page, await Task.WhenAny(page, Task.Delay(TimeSpan.FromSeconds(30))));
+                Assert.Equal("\"Page Total 12.5\"", await page);
+            }
+        }
+
+        [Fact]
         public async Task LoopRepeatsOverTheRelatedItemsAndLinkGivesItsAnchor()
         {
             var webUrl = TestSite.Create(G3Shop);
@@ -142,6 +176,19 @@ namespace zenririx.Tests.API
                 Assert.Equal("\"Pin 0/1 of Order two\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 2, loop));
                 Assert.Equal("\"<a href=\\\"http://example.com/orders/2\\\" target=\\\"_blank\\\">Order two</a>\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 2, link));
                 Assert.Contains("may only be used inside a Loop", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, "{{[[@Loop.CurrentIndex]]}}"));
+            }
+        }
+
+        [Fact]
+        public async Task ALoopsCamlQueryNarrowsTheRelatedItems()
+        {
+            var webUrl = TestSite.Create(G3Shop);
+            const string loop = "={{[[@Loop('OrderLines', <Loop>('{{[[Title]]}}')</Loop>, " +
+                "'<View><Query><Where><Neq><FieldRef Name=\"Title\"/><Value Type=\"Text\">Nut</Value></Neq></Where></Query></View>', '', '', '')]]}}" +
+                ".map(function (line) { return line.EvaluationResult; }).join('|')";
+            using (var api = new ApiServer())
+            {
+                Assert.Equal("\"Bolt|Washer\"", await EvaluateG3(api, Guid.NewGuid(), webUrl, 1, loop));
             }
         }
 
