@@ -80,6 +80,7 @@ namespace zenririx.Tests.Actions
                 var sheet = template.AddWorksheet("Task");
                 sheet.Cell("A1").Value = "{{image('" + docs + "/logo.png', 40)}}";
                 sheet.Cell("A2").Value = "{{html(<b>{{Title}}</b> is {{Status}})}}";
+                sheet.Cell("A3").Value = "{{html(<span style='font-size:2em'>{{Title}}</span> is <span style='font-size:20px'><span style='font-size:50%'>{{Status}}</span></span>)}}";
                 template.SaveAs(bytes);
                 var run = Generate(site, "template.xlsx", bytes.ToArray());
                 Assert.True(run.Succeeded, run.ToString());
@@ -104,31 +105,9 @@ namespace zenririx.Tests.Actions
                     var html = workbook.Worksheet("Task").Cell("A2");
                     Assert.Equal("A is Open", html.GetString());
                     Assert.Equal(new[] { "A" }, html.GetRichText().Where(t => t.Bold).Select(t => t.Text).ToArray());
-                }
-            }
-        }
-
-        [Fact]
-        public void GenerateExcelScalesHtmlFontSizesInEmAndPercent()
-        {
-            var site = FlowRun.NewSite();
-            using (var template = new XLWorkbook())
-            using (var bytes = new MemoryStream())
-            {
-                template.AddWorksheet("Task").Cell("A1").Value = "{{html(<span style='font-size:2em'>{{Title}}</span> is <span style='font-size:20px'><span style='font-size:50%'>{{Status}}</span></span>)}}";
-                template.SaveAs(bytes);
-                var run = Generate(site, "template.xlsx", bytes.ToArray());
-                Assert.True(run.Succeeded, run.ToString());
-            }
-            using (var ctx = new ClientContext(site))
-            {
-                var stream = ctx.Web.GetFileByServerRelativeUrl(new System.Uri(site).AbsolutePath + "/Shared Documents/Reports/Report A.xlsx").OpenBinaryStream();
-                ctx.ExecuteQuery();
-                using (var result = new XLWorkbook(stream.Value))
-                {
-                    // twice the default 11 pt, and half of 15 pt (20px)
-                    var runs = result.Worksheet("Task").Cell("A1").GetRichText();
-                    Assert.Equal(new[] { 22d, 7.5 }, new[] { runs.Single(t => t.Text == "A").FontSize, runs.Single(t => t.Text == "Open").FontSize });
+                    // em and % scale the inherited size: twice the default 11 pt, and half of 15 pt (20px)
+                    var sized = workbook.Worksheet("Task").Cell("A3").GetRichText();
+                    Assert.Equal(new[] { 22d, 7.5 }, new[] { sized.Single(t => t.Text == "A").FontSize, sized.Single(t => t.Text == "Open").FontSize });
                 }
             }
         }
