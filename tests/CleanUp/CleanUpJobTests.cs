@@ -9,6 +9,7 @@ using Xunit;
 using zenririx.Common.Queue.Managers.MSMQ;
 using zenririx.Common.ServiceData.Diagnostics;
 using zenririx.SPNotifications.CleanUpWebJob;
+using zenririx.SPNotifications.CleanUpWebJob.Providers;
 using zenririx.SPNotifications.Common.Managers;
 using zenririx.SPNotifications.Common.Messages;
 using zenririx.SPNotifications.Common.Subscriptions;
@@ -190,6 +191,33 @@ namespace zenririx.Tests.CleanUp
             {
                 db.TAHistoryLogs.RemoveRange(db.TAHistoryLogs.Where(l => l.TriggeredActionId == history));
                 db.SaveChanges();
+            }
+        }
+
+        /// <summary>NightTimeRangeProvider: a time is night inside a "start-end" range of NightTimeRange, not before its start.</summary>
+        [Fact]
+        public void NightTimeIsOnlyTheTimeInsideARange()
+        {
+            var now = DateTime.Now.TimeOfDay;
+            Assert.False(IsNightTimeWithRange(now + TimeSpan.FromHours(1), now + TimeSpan.FromHours(2)));
+            Assert.True(IsNightTimeWithRange(TimeSpan.Zero, now + TimeSpan.FromHours(1)));
+        }
+
+        private static bool IsNightTimeWithRange(TimeSpan start, TimeSpan end)
+        {
+            // The range is the one setting of a configuration file read by a domain of its own.
+            var config = Path.GetTempFileName();
+            System.IO.File.WriteAllText(config, "<configuration><appSettings><add key=\"NightTimeRange\" value=\"" + start + "-" + end + "\" /></appSettings></configuration>");
+            var domain = AppDomain.CreateDomain("NightTime", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("IsNightTime", NightTimeRangeProvider.IsNightTime()));
+                return (bool)domain.GetData("IsNightTime");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                System.IO.File.Delete(config);
             }
         }
     }

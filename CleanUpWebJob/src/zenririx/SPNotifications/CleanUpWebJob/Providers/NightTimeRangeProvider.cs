@@ -16,7 +16,7 @@ namespace zenririx.SPNotifications.CleanUpWebJob.Providers
             // Uses the server's local clock, not UTC.
             var timeNow = DateTime.Now.TimeOfDay;
 
-            return GetNightTimeRange().Any(range => timeNow - range.Start < range.End);
+            return GetNightTimeRange().Any(range => range.Start <= timeNow && timeNow < range.End);
         }
 
         ///<summary>
