@@ -177,7 +177,7 @@ namespace zenririx.SPApps.Common.ServerActions.Actions.GetItems
 
             // When opening in dev tools, only the encoded item parameter is appended and the view
             // parameter is left off.
-            return linkToList + "?" + "=" + itemId + (!openListInDevTools ? "&" + viewParameterValue : string.Empty);
+            return linkToList + "?" + "ID=" + itemId + (!openListInDevTools ? "&" + viewParameterValue : string.Empty);
         }
 
         protected override BaseActionData GetActionData()
